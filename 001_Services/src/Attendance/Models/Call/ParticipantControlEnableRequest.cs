@@ -1,0 +1,3 @@
+namespace Selrodex.UnifiedClient.Services.Models.Call;
+
+public readonly record struct ParticipantControlEnableRequest(string RequesterId, bool Enable);

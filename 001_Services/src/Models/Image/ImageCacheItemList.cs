@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.Services.Models.Image;
+
+/// <summary>
+/// List of ImageCacheItem objects
+/// </summary>
+public class ImageCacheItemList : List<ImageCacheItem> { }

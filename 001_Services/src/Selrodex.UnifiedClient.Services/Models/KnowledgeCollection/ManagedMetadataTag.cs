@@ -1,0 +1,7 @@
+namespace Selrodex.UnifiedClient.Services.Models.KnowledgeCollection
+{
+    public class ManagedMetadataTag : ManagedMetadata
+    {
+        public bool IsSaved { get; set; } = true;
+    }
+}

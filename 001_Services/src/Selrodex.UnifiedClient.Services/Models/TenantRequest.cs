@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.Services.Models;
+
+public class TenantRequest
+{
+    public bool? TeamsEnabled { get; set; }
+}

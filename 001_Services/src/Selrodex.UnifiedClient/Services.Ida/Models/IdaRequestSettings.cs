@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.Services.Models.Ida;
+
+public class IdaRequestSettings
+{
+    public bool UseAdvancedCitation { get; set; }
+}

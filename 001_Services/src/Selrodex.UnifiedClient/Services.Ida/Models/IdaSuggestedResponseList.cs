@@ -1,0 +1,5 @@
+namespace Selrodex.UnifiedClient.Services.Models.Ida;
+
+public class IdaSuggestedResponseList : List<IdaSuggestedResponse>
+{
+}

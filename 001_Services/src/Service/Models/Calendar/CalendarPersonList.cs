@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace Selrodex.UnifiedClient.Services.Models.Calendar
+{
+    public class CalendarPersonList : List<CalendarPerson>
+    {
+        public CalendarPersonList() : base() { }
+    }
+}

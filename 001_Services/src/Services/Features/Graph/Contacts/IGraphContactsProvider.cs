@@ -1,0 +1,8 @@
+using System.ComponentModel;
+
+namespace Selrodex.UnifiedClient.Services;
+
+public interface IGraphContactsProvider : IContactsProvider, INotifyPropertyChanged
+{
+    public const string APIName = "GRAPH_CONTACTS_API";
+}

@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.Services.Models.Settings;
+
+public class AppConfigurationSettings
+{
+    public string Url { get; init; } = string.Empty;
+}

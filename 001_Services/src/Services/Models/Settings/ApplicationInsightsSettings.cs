@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.Services.Models.Settings;
+
+public class ApplicationInsightsSettings
+{
+    public string ConnectionString { get; set; } = string.Empty;
+}

@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.Services.Models.Settings;
+
+public class AppsIntegrationSettings
+{
+    public string OutlookAddInUrl { get; init; } = string.Empty;
+}

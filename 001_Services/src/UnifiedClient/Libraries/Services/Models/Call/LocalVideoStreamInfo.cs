@@ -1,0 +1,3 @@
+namespace Selrodex.UnifiedClient.Services.Models.Call;
+
+public record LocalVideoStreamInfo(bool IsFlashlightEnabled, bool IsFlashlightSupported);

@@ -1,0 +1,3 @@
+namespace Selrodex.UnifiedClient.Services.Models.Call;
+
+public record struct VideoDeviceInfo(VideoDeviceType DeviceType, string Id, string Name, string Facing);

@@ -1,0 +1,16 @@
+using System.Diagnostics.Contracts;
+using System.Net.Http;
+using System.Net.Http.Json;
+using System.Security.Cryptography;
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using Selrodex.UnifiedClient.Services.Messages;
+using Selrodex.UnifiedClient.Utility.Messaging;
+
+namespace Selrodex.UnifiedClient.Services.Services.Apps;
+
+public enum AppIntegrationNotificationCode
+{
+    AuthorizationError,
+    ErrorGettingFile
+}

@@ -1,0 +1,10 @@
+namespace Selrodex.UnifiedClient.Services.Models.Logging;
+
+public enum ApplicationInsightsSeverityLevel
+{
+    Verbose,
+    Information,
+    Warning,
+    Error,
+    Critical
+}

@@ -1,0 +1,9 @@
+using Selrodex.UnifiedClient.Utility.Messaging;
+
+namespace Selrodex.UnifiedClient.Services.Messages
+{
+    public enum ChatServiceMessageType
+    {
+        ReadyForUse
+    }
+}

@@ -1,0 +1,12 @@
+using Selrodex.UnifiedClient.Services.Models;
+using Selrodex.UnifiedClient.Utility.Messaging;
+
+namespace Selrodex.UnifiedClient.Services.Messages
+{
+    public enum IdentityMessageType
+    {
+        Authorized,
+        Revoked,
+        Refreshed
+    }
+}

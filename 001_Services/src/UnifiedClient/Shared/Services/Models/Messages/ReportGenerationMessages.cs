@@ -1,0 +1,13 @@
+using Selrodex.UnifiedClient.Services.Models;
+using Selrodex.UnifiedClient.Services.Models.Reports;
+using Selrodex.UnifiedClient.Utility.Messaging;
+
+namespace Selrodex.UnifiedClient.Services.Messages
+{
+    public enum ReportGenerationMessageType
+    {
+        ReportStarted,
+        ReportFinished,
+        ReportError
+    }
+}

@@ -1,0 +1,11 @@
+using Selrodex.UnifiedClient.Utility;
+
+namespace Selrodex.UnifiedClient.Services.Models.UserSettings
+{
+    public enum AppTheme
+    {
+        Light,
+        Dark,
+        UseSystemSettings
+    }
+}

@@ -1,0 +1,16 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+using Azure;
+using Selrodex.UnifiedClient.Services.Models.Images;
+
+namespace Selrodex.UnifiedClient.Services.Models.AI.ComputerVision;
+
+public enum CVImageMessageType
+{
+    Completed
+}
+
+public enum CVPropertyType
+{
+    OCR, BARCODE, TAG, OBJECT, UNKNOWN
+}

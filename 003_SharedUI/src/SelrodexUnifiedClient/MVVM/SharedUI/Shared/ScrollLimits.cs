@@ -1,0 +1,7 @@
+namespace Selrodex.UnifiedClient.SharedUI.Shared;
+
+public class ScrollLimits
+{
+    public bool Left { get; set; }
+    public bool Right { get; set; }
+}

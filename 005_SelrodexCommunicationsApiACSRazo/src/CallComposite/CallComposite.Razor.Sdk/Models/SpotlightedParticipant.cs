@@ -1,0 +1,4 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib
+{
+    public record SpotlightedParticipant(string Id, int Order);
+}

@@ -1,0 +1,7 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.Recording.Models
+{
+    internal class RecordingOperationRequestBody
+    {
+        public RecordingOperation RecordingOperation { get; set; }
+    }
+}

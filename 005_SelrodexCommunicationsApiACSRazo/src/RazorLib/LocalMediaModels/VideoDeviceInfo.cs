@@ -1,0 +1,3 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib;
+
+public readonly record struct VideoDeviceInfo(VideoDeviceType DeviceType, string Id, string Name);

@@ -1,0 +1,8 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib;
+
+public enum LocalRecordingParticipantRequestState
+{
+    Idle,
+    StartRequested,
+    StopRequested,
+}

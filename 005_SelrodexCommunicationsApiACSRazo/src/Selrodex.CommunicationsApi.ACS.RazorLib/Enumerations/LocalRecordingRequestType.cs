@@ -1,0 +1,7 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib;
+
+public enum LocalRecordingRequestType
+{
+    Start,
+    Stop,
+}

@@ -1,0 +1,10 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib;
+
+public enum MediaStreamType
+{
+    Video,
+    ScreenSharing,
+    LiveStream,
+    RawMedia,
+    Audio
+}

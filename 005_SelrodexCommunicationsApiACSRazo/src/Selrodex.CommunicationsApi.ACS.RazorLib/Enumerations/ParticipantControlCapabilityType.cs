@@ -1,0 +1,9 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib;
+
+public enum ParticipantControlCapabilityType
+{
+    MicrophoneControl,
+    CameraControl,
+    RecordingControl,
+    FlashlightControl
+}

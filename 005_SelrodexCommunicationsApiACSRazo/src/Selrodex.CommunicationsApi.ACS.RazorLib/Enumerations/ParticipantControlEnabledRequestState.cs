@@ -1,0 +1,8 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib;
+
+public enum ParticipantControlEnabledRequestState
+{
+    Idle,
+    EnableRequested,
+    DisableRequested
+}

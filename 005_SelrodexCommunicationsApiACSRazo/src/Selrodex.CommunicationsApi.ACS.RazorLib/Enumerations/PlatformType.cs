@@ -1,0 +1,10 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib;
+
+public enum PlatformType
+{
+    Windows,
+    iOS,
+    Android,
+    MacOS,
+    Unknown
+}

@@ -1,0 +1,8 @@
+using Microsoft.JSInterop;
+
+namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.LocalRecording.MediaRecorder;
+
+internal interface IMediaRecorderService
+{
+    Task<IMediaRecorder> CreateMediaRecorderAsync(IJSObjectReference jsMediaStream);
+}

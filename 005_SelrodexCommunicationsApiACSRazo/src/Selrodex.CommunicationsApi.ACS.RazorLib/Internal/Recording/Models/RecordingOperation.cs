@@ -1,0 +1,11 @@
+using System.Text.Json.Serialization;
+
+namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.Recording.Models;
+
+[JsonConverter(typeof(JsonStringEnumConverter<RecordingOperation>))]
+internal enum RecordingOperation
+{
+    Stop,
+    Pause,
+    Resume,
+}

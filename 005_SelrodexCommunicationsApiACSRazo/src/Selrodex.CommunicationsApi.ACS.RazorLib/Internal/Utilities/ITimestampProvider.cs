@@ -1,0 +1,10 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.Utilities;
+
+public interface ITimestampProvider
+{
+    bool SynchronizationEnabled { get; }
+
+    DateTimeOffset UtcNow { get; }
+
+    Task SynchronizeAsync(CancellationToken cancellationToken);
+}

@@ -1,0 +1,8 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib;
+
+public enum CaptionResultType
+{
+    Partial,
+    Final,
+    Unknown
+}

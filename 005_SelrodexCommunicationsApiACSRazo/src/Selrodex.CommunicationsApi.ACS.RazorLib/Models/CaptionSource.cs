@@ -1,0 +1,9 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib;
+
+public enum CaptionSource
+{
+    AcsSpoken,
+    AcsCaption,
+    CustomRecognized,
+    CustomTranslated
+}

@@ -1,0 +1,7 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib;
+
+public record TransportMediaStats(
+	int? AvailableIncomingBitrate,
+	int? AvailableOutgoingBitrate,
+	string Id,
+	int? RttInMs);

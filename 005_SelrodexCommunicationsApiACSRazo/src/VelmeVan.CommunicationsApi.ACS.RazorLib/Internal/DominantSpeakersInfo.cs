@@ -1,0 +1,8 @@
+using System;
+
+namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal
+{
+    internal record DominantSpeakersInfo(CommunicationIdentifierInternal[] SpeakersList, DateTime Timestamp)
+    {
+    }
+}

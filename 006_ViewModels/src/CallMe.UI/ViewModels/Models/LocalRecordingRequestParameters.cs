@@ -1,0 +1,4 @@
+namespace Selrodex.UnifiedClient.ViewModels.Models
+{
+    public readonly record struct LocalRecordingRequestParameters(string ParticipantId);
+}

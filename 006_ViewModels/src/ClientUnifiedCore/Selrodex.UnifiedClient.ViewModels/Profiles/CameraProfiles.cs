@@ -1,0 +1,12 @@
+using AutoMapper;
+using CameraDM = Selrodex.UnifiedClient.Services.Models.Camera.JSCameraInfo;
+
+namespace Selrodex.UnifiedClient.ViewModels;
+public class CameraProfile : Profile
+{
+    public CameraProfile()
+    {
+        CreateMap<CameraDM, JSCameraInfoDM>();
+        CreateMap<JSCameraInfoDM, CameraDM>();
+    }
+}

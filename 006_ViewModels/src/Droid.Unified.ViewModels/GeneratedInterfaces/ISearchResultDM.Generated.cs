@@ -1,0 +1,8 @@
+using System.Diagnostics.CodeAnalysis;
+
+namespace Selrodex.UnifiedClient.ViewModels;
+
+public partial interface ISearchResultDM
+{
+    string Url { get; }
+}

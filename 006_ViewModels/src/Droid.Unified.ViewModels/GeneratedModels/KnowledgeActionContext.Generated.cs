@@ -1,0 +1,10 @@
+using System.Text.Json;
+using System.Text.Json.Serialization;
+
+namespace Selrodex.UnifiedClient.ViewModels;
+
+public enum KnowledgeActionContext
+{
+    Contacts,
+    Collection
+}

@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.ViewModels;
+
+public class UserSettingsDM
+{
+    public AppThemeDM AppTheme { get; set; }
+}

@@ -1,0 +1,31 @@
+using AutoMapper;
+using Selrodex.UnifiedClient.Services.Models.Contacts;
+using Selrodex.UnifiedClient.Services.Models.Content;
+using Selrodex.UnifiedClient.Services.Models.Email;
+using Selrodex.UnifiedClient.Services.Models.KnowledgeCollection;
+using Selrodex.UnifiedClient.Services.Models.Search;
+using Selrodex.UnifiedClient.ViewModels.Models.ComputerVision;
+using Selrodex.UnifiedClient.Services.Models.AI.ComputerVision;
+using Selrodex.UnifiedClient.Services.Models;
+
+namespace Selrodex.UnifiedClient.ViewModels.Models;
+
+internal class SimpleMaps : Profile
+{
+    public SimpleMaps()
+    {
+        CreateMap<Contact, ContactDM>();
+        CreateMap<ContactGroup, ContactGroupDM>();
+        CreateMap<DoclinkResult, DoclinkResultDM>();
+        CreateMap<ContentHighlights, ContentHighlightsDM>();
+        CreateMap<ContentSearchResult, ContentSearchResultDM>();
+        CreateMap<EmailSearchResult, EmailSearchResultDM>();
+        CreateMap<KnowledgeCollectionSearchResult, KnowledgeCollectionSearchResultDM>();
+        CreateMap<CVProperty, CVPropertyDM>();
+        CreateMap<CVAnalysis, CVAnalysisDM>();
+        CreateMap<Division, DivisionDM>();
+       
+        CreateMap<DivisionRequestDM, DivisionRequest>();
+    }
+
+}

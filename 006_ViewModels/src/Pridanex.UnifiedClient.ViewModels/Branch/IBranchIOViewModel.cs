@@ -1,0 +1,8 @@
+using System;
+
+namespace Selrodex.UnifiedClient.ViewModels.Branch;
+
+public interface IBranchIOViewModel
+{
+    event EventHandler<BranchJoinCallLinkClickedEventArgs> BranchJoinCallLinkClicked;
+}

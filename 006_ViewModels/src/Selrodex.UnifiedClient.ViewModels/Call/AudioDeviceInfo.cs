@@ -1,0 +1,5 @@
+namespace Selrodex.UnifiedClient.ViewModels.Call;
+
+public readonly record struct AudioDeviceInfo(AudioDeviceType DeviceType, string Id, bool IsSystemDefault, string Name)
+{
+}

@@ -1,0 +1,10 @@
+namespace Selrodex.UnifiedClient.ViewModels.Call;
+
+public enum AudioDeviceType
+{
+    Unknown,
+    Microphone,
+    Speaker,
+    CompositeAudioDevice,
+    Virtual
+}

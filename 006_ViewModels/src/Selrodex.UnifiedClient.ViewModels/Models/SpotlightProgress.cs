@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.ViewModels.Models;
+
+public class SpotlightProgress
+{
+    public bool IsSpotlighted { get; set; }
+}

@@ -1,0 +1,3 @@
+namespace Selrodex.UnifiedClient.ViewModels.Call;
+
+public readonly record struct RemoteSpotlightParameters(string Id);

@@ -1,0 +1,3 @@
+namespace Selrodex.UnifiedClient.ViewModels;
+
+public readonly record struct JoinMeetingParameters(MeetingDM? Meeting, string? CalendarEventTopic, bool WithVideo, bool Muted);

@@ -1,0 +1,3 @@
+namespace Selrodex.UnifiedClient.ViewModels.Models;
+
+public readonly record struct SelectContactParameters(ContactDM Contact);

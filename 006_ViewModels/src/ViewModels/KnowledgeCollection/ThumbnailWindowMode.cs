@@ -1,0 +1,7 @@
+namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
+
+public enum ThumbnailPlaceholderType
+{
+    Square, 
+    Rectangle
+}

@@ -1,0 +1,3 @@
+namespace Selrodex.UnifiedClient.ViewModels.Models.Call;
+
+public readonly record struct SetMeetingParameters(string? MeetingId, string? CalendarEventTopic);

@@ -1,0 +1,24 @@
+using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using Selrodex.UnifiedClient.Services;
+
+namespace Selrodex.UnifiedClient.ViewModels;
+public partial class UnauthorizedViewModel : ViewModelBase, IUnauthorizedViewModel
+{
+    private readonly IAuthService _authService;
+
+    [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(LogoutCommand))]
+    private bool isGuest;
+
+    [RelayCommand(CanExecute = nameof(CanLogout))]
+    public async Task LogoutAsync()
+    {
+        await _authService.LogoutAsync();
+    }
+
+    private bool CanLogout() => (_authService.User?.IsGuest ?? false) &&
+                                       _authService.State == AuthServiceState.Ready &&
+                                       !LogoutCommand.IsRunning;
+}
