@@ -29,9 +29,9 @@ public class EnableRequestReceivedEventArgs : EventArgs
 
 	public string RequesterId { get; }
 
-	public EnableRequestReceivedEventArgs(bool enable, string requesterId)
+	public EnableRequestReceivedEventArgs(bool isEnable, string requesterId)
 	{
-		Enable = enable;
+		Enable = isEnable;
 		RequesterId = requesterId;
 	}
 }

@@ -182,7 +182,7 @@ namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal
                     return;
                 }
 
-                if (_call.CallScenario == CallScenario.GroupCall)
+                if (_call.CallScenario == CallInformationScenario.Multiparty)
                 {
                     await _call.RemoteParticipantControl.MuteRemoteParticipantAsync(new CommunicationIdentifier(Kind, Id));
                 }

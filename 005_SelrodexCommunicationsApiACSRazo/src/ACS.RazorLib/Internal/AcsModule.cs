@@ -87,7 +87,7 @@ namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal
             return await InvokeAsync<T>("getProperty", obj, propertyName);
         }
 
-        public async Task<T> GetNestedPropertyAsync<T>(IJSObjectReference obj, string[] nestedPropertyArray)
+        public async Task<T> GetNestedPropertyAsync<T>(IJSObjectReference obj, params string[] nestedPropertyArray)
         {
             return await InvokeAsync<T>("getNestedProperty", obj, nestedPropertyArray);
         }

@@ -118,7 +118,7 @@ internal class CallAgent : ICallAgent
 			await _objLock.WaitAsync();
 
 			_jsIncomingCallCallback =
-				await _acsModule.AddCallbackAsync<CallAgent>(_jsCallAgent, "incomingCall", _thisDotNetRef, nameof(OnIncomingCall), jsArgs: true);
+				await _acsModule.AddCallbackAsync<CallAgent>(_jsCallAgent, "incomingCall", _thisDotNetRef, nameof(OnIncomingCall), disposeEventArgs: true);
 			DisplayName = await _acsModule.GetPropertyAsync<string>(_jsCallAgent, "displayName");
 			await InitializeUserIdAsync();
 			_initialized = true;

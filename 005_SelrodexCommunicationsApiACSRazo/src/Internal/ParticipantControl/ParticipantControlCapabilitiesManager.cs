@@ -1,6 +1,3 @@
-using Azure.Communication;
-using Azure.Communication.Calling;
-using Azure.Communication.Chat;
 using Selrodex.CommunicationsApi.ACS.RazorLib.Internal.ParticipantControl.Models.Capabilities;
 using Selrodex.CommunicationsApi.ACS.RazorLib.Internal.Static;
 using Microsoft.Extensions.Logging;

@@ -307,17 +307,17 @@ namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.ParticipantControl
                             {
                                 LocalRecordingRequestReceived?.Invoke(this, new(new(
                                 LocalRecordingRequestType.Start,
-                                localAudio: startLocalRecordingOptions.LocalAudio,
-                                remoteAudio: startLocalRecordingOptions.RemoteAudio,
-                                screenShare: startLocalRecordingOptions.ScreenShare), requesterId: requesterId));
+                                LocalAudio: startLocalRecordingOptions.LocalAudio,
+                                RemoteAudio: startLocalRecordingOptions.RemoteAudio,
+                                ScreenShare: startLocalRecordingOptions.ScreenShare), requesterId: requesterId));
                             }
                             else
                             {
                                 LocalRecordingRequestReceived?.Invoke(this, new(new(
                                 LocalRecordingRequestType.Start,
-                                localAudio: startLocalRecordingOptions.LocalAudio,
-                                remoteAudio: startLocalRecordingOptions.RemoteAudio,
-                                screenShare: startLocalRecordingOptions.ScreenShare), requesterId: requesterId));
+                                LocalAudio: startLocalRecordingOptions.LocalAudio,
+                                RemoteAudio: startLocalRecordingOptions.RemoteAudio,
+                                ScreenShare: startLocalRecordingOptions.ScreenShare), requesterId: requesterId));
                             }
                         }
                     }

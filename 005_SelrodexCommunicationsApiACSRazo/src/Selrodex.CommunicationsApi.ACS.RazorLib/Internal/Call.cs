@@ -508,7 +508,7 @@ internal class Call : ICall, IAsyncDisposable
 
         try
         {
-            if (CallScenario == CallInformationScenario.GroupCall)
+            if (CallScenario == CallInformationScenario.Multiparty)
             {
                 await RemoteParticipantControl.MuteAllRemoteParticipantsAsync();
             }

@@ -1,5 +1,4 @@
 using CommunityToolkit.Diagnostics;
-using Selrodex.CommunicationsApi.ACS.RazorLib.Internal.DataChannel.Models;
 using Selrodex.CommunicationsApi.ACS.RazorLib.Internal.Recording.Models;
 using System.Text.Json;
 using System.Text.Json.Serialization;

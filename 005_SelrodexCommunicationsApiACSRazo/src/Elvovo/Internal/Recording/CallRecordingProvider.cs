@@ -51,7 +51,7 @@ internal class CallRecordingProvider
         {
             var createRecordingRequestBody = new CreateRecordingRequestBody
             {
-                SharePointUploadOptions = new SharePointUploadOptions
+                SharePointUploadOptions = new Models.SharePointUploadOptions
                 {
                     DriveId = startCallRecordingOptions.SharePointUploadOptions.DriveId,
                     DriveItemFolderPath = startCallRecordingOptions.SharePointUploadOptions.DriveItemFolderPath

@@ -1,6 +1,4 @@
 using System.Text.Json;
-using Azure.Communication;
-using Azure.Communication.Calling;
 using CommunityToolkit.Diagnostics;
 using Selrodex.CommunicationsApi.ACS.RazorLib.Internal.Static;
 using Microsoft.Extensions.Logging;

@@ -1,5 +1,3 @@
-using Azure.Communication.Calling;
-using Azure.Communication.Identity;
 using Microsoft.Extensions.Logging;
 using System.Text.Json;
 using Selrodex.CommunicationsApi.ACS.RazorLib.Internal.Static;

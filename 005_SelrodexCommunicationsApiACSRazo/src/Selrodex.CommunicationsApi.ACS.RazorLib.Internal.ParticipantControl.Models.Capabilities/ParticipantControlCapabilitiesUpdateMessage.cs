@@ -1,0 +1,3 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.ParticipantControl.Models.Capabilities;
+
+internal record struct ParticipantControlCapabilitiesUpdateMessage(string ParticipantId, ParticipantControlCapabilities ParticipantControlCapabilities);

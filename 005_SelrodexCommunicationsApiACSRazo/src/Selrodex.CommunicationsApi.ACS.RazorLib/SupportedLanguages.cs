@@ -1,0 +1,80 @@
+namespace Selrodex.CommunicationsApi.ACS.RazorLib;
+
+/// <summary>
+/// Languages offered for locally translated captions (translation codes) and for custom captions (speech recognition locales).
+/// </summary>
+public static class SupportedLanguages
+{
+    public static IReadOnlyDictionary<string, string> TranslationLanguages { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+    {
+        ["ar"] = "Arabic",
+        ["cs"] = "Czech",
+        ["da"] = "Danish",
+        ["de"] = "German",
+        ["el"] = "Greek",
+        ["en"] = "English",
+        ["es"] = "Spanish",
+        ["fi"] = "Finnish",
+        ["fr"] = "French",
+        ["fr-ca"] = "French (Canada)",
+        ["he"] = "Hebrew",
+        ["hi"] = "Hindi",
+        ["hu"] = "Hungarian",
+        ["it"] = "Italian",
+        ["ja"] = "Japanese",
+        ["ko"] = "Korean",
+        ["nb"] = "Norwegian",
+        ["nl"] = "Dutch",
+        ["pl"] = "Polish",
+        ["pt"] = "Portuguese (Brazil)",
+        ["pt-pt"] = "Portuguese (Portugal)",
+        ["ro"] = "Romanian",
+        ["ru"] = "Russian",
+        ["sr-Cyrl"] = "Serbian (Cyrillic)",
+        ["sv"] = "Swedish",
+        ["th"] = "Thai",
+        ["tr"] = "Turkish",
+        ["uk"] = "Ukrainian",
+        ["vi"] = "Vietnamese",
+        ["zh-Hans"] = "Chinese Simplified",
+        ["zh-Hant"] = "Chinese Traditional",
+    };
+
+    public static IReadOnlyDictionary<string, string> LocalSpokenLanguages { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+    {
+        ["ar-SA"] = "Arabic (Saudi Arabia)",
+        ["cs-CZ"] = "Czech (Czechia)",
+        ["da-DK"] = "Danish (Denmark)",
+        ["de-DE"] = "German (Germany)",
+        ["el-GR"] = "Greek (Greece)",
+        ["en-AU"] = "English (Australia)",
+        ["en-GB"] = "English (United Kingdom)",
+        ["en-US"] = "English (United States)",
+        ["es-ES"] = "Spanish (Spain)",
+        ["es-MX"] = "Spanish (Mexico)",
+        ["fi-FI"] = "Finnish (Finland)",
+        ["fr-CA"] = "French (Canada)",
+        ["fr-FR"] = "French (France)",
+        ["he-IL"] = "Hebrew (Israel)",
+        ["hi-IN"] = "Hindi (India)",
+        ["hu-HU"] = "Hungarian (Hungary)",
+        ["it-IT"] = "Italian (Italy)",
+        ["ja-JP"] = "Japanese (Japan)",
+        ["ko-KR"] = "Korean (Korea)",
+        ["nb-NO"] = "Norwegian (Norway)",
+        ["nl-NL"] = "Dutch (Netherlands)",
+        ["pl-PL"] = "Polish (Poland)",
+        ["pt-BR"] = "Portuguese (Brazil)",
+        ["pt-PT"] = "Portuguese (Portugal)",
+        ["ro-RO"] = "Romanian (Romania)",
+        ["ru-RU"] = "Russian (Russia)",
+        ["sv-SE"] = "Swedish (Sweden)",
+        ["th-TH"] = "Thai (Thailand)",
+        ["tr-TR"] = "Turkish (Türkiye)",
+        ["uk-UA"] = "Ukrainian (Ukraine)",
+        ["vi-VN"] = "Vietnamese (Vietnam)",
+        ["zh-CN"] = "Chinese (Mandarin, Simplified)",
+        ["zh-HK"] = "Chinese (Cantonese, Traditional)",
+        ["zh-TW"] = "Chinese (Taiwanese Mandarin, Traditional)",
+    };
+}
