@@ -13,8 +13,8 @@ public sealed class CommunicationTokenRefreshOptions
         TokenRefresher = tokenRefresher ?? throw new ArgumentNullException(nameof(tokenRefresher));
     }
 
-    public bool RefreshProactively { get; }
-    public Func<CancellationToken, string> TokenRefresher { get; }
+    internal bool RefreshProactively { get; }
+    internal Func<CancellationToken, string> TokenRefresher { get; }
     public Func<CancellationToken, ValueTask<string>>? AsyncTokenRefresher { get; set; }
     public string? InitialToken { get; set; }
 }
