@@ -35,8 +35,8 @@ public static class KnowledgeApi
             {
                 var list = Visible(s, u).Where(c => (authoredOnly != true || c.Str("AuthorId") == u.Str("id")) && (excludeAuthored != true || c.Str("AuthorId") != u.Str("id")))
                     .Where(c => Text(c).Has(searchTerm))
-                    .Where(c => DateTime.TryParse(c.Str("StartTime"), null, System.Globalization.DateTimeStyles.AdjustToUniversal, out var t)
-                                && (before is null || t < before.Value.ToUniversalTime()) && (after is null || t > after.Value.ToUniversalTime()) && (startTime is null || t >= startTime.Value.ToUniversalTime()))
+                    .Where(c => !DateTime.TryParse(c.Str("StartTime"), null, System.Globalization.DateTimeStyles.AdjustToUniversal, out var t)
+                                || (before is null || t < before.Value.ToUniversalTime()) && (after is null || t > after.Value.ToUniversalTime()) && (startTime is null || t >= startTime.Value.ToUniversalTime()))
                     .OrderByDescending(c => c.Str("StartTime")).ToList();
                 int size = Math.Max(pageSize ?? 15, 1), p = Math.Max(page ?? 1, 1);
                 string Link(int n) => $"/knowledgecollections/v2/my?pageSize={size}&page={n}&authoredOnly={authoredOnly == true}&excludeAuthored={excludeAuthored == true}" +
@@ -77,6 +77,7 @@ public static class KnowledgeApi
                 c.Put("AuthorId", u.Str("id"));
                 c.Put("Author", u.Str("displayName"));
                 c.Put("State", 0);
+                if (c.Str("StartTime") is not { Length: > 0 }) c.Put("StartTime", J.Iso(DateTimeOffset.UtcNow));
                 c.Arr("Items");
                 c.Arr("SharedWith");
                 Touch(c);
