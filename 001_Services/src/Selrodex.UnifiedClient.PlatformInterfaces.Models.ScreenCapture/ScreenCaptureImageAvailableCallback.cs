@@ -1,0 +1,3 @@
+namespace Selrodex.UnifiedClient.PlatformInterfaces.Models.ScreenCapture;
+
+public delegate void ScreenCaptureImageAvailableCallback(ScreenCaptureImage screenCaptureImage);

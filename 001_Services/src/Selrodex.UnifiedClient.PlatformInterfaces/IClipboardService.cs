@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.PlatformInterfaces;
+
+public interface IClipboardService
+{
+    Task SetTextAsync(string text);
+}

@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.PlatformInterfaces;
+
+public interface ILocationProvider
+{
+    Task<GeoCoordinate> GetCurrentLocationAsync();
+}

@@ -1,0 +1,14 @@
+namespace Selrodex.UnifiedClient.Utility.Extensions;
+
+/// <summary>The direction in which a property binding copies values.</summary>
+public enum BindingMode
+{
+    /// <summary>Source to target and target to source.</summary>
+    TwoWay,
+
+    /// <summary>Source to target only.</summary>
+    OneWay,
+
+    /// <summary>Target to source only.</summary>
+    OneWayToSource
+}
