@@ -73,7 +73,7 @@ public static class INotifyPropertyChangedEx
     /// Binds a property of <paramref name="target"/> to a property of <paramref name="source"/>: the value is copied
     /// once now and then on every change, in the direction that <paramref name="mode"/> gives.
     /// </summary>
-    public static void Bind<TTarget, TTargetProperty, TSource, TSourceProperty>(this TTarget target,
+    public static void Bind<TTargetProperty, TTarget, TSource, TSourceProperty>(this TTarget target,
                                                                             Expression<Func<TTarget, TTargetProperty>> targetProperty,
                                                                             TSource source,
                                                                             Expression<Func<TSource, TSourceProperty>> sourceProperty,

@@ -15,8 +15,8 @@ public partial class AuthenticatorViewModel : ViewModelBase, IAuthenticatorViewM
 	{
 		this._authService = authService;
 
-		Bind(vm => vm.AuthorizationRequest, authService, s => s.AuthorizationRequest, BindingMode.OneWay);
-		Bind(vm => vm.RevocationRequest, authService, s => s.RevocationRequest, BindingMode.OneWay);
+		this.Bind(vm => vm.AuthorizationRequest, authService, s => s.AuthorizationRequest, BindingMode.OneWay);
+		this.Bind(vm => vm.RevocationRequest, authService, s => s.RevocationRequest, BindingMode.OneWay);
 	}
 
 	[RelayCommand]

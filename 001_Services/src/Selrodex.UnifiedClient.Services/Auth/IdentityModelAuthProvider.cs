@@ -1,5 +1,6 @@
 using IdentityModel.OidcClient;
 using IdentityModel.OidcClient.Browser;
+using IBrowser = IdentityModel.OidcClient.Browser.IBrowser;
 using Selrodex.UnifiedClient.PlatformInterfaces;
 using Selrodex.UnifiedClient.Services.Models.Identity;
 using Selrodex.UnifiedClient.Services.Models.Settings.Identity;

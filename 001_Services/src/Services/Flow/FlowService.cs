@@ -5,7 +5,6 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Selrodex.UnifiedClient.PlatformInterfaces.Settings;
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.Services.Api.Base;
 using Selrodex.UnifiedClient.Services.Api.Flow;

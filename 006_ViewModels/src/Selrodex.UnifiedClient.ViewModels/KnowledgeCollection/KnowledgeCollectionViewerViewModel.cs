@@ -1,8 +1,6 @@
 using AutoMapper;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Selrodex.UnifiedClient.PlatformInterfaces.Networking;
-using Selrodex.UnifiedClient.PlatformInterfaces.UIServices;
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Extensions;

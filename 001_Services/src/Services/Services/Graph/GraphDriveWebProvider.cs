@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using CommunityToolkit.Diagnostics;
-using Selrodex.UnifiedClient.PlatformInterfaces.Services.Graph;
 using Selrodex.UnifiedClient.Services.Models.Graph;
 using Selrodex.UnifiedClient.Utility;
 using Selrodex.UnifiedClient.Utility.Extensions;

@@ -7,7 +7,7 @@ using Selrodex.UnifiedClient.Services.Models.Collections;
 using Selrodex.UnifiedClient.Services.Models.Contact;
 using Selrodex.UnifiedClient.Services.Models.InternalAppMessaging;
 using Selrodex.UnifiedClient.Services.Models.Knowledge;
-using Selrodex.UnifiedClient.Utility.Extensions.HttpStatusCodeExtensions;
+using static Selrodex.UnifiedClient.Utility.Extensions.HttpStatusCodeExtensions;
 using Microsoft.Extensions.Logging;
 using System;
 using System.Net.Http;

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Selrodex.UnifiedClient.Services.Models.Call;
 using Selrodex.CommunicationsApi.ACS.RazorLib;
 using Azure.Communication;
-using Selrodex.UnifiedClient.Utility.Logging;
 
 using ICallClient = Selrodex.CommunicationsApi.ACS.RazorLib.ICallClient;
 using RazorLib = Selrodex.CommunicationsApi.ACS.RazorLib;

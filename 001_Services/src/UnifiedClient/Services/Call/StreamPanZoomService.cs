@@ -78,7 +78,7 @@ public partial class StreamPanZoomService : ServiceBase<StreamPanZoomNotificatio
             {
                 if (_callSharedMapContainer != null && !_callSharedMapContainer.IsPanZoomAvailable)
                 {
-                    NotificationHelper.RaiseError<StreamPanZoomNotificationCode, object>(StreamPanZoomNotificationCode.PanZoomFeatureUnavailable);
+                    NotificationHelper.RaiseError(StreamPanZoomNotificationCode.PanZoomFeatureUnavailable);
                 }
                 ResetServiceState();
             }

@@ -14,7 +14,7 @@ public class AlertNotificationHelper
     public void NotificationRaisedHandler<TCode, TPayload>(NotificationArgs<TCode, TPayload> args) where TCode : Enum where TPayload : class
     {
         Visible = true;
-        Severity = args.Severity;
+        Severity = (Severity)args.Severity;
         Text = args.Message;
     }
 

@@ -3,7 +3,6 @@ using Microsoft.AspNetCore.Components;
 using MudBlazor;
 
 using Selrodex.UnifiedClient.Resources;
-using Selrodex.UnifiedClient.Utility.Logging.Extensions;
 using Selrodex.UnifiedClient.ViewModels.Call;
 using Selrodex.UnifiedClient.ViewModels.Models;
 

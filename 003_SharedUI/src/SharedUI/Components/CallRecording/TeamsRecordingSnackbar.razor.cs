@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Components;
 
 using MudBlazor;
 
-using Selrodex.UnifiedClient.Utility.Logging.Extensions;
 using Selrodex.UnifiedClient.ViewModels.Call;
 using Selrodex.UnifiedClient.ViewModels.Models;
 

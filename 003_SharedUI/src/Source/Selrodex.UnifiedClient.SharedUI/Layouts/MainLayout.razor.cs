@@ -108,8 +108,8 @@ namespace Selrodex.UnifiedClient.SharedUI.Layouts
         {
             viewModel.CurrentBreakpoint = await browserViewportService.GetCurrentBreakpointAsync();
             InitializeTracking("shared", "mainLayout");
-            await WhiteLabelling.InitializeAsync(configuration, jsRunTime);
-            _appTheme = WhiteLabelling.Theme;
+            await WhiteLabelling.WhiteLabelling.InitializeAsync(configuration, jsRunTime);
+            _appTheme = WhiteLabelling.WhiteLabelling.Theme;
 
 
             // ({Justification for INotifyPropertyChangedEx}) 

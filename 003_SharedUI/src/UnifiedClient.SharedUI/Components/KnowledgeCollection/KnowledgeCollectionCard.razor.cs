@@ -1,6 +1,5 @@
 using Selrodex.UnifiedClient.SharedUI.Services;
 using Selrodex.UnifiedClient.SharedUI.Shared;
-using Selrodex.UnifiedClient.UtilityLibrary;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using Microsoft.AspNetCore.Components;

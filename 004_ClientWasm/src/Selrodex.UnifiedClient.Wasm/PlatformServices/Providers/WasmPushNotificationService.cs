@@ -252,7 +252,7 @@ public partial class WasmPushNotificationService : ServiceBase, IPushNotificatio
             {
                 var notificationSetupMessageData = new OnsightNowNotificationSetupMessageData
                 {
-                    NotificationIcon = WhiteLabelling.AppIcon
+                    NotificationIcon = WhiteLabelling.WhiteLabelling.AppIcon
                 };
 
                 var notificationSetupMessageDataSerialized = JsonConvert.SerializeObject(notificationSetupMessageData, _jsonSerializerSettings);
@@ -429,7 +429,7 @@ public partial class WasmPushNotificationService : ServiceBase, IPushNotificatio
 
                 _logger.LogInformation("Registering push subscription for device: {DeviceId}", deviceId);
 
-                var pushRegistrationSucceeded = await _pushWebProvider.RegisterAsync(WhiteLabelling.ApplicationId,
+                var pushRegistrationSucceeded = await _pushWebProvider.RegisterAsync(WhiteLabelling.WhiteLabelling.ApplicationId,
                                                                                      deviceId,
                                                                                      string.Empty,
                                                                                      JsonConvert.SerializeObject(_pushSubscription),
@@ -581,7 +581,7 @@ public partial class WasmPushNotificationService : ServiceBase, IPushNotificatio
         _webPushPublicKey = !string.IsNullOrEmpty(_settingsProvider.PushNotificationSettings.WebPushPublicKey) ?
                                 _settingsProvider.PushNotificationSettings.WebPushPublicKey
                                 :
-                                await _pushWebProvider.GetWebPushPublicKeyAsync(WhiteLabelling.ApplicationId);
+                                await _pushWebProvider.GetWebPushPublicKeyAsync(WhiteLabelling.WhiteLabelling.ApplicationId);
 
         if (string.IsNullOrEmpty(_webPushPublicKey))
         {

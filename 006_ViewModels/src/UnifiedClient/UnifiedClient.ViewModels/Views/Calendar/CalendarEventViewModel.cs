@@ -1,7 +1,6 @@
 using AutoMapper;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Selrodex.UnifiedClient.Logger;
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Models.Calendar;

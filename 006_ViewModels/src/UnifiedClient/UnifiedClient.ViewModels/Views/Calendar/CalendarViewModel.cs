@@ -1,6 +1,5 @@
 using AutoMapper;
 using CommunityToolkit.Mvvm.ComponentModel;
-using Selrodex.UnifiedClient.Logger;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Models.Meetings;
 using Selrodex.UnifiedClient.Utility.Extensions;

@@ -1,5 +1,4 @@
 using System.Threading.Tasks;
-using Selrodex.UnifiedClient.PlatformInterfaces.ViewModels;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Utility.Extensions;
 

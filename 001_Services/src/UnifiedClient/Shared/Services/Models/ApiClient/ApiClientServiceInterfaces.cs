@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Selrodex.UnifiedClient.Utility;
-using Selrodex.UnifiedClient.Utility.Collections.Observable;
 using Selrodex.UnifiedClient.Utility.Notification;
 using Selrodex.UnifiedClient.Services.Models.ApiClient;
 

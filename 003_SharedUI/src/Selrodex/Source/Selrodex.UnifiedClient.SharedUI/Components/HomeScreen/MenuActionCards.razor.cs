@@ -1,4 +1,3 @@
-using Selrodex.UnifiedClient.Utility.Utilities;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Selrodex.UnifiedClient.ViewModels;

@@ -1,5 +1,5 @@
 using Selrodex.UnifiedClient.Resources;
-using Selrodex.UnifiedClient.Resources.Strings.KnowledgeCollections;
+using static Selrodex.UnifiedClient.Resources.Strings.KnowledgeCollections;
 using Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.Components;
 using Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.Components.SettingComponents;
 using Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.Components.Shared;
