@@ -1,0 +1,10 @@
+namespace Selrodex.UnifiedClient.SharedUI;
+
+public enum PersistentDrawerContent
+{
+    None,
+    Chat,
+    IdaCaptions,
+    ParticipantsList,
+    CallMedia
+}
