@@ -64,9 +64,10 @@ namespace Selrodex.UnifiedClient.Wasm.PlatformServices
             return Task.CompletedTask;
         }
 
-        public Task<string?> GetAccessTokenAsync()
+        public async Task<string?> GetAccessTokenAsync()
         {
-            throw new NotImplementedException("Access token must be attached to requests through BFF proxy.");
+            var response = await client.GetAsync("bff/token");
+            return response.IsSuccessStatusCode ? (await response.Content.ReadFromJsonAsync<Dictionary<string, string>>())?.GetValueOrDefault("access_token") : null;
         }
 
         protected record ClaimRecord(string Type, object Value);
