@@ -1,9 +1,6 @@
 namespace Selrodex.UnifiedClient.ViewModels.Models.Fluid;
 
-/// <summary>Data model of the Fluid relay provider's notification codes.</summary>
+/// <summary>Data model of the Fluid relay provider's notification codes (FluidNotificationCode).</summary>
 public enum FluidNotificationCodeDM
 {
-    ContainerCreationFailed,
-    ContainerConnectionFailed,
-    ContainerDisconnected
 }
