@@ -29,6 +29,7 @@ public interface IConnectingViewModel
     bool IsIncoming { get; }
     bool IsTeamsMeeting { get; }
     string KnowledgeCollectionId { get; }
+    event EventHandler CallStarted;
 }
 public partial class ConnectingViewModel : ObservableObject, IConnectingViewModel
 {

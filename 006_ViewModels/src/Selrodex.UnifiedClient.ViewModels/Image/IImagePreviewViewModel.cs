@@ -16,7 +16,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Image
 
         Task<bool> GetImageViewerFeatureEnabledAsync();
 
-        (string, string, string, string) GetImageInfo();
+        (string collectionId, string id, string url, string driveId) GetImageInfo();
 
         IAsyncRelayCommand<SpotlightProgress> SpotlightImageCommand { get; }
     }

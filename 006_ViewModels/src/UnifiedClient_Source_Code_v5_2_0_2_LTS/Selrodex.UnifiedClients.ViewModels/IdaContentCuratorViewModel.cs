@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using AutoMapper;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Selrodex.UnifiedClient.Resources.Strings.KnowledgeCollections;
+using static Selrodex.UnifiedClient.Resources.Strings.KnowledgeCollections;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Commands;
 using Selrodex.UnifiedClient.Services.Models;

@@ -19,7 +19,7 @@ public partial class OrgAppConfigurationViewModel : BaseAppConfigurationViewMode
     private bool _consentRequired = false;
 
     [ObservableProperty]
-    [MemberNotNull(nameof(_microsoftPermissions))]
+    [property: MemberNotNull(nameof(_microsoftPermissions))]
     [SuppressMessage("Style", "IDE0044:Add readonly modifier", Justification = "Needs public setter for WhenAny support")]
     private MicrosoftPermissionsDM _microsoftPermissions = new();
 
@@ -58,7 +58,7 @@ public partial class OrgAppConfigurationViewModel : BaseAppConfigurationViewMode
         _appConfigurationService.RegisterPropertyChangedCallback(s => s.UserMicrosoftPermissions, HandleUserMicrosoftPermissionsChanged);
     }
 
-    protected override (RemoteAppSettingsDM dst, RemoteAppSettingsDM src) GetDstAndSrcAppSettings(SettingsCategoriesDM category, bool toOriginal)
+    protected override (RemoteAppSettingsDM, RemoteAppSettingsDM) GetDstAndSrcAppSettings(SettingsCategoriesDM category, bool toOriginal)
         => (toOriginal ? _originalSettings : OrganizationSettings,
             toOriginal ? OrganizationSettings : _originalSettings);
 
@@ -128,7 +128,7 @@ public partial class OrgAppConfigurationViewModel : BaseAppConfigurationViewMode
         {
             var tenant = await _tenantService.GetTenantAsync();
 
-            var tenantPermissions = MicrosoftPermissions.FromScopes(tenant?.DefaultIdpIncrementalScopes ?? []);
+            var tenantPermissions = Services.Models.AppConfiguration.MicrosoftPermissions.FromScopes(tenant?.DefaultIdpIncrementalScopes ?? []);
             MicrosoftPermissions = _mapper.Map<MicrosoftPermissionsDM>(tenantPermissions);
             ConsentRequired = !tenantPermissions.Equals(_appConfigurationService.UserMicrosoftPermissions);
         }

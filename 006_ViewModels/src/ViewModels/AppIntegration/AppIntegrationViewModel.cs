@@ -28,7 +28,7 @@ public partial class AppIntegrationViewModel : ViewModelBase<NotificationCode>, 
     }
 
     [ObservableProperty]
-    [MemberNotNull(nameof(appIntegrations))]
+    [property: MemberNotNull(nameof(appIntegrations))]
     private ObservableCollection<AppIntegrationDM> appIntegrations = [];
 
     [RelayCommand()]

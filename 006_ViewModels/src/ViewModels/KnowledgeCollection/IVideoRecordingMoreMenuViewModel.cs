@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Selrodex.UnifiedClient.Resources.Strings;
+using static Selrodex.UnifiedClient.Resources.Strings;
 
 namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
 

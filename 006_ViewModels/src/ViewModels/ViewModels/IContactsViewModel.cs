@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.Input;
 using Selrodex.UnifiedClient.Utility.Notification;
 using Selrodex.UnifiedClient.ViewModels.Models;
-using Selrodex.UnifiedClient.ViewModels.Services;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

@@ -3,7 +3,7 @@ using System.Linq.Expressions;
 using AutoMapper;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using Selrodex.UnifiedClient.Resources.Strings.KnowledgeCollections;
+using static Selrodex.UnifiedClient.Resources.Strings.KnowledgeCollections;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Models.Camera;
 using Selrodex.UnifiedClient.Services.Services;

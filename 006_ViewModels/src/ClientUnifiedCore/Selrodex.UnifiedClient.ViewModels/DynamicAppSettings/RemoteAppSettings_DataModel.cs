@@ -1,5 +1,5 @@
 using Selrodex.UnifiedClient.Resources;
-using Selrodex.UnifiedClient.Resources.Strings.KnowledgeCollections;
+using static Selrodex.UnifiedClient.Resources.Strings.KnowledgeCollections;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using Selrodex.UnifiedClient.ViewModels.Models.Camera;
 using Selrodex.UnifiedClient.ViewModels.Models.Licenses;

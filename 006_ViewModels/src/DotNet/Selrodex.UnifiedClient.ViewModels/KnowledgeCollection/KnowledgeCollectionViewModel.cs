@@ -40,6 +40,7 @@ public interface IKnowledgeCollectionsViewModel : IViewModelBase<KnowledgeCollec
     Task SetCollectionsFilterAsync(KnowledgeCollectionsListFilters filter);
 
     Task<bool> GetNextPageAsync();
+    event EventHandler<KnowledgeCollectionsEventArgs> CreateNewCollectionInvoked;
 }
 
 public partial class KnowledgeCollectionsViewModel : ViewModelBase<KnowledgeCollectionNotificationCodeDM>, IKnowledgeCollectionsViewModel, IDisposable

@@ -14,6 +14,11 @@ public interface IKnowledgeActionViewModel
 {
     IRelayCommand<KnowledgeActionResetParams> ResetCommand { get; }
     IAsyncRelayCommand StartCollectingCommand { get; }
+    KnowledgeItemTypeDM KnowledgeItemType { get; set; }
+    KnowledgeActionContext CurrentContext { get; set; }
+    string? KnowledgeCollectionId { get; set; }
+    List<ContactDM> SelectedContacts { get; set; }
+    event AsyncEventHandler<KnowledgeActionEventArgs> CollectingStarted;
 }
 
 public partial class KnowledgeActionViewModel : ViewModelBase, IKnowledgeActionViewModel

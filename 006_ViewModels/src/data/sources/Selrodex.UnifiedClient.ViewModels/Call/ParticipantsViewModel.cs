@@ -20,7 +20,7 @@ using Selrodex.UnifiedClient.Utility.Extensions;
 
 namespace Selrodex.UnifiedClient.ViewModels.Call;
 
-public class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, IParticipantsViewModel
+public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, IParticipantsViewModel
 {
     [ObservableProperty]
     private CallState callState;
