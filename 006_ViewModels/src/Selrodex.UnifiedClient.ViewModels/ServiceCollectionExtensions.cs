@@ -117,6 +117,9 @@ public static class ServiceCollectionExtensions
         services.TryAddSingleton<ICreateOrUpdateMeetingViewModel, CreateOrUpdateMeetingViewModel>();
         services.TryAddSingleton<IClosedCaptionsCallSettingsViewModel, ViewModels.Call.Internal.ClosedCaptionsCallSettingsViewModel>();
         services.TryAddSingleton<IHealthViewModel, HealthViewModel>();
+        services.AddHealthChecks()
+            .AddTypeActivatedCheck<ApiHealthCheck>("CallRecordingApi", null, new[] { "CALL_RECORDING_API" }, "CALL_RECORDING_API")
+            .AddTypeActivatedCheck<ApiHealthCheck>("CallTranscriptionApi", null, new[] { "CALL_TRANSCRIPTION_API" }, "KNOWLEDGE_COLLECTIONS_REST_API");
         services.TryAddSingleton<ICallRecordingViewModel, CallRecordingViewModel>();
         services.TryAddSingleton<IAppEnvironmentViewModel, AppEnvironmentViewModel>();
         services.TryAddTransient<IKnowledgeCollectionMoreMenuViewModel, KnowledgeCollectionMoreMenuViewModel>();
