@@ -1,9 +1,10 @@
 namespace Selrodex.UnifiedClient.ViewModels;
 
-/// <summary>Data model of AppTheme; the values line up with the service's Light, Dark and UseSystemSettings.</summary>
+/// <summary>Data model of AppTheme; UseSystemSettings names System as the service does.</summary>
 public enum AppThemeDM
 {
     Light,
     Dark,
-    System
+    System,
+    UseSystemSettings = System
 }
