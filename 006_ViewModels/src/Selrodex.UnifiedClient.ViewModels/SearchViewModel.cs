@@ -573,7 +573,7 @@ public partial class SearchViewModel : ViewModelBase<SearchServiceNotificationCo
         {
             var severity = args.Severity;
             var message = string.Empty;
-            var code = args.Code;
+            var code = (SearchServiceNotificationCodeDM)args.Code;
 
             switch (code)
             {
