@@ -97,7 +97,7 @@ namespace Selrodex.UnifiedClient.Services
             
             return new DoclinkResult { Url = docLinkString, Image = url, Title = title };
         }
-        public async Task<(string Url, string Title)> GetMetadataAsync(string url, CancellationToken cancellationToken)
+        public async Task<(string, string)> GetMetadataAsync(string url, CancellationToken cancellationToken)
         {
             using var request = new HttpRequestMessage(HttpMethod.Get, url);
 

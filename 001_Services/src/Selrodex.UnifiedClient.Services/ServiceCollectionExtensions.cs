@@ -1,12 +1,9 @@
 using AutoMapper;
 using Selrodex.CommunicationsApi.ACS.RazorLib;
-using Selrodex.UnifiedClient.Services.Authentication;
 using Selrodex.UnifiedClient.Services.Call;
 using Selrodex.UnifiedClient.Services.Fluid;
-using Selrodex.UnifiedClient.Services.Interface;
 using Selrodex.UnifiedClient.Services.MediaRecorder;
 using Selrodex.UnifiedClient.Services.Models.JS;
-using Selrodex.UnifiedClient.Services.PowerBI;
 using Selrodex.UnifiedClient.Services.Services;
 using Selrodex.UnifiedClient.Services.Services.AI;
 using Selrodex.UnifiedClient.Services.Services.ApiClient;

@@ -6,7 +6,6 @@ using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models.Contacts;
 using Selrodex.UnifiedClient.Services.Models;
 using Selrodex.UnifiedClient.Utility.Models;
-using Selrodex.UnifiedClient.Services.Matching;
 using Group = Selrodex.UnifiedClient.Services.Models.Group;
 using System.Diagnostics.CodeAnalysis;
 using CommunityToolkit.Mvvm.ComponentModel;

@@ -626,7 +626,7 @@ public partial class CameraService : ServiceBase<CameraNotificationCode>, ICamer
 
     private async void HandleRecordingBlobObjectStoreMessage(object o, RecordingBlobObjectStoreMessage message)
     {
-        if (message.Type == RecordingBlobObjectStoreMessageType.ObjectStoreAvailable)
+        if (message.Type == RecordingBlobObjectStoreMessageType.DbCreated)
         {
             _recordingBlobObjectStoreAvailable = true;
             await CreateMediaRecorderAsync();

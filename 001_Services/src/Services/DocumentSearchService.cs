@@ -9,7 +9,6 @@ using Selrodex.UnifiedClient.Services.Models;
 using Selrodex.UnifiedClient.Services.Models.CognitiveSearch;
 using Selrodex.UnifiedClient.Services.Models.KnowledgeCollection;
 using Selrodex.UnifiedClient.Services.Models.SearchResults;
-using Selrodex.UnifiedClient.Services.DocumentSearch;
 
 namespace Selrodex.UnifiedClient.Services;
 

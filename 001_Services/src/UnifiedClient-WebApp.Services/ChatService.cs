@@ -9,7 +9,6 @@ using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models.Call;
 using Selrodex.UnifiedClient.Services.Models.Chat;
-using Selrodex.UnifiedClient.Utility.Settings;
 using Microsoft.AspNetCore.SignalR.Client;
 using Microsoft.Extensions.Logging;
 using System.Net.Http.Json;

@@ -1,9 +1,11 @@
 using IdentityModel.OidcClient;
 using IdentityModel.OidcClient.Browser;
+using IdentityModel.OidcClient.Results;
 using Selrodex.UnifiedClient.PlatformInterfaces;
 using Selrodex.UnifiedClient.Services.Models.Identity;
 using Selrodex.UnifiedClient.Services.Models.Settings.Identity;
 using CommunityToolkit.Diagnostics;
+using IBrowser = IdentityModel.OidcClient.Browser.IBrowser;
 
 namespace Selrodex.UnifiedClient.Services
 {

@@ -56,7 +56,7 @@ namespace Selrodex.UnifiedClient.Services
             }
         }
         
-        public async Task CompleteAuthorizationAsync(string response)
+        public async Task CompleteIdentityAuthorizationAsync(string response)
         {
             try {
                 var lastAuthenticationProviderName = await GetLastAuthenticationProviderName();
@@ -95,7 +95,7 @@ namespace Selrodex.UnifiedClient.Services
             }
         }
         
-        public async Task CompleteRevocationAsync()
+        public async Task CompleteIdentityRevocationAsync()
         {
             try {
                 var lastAuthenticationProviderName = await GetLastAuthenticationProviderName();

@@ -4,6 +4,8 @@ using AutoMapper;
 
 using Selrodex.CommunicationsApi.ACS.RazorLib;
 using Selrodex.UnifiedClient.Services.Models.Call;
+using CommunicationIdentifierKind = Selrodex.UnifiedClient.Services.Models.Call.CommunicationIdentifierKind;
+using RemoteParticipantState = Selrodex.UnifiedClient.Services.Models.Call.RemoteParticipantState;
 
 /// <summary>
 /// Represents one remote participant in a call.

@@ -1,7 +1,6 @@
 using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
-using Selrodex.UnifiedClient.Services.Api.Exceptions;
 using Selrodex.UnifiedClient.Services.Models.Flow;
 
 namespace Selrodex.UnifiedClient.Services.Api.Flow;

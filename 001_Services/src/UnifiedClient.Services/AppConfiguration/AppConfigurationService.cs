@@ -1,12 +1,10 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using Selrodex.UnifiedClient.PlatformInterfaces;
-using Selrodex.UnifiedClient.Services.Enums;
 using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models;
 using Selrodex.UnifiedClient.Services.Models.AppConfiguration;
 using Selrodex.UnifiedClient.Services.Services.Graph;
-using Selrodex.UnifiedClient.Services.Settings;
 using Selrodex.UnifiedClient.Utility.Extensions;
 using Selrodex.UnifiedClient.Utility.Models;
 using Selrodex.UnifiedClient.Utility.Notification;

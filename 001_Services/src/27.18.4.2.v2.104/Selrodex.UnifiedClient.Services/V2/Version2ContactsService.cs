@@ -12,7 +12,7 @@ namespace Selrodex.UnifiedClient.Services;
 /// <summary>
 /// Manages contacts through the version 2 contacts API.
 /// </summary>
-public class Version2ContactsService : BaseContactsService, IVersion2ContactsService
+public partial class Version2ContactsService : BaseContactsService, IVersion2ContactsService
 {
     private readonly IContactsApiProvider _contactsProvider;
     private bool _configured;

@@ -41,5 +41,5 @@ public class ImageKnowledgeItem : KnowledgeItem, ISharePointKnowledgeItem
 
     public bool CanWriteFile { get; set; }
 
-    public Services.Models.AI.ComputerVision.CVAnalysis? Analysis { get; set; }
+    public Models.AI.ComputerVision.CVAnalysis? Analysis { get; set; }
 }

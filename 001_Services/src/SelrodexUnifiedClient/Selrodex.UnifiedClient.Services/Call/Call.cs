@@ -1,7 +1,6 @@
 using System.Collections;
 using AutoMapper;
 using Selrodex.CommunicationsApi.ACS.RazorLib;
-using Selrodex.UnifiedClient.Services.Callbacks;
 using Selrodex.UnifiedClient.Services.Models.Call;
 using Microsoft.JSInterop;
 

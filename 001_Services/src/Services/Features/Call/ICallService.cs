@@ -9,6 +9,14 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
+using CallState = Selrodex.UnifiedClient.Services.Models.Call.CallState;
+using LocalRecordingParticipantInfo = Selrodex.UnifiedClient.Services.Models.Call.LocalRecordingParticipantInfo;
+using MediaStreamType = Selrodex.UnifiedClient.Services.Models.Call.MediaStreamType;
+using OutgoingVideoMediaStats = Selrodex.UnifiedClient.Services.Models.Call.OutgoingVideoMediaStats;
+using ParticipantControlCapabilities = Selrodex.UnifiedClient.Services.Models.Call.ParticipantControlCapabilities;
+using ParticipantControlEnabledState = Selrodex.UnifiedClient.Services.Models.Call.ParticipantControlEnabledState;
+using SpotlightedParticipant = Selrodex.UnifiedClient.Services.Models.Call.SpotlightedParticipant;
+using VideoSendConstraints = Selrodex.UnifiedClient.Services.Models.Call.VideoSendConstraints;
 
 namespace Selrodex.UnifiedClient.Services;
 

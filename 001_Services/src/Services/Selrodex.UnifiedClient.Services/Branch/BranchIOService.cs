@@ -10,7 +10,7 @@ using PlatformInterfaces.Models.Branch;
 /// </summary>
 /// <seealso cref="ServiceBase" />
 /// <seealso cref="IBranchIOService" />
-public class BranchIOService : ServiceBase, IBranchIOService
+public partial class BranchIOService : ServiceBase, IBranchIOService
 {
     /// <summary>
     /// Initializes a new instance of the <see cref="BranchIOService" /> class.

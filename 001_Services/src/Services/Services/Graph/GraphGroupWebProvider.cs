@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using System.Net.Http.Json;
+using Contact = Selrodex.UnifiedClient.Services.Models.Contacts.Contact;
 
 namespace Selrodex.UnifiedClient.Services.Services.Graph;
 

@@ -1,5 +1,5 @@
 using Microsoft.Extensions.Configuration;
-using Selrodex.UnifiedClient.Resources.Strings.KnowledgeCollections;
+using static Selrodex.UnifiedClient.Resources.Strings.KnowledgeCollections;
 
 namespace Selrodex.UnifiedClient.Services.Models.Settings
 {

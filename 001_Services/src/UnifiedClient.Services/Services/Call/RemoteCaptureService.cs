@@ -3,7 +3,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Selrodex.CommunicationsApi.ACS.RazorLib;
 using Selrodex.UnifiedClient.PlatformInterfaces;
 using Selrodex.UnifiedClient.Resources;
-using Selrodex.UnifiedClient.Services.Extensions;
 using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models.Call;
 using Selrodex.UnifiedClient.Services.Models.Graph;
@@ -12,6 +11,7 @@ using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
+using MediaStreamType = Selrodex.UnifiedClient.Services.Models.Call.MediaStreamType;
 
 namespace Selrodex.UnifiedClient.Services.Services.Call;
 

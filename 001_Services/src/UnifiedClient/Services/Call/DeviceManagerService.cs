@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using Selrodex.UnifiedClient.Services.Models.Call;
 using Selrodex.CommunicationsApi.ACS.RazorLib;
 using Azure.Communication;
-using Selrodex.UnifiedClient.Utility.Logging;
 
 using ICallClient = Selrodex.CommunicationsApi.ACS.RazorLib.ICallClient;
 using RazorLib = Selrodex.CommunicationsApi.ACS.RazorLib;
@@ -77,7 +76,7 @@ public partial class DeviceManagerService : ServiceBase<DeviceManagerNotificatio
         _logger = logger;
     }
 
-    public async Task<(bool audio, bool video)> AskDevicePermissionsAsync(bool audio, bool video)
+    public async Task<(bool, bool)> AskDevicePermissionsAsync(bool audio, bool video)
     {
         if (_acsCallClient != null)
         {

@@ -10,7 +10,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models;
 using Selrodex.UnifiedClient.Services.Models.Contacts;
-using Selrodex.UnifiedClient.Services.Models.User;
 using Selrodex.UnifiedClient.Services.Services.Graph;
 using Selrodex.UnifiedClient.Utility.Extensions;
 using Microsoft.Extensions.Logging;

@@ -11,7 +11,7 @@ using Utility.Extensions;
 
 /// <seealso cref="Selrodex.UnifiedClient.Services.ServiceBase{Selrodex.UnifiedClient.Services.CalendarNotificationCode}" />
 /// <seealso cref="Selrodex.UnifiedClient.Services.ICalendarService" />
-public class CalendarService : ServiceBase<CalendarNotificationCode>, ICalendarService
+public partial class CalendarService : ServiceBase<CalendarNotificationCode>, ICalendarService
 {
     /// <summary>
     /// The provider for the Microsoft Graph calendar

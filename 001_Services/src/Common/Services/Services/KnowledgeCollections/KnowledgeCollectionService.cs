@@ -414,7 +414,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
         if (!string.IsNullOrWhiteSpace(videoRecordingCaptureMessage.KnowledgeCollectionId) &&
             !string.IsNullOrWhiteSpace(videoRecordingCaptureMessage.RecordingId))
         {
-            if (videoRecordingCaptureMessage.Type == VideoRecordingCaptureMessageType.Captured)
+            if (videoRecordingCaptureMessage.Type == VideoRecordingCaptureMessageType.VideoRecordingCaptured)
             {
                 await UploadVideoRecordingForCollection(
                     videoRecordingCaptureMessage.KnowledgeCollectionId,

@@ -1,7 +1,6 @@
 using Cimpress.DataUri;
 using static System.Net.Mime.MediaTypeNames;
 using System.Reflection;
-using Microsoft.IdentityModel.Tokens;
 using System.ComponentModel;
 
 namespace Selrodex.UnifiedClient.Services.Models.AppConfiguration
@@ -63,7 +62,7 @@ namespace Selrodex.UnifiedClient.Services.Models.AppConfiguration
             get
             {
                 EffectiveAppSetting<string> stringResult = GetStringValue("Licenses");
-                if (stringResult == null || stringResult.Value.IsNullOrEmpty())
+                if (stringResult == null || string.IsNullOrEmpty(stringResult.Value))
                     return null;
                 return new EffectiveAppSetting<LicenseKey>() { Key = "Licenses", EffectiveValue = System.Text.Json.JsonSerializer.Deserialize<LicenseKey>(stringResult.Value ?? String.Empty), GroupId = stringResult.GroupId };
             }
@@ -291,7 +290,7 @@ namespace Selrodex.UnifiedClient.Services.Models.AppConfiguration
                 if (value == null)
                 {
                     Models.Meetings.MeetingGuestsAllowed canAllowDefaultValue = (GetBooleanValue("MeetingSettings:CanAllowGuests")?.EffectiveValue ?? false)
-                        ? Models.Meetings.MeetingGuestsAllowed.Unrestricted
+                        ? Models.Meetings.MeetingGuestsAllowed.AlwaysAllowed
                         : Models.Meetings.MeetingGuestsAllowed.Disabled;
 
                     return new EffectiveAppSetting<Models.Meetings.MeetingGuestsAllowed>()

@@ -5,6 +5,7 @@ using Selrodex.UnifiedClient.Services.Models.Contacts;
 using Microsoft.Extensions.Logging;
 using Microsoft.Graph;
 using Selrodex.UnifiedClient.Services.Services.Graph;
+using Contact = Selrodex.UnifiedClient.Services.Models.Contacts.Contact;
 
 namespace Selrodex.UnifiedClient.Services;
 

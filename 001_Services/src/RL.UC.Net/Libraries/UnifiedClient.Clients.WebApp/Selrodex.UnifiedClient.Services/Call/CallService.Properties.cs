@@ -3,6 +3,12 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models.Call;
+using CallState = Selrodex.UnifiedClient.Services.Models.Call.CallState;
+using LocalRecordingParticipantInfo = Selrodex.UnifiedClient.Services.Models.Call.LocalRecordingParticipantInfo;
+using OutgoingVideoMediaStats = Selrodex.UnifiedClient.Services.Models.Call.OutgoingVideoMediaStats;
+using ParticipantControlCapabilities = Selrodex.UnifiedClient.Services.Models.Call.ParticipantControlCapabilities;
+using ParticipantControlEnabledState = Selrodex.UnifiedClient.Services.Models.Call.ParticipantControlEnabledState;
+using SpotlightedParticipant = Selrodex.UnifiedClient.Services.Models.Call.SpotlightedParticipant;
 
 namespace Selrodex.UnifiedClient.Services
 {

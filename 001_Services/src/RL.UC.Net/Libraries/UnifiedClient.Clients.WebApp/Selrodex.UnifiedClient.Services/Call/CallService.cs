@@ -14,15 +14,15 @@ using Microsoft.JSInterop;
 using AutoMapper;
 using Selrodex.UnifiedClient.Utility.Extensions;
 using Selrodex.UnifiedClient.PlatformInterfaces;
-using Selrodex.UnifiedClient.Services.Settings;
 using Microsoft.Extensions.Logging;
 using Selrodex.UnifiedClient.Services.Models.Camera;
 using Selrodex.UnifiedClient.PlatformInterfaces.Models.PushNotification;
 using System.Threading;
-using Selrodex.UnifiedClient.Services.Authentication;
 using Selrodex.UnifiedClient.Services.MediaRecorder;
 using VideoDeviceInfo = Selrodex.CommunicationsApi.ACS.RazorLib.VideoDeviceInfo;
 using VideoSendConstraints = Selrodex.CommunicationsApi.ACS.RazorLib.VideoSendConstraints;
+using LocalRecordingRequest = Selrodex.UnifiedClient.Services.Models.Call.LocalRecordingRequest;
+using MediaStreamType = Selrodex.UnifiedClient.Services.Models.Call.MediaStreamType;
 
 namespace Selrodex.UnifiedClient.Services
 {
@@ -1341,7 +1341,7 @@ namespace Selrodex.UnifiedClient.Services
 
         private void HandlePushNotificationMeetingMessage(object o, PushNotificationMeetingMessage message)
         {
-            if (message.Type == PushNotificationMeetingMessageType.PushNotificationReceived)
+            if (message.Type == PushNotificationMeetingActionMessageType.HandleMeetingStarted)
             {
                 ProcessMeetingPushContextAsync(message.MeetingPushNotificationContext);
             }
@@ -1490,7 +1490,7 @@ namespace Selrodex.UnifiedClient.Services
 
         public void Receive(RecordingBlobObjectStoreMessage message)
         {
-            if(message.Type == RecordingBlobObjectStoreMessageType.Started)
+            if(message.Type == RecordingBlobObjectStoreMessageType.DbCreated)
             {
                 IsLocalRecordingAvailable = true;
             }

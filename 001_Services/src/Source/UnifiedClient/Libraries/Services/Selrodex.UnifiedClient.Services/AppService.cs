@@ -1,6 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Selrodex.UnifiedClient.Services.Base;
-using Selrodex.UnifiedClient.Services.Interfaces;
 using System.Collections.Specialized;
 using System.Web;
 

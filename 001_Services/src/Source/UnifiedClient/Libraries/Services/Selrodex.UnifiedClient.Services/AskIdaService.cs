@@ -1,7 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
-using Selrodex.UnifiedClient.Services.Base;
-using Selrodex.UnifiedClient.Services.Interfaces;
 using Selrodex.UnifiedClient.Services.Messages;
 using Microsoft.Extensions.DependencyInjection;
 

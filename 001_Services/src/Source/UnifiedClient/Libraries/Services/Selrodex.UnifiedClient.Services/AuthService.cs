@@ -6,15 +6,13 @@ using IdentityModel;
 using Selrodex.UnifiedClient.PlatformInterfaces;
 using Selrodex.UnifiedClient.PlatformInterfaces.Auth.Models;
 using Selrodex.UnifiedClient.PlatformInterfaces.Interfaces.Auth;
-using Selrodex.UnifiedClient.Services.Base;
-using Selrodex.UnifiedClient.Services.Interfaces;
-using Selrodex.UnifiedClient.Services.Interfaces.Configuration.Settings;
 using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models;
 using Selrodex.UnifiedClient.Services.Models.AppConfiguration;
 using Selrodex.UnifiedClient.Services.Models.Identity;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
+using Identity = Selrodex.UnifiedClient.Services.Models.Identity.Identity;
 
 namespace Selrodex.UnifiedClient.Services;
 

@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Selrodex.UnifiedClient.Services.Messages;
-using Selrodex.UnifiedClient.Utility.Messaging;
 
 namespace Selrodex.UnifiedClient.Services.Services.Apps;
 

@@ -1,7 +1,6 @@
 using Selrodex.UnifiedClient.Services.Models.Contacts;
 using Selrodex.UnifiedClient.Services.Models.KnowledgeCollection;
 using Selrodex.UnifiedClient.Services.Models.Search;
-using Microsoft.Graph.Models;
 using System.Reflection.Metadata;
 using System.Text.Json.Serialization;
 

@@ -1,4 +1,3 @@
-using Selrodex.UnifiedClient.Utility.Messaging;
 
 namespace Selrodex.UnifiedClient.Services.Messages
 {

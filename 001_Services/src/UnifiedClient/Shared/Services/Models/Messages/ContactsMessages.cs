@@ -1,6 +1,5 @@
 using Selrodex.UnifiedClient.Services.Models;
 using Selrodex.UnifiedClient.Services.Models.Contacts;
-using Selrodex.UnifiedClient.Utility.Messaging;
 
 namespace Selrodex.UnifiedClient.Services.Messages
 {

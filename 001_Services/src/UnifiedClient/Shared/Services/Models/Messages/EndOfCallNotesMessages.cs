@@ -1,5 +1,3 @@
-using Selrodex.UnifiedClient.Services.Models.Reports;
-using Selrodex.UnifiedClient.Utility.Messaging;
 
 namespace Selrodex.UnifiedClient.Services.Messages
 {

@@ -1,6 +1,4 @@
 using Selrodex.UnifiedClient.Services.Models;
-using Selrodex.UnifiedClient.Services.Models.Reports;
-using Selrodex.UnifiedClient.Utility.Messaging;
 
 namespace Selrodex.UnifiedClient.Services.Messages
 {

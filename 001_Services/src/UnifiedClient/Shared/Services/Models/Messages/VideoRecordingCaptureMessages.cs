@@ -1,5 +1,4 @@
 using Selrodex.UnifiedClient.Services.Models.Call;
-using Selrodex.UnifiedClient.Utility.Messaging;
 
 namespace Selrodex.UnifiedClient.Services.Messages
 {

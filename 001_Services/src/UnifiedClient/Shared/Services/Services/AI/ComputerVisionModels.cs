@@ -1,7 +1,6 @@
 using System.Text.Json;
 using System.Text.Json.Serialization;
 using Azure;
-using Selrodex.UnifiedClient.Services.Models.Images;
 
 namespace Selrodex.UnifiedClient.Services.Models.AI.ComputerVision;
 

@@ -4,7 +4,6 @@ using System.Net.Http.Json;
 using System.Text.Json.Serialization;
 using System.Threading.Tasks;
 using Selrodex.UnifiedClient.Services.Models.AI.ComputerVision;
-using Selrodex.UnifiedClient.Services.Models.Images;
 
 namespace Selrodex.UnifiedClient.Services.Services.AI;
 

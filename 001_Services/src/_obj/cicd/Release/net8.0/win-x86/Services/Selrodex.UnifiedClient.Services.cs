@@ -289,7 +289,7 @@ namespace Selrodex.UnifiedClient.Services.Call
         System.Nullable<Selrodex.UnifiedClient.Services.Models.Call.AudioDeviceInfo> SelectedMicrophone { get; }
         System.Nullable<Selrodex.UnifiedClient.Services.Models.Call.AudioDeviceInfo> SelectedSpeaker { get; }
         System.Threading.Tasks.Task<System.ValueTuple<System.Boolean, System.Boolean>> AskDevicePermissionsAsync(System.Boolean audio, System.Boolean video);
-        System.Threading.Tasks.Task<Selrodex.UnifiedClient.Services.ILocalCameraPreview> CreateLocalCameraPreviewAsync(Selrodex.UnifiedClient.Services.Models.Call.VideoDeviceInfo camera);
+        System.Threading.Tasks.Task<Selrodex.UnifiedClient.Services.Call.ILocalCameraPreview> CreateLocalCameraPreviewAsync(Selrodex.UnifiedClient.Services.Models.Call.VideoDeviceInfo camera);
         System.Threading.Tasks.Task<System.Collections.Generic.List<Selrodex.UnifiedClient.Services.Models.Call.VideoDeviceInfo>> GetCamerasAsync(System.Boolean force = false);
         System.Threading.Tasks.Task<System.Nullable<Selrodex.UnifiedClient.Services.Models.Call.VideoDeviceInfo>> GetSelectedCameraAsync();
         System.Threading.Tasks.Task ToggleFrontBackCameraAsync();
@@ -341,7 +341,7 @@ namespace Selrodex.UnifiedClient.Services.MediaRecorder
         System.Threading.Tasks.Task AddRecordingBlobToObjectStoreAsync(System.String recordingId, System.String recordingBlobUrl);
         System.Threading.Tasks.Task DeleteAllRecordingBlobsByRecordingIdAsync(System.String recordingId);
         System.Threading.Tasks.Task<System.Int64> GetRecordingTotalSizeAsync(System.String recordingId);
-        System.Threading.Tasks.Task<Selrodex.UnifiedClient.Services.MediaRecorder.RecordingBlobObjectStoreEnumerable> GetRecordingBlobObjectStoreEnumerableAsync(System.String recordingId);
+        System.Threading.Tasks.Task<Selrodex.UnifiedClient.Services.RecordingBlobObjectStoreEnumerable> GetRecordingBlobObjectStoreEnumerableAsync(System.String recordingId);
     }
     public enum MediaRecorderRequestState
     {

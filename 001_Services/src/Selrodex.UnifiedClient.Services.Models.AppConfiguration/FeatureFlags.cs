@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.Services.Models.AppConfiguration;
+
+public static class FeatureFlags
+{
+    public const string CallTranscription = "CallTranscription";
+}

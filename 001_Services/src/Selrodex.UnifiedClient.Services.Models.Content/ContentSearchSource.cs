@@ -1,0 +1,8 @@
+namespace Selrodex.UnifiedClient.Services.Models.Content;
+
+public enum ContentSearchSource
+{
+    Workspace,
+    Drive,
+    SharePointDrive,
+}

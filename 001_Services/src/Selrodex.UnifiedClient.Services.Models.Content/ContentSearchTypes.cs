@@ -1,0 +1,9 @@
+namespace Selrodex.UnifiedClient.Services.Models.Content;
+
+public enum ContentSearchTypes
+{
+    File,
+    Call,
+    Files = File,
+    Calls = Call,
+}

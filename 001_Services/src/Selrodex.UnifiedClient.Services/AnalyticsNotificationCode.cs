@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum AnalyticsNotificationCode
+{
+    ErrorGettingEmbeddables,
+}

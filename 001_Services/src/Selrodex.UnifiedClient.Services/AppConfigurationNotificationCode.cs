@@ -1,0 +1,8 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum AppConfigurationNotificationCode
+{
+    RemoteAppSettingsRetrievalFailed,
+    RemoteOrganizationSettingsRetrievalFailed,
+    OrganizationRemoteAppSettingsNotFound,
+}

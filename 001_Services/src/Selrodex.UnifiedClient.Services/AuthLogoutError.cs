@@ -1,0 +1,8 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum AuthLogoutError
+{
+    NoError,
+    ConnectionFailed,
+    PollingFailed,
+}

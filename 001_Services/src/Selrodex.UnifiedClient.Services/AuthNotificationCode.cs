@@ -1,0 +1,7 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum AuthNotificationCode
+{
+    UserChanged,
+    UserRemoved,
+}

@@ -1,0 +1,11 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum AuthServiceState
+{
+    Idle,
+    Processing,
+    LoggingIn,
+    AuthenticationSucceeded,
+    Ready,
+    LoggingOut,
+}

@@ -1,0 +1,11 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum CalendarNotificationCode
+{
+    Success,
+    Error,
+    ErrorGettingCalendar,
+    InvalidDateRange,
+    CalendarDisabled,
+    UserNotLoggedIn,
+}

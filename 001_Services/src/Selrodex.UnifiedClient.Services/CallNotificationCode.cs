@@ -1,0 +1,32 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum CallNotificationCode
+{
+    MissedCall,
+    CallTranscriptionEnabled,
+    CallTranscriptionDisabled,
+    CallRecordingStarted,
+    CallRecordingStopped,
+    TeamsRecordingStarted,
+    TeamsRecordingStopped,
+    TeamsCallRecordingStarted,
+    TeamsCallRecordingStopped,
+    MutedByOthers,
+    UserFacingDiagnostic,
+    LocalRecordingRequestReceived,
+    LocalRecordingStarted,
+    LocalRecordingStopped,
+    MicrophoneControlRequestReceived,
+    CameraControlRequestReceived,
+    FlashlightControlRequestReceived,
+    JoinMeetingFromNotification,
+    OpenCallChat,
+    OpenChatInCallFromNotification,
+    CallFeaturesEnabled,
+    CallFeaturesDisabled,
+    CallFeaturesDisabledRetrying,
+    CallHasNoContainer,
+    CallHasNoContainerRetrying,
+    CallHasNoContainerRestored,
+    UseCase,
+}

@@ -1,0 +1,11 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum CameraNotificationCode
+{
+    ErrorGettingAvailableCameras,
+    ErrorGettingDefaultCamera,
+    ErrorStartingCamera,
+    ErrorStoppingCamera,
+    ErrorCapturingImage,
+    CaptureFailed,
+}

@@ -1,0 +1,20 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum ChatNotificationCode
+{
+    InitializationError,
+    InvalidParameters,
+    InvalidState,
+    InvalidUserid,
+    ChatThreadNotFound,
+    ErrorDeletingThread,
+    ForegroundReceiveCall,
+    ForegroundSendCall,
+    IdaChatResponseUnavailable,
+    IdaChatResponseUnavailableError,
+    IdaChatThreadNotFound,
+    RaiseGoToChatThreadFromNotification,
+    RaiseOpenChatInCallFromNotification,
+    ChatMessageFromPushNotificationForActiveCallChatThread,
+    ChatMessageFromPushNotificationForInactiveCallChatThread,
+}

@@ -1,0 +1,7 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum ContactsNotificationCode
+{
+    InitializationError,
+    ErrorGettingContacts,
+}

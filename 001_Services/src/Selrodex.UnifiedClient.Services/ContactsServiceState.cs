@@ -1,0 +1,10 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum ContactsServiceState
+{
+    Idle,
+    Initializing,
+    Loading,
+    GettingContacts,
+    Active,
+}

@@ -1,0 +1,9 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum DeviceManagerNotificationCode
+{
+    CamerasChanged,
+    CurrentCamerasChanged,
+    CameraSelected,
+    SelectedCameraChanged,
+}

@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public interface IAccessTokenProvider
+{
+    Task<string> GetAccessTokenAsync(IdentityType type);
+}

@@ -1,0 +1,6 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public interface IAskIdaService : IServiceBase<ChatNotificationCode>
+{
+    bool HasIda { get; }
+}

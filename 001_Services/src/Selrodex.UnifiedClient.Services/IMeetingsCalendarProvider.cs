@@ -1,0 +1,7 @@
+using System.ComponentModel;
+
+namespace Selrodex.UnifiedClient.Services;
+
+public interface IMeetingsCalendarProvider : ICalendarProvider, INotifyPropertyChanged
+{
+}

@@ -1,0 +1,7 @@
+using Selrodex.UnifiedClient.Services.Models.Identity;
+
+namespace Selrodex.UnifiedClient.Services;
+
+public interface IMsalAuthProvider : IAuthenticationProvider
+{
+}

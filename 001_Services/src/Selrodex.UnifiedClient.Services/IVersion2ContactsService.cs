@@ -1,0 +1,5 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public interface IVersion2ContactsService : IContactsService
+{
+}

@@ -1,0 +1,5 @@
+namespace Selrodex.UnifiedClient.Services;
+
+public enum RecordingBlobManagementNotificationCode
+{
+}
