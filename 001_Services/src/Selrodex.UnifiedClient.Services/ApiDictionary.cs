@@ -1,3 +1,6 @@
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+
 namespace Selrodex.UnifiedClient.Services;
 
 public static class ApiDictionary
@@ -11,4 +14,22 @@ public static class ApiDictionary
     ];
 
     public static string GetSettingKey(string apiName) => apiName;
+
+    /// <summary>Registers a named HttpClient for every API, its base address read from configuration.</summary>
+    public static IServiceCollection AddApiHttpClients(this IServiceCollection services)
+    {
+        foreach (var apiName in ApiNames)
+        {
+            services.AddHttpClient(apiName, (serviceProvider, httpClient) =>
+            {
+                var configured = serviceProvider.GetRequiredService<IConfiguration>()[GetSettingKey(apiName)];
+                if (Uri.TryCreate(configured, UriKind.Absolute, out var baseAddress))
+                {
+                    httpClient.BaseAddress = baseAddress;
+                }
+            });
+        }
+
+        return services;
+    }
 }

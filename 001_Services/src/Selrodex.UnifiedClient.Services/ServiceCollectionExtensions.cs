@@ -27,6 +27,7 @@ public static class ServiceCollectionExtensions
     public static IServiceCollection AddUnifiedClientServices(this IServiceCollection services)
     {
         services.AddMemoryCache();
+        services.AddApiHttpClients();
 
         services.AddHttpClient("FLOW_REST_API");
         services.AddHttpClient("DOCLINK_API");
