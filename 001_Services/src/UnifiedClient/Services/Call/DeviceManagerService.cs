@@ -76,7 +76,7 @@ public partial class DeviceManagerService : ServiceBase<DeviceManagerNotificatio
         _logger = logger;
     }
 
-    public async Task<(bool audio, bool video)> AskDevicePermissionsAsync(bool audio, bool video)
+    public async Task<(bool, bool)> AskDevicePermissionsAsync(bool audio, bool video)
     {
         if (_acsCallClient != null)
         {

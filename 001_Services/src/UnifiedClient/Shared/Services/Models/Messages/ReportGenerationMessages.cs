@@ -1,5 +1,4 @@
 using Selrodex.UnifiedClient.Services.Models;
-using Selrodex.UnifiedClient.Services.Models.Reports;
 
 namespace Selrodex.UnifiedClient.Services.Messages
 {
