@@ -604,6 +604,11 @@ public static class SelrodexApi
                 return Results.Ok();
             });
         });
+        app.MapPost("/push/remove-device-token", (HttpContext ctx) => Locked(s, ctx, u =>
+        {
+            foreach (var id in s.PushDevices.Where(d => d.Value.Str("userId") == u.Str("id")).Select(d => d.Key).ToList()) s.PushDevices.Remove(id);
+            return Results.Ok();
+        }));
         app.MapPost("/push/get-web-push-public-key", () => { lock (s.Gate) return Results.Text(s.WebPushPublicKey); });
 
         app.MapPost("/vision/analyze", async (HttpContext ctx) =>

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models;
 using Selrodex.UnifiedClient.Services.Models.Token;
@@ -87,7 +88,7 @@ public class AcsAccessTokenService : ServiceBase, IAcsAccessTokenService, IDispo
             ShutdownAsync();
             State = AcsTokenServiceState.Idle;
         }
-        else if (loginMessage.Type == LoginMessageType.LoggedIm)
+        else if (loginMessage.Type == LoginMessageType.LoggedIn)
         {
             State = AcsTokenServiceState.RefreshingToken;
             string acsDisplayName = loginMessage.User?.Name ?? string.Empty;

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models;
@@ -65,7 +66,7 @@ public partial class AnalyticsService : ServiceBase<AnalyticsNotificationCode>, 
             return;
         }
 
-        if (appConfigMessage.Type == AppConfigurationMessageType.FlagRead)
+        if (appConfigMessage.Type == AppConfigurationMessageType.Configured)
         {
             _configured = _authService.User != null
                         && !string.IsNullOrEmpty(_authService.User.TenantIdentifier)

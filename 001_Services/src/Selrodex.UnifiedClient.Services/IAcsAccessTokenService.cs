@@ -14,5 +14,5 @@ public interface IAcsAccessTokenService : IServiceBase
 
     Task<string> RefreshAcsAccessToken();
 
-    Task<List<AcsUserModel>?> GetAcsUserIdsAsync(List<string> userIds, bool createIfNotExist, CancellationToken cancelToken);
+    Task<List<AcsUserModel>?> GetAcsUserIdsAsync(List<string> userIds, bool createIfNotExist = false, CancellationToken cancelToken = default);
 }

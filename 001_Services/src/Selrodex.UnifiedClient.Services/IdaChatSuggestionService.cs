@@ -117,7 +117,7 @@ namespace Selrodex.UnifiedClient.Services
                 {
                     var citationSettingEnabled = await _appConfigurationService.IsEnabledAsync("IdaAdvancedCitation");
                     AdvancedCitationEnabled = citationSettingEnabled;
-                    if (_acsTokenMessage.Type == AcsTokenMessageType.TokenIssued)
+                    if (_acsTokenMessage.Type == AcsTokenMessageType.TokenAvailable)
                     {
                         _userId = _acsTokenMessage.AcsUserId;
                         _userName = _acsTokenMessage.AcsDisplayName;

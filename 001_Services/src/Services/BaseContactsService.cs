@@ -171,7 +171,7 @@ public abstract partial class BaseContactsService : ServiceBase<ContactsNotifica
 
     private void HandleImageMessage(object sender, ImageMessage message)
     {
-        if (message.Type == ImageMessageType.ContactImage)
+        if (message.Type == ImageMessageType.GotProfilePicture)
         {
             foreach (Contact contact in AllContacts)
             {

@@ -608,7 +608,7 @@ public partial class CameraService : ServiceBase<CameraNotificationCode>, ICamer
 
     private async void HandleLoginMessage(object o, LoginMessage loginMessage)
     {
-        if (loginMessage.Type == LoginMessageType.LoginSuccessful)
+        if (loginMessage.Type == LoginMessageType.LoggedIn)
         {
             try
             {

@@ -29,7 +29,7 @@ public class ContactsServiceSingleton : ServiceBase, IContactsServiceSingleton
     private async void HandleAppConfiguredMessage(object sender, AppConfigurationMessage message)
     {
         var previousType = Type;
-        if (message.Type == AppConfigurationMessageType.StartupComplete)
+        if (message.Type == AppConfigurationMessageType.Configured)
         {
             // check permission
             bool enableNewContactsService = await _appConfigurationService.IsEnabledAsync("NewContactsApi");

@@ -72,11 +72,11 @@ namespace Selrodex.UnifiedClient.Services
 		private async Task ProcessMessageEventAsync()
 		{
 			if (_appConfigServiceConfigured && _acsTokenMessage != null && !(_authService.User?.IsGuest ?? true)
-				&& await _appConfigurationService.HasLicenseAsync(nameof(Ida), nameof(Ida)))
+				&& await _appConfigurationService.HasLicenseAsync("Ida", "Ida"))
 			{
 				AdvancedCitationEnabled = await _appConfigurationService.IsEnabledAsync("IdaAdvancedCitation");
 
-				if (_acsTokenMessage.Type == AcsTokenMessageType.NewTokenGenerated)
+				if (_acsTokenMessage.Type == AcsTokenMessageType.TokenAvailable)
 				{
 					_userId = _acsTokenMessage.AcsUserId;
 					_userName = _acsTokenMessage.AcsDisplayName;

@@ -72,7 +72,7 @@ public partial class ImageService : ServiceBase<ImageNotificationCode>, IImageSe
 
     private void HandleLoginMessage(object o, LoginMessage loginMessage)
     {
-        if (loginMessage.Type == LoginMessageType.Succeeded)
+        if (loginMessage.Type == LoginMessageType.LoggedIn)
         {
             _loginTimer = new Timer(ProcessAllRequestQueues, null, 30000, Timeout.Infinite);
         }
@@ -142,7 +142,7 @@ public partial class ImageService : ServiceBase<ImageNotificationCode>, IImageSe
         return profilePicture;
     }
 
-    public string GetImage(string driveId, string itemId, string guestAccessToken = "", bool alwaysTryGuestAccess = false)
+    public string GetImage(string driveId, string itemId, string guestAccessToken = "", bool alwaysTryGuestAccess = false, bool ignoreCache = false)
     {
         CleanupCaches();
 
@@ -154,7 +154,7 @@ public partial class ImageService : ServiceBase<ImageNotificationCode>, IImageSe
 
             lock (_cacheLock)
             {
-                cacheItem = _imageCache.Find(item => item.Id == itemId && !item.IsExpired);
+                cacheItem = _imageCache.Find(item => item.Id == itemId && !item.IsExpired && !ignoreCache);
             }
 
             // if image has already been cached, return it
@@ -181,7 +181,7 @@ public partial class ImageService : ServiceBase<ImageNotificationCode>, IImageSe
         return image;
     }
 
-    public string GetThumbnail(string driveId, string itemId, CancellationToken cancellationToken, string guestAccessToken = "", bool alwaysTryGuestAccess = false)
+    public string GetThumbnail(string driveId, string itemId, CancellationToken cancellationToken, string guestAccessToken = "", bool alwaysTryGuestAccess = false, bool ignoreCache = false)
     {
         CleanupCaches();
 
@@ -193,7 +193,7 @@ public partial class ImageService : ServiceBase<ImageNotificationCode>, IImageSe
 
             lock (_cacheLock)
             {
-                cacheItem = _thumbnailCache.Find(item => item.Id == itemId && !item.IsExpired);
+                cacheItem = _thumbnailCache.Find(item => item.Id == itemId && !item.IsExpired && !ignoreCache);
             }
 
             // if thumbnail has already been cached, return it
@@ -365,7 +365,7 @@ public partial class ImageService : ServiceBase<ImageNotificationCode>, IImageSe
             }
             else
             {
-                MessengerService.Send(new ImageMessage(ImageMessageType.FailedToGetProfilePicture, new ImageCacheItem(itemId), ImageMessage.FromImageProviderResultCode(result.ResultCode)));
+                MessengerService.Send(new ImageMessage(ImageMessageType.FailedToGetProfilePicture, new ImageCacheItem(itemId, string.Empty), ImageMessage.FromImageProviderResultCode(result.ResultCode)));
             }
         }
     }
@@ -391,7 +391,7 @@ public partial class ImageService : ServiceBase<ImageNotificationCode>, IImageSe
         }
         else
         {
-            MessengerService.Send(new ImageMessage(ImageMessageType.FailedToGetImage, new ImageCacheItem(itemId), ImageMessage.FromImageProviderResultCode(result.ResultCode)));
+            MessengerService.Send(new ImageMessage(ImageMessageType.FailedToGetImage, new ImageCacheItem(itemId, string.Empty), ImageMessage.FromImageProviderResultCode(result.ResultCode)));
         }
 
         return image;
@@ -459,7 +459,7 @@ public partial class ImageService : ServiceBase<ImageNotificationCode>, IImageSe
         }
         else
         {
-            MessengerService.Send(new ImageMessage(ImageMessageType.FailedToGetThumbnail, new ImageCacheItem(itemId), ImageMessage.FromImageProviderResultCode(result.ResultCode)));
+            MessengerService.Send(new ImageMessage(ImageMessageType.FailedToGetThumbnail, new ImageCacheItem(itemId, string.Empty), ImageMessage.FromImageProviderResultCode(result.ResultCode)));
         }
 
         return image;

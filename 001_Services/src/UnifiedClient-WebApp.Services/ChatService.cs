@@ -159,7 +159,7 @@ namespace Selrodex.UnifiedClient.Services
         }
         private async void HandleAcsTokenMessage(object o, AcsTokenMessage acsTokenMessage)
         {
-            if (acsTokenMessage.Type == AcsTokenMessageType.TokenCreated)
+            if (acsTokenMessage.Type == AcsTokenMessageType.TokenAvailable)
             {
                 await StartUpAsync(acsTokenMessage.AcsUserId, acsTokenMessage.AcsAccessToken, acsTokenMessage.AcsDisplayName);
             }
@@ -171,7 +171,7 @@ namespace Selrodex.UnifiedClient.Services
 
         private async void HandleCallMessage(object o, CallMessage callMessage)
         {
-            if (callMessage.Type == CallMessageType.CallStateChanged)
+            if (callMessage.Type == CallMessageType.StateChanged)
             {
                 if (callMessage.State == CallState.Connected && !string.IsNullOrWhiteSpace(_callService.ActiveCallInfo.MeetingId) )
                 {
@@ -182,7 +182,7 @@ namespace Selrodex.UnifiedClient.Services
 
         private async void HandlePushNotificationChatMessage(object o, PushNotificationChatMessage message)
         {
-            if (message.Type == PushNotificationChatMessageType.Session && 
+            if (message.Type == PushNotificationChatActionMessageType.GoToThread && 
                 message.ChatPushNotificationContext.ChatThreadId != ChatThreadId)
             {
                 ChatNotificationCode code = ChatNotificationCode.ChatMessageFromPushNotificationForInactiveCallChatThread;

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Logging;
 using System.Collections.Concurrent;
 using Selrodex.UnifiedClient.PlatformInterfaces;

@@ -6,7 +6,6 @@ using Selrodex.UnifiedClient.PlatformInterfaces;
 using Selrodex.UnifiedClient.Services.Models.Identity;
 using Selrodex.UnifiedClient.Services.Models.Settings.Identity;
 using CommunityToolkit.Diagnostics;
-using IBrowser = IdentityModel.OidcClient.Browser.IBrowser;
 
 namespace Selrodex.UnifiedClient.Services
 {

@@ -101,7 +101,7 @@ public partial class SpotlightImageService : ServiceBase<SpotlightImageNotificat
 
     private async void HandleCallContainerMessage(object s, CallContainerMessage callContainerMessage)
     {
-        if (callContainerMessage.Type == CallContainerMessageType.CreateSuccess)
+        if (callContainerMessage.Type == CallContainerMessageType.Connect)
         {
             _callSharedMapContainer = callContainerMessage.Container;
 
@@ -135,7 +135,7 @@ public partial class SpotlightImageService : ServiceBase<SpotlightImageNotificat
 
     private async void HandleAppConfigMessage(object o, AppConfigurationMessage appConfigMessage)
     {
-        if (appConfigMessage.Type == AppConfigurationMessageType.Loaded)
+        if (appConfigMessage.Type == AppConfigurationMessageType.Configured)
         {
             _spotlightedImageFeatureEnabled = await _appConfigurationService.IsEnabledAsync("SpotlightImage");
             IsImageSpotlightingAvailable = _spotlightedImageFeatureEnabled && IsCallContainerReady;
@@ -145,7 +145,7 @@ public partial class SpotlightImageService : ServiceBase<SpotlightImageNotificat
 
     private void HandleAcsTokenMessage(object o, AcsTokenMessage acsTokenMessage)
     {
-        if (acsTokenMessage.Type == AcsTokenMessageType.GotToken)
+        if (acsTokenMessage.Type == AcsTokenMessageType.TokenAvailable)
         {
             LocalAcsUserId = acsTokenMessage.AcsUserId;
         }
@@ -184,7 +184,7 @@ public partial class SpotlightImageService : ServiceBase<SpotlightImageNotificat
     private async void HandleCallMessage(object sender, CallMessage message)
     {
         // When disconnecting from call, make sure my spotlighted images are removed from other's maps.
-        if (message.Type == CallMessageType.State && message.State == CallState.Disconnecting)
+        if (message.Type == CallMessageType.StateChanged && message.State == CallState.Disconnecting)
         {
             for (int i = SpotlightedImages.Count - 1; i >= 0; i--)
             {

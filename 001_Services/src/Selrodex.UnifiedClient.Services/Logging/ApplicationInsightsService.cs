@@ -44,7 +44,7 @@ public class ApplicationInsightsService : ServiceBase, IApplicationInsightsServi
     ///<inheritdoc/>
     public void Receive(LoginMessage message)
     {
-        if (message.Type == LoginMessageType.Login)
+        if (message.Type == LoginMessageType.LoggedIn)
         {
             this.SessionId = message.User?.SessionId ?? string.Empty;
             this.TenantId = message.User?.TenantId ?? string.Empty;

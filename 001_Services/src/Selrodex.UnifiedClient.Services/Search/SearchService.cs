@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.Logging;
 using Selrodex.UnifiedClient.Services.Models.SearchResults;
 using Selrodex.UnifiedClient.Services.Models.KnowledgeCollection;
@@ -513,7 +514,7 @@ public class SearchService : ServiceBase<SearchServiceNotificationCode>, ISearch
         {
             if (RequestDelay != null) await RequestDelay;
 
-            if(contactsServiceSingleton.Instance.State != ContactsServiceSingletonImpl.ContactState.Contacts)
+            if(contactsServiceSingleton.Instance.State != ContactsServiceState.Active)
                 return [];    // returns an empty list of contacts until loading has been completed.
 
             if(string.IsNullOrEmpty(searchTerm.Trim()))

@@ -46,7 +46,7 @@ public partial class AppEnvironmentService : ServiceBase, IAppEnvironmentService
 
     private void HandleAppConfigurationMessage(object o, AppConfigurationMessage message)
     {
-        if (message.Type == AppConfigurationMessageType.APP_SETTINGS_UPDATED &&
+        if (message.Type == AppConfigurationMessageType.Configured &&
             !string.IsNullOrEmpty(_settingsService.AuthServiceSettings.Oidc.Authority) &&
             _settingsService.AllowEnvironmentSwitching)
         {

@@ -241,7 +241,7 @@ public partial class AppConfigurationService : ServiceBase<AppConfigurationNotif
 
     public bool IsSettingGroupConfigurable(string key)
     {
-        return RemoteAppSettings.GetCustomSettingAttributes(key).GroupSettingConfigurable;
+        return RemoteAppSettings.GetCustomSettingAttributes(key).IsGroupConfigurable;
     }
 
     /// <summary>

@@ -268,7 +268,7 @@ public class CallTranscriptService : ServiceBase, ICallTranscriptService, IRecip
     /// <param name="loginMessage">The login message.</param>
     public void Receive(LoginMessage loginMessage)
     {
-        if (loginMessage.Type == LoginMessageType.Initialize || loginMessage.Type == LoginMessageType.LoggedOut)
+        if (loginMessage.Type == LoginMessageType.LoggedIn || loginMessage.Type == LoginMessageType.LoggedOut)
         {
             _callTranscripts.Clear();
         }

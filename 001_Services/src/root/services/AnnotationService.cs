@@ -178,7 +178,7 @@ namespace Selrodex.UnifiedClient.Services
 
     private async void HandleAppConfigMessage(object o, AppConfigurationMessage appConfigMessage)
     {
-      if (appConfigMessage.Type == AppConfigMessageType.ConfigurationComplete)
+      if (appConfigMessage.Type == AppConfigurationMessageType.Configured)
       {
         _annotationFeatureEnabled = await _appConfigurationService.IsEnabledAsync("VideoAnnotation");
       }
@@ -205,7 +205,7 @@ namespace Selrodex.UnifiedClient.Services
 
     private void HandleAcsTokenMessage(object o, AcsTokenMessage acsTokenMessage)
     {
-      if (acsTokenMessage.Type == AcsTokenMessageType.Success)
+      if (acsTokenMessage.Type == AcsTokenMessageType.TokenAvailable)
       {
         _localAcsUserId = acsTokenMessage.AcsUserId;
       }

@@ -5,27 +5,30 @@ using Selrodex.UnifiedClient.Services.Models.Call;
 using Microsoft.JSInterop;
 
 using ICall = Selrodex.CommunicationsApi.ACS.RazorLib.ICall;
+using CallInformationScenario = Selrodex.UnifiedClient.Services.Models.Call.CallInformationScenario;
+using CallState = Selrodex.UnifiedClient.Services.Models.Call.CallState;
+using LocalRecordingRequest = Selrodex.UnifiedClient.Services.Models.Call.LocalRecordingRequest;
+using OutgoingVideoMediaStats = Selrodex.CommunicationsApi.ACS.RazorLib.OutgoingVideoMediaStats;
+using SpotlightedParticipant = Selrodex.UnifiedClient.Services.Models.Call.SpotlightedParticipant;
+using VideoDeviceInfo = Selrodex.CommunicationsApi.ACS.RazorLib.VideoDeviceInfo;
 
 namespace Selrodex.UnifiedClient.Services.Call;
 
 internal partial class Call(
   IMapper mapper,
   CallService callService,
-  CommunicationsServiceClientCallbacks callbacks,
-  IUserConfig userConfig,
-  Models.OAuth.User user,
-  string groupId)
+  ICall acsCall)
   : IAsyncDisposable
 {
   private readonly CallService _callService = callService;
-  private readonly ClosedCaptions _closedCaptions = new(callService);
-  private readonly CustomClosedCaptions _customClosedCaptions = new(callService);
-  private readonly CallRecording _callRecording = new(callService);
-  private readonly CallTranscription _callTranscription = new(callService);
-  private readonly LocalCallRecording _localCallRecording = new(callService);
-  private readonly RemoteParticipantControl _remoteParticipantControl = new(callService);
+  private readonly ClosedCaptions _closedCaptions;
+  private readonly CustomClosedCaptions _customClosedCaptions;
+  private readonly CallRecording _callRecording;
+  private readonly CallTranscription _callTranscription;
+  private readonly LocalCallRecording _localCallRecording;
+  private readonly RemoteParticipantControl _remoteParticipantControl;
   private readonly IMapper _mapper = mapper;
-  private readonly ICall _acsCall = callbacks.GetCall(userConfig, user, groupId);
+  private readonly ICall _acsCall = acsCall;
   private readonly Dictionary<string, RemoteParticipant> _remoteParticipants = new();
   private List<SpotlightedParticipant> _spotlightedParticipants = new();
   private ILocalVideoStream? _acsLocalVideoStream = null;
@@ -233,7 +236,7 @@ internal partial class Call(
   {
     try
     {
-      return await _acsCall.GetSnapshotAsync(participantId, streamType, isLocal, cameraFlash, jsImageCache);
+      return await _acsCall.GetSnapshotAsync(participantId, _mapper.Map<CommunicationsApi.ACS.RazorLib.MediaStreamType>(streamType), isLocal, _mapper.Map<CommunicationsApi.ACS.RazorLib.CameraFlash>(cameraFlash), jsImageCache);
     }
     catch (Exception ex)
     {
@@ -361,7 +364,7 @@ internal partial class Call(
 
   internal async void HandleLocalRecordingRequestReceived(LocalRecordingRequest localRecordingRequest)
   {
-    if (localRecordingRequest.RequestType == LocalRecordingRequestType.Stop)
+    if (localRecordingRequest.RequestType == Models.Call.LocalRecordingRequestType.Stop)
     {
       await _callService.StopLocalRecordingAsync();
     }

@@ -1,3 +1,4 @@
+using CommunityToolkit.Mvvm.Messaging;
 namespace Selrodex.UnifiedClient.Services;
 
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -81,7 +82,7 @@ public partial class BranchIOService : ServiceBase, IBranchIOService
     /// <param name="loginMessage">The login message.</param>
     private async void HandleAppConfigMessage(object o, AppConfigurationMessage loginMessage)
     {
-        if (loginMessage.Type == AppConfigurationMessageType.Load
+        if (loginMessage.Type == AppConfigurationMessageType.Configured
             || loginMessage.Type == AppConfigurationMessageType.Reset)
         {
             BranchFeatureEnabled = await _appConfigurationService.IsEnabledAsync("BranchIO");

@@ -12,6 +12,8 @@ using Newtonsoft.Json;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
 using MediaStreamType = Selrodex.UnifiedClient.Services.Models.Call.MediaStreamType;
+using CallState = Selrodex.UnifiedClient.Services.Models.Call.CallState;
+using CommunicationIdentifierKind = Selrodex.CommunicationsApi.ACS.RazorLib.CommunicationIdentifierKind;
 
 namespace Selrodex.UnifiedClient.Services.Services.Call;
 
@@ -99,7 +101,7 @@ public partial class RemoteCaptureService : ServiceBase, IRemoteCaptureService, 
     #region Messaging
     public async void Receive(AppConfigurationMessage message)
     {
-        if (message.Type == AppConfigurationMessageType.AppConfigurationRefreshed)
+        if (message.Type == AppConfigurationMessageType.Configured)
         {
             RemoteCaptureEnabled = await _appConfigurationService.IsEnabledAsync("RemoteImageCapture");
         }
@@ -107,7 +109,7 @@ public partial class RemoteCaptureService : ServiceBase, IRemoteCaptureService, 
 
     public async void Receive(CallMessage message)
     {
-        if (message.Type == CallMessageType.CallStateChanged)
+        if (message.Type == CallMessageType.StateChanged)
         {
             if (message.State == CallState.Connected) // set up the local event handlers for data channel messages, then notify other participants we are ready
             {
@@ -194,7 +196,7 @@ public partial class RemoteCaptureService : ServiceBase, IRemoteCaptureService, 
             var uploadItem = CurrentLocalUploads.FirstOrDefault(u => u.CaptureUuid.Equals(context.RemoteCaptureUuid));
             if (uploadItem != null)
             {
-                if(message.Type == ContentManagementMessageType.ContentItemUploaded && message.ItemType == ContentManagementItemType.Image && message.DriveItem is not null)
+                if(message.Type == ContentManagementMessageType.ItemUploaded && message.ItemType == ContentManagementItemType.Image && message.DriveItem is not null)
                 {
                     CurrentLocalUploads.Remove(uploadItem);
                     OnPropertyChanged(nameof(CurrentLocalUploads));

@@ -174,13 +174,13 @@ namespace Selrodex.UnifiedClient.Services.Call
         private Models.Call.ClosedCaptionsInfo CreateClosedCaptionsInfo()
         {
             return new Models.Call.ClosedCaptionsInfo(
-                captionLanguage: _acsClosedCaptions.CaptionLanguage,
-                spokenLanguage: _acsClosedCaptions.SpokenLanguage,
-                kind: _acsClosedCaptions.Kind,
-                isActive: _acsClosedCaptions.IsActive,
-                isTranslationActive: _acsClosedCaptions.IsTranslationActive,
-                supportedCaptionLanguages: _acsClosedCaptions.SupportedCaptionLanguages.Keys.ToList(),
-                supportedSpokenLanguages: _acsClosedCaptions.SupportedSpokenLanguages
+                CaptionLanguage: _acsClosedCaptions.CaptionLanguage,
+                SpokenLanguage: _acsClosedCaptions.SpokenLanguage,
+                Kind: _acsClosedCaptions.Kind,
+                IsActive: _acsClosedCaptions.IsActive,
+                IsTranslationActive: _acsClosedCaptions.IsTranslationActive,
+                SupportedCaptionLanguages: _acsClosedCaptions.SupportedCaptionLanguages.Keys.ToList(),
+                SupportedSpokenLanguages: _acsClosedCaptions.SupportedSpokenLanguages
             );
         }
         #endregion

@@ -100,11 +100,11 @@ namespace Selrodex.UnifiedClient.Services.Call
         private Models.Call.CustomClosedCaptionsInfo CreateCustomClosedCaptionsInfo()
         {
             return new Models.Call.CustomClosedCaptionsInfo(
-                isActive: _acsCustomClosedCaptions.IsActive,
-                isEnabled: _acsCustomClosedCaptions.IsEnabled,
-                isRecognizerActive: _acsCustomClosedCaptions.IsRecognizerActive,
-                localSpokenLanguage: _acsCustomClosedCaptions.LocalSpokenLanguage,
-                supportedLocalSpokenLanguages: _acsCustomClosedCaptions.SupportedLocalSpokenLanguages.Keys.ToList());
+                IsActive: _acsCustomClosedCaptions.IsActive,
+                IsEnabled: _acsCustomClosedCaptions.IsEnabled,
+                IsRecognizerActive: _acsCustomClosedCaptions.IsRecognizerActive,
+                LocalSpokenLanguage: _acsCustomClosedCaptions.LocalSpokenLanguage,
+                SupportedLocalSpokenLanguages: _acsCustomClosedCaptions.SupportedLocalSpokenLanguages.Keys.ToList());
         }
         #endregion
     }

@@ -106,7 +106,7 @@ public partial class DeviceManagerService : ServiceBase<DeviceManagerNotificatio
 
         if (!_gotVideoPermission) {
             var permissions = await AskDevicePermissionsAsync(false, true);
-            _gotVideoPermission = permissions.video;
+            _gotVideoPermission = permissions.Item2;
             if (_gotVideoPermission) {
                 //The honoring of the new permissions may not be immediate.
                 await Task.Delay(200);
@@ -114,7 +114,7 @@ public partial class DeviceManagerService : ServiceBase<DeviceManagerNotificatio
         }
 
         if (_gotVideoPermission && _acsCallClient != null && (_cameras.Count == 0 || force)) {
-            var newCameras = _acsCallClient.DeviceManager.VideoDevices.Select(_mapper.Map<VideoDeviceInfo>).ToList();
+            var newCameras = _acsCallClient.DeviceManager.VideoDevices.Select(x => _mapper.Map<VideoDeviceInfo>(x)).ToList();
             await GetFrontBackCamerasAsync(newCameras);
 
             if(!newCameras.SequenceEqual(_cameras)) {

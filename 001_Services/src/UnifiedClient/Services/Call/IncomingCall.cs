@@ -42,10 +42,10 @@ namespace Selrodex.UnifiedClient.Services.Call
             _acsIncomingCall = acsIncomingCall;
             _acsIncomingCall.CallEnded += AcsIncomingCall_CallEnded;
             Info = new Models.Call.IncomingCallInfo(
-                id: _acsIncomingCall.Id,
-                callerId: _acsIncomingCall.CallerId,
-                callerName: _acsIncomingCall.CallerName,
-                videoDeviceInfo: null
+                CallId: _acsIncomingCall.Id,
+                CallerId: _acsIncomingCall.CallerId,
+                CallerName: _acsIncomingCall.CallerName,
+                Context: null
             );
         }
         #endregion

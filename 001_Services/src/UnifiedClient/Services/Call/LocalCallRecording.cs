@@ -78,7 +78,7 @@ namespace Selrodex.UnifiedClient.Services.Call
         /// <returns>True if the recording was successfully started, otherwise false.</returns>
         public async Task<bool> StartAsync()
         {
-            var result = await _acsLocalCallRecording.StartAsync(isRecordAudio: true, recordRemoteAudio: true, recordScreenShare: false);
+            var result = await _acsLocalCallRecording.StartAsync(localAudio: true, remoteAudio: true, screenShare: false);
             return result;
         }
 
@@ -110,12 +110,12 @@ namespace Selrodex.UnifiedClient.Services.Call
         private Models.Call.LocalCallRecordingInfo CreateLocalCallRecordingInfo()
         {
             return new Models.Call.LocalCallRecordingInfo(
-                isLocalRecordingActive: _acsLocalCallRecording.IsLocalRecordingActive,
-                isLocalAudio: _acsLocalCallRecording.IsLocalAudio,
-                isRemoteAudio: _acsLocalCallRecording.IsRemoteAudio,
-                isScreenShare: _acsLocalCallRecording.IsScreenShare,
-                recordingRequestState: _mapper.Map<Models.Call.RecordingRequestState>(_acsLocalCallRecording.RecordingRequestState),
-                activeRecordingId: _acsLocalCallRecording.ActiveRecordingId
+                IsLocalRecordingActive: _acsLocalCallRecording.IsLocalRecordingActive,
+                IsLocalAudio: _acsLocalCallRecording.IsLocalAudio,
+                IsRemoteAudio: _acsLocalCallRecording.IsRemoteAudio,
+                IsScreenShare: _acsLocalCallRecording.IsScreenShare,
+                RecordingRequestState: _mapper.Map<Models.Call.RecordingRequestState>(_acsLocalCallRecording.RecordingRequestState),
+                ActiveRecordingId: _acsLocalCallRecording.ActiveRecordingId
             );
         }
         #endregion

@@ -115,7 +115,7 @@ namespace Selrodex.UnifiedClient.Services.Call
         }
         private Models.Call.LocalVideoStreamInfo CreateLocalVideoStreamInfo()
         {
-            return new Models.Call.LocalVideoStreamInfo(isFlashlightEnabled: _acsLocalVideoStream.IsFlashlightEnabled, isFlashlightSupported: _acsLocalVideoStream.IsFlashlightSupported);   
+            return new Models.Call.LocalVideoStreamInfo(IsFlashlightEnabled: _acsLocalVideoStream.IsFlashlightEnabled, IsFlashlightSupported: _acsLocalVideoStream.IsFlashlightSupported);   
         }
         #endregion
     }

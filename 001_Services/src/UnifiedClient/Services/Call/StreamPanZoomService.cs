@@ -51,7 +51,7 @@ public partial class StreamPanZoomService : ServiceBase<StreamPanZoomNotificatio
     /// </summary>
     public void Receive(CallMessage callMessage)
     {
-        if (callMessage.Type == CallMessageType.State && callMessage.State == CallState.Disconnecting)
+        if (callMessage.Type == CallMessageType.StateChanged && callMessage.State == CallState.Disconnecting)
         {
             _callSharedMapContainer?.UnregisterPanZoomTransformationUpdatedCallback();
             _streamPanZoomTransformations = [];

@@ -141,7 +141,7 @@ internal class VideoStreamRendererView : IVideoStreamRendererView, IAsyncDisposa
     {
         if (_acsVideoStreamRendererView.IsRendering)
         {
-            await _acsVideoStreamRendererView.AddToVideoContainerAsync(elementReference, isMediaStreamItem: true);
+            await _acsVideoStreamRendererView.AddToVideoContainerAsync(elementReference);
         }
     }
 

@@ -179,7 +179,7 @@ public partial class Version1ContactsService : BaseContactsService, IVersion1Con
 
     private async void HandleAcsTokenMessage(object o, AcsTokenMessage acsTokenMessage)
     {
-        if (acsTokenMessage.Type == AcsTokenMessageType.TokenUpdate)
+        if (acsTokenMessage.Type == AcsTokenMessageType.TokenAvailable)
         {
             _hasAcsToken = true;
             await LoadAllContactsAsync();
@@ -354,7 +354,7 @@ public partial class Version1ContactsService : BaseContactsService, IVersion1Con
 
                         var graphUsersToCreate = users.Where(user => !AllContacts!.Any(contact => contact.UserId == user.Id)).ToList();
                         var userIds = graphUsersToCreate.Select(user => user.Id).ToList();
-                        var userMapping = await userService.GetUsersAsync(userIds, cancellationToken:cancellationToken);
+                        var userMapping = await userService.GetUsersAsync(userIds, [], cancellationToken:cancellationToken);
                         List<Contact> contactsToCreate = [];
 
                         foreach (var graphUser in graphUsersToCreate)

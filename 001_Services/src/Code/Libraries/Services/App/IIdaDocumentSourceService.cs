@@ -1,9 +1,7 @@
 using Selrodex.UnifiedClient.Services.Models;
-using Selrodex.UnifiedClient.Services.Models.CognitiveSearch.IdaTools;
 using Selrodex.UnifiedClient.Utility.Notification;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using static Selrodex.UnifiedClient.ResourcesLib.Services.IIdaDocumentSourceServiceResources;
 
 namespace Selrodex.UnifiedClient.Services
 {

@@ -18,10 +18,10 @@ namespace Selrodex.UnifiedClient.Services
 
         string GetContactProfilePicture(string userPrincipalName);
 
-        string GetImage(string driveId, string itemId, string guestAccessToken = "", bool alwaysTryGuestAccess = false);
+        string GetImage(string driveId, string itemId, string guestAccessToken = "", bool alwaysTryGuestAccess = false, bool ignoreCache = false);
 
         ImageCacheItem CacheImage(string image, string itemId, bool readWithDelegatedAccess = false);
 
-        string GetThumbnail(string driveId, string itemId, CancellationToken cancellationToken, string guestAccessToken = "", bool alwaysTryGuestAccess = false);
+        string GetThumbnail(string driveId, string itemId, CancellationToken cancellationToken, string guestAccessToken = "", bool alwaysTryGuestAccess = false, bool ignoreCache = false);
     }
 }

@@ -169,7 +169,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
     {
         // The effective upload-permission settings may have changed; drop any cached probe
         // result so the next CanUploadToCollectionAsync call re-evaluates eligibility.
-        if (message.Type == AppConfigurationMessageType.Get ||
+        if (message.Type == AppConfigurationMessageType.Configured ||
             message.Type == AppConfigurationMessageType.Update ||
             message.Type == AppConfigurationMessageType.Reset)
         {
@@ -369,7 +369,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
         if (!string.IsNullOrWhiteSpace(imageCaptureMessage.KnowledgeCollectionId) ||
             !string.IsNullOrWhiteSpace(imageCaptureMessage.RemoteCaptureUuid))
         {
-            if (imageCaptureMessage.Type == ImageCaptureMessageType.Captured && imageCaptureMessage.JSImageReference != null)
+            if (imageCaptureMessage.Type == ImageCaptureMessageType.ImageCaptured && imageCaptureMessage.JSImageReference != null)
             {
                 await UploadImageForCollection(
                     imageCaptureMessage.KnowledgeCollectionId ?? string.Empty,
@@ -385,7 +385,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
 
     private async void HandleCVImageMessage(object? sender, CVImageMessage cvImageMessage)
     {
-        if (!string.IsNullOrEmpty(cvImageMessage.KnowledgeCollectionId) && cvImageMessage.Type == CVImageMessageType.Success)
+        if (!string.IsNullOrEmpty(cvImageMessage.KnowledgeCollectionId) && cvImageMessage.Type == CVImageMessageType.Completed)
         {
             await UploadImageForCollection(
                 cvImageMessage.KnowledgeCollectionId,
@@ -426,7 +426,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
 
     private async void HandleCallContainerMessage(object? sender, CallContainerMessage message)
     {
-        if (message.Type == CallContainerMessageType.FetchSuccess)
+        if (message.Type == CallContainerMessageType.Connect)
         {
             _callSharedMapContainer = message.Container;
 
@@ -911,8 +911,8 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
         bool success = await knowledgeCollectionWebProvider.SubmitEndOfCallNotesResultAsync(knowledgeCollectionId, serverCallId, summary);
 
         NotificationHelper.RaiseInfo(success 
-            ? KnowledgeCollectionNotificationCode.EndOfCallNotesSubmitted 
-            : KnowledgeCollectionNotificationCode.ErrorSubmittingEndOfCallNotes);
+            ? KnowledgeCollectionNotificationCode.EndOfCallNotesUpdated 
+            : KnowledgeCollectionNotificationCode.EndOfCallNotesUpdateFailed);
 
         return success;
     }
@@ -1109,7 +1109,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
 
                 uploadSession = await knowledgeCollectionWebProvider.CreateUploadSessionForCall(serverCallId,
                                                                                                 filename,
-                                                                                                guestAccessToken: accessToken ?? string.Empty,
+                                                                                                guestToken: accessToken ?? string.Empty,
                                                                                                 authService.User?.Name ?? Strings.Unknown,
                                                                                                 KnowledgeItemType.Image);
             }
@@ -1149,7 +1149,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
             // Only allow uploading through one API project for now
             uploadSession = !string.IsNullOrEmpty(serverCallId) ?
                 // Currently only supporting az application tokens for calls with server call Id since handling of Guest calls is more complicated due to the need for desktop to handle guest token expiry
-                await knowledgeCollectionWebProvider.CreateUploadSessionForCall(serverCallId, fileName, guestAccessToken: string.Empty, authService.User?.Name ?? Strings.Unknown, KnowledgeItemType.VideoRecording) :
+                await knowledgeCollectionWebProvider.CreateUploadSessionForCall(serverCallId, fileName, guestToken: string.Empty, authService.User?.Name ?? Strings.Unknown, KnowledgeItemType.VideoRecording) :
                 await knowledgeCollectionWebProvider.CreateUploadSessionForCollection(collectionId, fileName, authService.User?.Name ?? Strings.Unknown, KnowledgeItemType.VideoRecording);
         }
 
@@ -1470,7 +1470,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
         {
             // Show immediate feedback
             NotificationHelper.RaiseInfo(
-                updateArgs.Adding ? KnowledgeCollectionNotificationCode.UpdatingManagedMetadataCategoryAdd : KnowledgeCollectionNotificationCode.UpdatingManagedMetadataCategoryRemove,
+                updateArgs.Adding ? KnowledgeCollectionNotificationCode.AddingNewCategoryValue : KnowledgeCollectionNotificationCode.RemovingExistingCategoryValue,
                 new KCItemResult()
                 {
                     CollectionId = id,
@@ -1533,7 +1533,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
         {
             // Show immediate feedback
             NotificationHelper.RaiseInfo(
-                updateArgs.Adding ? KnowledgeCollectionNotificationCode.UpdatingManagedMetadataTagsAdd : KnowledgeCollectionNotificationCode.UpdatingManagedMetadataTagsRemove,
+                updateArgs.Adding ? KnowledgeCollectionNotificationCode.AddingNewTag : KnowledgeCollectionNotificationCode.RemovingExistingTag,
                 new KCItemResult()
                 {
                     CollectionId = id,
@@ -1614,7 +1614,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
             try
             {
                 var useOnlyDelegated = appConfigurationService.EffectiveSettings?.UseOnlyDelegatedPermissionsForSharePointRead?.EffectiveValue ?? true;
-                downloadUrl = await graphDriveWebProvider.GetDownloadUrlFromDriveId(driveId, allowAppToken: !useOnlyDelegated);
+                downloadUrl = await graphDriveWebProvider.GetDownloadUrlFromDriveId(driveId, tryApplicationTokenOnFailure: !useOnlyDelegated);
             }
             catch (Exception e)
             {
@@ -1641,7 +1641,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
 
     private async Task CopyManagedMetadataAsync(string id, string sourceItemId, string destinationItemId)
     {
-        await knowledgeCollectionWebProvider.CopyManagedMetadataAsync(id, sourceItemId, destinationItemId, copyCategories: true, copyTags: true);
+        await knowledgeCollectionWebProvider.CopyManagedMetadataAsync(id, knowledgeItemId: destinationItemId, sourceKnowledgeItemId: sourceItemId, includeCategories: true, includeTags: true);
     }
 
     private void HandleImageMessage(object? sender, ImageMessage message)
@@ -1671,7 +1671,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
     private void HandleAcsTokenMessage(object? sender, AcsTokenMessage message)
     {
         // if we are connected to a service, then create a new CancellationTokenSource, else cancel the existing one.
-        if (message.Type == AcsTokenMessageType.FetchedSuccessfully && CancellationRequested)
+        if (message.Type == AcsTokenMessageType.TokenAvailable && CancellationRequested)
         {
             cancellationTokenSource.Dispose();
             cancellationTokenSource = new CancellationTokenSource();
@@ -1721,7 +1721,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
     {
         KnowledgeCollectionContext? context = message.Context as KnowledgeCollectionContext;
 
-        if (message.Type == ContentManagementMessageType.Uploaded && message.ItemType == ContentManagementItemType.Image && message.DriveItem != null)
+        if (message.Type == ContentManagementMessageType.ItemUploaded && message.ItemType == ContentManagementItemType.Image && message.DriveItem != null)
         {
             if (!string.IsNullOrEmpty(context?.CollectionId) && string.IsNullOrWhiteSpace(context.RemoteCaptureUuid))
             {
@@ -1776,7 +1776,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
                 }
             }
         }
-        else if (message.Type == ContentManagementMessageType.Uploaded && message.ItemType == ContentManagementItemType.VideoRecording && message.DriveItem != null)
+        else if (message.Type == ContentManagementMessageType.ItemUploaded && message.ItemType == ContentManagementItemType.VideoRecording && message.DriveItem != null)
         {
             if (!string.IsNullOrWhiteSpace(context?.CollectionId))
             {
@@ -1801,7 +1801,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
                 await AddItemToCollection(context.CollectionId, videoItem);
             }
         }
-        else if (message.Type == ContentManagementMessageType.Uploaded && message.ItemType == ContentManagementItemType.File && message.DriveItem != null)
+        else if (message.Type == ContentManagementMessageType.ItemUploaded && message.ItemType == ContentManagementItemType.File && message.DriveItem != null)
         {
             if (!string.IsNullOrWhiteSpace(context?.CollectionId))
             {
@@ -1921,7 +1921,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
         }
         else if (message.Type == ContentManagementMessageType.ErrorRenamingItem && context != null)
         {
-            NotificationHelper.RaiseError(message.UpdateResult == GraphUpdateResultCode.Conflict ? KnowledgeCollectionNotificationCode.ItemUpdateFailedConflict : KnowledgeCollectionNotificationCode.ItemUpdateFailed, context.ItemType);
+            NotificationHelper.RaiseError(message.UpdateResult == GraphUpdateResultCode.Conflict ? KnowledgeCollectionNotificationCode.ItemUpdateConflict : KnowledgeCollectionNotificationCode.ItemUpdateFailed, context.ItemType);
         }
         else if (message.Type == ContentManagementMessageType.GotFileInfo || message.Type == ContentManagementMessageType.FailedToGetFileInfo)
         {
@@ -2029,7 +2029,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
             }
             else
             {
-                addItemResult.Result = apiResult.StatusCode == System.Net.HttpStatusCode.Conflict ? KCItemResultCode.ItemConflict : KCItemResultCode.GenericError;
+                addItemResult.Result = apiResult.StatusCode == System.Net.HttpStatusCode.Conflict ? KCItemResultCode.AlreadyExists : KCItemResultCode.GenericError;
                 KnowledgeCollection? collectionWithItem = await GetKnowledgeCollectionForItem(knowledgeItem.ItemType, knowledgeItem.ReferenceId);
                 addItemResult.CollectionId = collectionWithItem?.Id;
                 NotificationHelper.RaiseError(KnowledgeCollectionNotificationCode.AddToCollectionFailed, addItemResult);

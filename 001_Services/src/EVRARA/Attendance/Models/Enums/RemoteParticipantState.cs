@@ -15,8 +15,8 @@ internal class RemoteParticipantStateMapping : Profile
             .MapValue(RazorLib.RemoteParticipantState.Ringing, RemoteParticipantState.Ringing)
             .MapValue(RazorLib.RemoteParticipantState.Connected, RemoteParticipantState.Connected)
             .MapValue(RazorLib.RemoteParticipantState.Hold, RemoteParticipantState.Connecting)
-            .MapValue(RazorLib.RemoteParticipantState.In_Lobby, RemoteParticipantState.InLobby)
-            .MapValue(RazorLib.RemoteParticipantState.Early_Media, RemoteParticipantState.Connecting)
+            .MapValue(RazorLib.RemoteParticipantState.InLobby, RemoteParticipantState.InLobby)
+            .MapValue(RazorLib.RemoteParticipantState.EarlyMedia, RemoteParticipantState.Connecting)
             .MapValue(RazorLib.RemoteParticipantState.Disconnected, RemoteParticipantState.Disconnected));
     }
 }

@@ -53,6 +53,14 @@ namespace Selrodex.UnifiedClient.Services.Services.PushNotifications
         }
 
         /// <summary>
+        /// Removes the signed-in user's device registrations.
+        /// </summary>
+        public async Task UnregisterAsync()
+        {
+            await SendRequestAsync<object>(HttpMethod.Post, new StringContent("{}", Encoding.UTF8, "application/json"), "remove-device-token");
+        }
+
+        /// <summary>
         /// Gets the public key for WebPush.
         /// </summary>
         /// <param name="applicationId"></param>

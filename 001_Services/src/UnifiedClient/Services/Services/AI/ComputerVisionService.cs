@@ -140,7 +140,7 @@ namespace Selrodex.UnifiedClient.Services.Services.AI
 
         public async void Receive(CVAnalysisMessage message)
         {
-            if (message.Type == CVAnalysisMessageType.AnalysisAvailable)
+            if (message.Type == CVAnalysisMessageType.Available)
             {
                 Analysis = message.Analysis;ImageKnowledgeItem = message.Image;
             }

@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models.Call;
 using CallState = Selrodex.UnifiedClient.Services.Models.Call.CallState;
+using RecordingRequestState = Selrodex.UnifiedClient.Services.Models.Call.RecordingRequestState;
 using LocalRecordingParticipantInfo = Selrodex.UnifiedClient.Services.Models.Call.LocalRecordingParticipantInfo;
 using OutgoingVideoMediaStats = Selrodex.UnifiedClient.Services.Models.Call.OutgoingVideoMediaStats;
 using ParticipantControlCapabilities = Selrodex.UnifiedClient.Services.Models.Call.ParticipantControlCapabilities;

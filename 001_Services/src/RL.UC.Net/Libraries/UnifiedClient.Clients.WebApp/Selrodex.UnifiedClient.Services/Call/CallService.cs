@@ -9,7 +9,6 @@ using Selrodex.UnifiedClient.Services.Models.Call;
 using Selrodex.UnifiedClient.Services.Models.KnowledgeCollection;
 using Selrodex.UnifiedClient.Services.Models.Meetings;
 using Selrodex.UnifiedClient.Utility.Notification;
-using SelrodexUnifiedClientResources;
 using Microsoft.JSInterop;
 using AutoMapper;
 using Selrodex.UnifiedClient.Utility.Extensions;
@@ -23,6 +22,11 @@ using VideoDeviceInfo = Selrodex.CommunicationsApi.ACS.RazorLib.VideoDeviceInfo;
 using VideoSendConstraints = Selrodex.CommunicationsApi.ACS.RazorLib.VideoSendConstraints;
 using LocalRecordingRequest = Selrodex.UnifiedClient.Services.Models.Call.LocalRecordingRequest;
 using MediaStreamType = Selrodex.UnifiedClient.Services.Models.Call.MediaStreamType;
+using CallInformationScenario = Selrodex.UnifiedClient.Services.Models.Call.CallInformationScenario;
+using CallState = Selrodex.UnifiedClient.Services.Models.Call.CallState;
+using CameraFlash = Selrodex.UnifiedClient.Services.Models.Camera.CameraFlash;
+using OutgoingVideoMediaStats = Selrodex.UnifiedClient.Services.Models.Call.OutgoingVideoMediaStats;
+using ParticipantControlCapabilityType = Selrodex.CommunicationsApi.ACS.RazorLib.ParticipantControlCapabilityType;
 
 namespace Selrodex.UnifiedClient.Services
 {
@@ -153,7 +157,7 @@ namespace Selrodex.UnifiedClient.Services
             {
                 if (!_acsService.Initialized)
                 {
-                    await _acsService.InitializeAsync(_jsRuntimeProvider.JSRuntime, logLevel: AcsSdkLogLevel.Warning, throwError: true);
+                    await _acsService.InitializeAsync(_jsRuntimeProvider.JSRuntime, acsSdkLogLevel: AcsSdkLogLevel.Warning);
                 }
 
                 if (await InitializeClientAsync(displayName, accessToken, true))
@@ -1249,7 +1253,7 @@ namespace Selrodex.UnifiedClient.Services
             {
                 if (IsLocalRecordingAvailable)
                 {
-                    if (localRecordingRequest.RequestType == LocalCallRecordingRequestType.Start)
+                    if (localRecordingRequest.RequestType == Models.Call.LocalRecordingRequestType.Start)
                     {
                         NotificationHelper.RaiseNormal(CallNotificationCode.LocalRecordingRequestReceived, localRecordingRequest);
                     }
@@ -1325,7 +1329,7 @@ namespace Selrodex.UnifiedClient.Services
 
         private async void HandlePushNotificationCallMessage(object o, PushNotificationCallMessage message)
         {
-            if (message.Type == PushNotificationCallMessageType.PushNotificationReceived)
+            if (message.Type == PushNotificationCallActionMessageType.HandleIncomingCall)
             {
                 if (_incomingCall == null && _acsCallAgent != null)
                 {
@@ -1366,7 +1370,7 @@ namespace Selrodex.UnifiedClient.Services
         {
             try
             {
-                if (callContainerMessage.Type == CallContainerMessageType.Connected)
+                if (callContainerMessage.Type == CallContainerMessageType.Connect)
                 {
                     if (callContainerMessage.Container != null)
                     {
@@ -1461,7 +1465,7 @@ namespace Selrodex.UnifiedClient.Services
 
         public async void Receive(AcsTokenMessage acsTokenMessage)
         {
-            if (acsTokenMessage.Type == AcsTokenMessageType.TokenRefreshed)
+            if (acsTokenMessage.Type == AcsTokenMessageType.TokenAvailable)
             {
                 await RegisterAsync(acsTokenMessage.AcsDisplayName, acsTokenMessage.AcsUserId, acsTokenMessage.AcsAccessToken);
             }
@@ -1473,7 +1477,7 @@ namespace Selrodex.UnifiedClient.Services
 
         public void Receive(LoginMessage loginMessage)
         {
-            if (loginMessage.Type == LoginMessageType.Success)
+            if (loginMessage.Type == LoginMessageType.LoggedIn)
             {
                 _tenantId = loginMessage.User?.TenantId ?? string.Empty;
             }
@@ -1511,8 +1515,8 @@ namespace Selrodex.UnifiedClient.Services
 
                 _isAndroidNative = _platformType == PlatformType.Android && !OperatingSystem.IsBrowser();
 
-                IsScreenShareSupported = (OperatingSystem.IsBrowser() && _platformType != PlatformType.Android && _platformType != PlatformType.Ios)
-                    || (!OperatingSystem.IsBrowser() && _platformType != PlatformType.Ios);
+                IsScreenShareSupported = (OperatingSystem.IsBrowser() && _platformType != PlatformType.Android && _platformType != PlatformType.iOS)
+                    || (!OperatingSystem.IsBrowser() && _platformType != PlatformType.iOS);
 
                 var communicationTokenCredential = new CommunicationTokenCredential(accessToken,
                     refreshProactively, async () => await _acsAccessTokenService.RefreshAcsAccessToken());

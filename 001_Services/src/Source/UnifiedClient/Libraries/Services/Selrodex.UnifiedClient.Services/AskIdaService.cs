@@ -49,7 +49,7 @@ public partial class AskIdaService : ServiceBase<ChatNotificationCode>, IAskIdaS
     {
         switch (appConfigMessage.Type)
         {
-            case AppConfigurationMessageType.Loaded:
+            case AppConfigurationMessageType.Configured:
                 HasIda = await _appConfigurationService.HasLicenseAsync("Ida", "Ida");
                 break;
         }

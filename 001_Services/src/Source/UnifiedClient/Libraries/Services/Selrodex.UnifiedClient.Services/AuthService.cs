@@ -424,7 +424,7 @@ public partial class AuthService : ServiceBase<AuthNotificationCode>, IRecipient
 
     public async void Receive(CallMessage message)
     {
-        if (message.State == CallState.CallRemoved && (User?.IsGuest ?? false))
+        if (message.State == Models.Call.CallState.Disconnected && (User?.IsGuest ?? false))
         {
             await LogoutAsync();
         }
@@ -432,7 +432,7 @@ public partial class AuthService : ServiceBase<AuthNotificationCode>, IRecipient
 
     private void HandleImageMessage(object sender, ImageMessage message)
     {
-        if (message.Type == ImageMessageType.Loaded && message.Item.Id == string.Empty && User != null)
+        if (message.Type == ImageMessageType.GotProfilePicture && message.Item.Id == string.Empty && User != null)
         {
             User.ProfilePicture = message.Item.Image;
 

@@ -9,6 +9,7 @@ namespace Selrodex.UnifiedClient.Services.Messages
         ImageCapturedForCV,
         RemoteImageCaptureRequested,
         RemoteImageCaptureFailed,
-        ImageCaptureRequestingLocation
+        ImageCaptureRequestingLocation,
+        ImageCapturedForMessageText
     }
 }

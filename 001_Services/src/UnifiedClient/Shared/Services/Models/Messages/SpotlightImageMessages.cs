@@ -5,6 +5,7 @@ namespace Selrodex.UnifiedClient.Services.Messages
     public enum SpotlightImageMessageType
     {
         SpotlightStopping,
-        SpotlightStopped
+        SpotlightStopped,
+        SpotlightUpdated
     }
 }

@@ -92,7 +92,7 @@ namespace Selrodex.UnifiedClient.Services
                 {
                     AdvancedCitationEnabled = await _appConfigurationService.IsEnabledAsync("IdaAdvancedCitation");
                     
-                    if (_acsTokenMessage.Type == AcsTokenMessageType.Issued)
+                    if (_acsTokenMessage.Type == AcsTokenMessageType.TokenAvailable)
                     {
                         _logger.LogInformation("IdaChatService starting up");
                         LocalUserId = _acsTokenMessage.AcsUserId!;
