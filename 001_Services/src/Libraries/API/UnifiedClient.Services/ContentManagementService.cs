@@ -346,7 +346,7 @@ namespace Selrodex.UnifiedClient.Services
     /// <param name="context">Any context associated with the file.</param>
     public async Task RenameFileAsync(string id, string newName, object context)
     {
-      var result = await this._graphDriveWebProvider.RenameFileAsync(id, newName, !(this._appConfigurationService.EffectiveSettings?.UseOnlyDelegatedPermissionsForSharePointWrite?.EffectiveValue ?? true));
+      var result = await this._graphDriveWebProvider.RenameFileAsync(id, newName, !(this._appConfigurationService.EffectiveSettings?.UseOnlyDelegatedPermissionsForSharePointWrite?.EffectiveValue ?? true), default);
 
       if (result.IsSuccess)
       {
@@ -382,7 +382,7 @@ namespace Selrodex.UnifiedClient.Services
       }
       else
       {
-        var result = await this._graphDriveWebProvider.DeleteFileAsync(itemDriveId, !(this._appConfigurationService.EffectiveSettings?.UseOnlyDelegatedPermissionsForSharePointWrite?.EffectiveValue ?? true));
+        var result = await this._graphDriveWebProvider.DeleteFileAsync(itemDriveId, !(this._appConfigurationService.EffectiveSettings?.UseOnlyDelegatedPermissionsForSharePointWrite?.EffectiveValue ?? true), default);
         if (result.IsSuccess)
         {
           this.MessengerService.Send(new ContentManagementMessage(ContentManagementMessageType.ItemDeleted, itemType, null, string.Empty, context, null, null, string.Empty, string.Empty, GraphUploadResultCode.UnknownError, GraphUpdateResultCode.UnknownError, result.ResultCode));

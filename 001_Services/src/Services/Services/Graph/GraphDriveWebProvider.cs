@@ -10,7 +10,6 @@ using Selrodex.UnifiedClient.Utility;
 using Selrodex.UnifiedClient.Utility.Extensions;
 using Microsoft.Extensions.Logging;
 using Microsoft.Graph;
-using Microsoft.IdentityModel.Tokens;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

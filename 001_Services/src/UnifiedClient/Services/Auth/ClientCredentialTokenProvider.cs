@@ -4,7 +4,7 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using Selrodex.UnifiedClient.PlatformInterfaces;
 using Selrodex.UnifiedClient.Services.Models.Auth;
-using Microsoft.IdentityModel.Tokens;
+using Selrodex.UnifiedClient.Utility.Extensions;
 
 namespace Selrodex.UnifiedClient.Services.Auth;
 

@@ -6,6 +6,7 @@ using System.Linq.Expressions;
 using Messages;
 using Microsoft.Extensions.Logging;
 using Models.Calendar;
+using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Utility.Extensions;
 
@@ -168,7 +169,7 @@ public partial class CalendarService : ServiceBase<CalendarNotificationCode>, IC
     /// <param name="message">The message.</param>
     private void HandleImageMessage(object sender, ImageMessage message)
     {
-        if (message.Type == ImageMessageType.Load)
+        if (message.Type == ImageMessageType.GotProfilePicture)
         {
             foreach (var calEvent in Events)
             {
@@ -324,7 +325,7 @@ public partial class CalendarService : ServiceBase<CalendarNotificationCode>, IC
     /// <param name="message">The message.</param>
     private async Task HandleAppConfigurationMessage(AppConfigurationMessage message)
     {
-        if (message.Type == AppConfigurationMessageType.Load
+        if (message.Type == AppConfigurationMessageType.Configured
             || message.Type == AppConfigurationMessageType.Update)
         {
             _scheduledMeetingsEnabled = await _appConfigurationService.IsEnabledAsync("ScheduleMeetings");
