@@ -39,9 +39,13 @@ public static class GraphApi
                     ? Results.File(i.Content, i.Meta["file"]?["mimeType"]?.ToString() ?? "application/octet-stream", download == true ? i.Meta.Str("name") : null)
                     : Results.NotFound();
         });
-        app.MapMethods("/graph/v1.0/{**rest}", ["GET", "POST", "PATCH", "DELETE", "PUT"], async (HttpContext ctx, string rest) => Handle(s, ctx, rest, await ctx.Request.Body() as JsonObject));
+        foreach (var root in new[] { "/graph/v1.0", "/v1.0" })
+            app.MapMethods(root + "/{**rest}", ["GET", "POST", "PATCH", "DELETE", "PUT"], async (HttpContext ctx, string rest) => Handle(s, ctx, rest, Requests(await ctx.Request.Body())));
         app.MapMethods("/graph/drives/{**rest}", ["GET", "POST", "PATCH", "DELETE"], async (HttpContext ctx, string rest) => Handle(s, ctx, "drives/" + rest, await ctx.Request.Body() as JsonObject));
     }
+
+    // A bare array of requests (as a search is posted) is read as {"requests": [...]}.
+    private static JsonObject? Requests(JsonNode? body) => body is JsonArray a ? new JsonObject { ["requests"] = a.C() } : body as JsonObject;
 
     private static IResult Error(int status, string code, string message) =>
         J.Json(new JsonObject { ["error"] = new JsonObject { ["code"] = code, ["message"] = message } }, status);
@@ -59,7 +63,7 @@ public static class GraphApi
     {
         var id = "01" + Guid.NewGuid().ToString("N")[..30].ToUpperInvariant();
         var now = J.Iso(DateTimeOffset.UtcNow);
-        var by = new JsonObject { ["user"] = new JsonObject { ["id"] = author.Str("externalObjectId"), ["displayName"] = author.Str("displayName") } };
+        var by = new JsonObject { ["user"] = new JsonObject { ["id"] = author.Str("externalObjectId"), ["displayName"] = author.Str("displayName"), ["email"] = author.Str("email") } };
         var meta = new JsonObject
         {
             ["id"] = id, ["name"] = name, ["size"] = content.Length, ["createdDateTime"] = now, ["lastModifiedDateTime"] = now,
@@ -103,7 +107,7 @@ public static class GraphApi
         int top = int.TryParse(q["$top"], out var t) ? t : 100, skip = int.TryParse(q["$skip"], out var sk) ? sk : 0;
         var page = new JsonObject { ["value"] = all.Skip(skip).Take(top).Select(u => (JsonNode?)GraphUser(u)).ToArr(), ["@odata.count"] = all.Count };
         if (skip + top < all.Count)
-            page["@odata.nextLink"] = $"{Origin(ctx)}/graph/v1.0/{self}?$filter={Uri.EscapeDataString(q["$filter"].ToString())}&$top={top}&$skip={skip + top}&$count=true";
+            page["@odata.nextLink"] = $"{Origin(ctx)}/v1.0/{self}?$filter={Uri.EscapeDataString(q["$filter"].ToString())}&$top={top}&$skip={skip + top}&$count=true";
         return J.Json(page);
     }
 
@@ -155,7 +159,7 @@ public static class GraphApi
         if (path == "search/query" && method == "POST")
             return J.Json(new JsonObject { ["value"] = body!.Arr("requests").Select(r => (JsonNode?)Search(s, ctx, r!.AsObject(), caller)).ToArr() });
         if (path.Equals("me/calendarView", StringComparison.OrdinalIgnoreCase) && caller != null) return CalendarView(s, ctx, caller);
-        if ((m = Regex.Match(path, @"^sites/([^/:]+):/(.+)$")).Success)
+        if ((m = Regex.Match(path, @"^sites/([^/:]+):/(.*)$")).Success)
             return J.Json(new JsonObject { ["id"] = m.Groups[1].Value + ",site", ["webUrl"] = $"{Origin(ctx)}/{m.Groups[2].Value}", ["name"] = m.Groups[2].Value.Split('/').Last() });
         if (Regex.IsMatch(path, @"^sites/[^/]+/drives$"))
             return J.Json(new JsonObject { ["value"] = s.Drives.Values.Select(d => (JsonNode?)DriveOut(d, ctx)).ToArr() });
@@ -184,10 +188,10 @@ public static class GraphApi
             int top = int.TryParse(ctx.Request.Query["$top"], out var t) ? t : 50, skip = int.TryParse(ctx.Request.Query["$skip"], out var sk) ? sk : 0;
             var page = new JsonObject { ["value"] = all.Skip(skip).Take(top).Select(i => (JsonNode?)Item(i, ctx)).ToArr() };
             if (skip + top < all.Count)
-                page["@odata.nextLink"] = $"{Origin(ctx)}/graph/v1.0/drives/{d.Meta.Str("id")}/search(q='{m.Groups[1].Value}')?$top={top}&$skip={skip + top}";
+                page["@odata.nextLink"] = $"{Origin(ctx)}/v1.0/drives/{d.Meta.Str("id")}/search(q='{m.Groups[1].Value}')?$top={top}&$skip={skip + top}";
             return J.Json(page);
         }
-        if ((m = Regex.Match(rest, @"^/items/root:/(.+):/createUploadSession$")).Success && method == "POST")
+        if ((m = Regex.Match(rest, @"^/items/root:/(.+):/(?:microsoft\.graph\.)?createUploadSession$")).Success && method == "POST")
         {
             var full = Uri.UnescapeDataString(m.Groups[1].Value);
             var id = J.NewId();
@@ -249,12 +253,12 @@ public static class GraphApi
 
     private static JsonObject Search(Store s, HttpContext ctx, JsonObject request, JsonObject? caller)
     {
-        var term = request["query"]?["queryString"]?.ToString() ?? "";
+        var term = (request.Get("query") as JsonObject)?.Str("queryString") ?? "";
         var words = term.Split(' ', StringSplitOptions.RemoveEmptyEntries).Where(w => w != "*" && !w.Contains(':')).ToList();
-        int from = (int?)request["from"] ?? 0, size = (int?)request["size"] ?? 25;
+        int from = (int?)request.Get("from") ?? 0, size = (int?)request.Get("size") ?? 25;
         var types = request.Strings("entityTypes").ToList();
         var hits = new List<JsonObject>();
-        if (types.Contains("driveItem"))
+        if (types.Any(type => type.EndsWith("driveItem", StringComparison.OrdinalIgnoreCase)))
             hits = s.Drives.Values.SelectMany(d => d.Items.Values).Where(i => words.All(w => i.Meta.Str("name").Has(w)))
                 .OrderByDescending(i => i.Meta.Str("lastModifiedDateTime")).Select(i => Item(i, ctx)).ToList();
         var page = hits.Skip(from).Take(size).Select((h, n) => (JsonNode?)new JsonObject
@@ -295,7 +299,7 @@ public static class GraphApi
             }).ToArr()
         };
         if (skip + top < events.Count)
-            page["@odata.nextLink"] = $"{Origin(ctx)}/graph/v1.0/me/calendarView?startDateTime={Uri.EscapeDataString(q["startDateTime"].ToString())}&endDateTime={Uri.EscapeDataString(q["endDateTime"].ToString())}&$top={top}&$skip={skip + top}";
+            page["@odata.nextLink"] = $"{Origin(ctx)}/v1.0/me/calendarView?startDateTime={Uri.EscapeDataString(q["startDateTime"].ToString())}&endDateTime={Uri.EscapeDataString(q["endDateTime"].ToString())}&$top={top}&$skip={skip + top}";
         return J.Json(page);
     }
 }
