@@ -1,5 +1,6 @@
 using AutoMapper;
 using Selrodex.CommunicationsApi.ACS.RazorLib;
+using Selrodex.UnifiedClient.Services.Api.Flow;
 using Selrodex.UnifiedClient.Services.Call;
 using Selrodex.UnifiedClient.Services.Fluid;
 using Selrodex.UnifiedClient.Services.MediaRecorder;
