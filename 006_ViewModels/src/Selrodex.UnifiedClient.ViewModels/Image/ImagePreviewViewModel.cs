@@ -125,7 +125,7 @@ public partial class ImagePreviewViewModel : ViewModelBase<KnowledgeCollectionNo
 
     private void HandleRemoteCaptureMessage(object o, RemoteCaptureMessage message)
     {
-        if (message.Type == RemoteCaptureMessageType.KCUploadComplete)
+        if (message.Type == RemoteCaptureMessageType.Complete)
         {
             _pendingRemoteCaptureDriveId = message.DriveId;
         }

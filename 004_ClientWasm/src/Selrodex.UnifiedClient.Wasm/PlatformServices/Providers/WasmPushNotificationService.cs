@@ -319,7 +319,7 @@ public partial class WasmPushNotificationService : ServiceBase, IPushNotificatio
             {
                 if (chatPushNotificationContext.Action == ChatPushNotificationActionType.NewMessagesReceived)
                 {
-                    _messengerService.Send(new PushNotificationChatMessage(chatPushNotificationContext, PushNotificationChatActionMessageType.NewMessagesReceived));
+                    _messengerService.Send(new PushNotificationChatMessage(chatPushNotificationContext, PushNotificationChatActionMessageType.GoToThread));
                 }
                 break;
             }
@@ -328,7 +328,7 @@ public partial class WasmPushNotificationService : ServiceBase, IPushNotificatio
             {
                 if (callPushNotificationContext.Action == CallPushNotificationActionType.IncomingCall)
                 {
-                    _messengerService.Send(new PushNotificationCallMessage(callPushNotificationContext, PushNotificationCallActionMessageType.IncomingCall));
+                    _messengerService.Send(new PushNotificationCallMessage(callPushNotificationContext, PushNotificationCallActionMessageType.HandleIncomingCall));
                 }
                 break;
             }
@@ -344,7 +344,7 @@ public partial class WasmPushNotificationService : ServiceBase, IPushNotificatio
                         meetingPushNotificationContext.CollectionId = meetingOnsightKnowledgeCollection.Id;
                     }
 
-                    _messengerService.Send(new PushNotificationMeetingMessage(meetingPushNotificationContext, PushNotificationMeetingActionMessageType.NewMeeting));
+                    _messengerService.Send(new PushNotificationMeetingMessage(meetingPushNotificationContext, PushNotificationMeetingActionMessageType.HandleMeetingStarted));
                 }
 
                 break;

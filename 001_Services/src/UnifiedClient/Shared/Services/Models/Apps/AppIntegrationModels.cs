@@ -11,5 +11,6 @@ namespace Selrodex.UnifiedClient.Services.Services.Apps;
 public enum AppIntegrationNotificationCode
 {
     AuthorizationError,
-    ErrorGettingFile
+    ErrorGettingFile,
+    NetworkError
 }
