@@ -1,42 +1,35 @@
-// Stand-in for the Selrodex cloud backend and its BFF host: serves the WebAssembly app on the same origin.
-using System.Text.Json.Nodes;
+// Stands in for the Selrodex cloud backend and the BFF host that serves the WebAssembly client on the same origin.
+using Backend;
 
 var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseStaticWebAssets();
+builder.Services.AddSignalR();
+builder.Services.AddSingleton(new Store(Path.Combine(AppContext.BaseDirectory, "seed.json")));
 var app = builder.Build();
+var store = app.Services.GetRequiredService<Store>();
 
-var seed = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")))!;
-var sessions = new System.Collections.Concurrent.ConcurrentDictionary<string, JsonNode>();
-const string Cookie = "bff-session";
-
-app.MapGet("/bff/login", (HttpContext ctx, string? returnUrl) =>
+app.Use(async (ctx, next) =>
 {
-    var sid = Guid.NewGuid().ToString("N");
-    sessions[sid] = seed["users"]![0]!;
-    ctx.Response.Cookies.Append(Cookie, sid, new CookieOptions { HttpOnly = true, SameSite = SameSiteMode.Strict, Path = "/" });
-    return Results.Redirect(returnUrl is { Length: > 0 } && returnUrl.StartsWith('/') ? returnUrl : "/");
-});
-app.MapGet("/bff/user", (HttpContext ctx) =>
-{
-    if (!ctx.Request.Cookies.TryGetValue(Cookie, out var sid) || !sessions.TryGetValue(sid, out var user)) return Results.Unauthorized();
-    var claims = new List<object>
+    if (ctx.Request.Path.Equals("/appsettings.json", StringComparison.OrdinalIgnoreCase) &&
+        app.Environment.WebRootFileProvider.GetFileInfo("appsettings.json") is { Exists: true } file)
     {
-        new { type = "sid", value = sid }, new { type = "sub", value = (string)user["id"]! },
-        new { type = "name", value = (string)user["name"]! }, new { type = "email", value = (string)user["email"]! },
-        new { type = "tenant_id", value = (string)seed["tenant"]!["id"]! },
-    };
-    claims.AddRange(user["roles"]!.AsArray().Select(r => (object)new { type = "role", value = (string)r! }));
-    return Results.Ok(claims);
+        using var reader = new StreamReader(file.CreateReadStream());
+        var text = (await reader.ReadToEndAsync()).Replace("http://127.0.0.1:5080", $"{ctx.Request.Scheme}://{ctx.Request.Host}");
+        ctx.Response.ContentType = "application/json";
+        await ctx.Response.WriteAsync(text);
+        return;
+    }
+    await next();
 });
-app.MapGet("/bff/logout", (HttpContext ctx, string? sid, string? returnUrl) =>
-{
-    if (ctx.Request.Cookies.TryGetValue(Cookie, out var current)) sessions.TryRemove(current, out _);
-    ctx.Response.Cookies.Delete(Cookie);
-    return Results.Redirect(returnUrl is { Length: > 0 } && returnUrl.StartsWith('/') ? returnUrl : "/");
-});
-
 app.UseBlazorFrameworkFiles();
 app.UseStaticFiles();
+
+Bff.Map(app, store);
+SelrodexApi.Map(app, store);
+KnowledgeApi.Map(app, store);
+GraphApi.Map(app, store);
+ChatApi.Map(app, store);
+
 app.MapFallbackToFile("index.html");
 app.Run();
 

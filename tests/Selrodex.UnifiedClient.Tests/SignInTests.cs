@@ -12,6 +12,7 @@ public class SignInTests(WebApplicationFactory<Program> factory) : IClassFixture
     public async Task BffSignInGivesTheClaimsTheDefaultPolicyNeedsAndSignOutEndsIt()
     {
         var client = factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false, HandleCookies = true });
+        client.DefaultRequestHeaders.Add("X-CSRF", "1");
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("bff/user?slide=false")).StatusCode);
 
         var login = await client.GetAsync("bff/login?returnUrl=%2Fcollections");
@@ -22,7 +23,7 @@ public class SignInTests(WebApplicationFactory<Program> factory) : IClassFixture
             Assert.Contains(claims!, c => c.Type == type && c.Value.Length > 0);
         Assert.Contains(claims!, c => c.Type == "role" && c.Value == "USER");
 
-        await client.GetAsync("bff/logout?returnurl=%2F");
+        await client.GetAsync($"bff/logout?sid={claims!.Single(c => c.Type == "sid").Value}&returnurl=%2F");
         Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("bff/user?slide=false")).StatusCode);
     }
 }
