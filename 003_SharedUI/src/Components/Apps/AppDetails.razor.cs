@@ -1,6 +1,5 @@
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.SharedUI.Shared;
-using Selrodex.UnifiedClient.ViewModels.Models.Apps.AppIntegrationDM;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using System.IO;

@@ -1,6 +1,4 @@
-using Selrodex.Tracking;
 using Selrodex.UnifiedClient.Resources;
-using Selrodex.UnifiedClient.SharedUI.ViewModels;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;

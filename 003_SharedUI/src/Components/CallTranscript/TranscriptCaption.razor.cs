@@ -2,7 +2,6 @@ using Selrodex.UnifiedClient.SharedUI.Shared;
 using Selrodex.UnifiedClient.ViewModels.Models.CallTranscript;
 using MudBlazor;
 using Microsoft.AspNetCore.Components;
-using Selrodex.Tracking;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.CallTranscript;
 

@@ -1,6 +1,4 @@
 using Selrodex.UnifiedClient.ViewModels.Models;
-using Selrodex.UnifiedClient.ViewModels.MVUUI;
-using Selrodex.UnifiedClient.SharedUI.Services.Attachment;
 using Selrodex.UnifiedClient.SharedUI.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

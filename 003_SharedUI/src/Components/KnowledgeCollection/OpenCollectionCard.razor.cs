@@ -2,7 +2,6 @@ using AsyncAwaitBestPractices;
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.SharedUI.Components.HomeScreen;
 using Selrodex.UnifiedClient.SharedUI.Shared;
-using Selrodex.UnifiedClient.SharedUI.Utilities;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using Microsoft.AspNetCore.Components;

@@ -5,7 +5,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
 using MudBlazor;
 using Selrodex.UnifiedClient.Resources;
-using Selrodex.UnifiedClient.SharedUI.Extensions;
 using Selrodex.UnifiedClient.Utility.Notification;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.Call;

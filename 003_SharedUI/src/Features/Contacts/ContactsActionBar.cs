@@ -1,8 +1,5 @@
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.SharedUI.Components.Call.Shared;
-using Selrodex.UnifiedClient.SharedUI.Components.Shared.FluentUIIcons;
-using Selrodex.UnifiedClient.SharedUI.Constants;
-using Selrodex.UnifiedClient.SharedUI.Utilities;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using Selrodex.UnifiedClient.ViewModels.Models.Call;

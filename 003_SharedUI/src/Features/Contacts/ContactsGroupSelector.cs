@@ -1,5 +1,4 @@
 using Selrodex.UnifiedClient.Resources;
-using Selrodex.UnifiedClient.SharedUI.Utilities;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using Microsoft.AspNetCore.Components;

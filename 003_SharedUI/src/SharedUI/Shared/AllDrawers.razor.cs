@@ -3,7 +3,6 @@ using Selrodex.UnifiedClient.SharedUI.Components.Call.Settings;
 using Selrodex.UnifiedClient.SharedUI.Components.Contacts;
 using Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection;
 using Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection.Drawers;
-using Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection.Drawers.ParticipantManagement;
 using Selrodex.UnifiedClient.SharedUI.Components.Meetings;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.Resources;

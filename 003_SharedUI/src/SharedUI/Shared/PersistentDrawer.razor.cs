@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Rendering;
 using Selrodex.UnifiedClient.Resources;
-using Selrodex.UnifiedClient.UiInterfaces;
 using Selrodex.UnifiedClient.SharedUI.Components;
 
 namespace Selrodex.UnifiedClient.SharedUI.Shared;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.JSInterop;
 using Selrodex.UnifiedClient.PlatformInterfaces;
 using Microsoft.AspNetCore.Authorization;
-using Selrodex.UnifiedClient.SharedUI.Components.Account;
 using Selrodex.UnifiedClient.SharedUI.Components.Call;
 using System.Linq;
 using Selrodex.UnifiedClient.Utility;
@@ -11,11 +10,9 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Selrodex.UnifiedClient.ViewModels;
-using Selrodex.UnifiedClient.ViewModels.Managers;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using System;
 using System.Threading.Tasks;
-using Selrodex.UnifiedClient.Services.Onsight;
 using MudBlazor;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.Contacts

@@ -1,11 +1,9 @@
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.SharedUI.Components.Contacts;
-using Selrodex.UnifiedClient.SharedUI.Providers;
 using Selrodex.UnifiedClient.Utility.Extensions;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
 using Selrodex.UnifiedClient.ViewModels.Models;
-using Selrodex.UnifiedClient.ViewModels.Navigation;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;

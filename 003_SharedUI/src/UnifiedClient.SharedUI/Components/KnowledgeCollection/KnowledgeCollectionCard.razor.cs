@@ -1,4 +1,3 @@
-using Selrodex.UnifiedClient.SharedUI.Services;
 using Selrodex.UnifiedClient.SharedUI.Shared;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.Models;

@@ -4,9 +4,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using AsyncAwaitBestPractices;
 using CommunityToolkit.Mvvm.Messaging;
-using Selrodex.UnifiedClient.SharedUI.Components.KnowledgeViewer;
-using Selrodex.UnifiedClient.Services.Utility;
-using Selrodex.UnifiedClient.ViewModels.Layout;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection;
 public partial class KnowledgeCollectionsList : NowComponent, IDisposable

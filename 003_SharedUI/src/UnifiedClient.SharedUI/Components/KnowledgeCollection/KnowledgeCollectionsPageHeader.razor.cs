@@ -2,9 +2,7 @@ using Microsoft.AspNetCore.Components;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
 using AsyncAwaitBestPractices;
-using Selrodex.UnifiedClient.Services.Utility;
 using CommunityToolkit.Mvvm.Messaging;
-using Selrodex.UnifiedClient.ViewModels.Layout;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection;
 public partial class KnowledgeCollectionsPageHeader : NowComponent

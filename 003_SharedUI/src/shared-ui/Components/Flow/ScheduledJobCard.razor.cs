@@ -1,4 +1,3 @@
-using Selrodex.UnifiedClient.Managers;
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.SharedUI.Components.HomeScreen;
 using Microsoft.AspNetCore.Components;

@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
 
 using Selrodex.UnifiedClient.ViewModels;
-using Selrodex.UnifiedClient.SharedUI.Utility;
 using Selrodex.UnifiedClient.SharedUI.Components.Ida;
 using Selrodex.UnifiedClient.ViewModels.Models;
 

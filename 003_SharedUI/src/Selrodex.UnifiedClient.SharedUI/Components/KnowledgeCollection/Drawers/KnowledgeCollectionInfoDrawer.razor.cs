@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 
-using Selrodex.UnifiedClient.Navigation;
 using Selrodex.UnifiedClient.SharedUI.Shared;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;

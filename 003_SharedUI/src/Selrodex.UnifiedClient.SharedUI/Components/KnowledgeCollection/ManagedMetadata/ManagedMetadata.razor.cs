@@ -1,5 +1,4 @@
 using Selrodex.UnifiedClient.Resources;
-using Selrodex.UnifiedClient.SharedUI.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 

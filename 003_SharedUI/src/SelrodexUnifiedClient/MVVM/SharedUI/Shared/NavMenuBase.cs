@@ -1,6 +1,5 @@
 using Selrodex.UnifiedClient.SharedUI.Components;
 using Selrodex.UnifiedClient.ViewModels;
-using Selrodex.UnifiedClient.ViewModels.Common;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 

@@ -4,8 +4,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.SharedUI.Components.Ida;
-using Selrodex.UnifiedClient.SharedUI.Extensions;
-using Selrodex.UnifiedClient.SharedUI.Services;
 using Selrodex.UnifiedClient.Utility.Extensions;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using Microsoft.AspNetCore.Components.Authorization;

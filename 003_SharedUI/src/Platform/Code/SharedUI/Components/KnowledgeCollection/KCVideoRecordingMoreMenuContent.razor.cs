@@ -7,7 +7,6 @@ using Selrodex.UnifiedClient.SharedUI.Shared;
 using MudBlazor;
 using Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
 using Selrodex.UnifiedClient.SharedUI.Components.Video;
-using Selrodex.UnifiedClient.ViewModels.Common.Common;
 using System;
 using Microsoft.AspNetCore.Components.Authorization;
 

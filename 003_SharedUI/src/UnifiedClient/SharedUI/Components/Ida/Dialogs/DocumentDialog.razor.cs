@@ -3,7 +3,6 @@ using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection;
 using Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection.Drawers;
 using Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection.ManagedMetadata;
-using Selrodex.UnifiedClient.SharedUI.Extensions;
 using Selrodex.UnifiedClient.SharedUI.Shared;
 using Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
 using Microsoft.AspNetCore.Components;

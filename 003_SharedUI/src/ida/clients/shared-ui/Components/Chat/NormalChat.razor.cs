@@ -13,7 +13,6 @@ using Microsoft.AspNetCore.Components.Web;
 using Selrodex.UnifiedClient.Utility.Extensions;
 using Microsoft.AspNetCore.Components.Authorization;
 using System.Collections.Generic;
-using Selrodex.UnifiedClient.SharedUI.Components.UserInterface;
 using MudBlazor;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.Chat

@@ -1,5 +1,4 @@
 using Selrodex.UnifiedClient.Resources;
-using Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.Components.AppConfiguration;
 using Selrodex.UnifiedClient.SharedUI.Shared;
 using Selrodex.UnifiedClient.Utility.Notification;
 using Selrodex.UnifiedClient.ViewModels;

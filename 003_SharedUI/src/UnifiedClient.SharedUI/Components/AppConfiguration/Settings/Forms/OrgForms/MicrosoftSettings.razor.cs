@@ -1,5 +1,4 @@
 using Selrodex.UnifiedClient.ViewModels;
-using Selrodex.UnifiedClient.ViewModels.AppConfiguration;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Forms;

@@ -6,7 +6,6 @@ using MudBlazor;
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.Components.Ida;
 using Selrodex.UnifiedClient.SharedUI.Shared;
-using Selrodex.UnifiedClient.SharedUI.Shared.Forms;
 using Selrodex.UnifiedClient.ViewModels;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.Forms.OrgAndGroupForms.Secondary;

@@ -2,7 +2,6 @@ using Selrodex.UnifiedClient.Resources;
 using static Selrodex.UnifiedClient.Resources.Strings.KnowledgeCollections;
 using Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.Components;
 using Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.Components.SettingComponents;
-using Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.Components.Shared;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using Selrodex.UnifiedClient.ViewModels.Models.Camera;
