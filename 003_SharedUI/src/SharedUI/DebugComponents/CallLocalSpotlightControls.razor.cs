@@ -31,7 +31,7 @@ public class CallLocalSpotlightControls : NowComponent, IDisposable
 
             stackBuilder.OpenComponent<Collection<SpotlightedParticipant>>(8);
             stackBuilder.AddComponentParameter(9, "Items", callSpotlightViewModel.SpotlightedParticipants);
-            stackBuilder.AddComponentParameter(10, "EmptyContent", (RenderFragment)(emptyBuilder =>
+            stackBuilder.AddComponentParameter(10, "EmptyResults", (RenderFragment)(emptyBuilder =>
             {
                 emptyBuilder.OpenComponent<MudText>(11);
                 emptyBuilder.AddComponentParameter(12, "Class", "mt-10");

@@ -46,7 +46,7 @@ public class CallParticipantsComponent : NowComponent, IDisposable
 
             stackBuilder.OpenComponent<Collection<ParticipantStreamInfo>>(20);
             stackBuilder.AddComponentParameter(21, "Items", participantsViewModel.ParticipantStreamInfos);
-            stackBuilder.AddComponentParameter(22, "EmptyContent", (RenderFragment)(emptyBuilder =>
+            stackBuilder.AddComponentParameter(22, "EmptyResults", (RenderFragment)(emptyBuilder =>
             {
                 emptyBuilder.OpenComponent<MudText>(23);
                 emptyBuilder.AddComponentParameter(24, "Class", "mt-10");

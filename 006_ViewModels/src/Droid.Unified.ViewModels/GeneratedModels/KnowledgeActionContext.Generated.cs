@@ -6,5 +6,8 @@ namespace Selrodex.UnifiedClient.ViewModels;
 public enum KnowledgeActionContext
 {
     Contacts,
-    Collection
+    Collection,
+    None,
+    SelectCollection,
+    Call
 }

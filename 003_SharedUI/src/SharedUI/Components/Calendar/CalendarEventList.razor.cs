@@ -24,7 +24,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Calendar
             builder.AddComponentParameter(1, "Items", Events);
             builder.AddComponentParameter(2, "Spacing", 3);
             builder.AddComponentParameter(3, "Row", Row);
-            builder.AddComponentParameter(4, "EmptyContent", (RenderFragment)BuildNoEventsMessage);
+            builder.AddComponentParameter(4, "EmptyResults", (RenderFragment)BuildNoEventsMessage);
             builder.AddComponentParameter(11, "ItemTemplate", (RenderFragment<CalendarEventDM>)(calendarEvent => card =>
             {
                 card.OpenComponent<CalendarEventCard>(12);

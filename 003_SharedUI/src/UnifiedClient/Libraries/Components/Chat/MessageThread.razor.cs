@@ -81,7 +81,7 @@ public partial class MessageThread : NowComponent, IDisposable
     /// The cascading parameter to get our parent AskIda component.
     /// </summary>
     [CascadingParameter(Name = "AskIda")]
-    public AskIda? AskIda { get; set; }
+    public Pages.AskIda? AskIda { get; set; }
 
     /// <summary>
     /// The ICommand that will be executed when a user clicks on a link in the message thread.

@@ -17,7 +17,7 @@ public class WorkflowGroup : NowComponent
         builder.AddComponentParameter(1, "Items", Workflows);
         builder.AddComponentParameter(2, "MaxColumns", MaxColumns);
         builder.AddComponentParameter(3, "Spacing", 2);
-        builder.AddComponentParameter(4, "EmptyContent", (RenderFragment)(emptyBuilder =>
+        builder.AddComponentParameter(4, "EmptyResults", (RenderFragment)(emptyBuilder =>
         {
             emptyBuilder.OpenComponent<MudText>(5);
             emptyBuilder.AddComponentParameter(6, "Class", "mt-2");
