@@ -10,7 +10,6 @@ using Selrodex.UnifiedClient.SharedUI.Components.UserManual;
 using Selrodex.UnifiedClient.Utility.Extensions;
 using Selrodex.UnifiedClient.ViewModels;
 using Microsoft.AspNetCore.Components.Authorization;
-using CommunityToolkit.Common;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.AvatarMenu
 {

@@ -1,5 +1,4 @@
 using AsyncAwaitBestPractices;
-using CommunityToolkit.Common.Extensions;
 using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
@@ -8,7 +7,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
 using Microsoft.AspNetCore.Components.Authorization;
-using ExecutionContext = Selrodex.UnifiedClient.ViewModels.ExecutionContext;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection.Dialogs;
 public partial class UploadFileDialog : NowComponent, IDisposable

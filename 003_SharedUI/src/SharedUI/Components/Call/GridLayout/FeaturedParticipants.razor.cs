@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
-using ViewModels;
 using Selrodex.UnifiedClient.ViewModels.Call;
 using Microsoft.AspNetCore.Components;
 using Selrodex.UnifiedClient.SharedUI.Components.Call.Shared;
