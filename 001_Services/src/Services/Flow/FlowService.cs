@@ -6,7 +6,6 @@ using System.Net.Http.Json;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Selrodex.UnifiedClient.Resources;
-using Selrodex.UnifiedClient.Services.Api.Base;
 using Selrodex.UnifiedClient.Services.Api.Flow;
 using Selrodex.UnifiedClient.Services.Models.Flow;
 using Selrodex.UnifiedClient.Utility.Notification;

@@ -1,4 +1,3 @@
-using Selrodex.UnifiedClient.Services.Models.Reports;
 
 namespace Selrodex.UnifiedClient.Services.Messages
 {
