@@ -13,22 +13,49 @@ public static class Bff
     private static readonly Dictionary<string, JsonObject> Codes = new();
     private static readonly Dictionary<string, JsonObject> Refresh = new();
     private static readonly Dictionary<string, JsonObject> Logins = new();
+    private static readonly Dictionary<string, string> Tokens = new();
+    private static readonly Dictionary<string, string> IdpSessions = new();
+    private const string IdpCookie = "idp.session";
 
     private static string Origin(HttpRequest r) => $"{r.Scheme}://{r.Host}";
 
     public static void Map(WebApplication app, Store s)
     {
-        app.MapGet("/bff/login", (HttpContext ctx, string? returnUrl, string? user) =>
+        app.MapGet("/bff/login", (HttpContext ctx, string? returnUrl, string? user, string? prompt) =>
         {
             lock (s.Gate)
             {
-                var u = s.UserById(user ?? s.SignInUser) ?? s.Users[0];
+                var signedIn = ctx.Request.Cookies.TryGetValue(Cookie, out var current) && s.Sessions.ContainsKey(current);
+                var idpUser = ctx.Request.Cookies.TryGetValue(IdpCookie, out var idp) && IdpSessions.TryGetValue(idp, out var known) ? known : null;
+                if (prompt == "none" && !signedIn && idpUser is null)
+                    return Results.Redirect(Local(returnUrl) + (Local(returnUrl).Contains('?') ? "&" : "?") + "error=login_required");
+                if (signedIn && (prompt == "none" || user is null)) return Results.Redirect(Local(returnUrl));
+                var u = s.UserById(prompt == "none" ? idpUser : user ?? idpUser ?? s.SignInUser) ?? s.Users[0];
+                if (idpUser != u.Str("id"))
+                {
+                    idp = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
+                    IdpSessions[idp] = u.Str("id");
+                    ctx.Response.Cookies.Append(IdpCookie, idp, new CookieOptions { HttpOnly = true, SameSite = SameSiteMode.Lax, Path = "/" });
+                }
                 var sid = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
                 s.Sessions[sid] = u.Str("id");
                 u["lastActivityTime"] = J.Iso(DateTimeOffset.UtcNow);
                 ctx.Response.Cookies.Append(Cookie, sid, new CookieOptions { HttpOnly = true, SameSite = SameSiteMode.Lax, Path = "/" });
             }
             return Results.Redirect(Local(returnUrl));
+        });
+
+        app.MapGet("/bff/token", (HttpContext ctx) =>
+        {
+            if (ctx.Request.Headers["X-CSRF"] != "1") return Results.Unauthorized();
+            lock (s.Gate)
+            {
+                if (!ctx.Request.Cookies.TryGetValue(Cookie, out var sid) || !s.Sessions.TryGetValue(sid, out var uid) || s.UserById(uid) is not { } u)
+                    return Results.Unauthorized();
+                if (!Tokens.TryGetValue(sid, out var t) || Store.ReadToken(t)?.FindFirst("exp") is not { } exp || long.Parse(exp.Value) < DateTimeOffset.UtcNow.AddMinutes(5).ToUnixTimeSeconds())
+                    Tokens[sid] = t = s.Issue(Origin(ctx.Request) + "/oidc", Origin(ctx.Request) + "/api", [.. s.UserClaims(u), new("sid", sid)], TimeSpan.FromHours(1));
+                return Results.Json(new { access_token = t });
+            }
         });
 
         app.MapGet("/bff/user", (HttpContext ctx) =>
@@ -50,9 +77,13 @@ public static class Bff
                 {
                     if (sid != current) return Results.BadRequest("Invalid session id.");
                     s.Sessions.Remove(current);
+                    Tokens.Remove(current);
+                    Logins.Remove(current);
                 }
+                if (ctx.Request.Cookies.TryGetValue(IdpCookie, out var idp)) IdpSessions.Remove(idp);
             }
             ctx.Response.Cookies.Delete(Cookie);
+            ctx.Response.Cookies.Delete(IdpCookie);
             return Results.Redirect(Local(returnUrl));
         });
 
@@ -105,12 +136,13 @@ public static class Bff
             });
         });
         oidc.MapGet("/jwks", () => Results.Json(new { keys = Array.Empty<object>() }));
-        oidc.MapGet("/authorize", (HttpContext ctx, string redirect_uri, string? state, string? nonce, string? code_challenge, string? scope, string client_id) =>
+        oidc.MapGet("/authorize", (HttpContext ctx, string redirect_uri, string? state, string? nonce, string? code_challenge, string? scope, string client_id, string? prompt) =>
         {
             lock (s.Gate)
             {
                 if (s.Caller(ctx) is not { } u)
-                    return Results.Redirect("/bff/login?returnUrl=" + Uri.EscapeDataString(ctx.Request.Path + ctx.Request.QueryString));
+                    return Results.Redirect(prompt == "none" ? $"{redirect_uri}{(redirect_uri.Contains('?') ? "&" : "?")}error=login_required&state={Uri.EscapeDataString(state ?? "")}"
+                        : "/bff/login?returnUrl=" + Uri.EscapeDataString(ctx.Request.Path + ctx.Request.QueryString));
                 var code = Convert.ToHexString(RandomNumberGenerator.GetBytes(16));
                 Codes[code] = new JsonObject
                 {

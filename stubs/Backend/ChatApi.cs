@@ -56,7 +56,7 @@ public static class ChatApi
     private static string? AcsCaller(Store s, HttpContext ctx)
     {
         var auth = ctx.Request.Headers.Authorization.ToString();
-        if (auth.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) && Store.ReadToken(auth[7..])?.FindFirst("acsId")?.Value is { } acs) return acs;
+        if (auth.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) && Store.ReadToken(auth[7..])?.FindFirst("skypeid")?.Value is { } acs) return "8:" + acs;
         return s.Caller(ctx)?.Str("acsId");
     }
 
@@ -101,7 +101,7 @@ public static class ChatApi
     private static void AddParticipants(Store s, JsonObject t, IEnumerable<(string Id, string Name)> people, string initiator, string? shareFrom)
     {
         var added = new JsonArray();
-        foreach (var (id, name) in people.Where(p => p.Id.Length > 0 && !Members(t).Contains(p.Id)).DistinctBy(p => p.Id).ToList())
+        foreach (var (id, name) in people.Select(p => (Id: s.UserById(p.Id)?.Str("acsId") ?? p.Id, p.Name)).Where(p => p.Id.Length > 0 && !Members(t).Contains(p.Id)).DistinctBy(p => p.Id).ToList())
         {
             var p = Participant(id, name.Length > 0 ? name : s.UserById(id)?.Str("displayName") ?? "", shareFrom);
             t.Arr("participants").Add(p);
@@ -129,7 +129,7 @@ public static class ChatApi
         IResult Token(HttpContext ctx) => SelrodexApi.Locked(s, ctx, u => J.Json(new JsonObject
         {
             ["endpoint"] = Origin(ctx), ["id"] = u.Str("acsId"), ["chatApiVersion"] = "2024-03-07",
-            ["token"] = s.Issue(Origin(ctx) + "acs", "acs", [new Claim("acsId", u.Str("acsId")), new("sub", u.Str("id")), new("scope", "chat voip")], TimeSpan.FromHours(24))
+            ["token"] = s.Issue(Origin(ctx) + "acs", "acs", [new Claim("skypeid", u.Str("acsId")[2..]), new("sub", u.Str("id")), new("scope", "chat voip")], TimeSpan.FromHours(24))
         }));
         app.MapPost("/api/accesstoken/createorgetacsuser", Token);
         app.MapPost("/api/accesstoken/refreshacstoken", Token);

@@ -29,6 +29,8 @@ SelrodexApi.Map(app, store);
 KnowledgeApi.Map(app, store);
 GraphApi.Map(app, store);
 ChatApi.Map(app, store);
+WorkspaceApi.Map(app, store);
+PowerBiApi.Map(app, store);
 
 app.MapFallbackToFile("index.html");
 app.Run();

@@ -604,6 +604,16 @@ public static class SelrodexApi
                 return Results.Ok();
             });
         });
+        app.MapMethods("/push/remove-device-token", ["POST", "DELETE"], async (HttpContext ctx) =>
+        {
+            var deviceId = (await ctx.Request.Body())?.AsObject().Get("deviceInfo")?.AsObject().Str("deviceId") ?? "";
+            return Locked(s, ctx, u =>
+            {
+                var gone = s.PushDevices.Where(d => d.Value.Str("userId") == u.Str("id") && (deviceId.Length == 0 || d.Key == deviceId)).Select(d => d.Key).ToList();
+                gone.ForEach(k => s.PushDevices.Remove(k));
+                return gone.Count > 0 ? Results.Ok() : Results.NotFound();
+            });
+        });
         app.MapPost("/push/get-web-push-public-key", () => { lock (s.Gate) return Results.Text(s.WebPushPublicKey); });
 
         app.MapPost("/vision/analyze", async (HttpContext ctx) =>

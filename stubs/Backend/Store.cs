@@ -94,6 +94,7 @@ public class Store
     public JsonObject Flags = new();
     public List<JsonObject> OrgSettings = new();
     public JsonObject Flow = new();
+    public JsonObject PowerBi = new();
     public Dictionary<string, Drive> Drives = new();
     public Dictionary<string, UploadSession> Uploads = new();
     public Dictionary<string, string> Sessions = new();
@@ -115,7 +116,8 @@ public class Store
     public Dictionary<string, JsonObject> ContainerMaps = new();
     public Dictionary<string, JsonObject> Recordings = new();
     public Dictionary<string, JsonObject> Threads = new();
-    public string WebPushPublicKey = Convert.ToBase64String(System.Security.Cryptography.RandomNumberGenerator.GetBytes(65)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+    public static readonly System.Security.Cryptography.ECDsa WebPushKey = System.Security.Cryptography.ECDsa.Create(System.Security.Cryptography.ECCurve.NamedCurves.nistP256);
+    public string WebPushPublicKey = WebPushKey.ExportParameters(false) is var p ? Convert.ToBase64String([0x04, .. p.Q.X!, .. p.Q.Y!]).TrimEnd('=').Replace('+', '-').Replace('/', '_') : "";
 
     public static readonly SymmetricSecurityKey Key = new(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32));
 
@@ -130,6 +132,7 @@ public class Store
         Divisions = List(seed, "divisions");
         Flags = seed["featureFlags"]!.AsObject().C();
         Flow = seed["flow"]!.AsObject().C();
+        PowerBi = seed["powerBI"]!.AsObject().C();
         foreach (var s in List(seed, "appSettings"))
         {
             s["groupId"] = "";
