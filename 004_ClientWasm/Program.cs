@@ -12,7 +12,7 @@ builder.RootComponents.Add<HeadOutlet>("head::after");
 
 builder.Services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(builder.HostEnvironment.BaseAddress) });
 builder.Services.AddTransient<AntiforgeryHandler>();
-foreach (var api in builder.Configuration.GetSection("ApiBaseAddresses").GetChildren())
+foreach (var api in ((IConfiguration)builder.Configuration).GetChildren().Where(c => c.Key.EndsWith("_API") || c.Key == "WASM_AUTH_PROVIDER"))
 {
     var baseAddress = new Uri(new Uri(builder.HostEnvironment.BaseAddress), api.Value);
     builder.Services.AddHttpClient(api.Key, client => client.BaseAddress = baseAddress)

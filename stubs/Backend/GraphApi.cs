@@ -39,6 +39,7 @@ public static class GraphApi
                     ? Results.File(i.Content, i.Meta["file"]?["mimeType"]?.ToString() ?? "application/octet-stream", download == true ? i.Meta.Str("name") : null)
                     : Results.NotFound();
         });
+        app.MapMethods("/v1.0/{**rest}", ["GET", "POST", "PATCH", "DELETE", "PUT"], async (HttpContext ctx, string rest) => Handle(s, ctx, rest, await ctx.Request.Body() as JsonObject));
         app.MapMethods("/graph/v1.0/{**rest}", ["GET", "POST", "PATCH", "DELETE", "PUT"], async (HttpContext ctx, string rest) => Handle(s, ctx, rest, await ctx.Request.Body() as JsonObject));
         app.MapMethods("/graph/drives/{**rest}", ["GET", "POST", "PATCH", "DELETE"], async (HttpContext ctx, string rest) => Handle(s, ctx, "drives/" + rest, await ctx.Request.Body() as JsonObject));
     }
@@ -103,7 +104,7 @@ public static class GraphApi
         int top = int.TryParse(q["$top"], out var t) ? t : 100, skip = int.TryParse(q["$skip"], out var sk) ? sk : 0;
         var page = new JsonObject { ["value"] = all.Skip(skip).Take(top).Select(u => (JsonNode?)GraphUser(u)).ToArr(), ["@odata.count"] = all.Count };
         if (skip + top < all.Count)
-            page["@odata.nextLink"] = $"{Origin(ctx)}/graph/v1.0/{self}?$filter={Uri.EscapeDataString(q["$filter"].ToString())}&$top={top}&$skip={skip + top}&$count=true";
+            page["@odata.nextLink"] = $"{Origin(ctx)}/v1.0/{self}?$filter={Uri.EscapeDataString(q["$filter"].ToString())}&$top={top}&$skip={skip + top}&$count=true";
         return J.Json(page);
     }
 
@@ -184,7 +185,7 @@ public static class GraphApi
             int top = int.TryParse(ctx.Request.Query["$top"], out var t) ? t : 50, skip = int.TryParse(ctx.Request.Query["$skip"], out var sk) ? sk : 0;
             var page = new JsonObject { ["value"] = all.Skip(skip).Take(top).Select(i => (JsonNode?)Item(i, ctx)).ToArr() };
             if (skip + top < all.Count)
-                page["@odata.nextLink"] = $"{Origin(ctx)}/graph/v1.0/drives/{d.Meta.Str("id")}/search(q='{m.Groups[1].Value}')?$top={top}&$skip={skip + top}";
+                page["@odata.nextLink"] = $"{Origin(ctx)}/v1.0/drives/{d.Meta.Str("id")}/search(q='{m.Groups[1].Value}')?$top={top}&$skip={skip + top}";
             return J.Json(page);
         }
         if ((m = Regex.Match(rest, @"^/items/root:/(.+):/createUploadSession$")).Success && method == "POST")
@@ -295,7 +296,7 @@ public static class GraphApi
             }).ToArr()
         };
         if (skip + top < events.Count)
-            page["@odata.nextLink"] = $"{Origin(ctx)}/graph/v1.0/me/calendarView?startDateTime={Uri.EscapeDataString(q["startDateTime"].ToString())}&endDateTime={Uri.EscapeDataString(q["endDateTime"].ToString())}&$top={top}&$skip={skip + top}";
+            page["@odata.nextLink"] = $"{Origin(ctx)}/v1.0/me/calendarView?startDateTime={Uri.EscapeDataString(q["startDateTime"].ToString())}&endDateTime={Uri.EscapeDataString(q["endDateTime"].ToString())}&$top={top}&$skip={skip + top}";
         return J.Json(page);
     }
 }

@@ -659,6 +659,14 @@ public static class SelrodexApi
             }
             return Results.Ok();
         });
+        app.MapPost("/captions/translate", async (HttpContext ctx) =>
+        {
+            var b = (await ctx.Request.Body())?.AsObject() ?? new JsonObject();
+            string Base(string l) => l.Split('-')[0].ToLowerInvariant();
+            return Base(b.Str("sourceLanguage")) == Base(b.Str("targetLanguage"))
+                ? J.Json(new JsonObject { ["language"] = b.Str("targetLanguage"), ["text"] = b.Str("text") })
+                : Results.Problem($"No translation from {b.Str("sourceLanguage")} to {b.Str("targetLanguage")} is available here.", statusCode: 501);
+        });
         app.MapPost("/timestamp", () => Results.Text(DateTimeOffset.UtcNow.ToString("o")));
 
         var maps = app.MapGroup("/callcontainermaps");
