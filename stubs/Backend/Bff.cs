@@ -1,4 +1,4 @@
-// Stands in for the BFF sign-in host (bff/login, bff/user, bff/logout), its identity provider (OIDC for the Microsoft and Flow sign-ins) and its token endpoints.
+// Stands in for the BFF sign-in host (bff/login, bff/user, bff/token, bff/logout), its identity provider (OIDC for the Microsoft and Flow sign-ins) and its token endpoints.
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Text;

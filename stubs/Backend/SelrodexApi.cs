@@ -1,4 +1,4 @@
-// Stands in for the Selrodex cloud APIs: app configuration, licences, users, contacts, groups, teams, tenant, meetings, API clients, push, Ida, search, vision, recording, captions, timestamps, call container maps, call events and Flow.
+// Stands in for the Selrodex cloud APIs: app configuration, licences, users, contacts, groups, teams, tenant, meetings, API clients, push, Ida, search, vision, recording, captions and their translation, timestamps, call container maps, call events and Flow.
 using System.Text.Json.Nodes;
 
 namespace Backend;
