@@ -4,8 +4,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.SharedUI.Components.Ida;
-using Selrodex.UnifiedClient.SharedUI.Extensions;
-using Selrodex.UnifiedClient.SharedUI.Services;
 using Selrodex.UnifiedClient.Utility.Extensions;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using Microsoft.AspNetCore.Components.Authorization;
@@ -83,7 +81,7 @@ public partial class MessageThread : NowComponent, IDisposable
     /// The cascading parameter to get our parent AskIda component.
     /// </summary>
     [CascadingParameter(Name = "AskIda")]
-    public AskIda? AskIda { get; set; }
+    public Pages.AskIda? AskIda { get; set; }
 
     /// <summary>
     /// The ICommand that will be executed when a user clicks on a link in the message thread.
