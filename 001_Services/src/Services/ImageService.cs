@@ -72,7 +72,7 @@ public partial class ImageService : ServiceBase<ImageNotificationCode>, IImageSe
 
     private void HandleLoginMessage(object o, LoginMessage loginMessage)
     {
-        if (loginMessage.Type == LoginMessageType.Succeeded)
+        if (loginMessage.Type == LoginMessageType.LoggedIn)
         {
             _loginTimer = new Timer(ProcessAllRequestQueues, null, 30000, Timeout.Infinite);
         }

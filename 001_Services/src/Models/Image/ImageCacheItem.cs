@@ -6,7 +6,7 @@ public class ImageCacheItem
 
     public ImageCacheItem(
         string id,
-        string image,
+        string image = "",
         DateTime? expirationTime = null,
         bool readWithDelegatedAccess = false
     )
