@@ -194,6 +194,9 @@ public static class GraphApi
         if ((m = Regex.Match(rest, @"^/items/root:/(.+):/(?:microsoft\.graph\.)?createUploadSession$")).Success && method == "POST")
         {
             var full = Uri.UnescapeDataString(m.Groups[1].Value);
+            if ((body?.Get("item") as JsonObject)?.Str("@microsoft.graph.conflictBehavior") == "fail" &&
+                d.Items.Values.Any(i => i.Meta["parentReference"]!["path"]!.ToString().EndsWith(":/" + full[..Math.Max(0, full.LastIndexOf('/'))]) && i.Meta.Str("name").Equals(Path.GetFileName(full), StringComparison.OrdinalIgnoreCase)))
+                return Error(409, "nameAlreadyExists", "An item with the same name already exists.");
             var id = J.NewId();
             var author = caller ?? new JsonObject { ["displayName"] = "Application" };
             s.Uploads[id] = new UploadSession { DriveId = d.Meta.Str("id"), Folder = Path.GetDirectoryName(full)?.Replace('\\', '/') ?? "", Name = Path.GetFileName(full), Author = author.Str("displayName") };
