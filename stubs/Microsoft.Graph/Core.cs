@@ -181,28 +181,22 @@ public class BatchRequestContent
 {
     private const int MaxSteps = 20;
 
-    public Dictionary<string, BatchRequestStep> BatchRequestSteps { get; } = new();
+    private readonly Dictionary<string, BatchRequestStep> _steps = new();
 
     public bool AddBatchRequestStep(BatchRequestStep step)
     {
-        if (BatchRequestSteps.Count >= MaxSteps) throw new ArgumentException($"A batch holds at most {MaxSteps} requests.");
-        return BatchRequestSteps.TryAdd(step.RequestId, step);
+        if (_steps.Count >= MaxSteps) throw new ArgumentException($"A batch holds at most {MaxSteps} requests.");
+        return _steps.TryAdd(step.RequestId, step);
     }
 
-    internal async Task<HttpContent> ToContentAsync()
+    internal HttpContent ToContent()
     {
         var requests = new JsonArray();
-        foreach (var step in BatchRequestSteps.Values)
+        foreach (var step in _steps.Values)
         {
             var uri = step.Request.RequestUri!.ToString();
             var version = uri.IndexOf("/v1.0/", StringComparison.OrdinalIgnoreCase);
-            var item = new JsonObject { ["id"] = step.RequestId, ["method"] = step.Request.Method.Method, ["url"] = version < 0 ? uri : uri[(version + 5)..] };
-            if (step.Request.Content != null)
-            {
-                item["body"] = JsonNode.Parse(await step.Request.Content.ReadAsStringAsync());
-                item["headers"] = new JsonObject { ["Content-Type"] = step.Request.Content.Headers.ContentType?.ToString() ?? "application/json" };
-            }
-            requests.Add(item);
+            requests.Add(new JsonObject { ["id"] = step.RequestId, ["method"] = step.Request.Method.Method, ["url"] = version < 0 ? uri : uri[(version + 5)..] });
         }
         return new StringContent(new JsonObject { ["requests"] = requests }.ToJsonString(), Encoding.UTF8, "application/json");
     }

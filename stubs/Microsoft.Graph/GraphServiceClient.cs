@@ -238,6 +238,6 @@ public class BatchRequest(string requestUrl, IBaseClient client) : BaseRequest(r
     public async Task<BatchResponseContent> PostAsync(BatchRequestContent batchRequestContent, CancellationToken cancellationToken = default)
     {
         Method = "POST";
-        return new BatchResponseContent(await SendRequestAsync(await batchRequestContent.ToContentAsync(), cancellationToken));
+        return new BatchResponseContent(await SendRequestAsync(batchRequestContent.ToContent(), cancellationToken));
     }
 }
