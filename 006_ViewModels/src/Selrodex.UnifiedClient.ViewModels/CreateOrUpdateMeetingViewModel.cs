@@ -2,7 +2,6 @@ using AutoMapper;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Selrodex.UnifiedClient.Services;
-using Selrodex.UnifiedClient.Services.Extensions;
 using Selrodex.UnifiedClient.Services.Models.Contacts;
 using Selrodex.UnifiedClient.Services.Models.KnowledgeCollection;
 using Selrodex.UnifiedClient.Services.Models.Meetings;

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
 using Selrodex.UnifiedClient.Services;
-using Selrodex.UnifiedClient.Services.Enums;
 using System;
 using Selrodex.UnifiedClient.Services.Models;
 using System.Threading.Tasks;

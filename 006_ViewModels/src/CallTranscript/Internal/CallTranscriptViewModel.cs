@@ -31,7 +31,7 @@ public partial class CallTranscriptViewModel : ViewModelBase<CallTranscriptNotif
     private bool canEditSummary;
 
     [ObservableProperty]
-    private CallTranscriptModel? transcript;
+    private CallTranscriptModel transcript;
 
     [ObservableProperty]
     private CallTranscriptStatus transcriptAvailabilityStatus = CallTranscriptStatus.Unknown;

@@ -7,7 +7,6 @@ using Selrodex.UnifiedClient.ViewModels.Models;
 using Selrodex.UnifiedClient.ViewModels.Models.Call;
 using Selrodex.UnifiedClient.ViewModels.Models.Chat;
 using System.Threading.Tasks;
-using Selrodex.UnifiedClient.ViewModels.Models.Calendar;
 
 namespace Selrodex.UnifiedClient.ViewModels;
 

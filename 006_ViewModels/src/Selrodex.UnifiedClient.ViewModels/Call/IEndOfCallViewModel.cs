@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.Input;
 using Selrodex.UnifiedClient.Utility;
 using Selrodex.UnifiedClient.Utility.Notification;
 using Selrodex.UnifiedClient.ViewModels.Models;
-using Selrodex.UnifiedClient.ViewModels.Models.Utility;
 
 namespace Selrodex.UnifiedClient.ViewModels.Call
 {

@@ -13,8 +13,6 @@ using Selrodex.UnifiedClient.Services.Models.UserSettings;
 using Selrodex.UnifiedClient.PlatformInterfaces.Models.PushNotification;
 using SetMeetingParameters = Selrodex.UnifiedClient.ViewModels.Models.Call.SetMeetingParameters;
 using JoinGroupCallParameters = Selrodex.UnifiedClient.ViewModels.Models.Call.JoinGroupCallParameters;
-using Selrodex.UnifiedClient.Services.Models.Company;
-using Selrodex.UnifiedClient.Services.Models.Call;
 
 namespace Selrodex.UnifiedClient.ViewModels.Call
 {
@@ -441,7 +439,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         /// Returns false if a call is already active or there is an incoming call active.  We do not want to let the user join a meeting if the app is already engaged in a call.
         /// </summary>
         /// <returns>True if the user can initiate a call.</returns>
-        private bool CanJoinTeamsMeeting(JoinTeamsMeetingParameters? _)
+        private bool CanJoinTeamsMeeting(JoinTeamsMeetingParameters _)
         {
             return CanJoinCall();
         }
@@ -450,7 +448,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         /// Returns false if a call is already active or there is an incoming call active.  We do not want to let the user join a meeting if the app is already engaged in a call.
         /// </summary>
         /// <returns>True if the user can initiate a call.</returns>
-        private bool CanJoinMeeting(JoinMeetingParameters? _)
+        private bool CanJoinMeeting(JoinMeetingParameters _)
         {
             return CanJoinCall();
         }

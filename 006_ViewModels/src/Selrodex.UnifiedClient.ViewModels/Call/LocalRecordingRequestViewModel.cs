@@ -19,7 +19,7 @@ public partial class LocalRecordingRequestViewModel : ViewModelBase<CallNotifica
     private readonly IContactsServiceSingleton _contactsService;
     private readonly IMapper _mapper;
     private bool _isCallActive;
-    [ObservableProperty] private List<ViewModels.Models.Call.LocalRecordingParticipantInfo> _localRecordingParticipants = [];
+    [ObservableProperty] private List<Models.Call.LocalRecordingParticipantInfo> _localRecordingParticipants = [];
 
     public LocalRecordingRequestViewModel(ICallService callService, IContactsServiceSingleton contactsService, IMapper mapper)
     {
@@ -35,7 +35,7 @@ public partial class LocalRecordingRequestViewModel : ViewModelBase<CallNotifica
     }
 
     [RelayCommand]
-    public async Task AcceptLocalRecordingRequestAsync(ViewModels.Models.LocalRecordingRequest localRecordingRequest)
+    public async Task AcceptLocalRecordingRequestAsync(Models.LocalRecordingRequest localRecordingRequest)
     {
         if (localRecordingRequest.RequestType == LocalRecordingRequestType.StartRecording)
         {
@@ -55,11 +55,11 @@ public partial class LocalRecordingRequestViewModel : ViewModelBase<CallNotifica
         await _callService.RejectLocalRecordingRequestAsync();
     }
 
-    private bool CanSendStartLocalRecordingRequest(LocalRecordingRequestParameters? parameters)
+    private bool CanSendStartLocalRecordingRequest(LocalRecordingRequestParameters parameters)
     {
         return CanPerformCallOperation() &&
                !IsPrivateCall &&
-               ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.CanRecord, parameters?.ParticipantId!);
+               ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.CanRecord, parameters.ParticipantId);
     }
 
     [RelayCommand(CanExecute = nameof(CanSendStartLocalRecordingRequest))]
@@ -68,11 +68,11 @@ public partial class LocalRecordingRequestViewModel : ViewModelBase<CallNotifica
         await _callService.SendStartLocalRecordingRequestAsync(parameters.ParticipantId);
     }
 
-    private bool CanSendStopLocalRecordingRequest(LocalRecordingRequestParameters? parameters)
+    private bool CanSendStopLocalRecordingRequest(LocalRecordingRequestParameters parameters)
     {
         return CanPerformCallOperation() &&
                !IsPrivateCall &&
-               ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.CanRecord, parameters?.ParticipantId!);
+               ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.CanRecord, parameters.ParticipantId);
     }
 
     [RelayCommand(CanExecute = nameof(CanSendStopLocalRecordingRequest))]
@@ -103,7 +103,7 @@ public partial class LocalRecordingRequestViewModel : ViewModelBase<CallNotifica
 
     private void HandleLocalRecordingParticipantsChanged()
     {
-        LocalRecordingParticipants = _mapper.Map<List<ViewModels.Models.Call.LocalRecordingParticipantInfo>>(_callService.LocalRecordingParticipants);
+        LocalRecordingParticipants = _mapper.Map<List<Models.Call.LocalRecordingParticipantInfo>>(_callService.LocalRecordingParticipants);
     }
 
     private void CallService_HandleNotificationRaised(NotificationArgs<CallNotificationCode, object> args)
@@ -113,7 +113,7 @@ public partial class LocalRecordingRequestViewModel : ViewModelBase<CallNotifica
             case CallNotificationCode.LocalRecordingRequestReceived:
                 if (args.Payload is Services.Models.Call.LocalRecordingRequest localRecordingRequest)
                 {
-                    NotificationHelper.RaiseNormal(CallNotificationCodeDM.LocalRecordingRequestReceived, _mapper.Map<ViewModels.Models.LocalRecordingRequest>(localRecordingRequest));
+                    NotificationHelper.RaiseNormal(CallNotificationCodeDM.LocalRecordingRequestReceived, _mapper.Map<Models.LocalRecordingRequest>(localRecordingRequest));
                 }
                 break;
 

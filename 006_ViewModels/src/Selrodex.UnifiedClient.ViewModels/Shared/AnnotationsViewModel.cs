@@ -2,7 +2,6 @@ using System.Drawing;
 using AutoMapper;
 using Microsoft.Extensions.Logging;
 using Selrodex.UnifiedClient.Services;
-using Selrodex.UnifiedClient.Services.Models.Session;
 
 namespace Selrodex.UnifiedClient.ViewModels;
 

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.Input;
-using Selrodex.UnifiedClient.Services.Models.IdaApi;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using Selrodex.UnifiedClient.ViewModels.Models.Call;
 using System.Collections.Generic;

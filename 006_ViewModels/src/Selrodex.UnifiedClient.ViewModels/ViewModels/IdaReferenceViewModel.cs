@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Models.Ida;
 using Selrodex.UnifiedClient.ViewModels.Models;
-using Selrodex.UnifiedClient.ViewModels.Utility;
 
 namespace Selrodex.UnifiedClient.ViewModels.ViewModels
 {

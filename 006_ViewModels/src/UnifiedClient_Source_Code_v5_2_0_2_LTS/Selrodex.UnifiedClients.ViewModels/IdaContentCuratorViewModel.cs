@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using static Selrodex.UnifiedClient.Resources.Strings.KnowledgeCollections;
 using Selrodex.UnifiedClient.Services;
-using Selrodex.UnifiedClient.Services.Commands;
 using Selrodex.UnifiedClient.Services.Models;
 using Selrodex.UnifiedClient.Services.Models.Ida;
 using Selrodex.UnifiedClient.Utility.Extensions;

@@ -2,7 +2,6 @@ using AutoMapper;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Selrodex.UnifiedClient.Services;
-using Selrodex.UnifiedClient.ViewModels.Interfaces.KnowledgeCollection;
 using Selrodex.UnifiedClient.ViewModels.Models;
 namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection
 {

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Messages;
-using Selrodex.UnifiedClient.ViewModels.Interfaces.KnowledgeCollection;
 
 namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
 

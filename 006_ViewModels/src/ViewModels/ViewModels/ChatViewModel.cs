@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.Input;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Utility.Extensions;
 using Selrodex.UnifiedClient.Utility.Notification;
-using Selrodex.UnifiedClient.ViewModels.Helpers;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using Selrodex.UnifiedClient.ViewModels.Models.Call;
 using ICallService = Selrodex.UnifiedClient.Services.ICallService;

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Selrodex.UnifiedClient.ViewModels.Components.KnowledgeCollection.Interfaces;
 using Selrodex.UnifiedClient.Services;
 
 using CommunityToolkit.Mvvm.Messaging;

@@ -3,7 +3,6 @@ namespace Selrodex.UnifiedClient.ViewModels.Call;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Models.Call;
 using Selrodex.UnifiedClient.Utility.Extensions;
-using Localization = Selrodex.UnifiedClient.Resources.Localization;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;

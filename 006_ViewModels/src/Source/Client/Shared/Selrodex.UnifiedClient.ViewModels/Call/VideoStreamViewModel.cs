@@ -1,5 +1,4 @@
 using AutoMapper;
-using Selrodex.UnifiedClient.Services.Collections;
 using Selrodex.UnifiedClient.Utility.Extensions;
 using Microsoft.AspNetCore.Components;
 using Selrodex.UnifiedClient.ViewModels.Models.Call;
