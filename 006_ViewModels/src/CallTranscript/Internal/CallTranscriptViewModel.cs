@@ -213,7 +213,7 @@ public partial class CallTranscriptViewModel : ViewModelBase<CallTranscriptNotif
             return;
         }
 
-        if (message.Type == CallTranscriptServiceMessageType.SummaryUpdateError)
+        if (message.Type == CallTranscriptServiceMessageType.UpdateSummaryFailed)
         {
             // Handle summary update error
             NotificationHelper.Raise(NotificationSeverity.Info, CallTranscriptNotificationCodeDM.UpdateSummaryFailed, null, null);

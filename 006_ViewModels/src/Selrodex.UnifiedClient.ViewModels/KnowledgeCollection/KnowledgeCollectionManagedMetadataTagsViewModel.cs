@@ -69,17 +69,17 @@ public partial class KnowledgeCollectionManagedMetadataTagsViewModel : ViewModel
     {
         switch (args.Code)
         {
-            case KnowledgeCollectionNotificationCode.AddingManagedMetadataTag:
+            case KnowledgeCollectionNotificationCode.AddingNewTag:
                 HandleAddingManagedMetadataTag(args);
                 break;
-            case KnowledgeCollectionNotificationCode.RemovingManagedMetadataTag:
+            case KnowledgeCollectionNotificationCode.RemovingExistingTag:
                 HandleRemovingManagedMetadataTag(args);
                 break;
             case KnowledgeCollectionNotificationCode.ManagedMetadataTagsUpdated:
                 HandleManagedMetadataTagsUpdated(args);
                 break;
-            case KnowledgeCollectionNotificationCode.AddingManagedMetadataTagFailed:
-            case KnowledgeCollectionNotificationCode.RemovingManagedMetadataTagFailed:
+            case KnowledgeCollectionNotificationCode.UpdateManagedMetadataTagsFailed:
+            case KnowledgeCollectionNotificationCode.UpdateManagedMetadataTagsFailedFileLocked:
                 HandleUpdateManagedMetadataTagsFailed(args);
                 break;
         }
@@ -96,7 +96,7 @@ public partial class KnowledgeCollectionManagedMetadataTagsViewModel : ViewModel
         try
         {
             IsBusy = true;
-            var results = await _knowledgeCollectionService.GetItemManagedTagsAsync(CurrentKnowledgeCollectionId, CurrentKnowledgeItemId);
+            var results = await _knowledgeCollectionService.GetManagedTagsForItemAsync(CurrentKnowledgeCollectionId, CurrentKnowledgeItemId);
             var dmItems = results.Select(result => _mapper.Map<ManagedMetadataTagDM>(result));
             // By assigning a new collection we are more explicitly triggering the UI update binding behavior.
             MetadataTags = [.. dmItems];

@@ -13,7 +13,7 @@ public class EffectiveAppSettingDM<T>
             if (Category == SettingsCategoriesDM.GroupSettings && !string.IsNullOrEmpty(key))
             {
                 var (category, featureFlag, isGroupConfigurable) = RemoteAppSettings.GetCustomSettingAttributes(key);
-                SettingsCategoriesDM settingsCategory = category;
+                SettingsCategoriesDM settingsCategory = Enum.Parse<SettingsCategoriesDM>(category.ToString());
                 Category = settingsCategory;
                 IsGroupConfigurable = isGroupConfigurable;
             }

@@ -68,17 +68,17 @@ namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection
         {
             switch (args.Code)
             {
-                case KnowledgeCollectionNotificationCode.AddingManagedMetadataCategoryValue:
+                case KnowledgeCollectionNotificationCode.AddingNewCategoryValue:
                     HandleAddingManagedMetadataCategoryValue(args);
                     break;
-                case KnowledgeCollectionNotificationCode.RemovingManagedMetadataCategoryValue:
+                case KnowledgeCollectionNotificationCode.RemovingExistingCategoryValue:
                     HandleRemovingManagedMetadataCategoryValue(args);
                     break;
-                case KnowledgeCollectionNotificationCode.AddingManagedMetadataCategoryValueSucceeded:
+                case KnowledgeCollectionNotificationCode.ManagedMetadataCategoryUpdated:
                     HandleManagedMetadataCategoryUpdated(args);
                     break;
-                case KnowledgeCollectionNotificationCode.AddingManagedMetadataCategoryValueFailed:
-                case KnowledgeCollectionNotificationCode.RemovingManagedMetadataCategoryValueFailed:
+                case KnowledgeCollectionNotificationCode.UpdateManagedMetadataCategoryFailed:
+                case KnowledgeCollectionNotificationCode.UpdateManagedMetadataCategoryFailedFileLocked:
                     HandleUpdateManagedMetadataCategoryFailed(args);
                     break;
                 default:

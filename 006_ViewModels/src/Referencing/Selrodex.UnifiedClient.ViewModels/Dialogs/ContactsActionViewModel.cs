@@ -146,7 +146,7 @@ public partial class ContactsActionViewModel : ViewModelBase, IContactsActionVie
 
     private bool CanStartCall(StartCallParameters scp)
     {
-        return scp.IsValid() && _callService.RegistrationState == RegistrationState.Registered && IsCallActive is false && _callService.IsIncomingActive is false && IsBusy is false;
+        return scp.IsValid() && _callService.RegistrationState == Services.Models.Call.RegistrationState.Registered && IsCallActive is false && _callService.IsIncomingActive is false && IsBusy is false;
     }
 
     private bool CanStartChat(StartChatParameters scp)

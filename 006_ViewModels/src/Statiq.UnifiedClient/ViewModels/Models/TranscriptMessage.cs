@@ -3,10 +3,5 @@ using System;
 
 namespace Selrodex.UnifiedClient.ViewModels.Models.CallTranscript
 {
-    public class CallTranscriptCaption
-    {
-        public string Message { get; set; }
-        public string SenderName { get; set; }
-        public DateTime DateTimeReceived { get; set; }
-    }
+    public readonly record struct CallTranscriptCaption(DateTime Timestamp, string DisplayName, List<string> Text, ContactDM? Contact);
 }

@@ -17,7 +17,7 @@ public partial class CameraPreviewViewModel : ObservableObject, ICameraPreviewVi
     private readonly IDeviceManagerService _deviceManagerService;
     private readonly IMapper _mapper;
     private ILocalCameraPreview _localCameraPreview;
-    private VideoDeviceInfo? _selectedCamera;
+    private Services.Models.Call.VideoDeviceInfo? _selectedCamera;
     private bool _disposed;
 
     public CameraPreviewViewModel(IDeviceManagerService deviceManagerService, IMapper mapper)
@@ -68,7 +68,7 @@ public partial class CameraPreviewViewModel : ObservableObject, ICameraPreviewVi
             }
 
             _localCameraPreview =
-                await _deviceManagerService.CreateLocalCameraPreviewAsync(_mapper.Map<VideoDeviceInfo>(_selectedCamera.Value));
+                await _deviceManagerService.CreateLocalCameraPreviewAsync(_mapper.Map<Services.Models.Call.VideoDeviceInfo>(_selectedCamera.Value));
 
             if (_localCameraPreview != null)
             {

@@ -73,7 +73,7 @@ public partial class CallSpotlightViewModel : ObservableObject, ICallSpotlightVi
     private bool CanPerformCallOperation()
     {
         return _callService.IsCallActive
-            && _callService.CallState != CallState.Idle
+            && _callService.CallState != CallState.Disconnected
             && !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId);
     }
 
