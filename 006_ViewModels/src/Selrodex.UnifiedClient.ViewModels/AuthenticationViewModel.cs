@@ -31,13 +31,13 @@ public partial class AuthenticationViewModel : ViewModelBase, IAuthenticationVie
 	[RelayCommand(CanExecute = nameof(CanStartAuthorization))]
 	private async Task StartAuthorizationAsync()
 	{
-		await _identityService.AuthorizeIdentityAsync(_type);
+		await _identityService.StartAuthorizationAsync(_type);
 	}
 
 	[RelayCommand(CanExecute = nameof(CanStartRevocation))]
 	private async Task StartRevocationAsync()
 	{
-		await _identityService.RemoveIdentityAsync(_type);
+		await _identityService.StartRevocationAsync(_type);
 	}
 
 	private bool CanStartAuthorization => !IsAuthenticated && !IsAuthorized;
@@ -46,13 +46,13 @@ public partial class AuthenticationViewModel : ViewModelBase, IAuthenticationVie
 
 public partial class FlowAuthenticationViewModel : AuthenticationViewModel, IFlowAuthenticationViewModel
 {
-	public FlowAuthenticationViewModel(IIdentityService identityService) : base(IdentityType.FlowIdentity, identityService)
+	public FlowAuthenticationViewModel(IIdentityService identityService) : base(IdentityType.Flow, identityService)
 	{
 	}
 }
 public partial class MicrosoftAuthenticationViewModel : AuthenticationViewModel, IMicrosoftAuthenticationViewModel
 {
-	public MicrosoftAuthenticationViewModel(IIdentityService identityService) : base(IdentityType.MicrosoftIdentity, identityService)
+	public MicrosoftAuthenticationViewModel(IIdentityService identityService) : base(IdentityType.Microsoft, identityService)
 	{
 	}
 }

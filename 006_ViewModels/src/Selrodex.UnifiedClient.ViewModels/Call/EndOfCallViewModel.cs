@@ -217,7 +217,7 @@ public partial class EndOfCallViewModel : ViewModelBase<EndOfCallNotesNotificati
 
     private void SetCollectionDetails(string collectionId, string? serverCallId = null)
     {
-        KnowledgeCollection? collection = _knowledgeCollectionService.KnowledgeCollections.FirstOrDefault(c => c.Id == collectionId);
+        var collection = _knowledgeCollectionService.KnowledgeCollections.FirstOrDefault(c => c.Id == collectionId);
         if (collection != null)
         {
             CurrentCollection = _mapper.Map<KnowledgeCollectionDM>(collection);
@@ -281,11 +281,11 @@ public partial class EndOfCallViewModel : ViewModelBase<EndOfCallNotesNotificati
 
     private async void HandleCallMessage(object o, CallMessage callMessage)
     {
-        if (callMessage.Type == CallMessageType.Status && callMessage.State == CallState.Connected)
+        if (callMessage.Type == CallMessageType.StateChanged && callMessage.State == CallState.Connected)
         {
             activeCallServerCallId = await _callService.GetServerCallIdAsync();
         }
-        else if (callMessage.Type == CallMessageType.Status && callMessage.State == CallState.Ended)
+        else if (callMessage.Type == CallMessageType.StateChanged && callMessage.State == CallState.Disconnected)
         {
             EndOfCallNotesEnabled =
                 _appConfigurationService.EffectiveSettings?.EndOfCallNotesEnabled?.EffectiveValue ?? false;
@@ -308,7 +308,7 @@ public partial class EndOfCallViewModel : ViewModelBase<EndOfCallNotesNotificati
 
     private async void HandleEndOfCallNotesMessage(object o, EndOfCallNotesMessage message)
     {
-        if (message.Type == EndOfCallNotesMessageType.Initialize)
+        if (message.Type == EndOfCallNotesMessageType.ShowOnlyEndOfCallNotes)
         {
             await InitializeEndOfCallNotesInternalAsync(message.CollectionId, message.ServerCallId);
             ShowOnlyEndOfCallNotes = true;

@@ -380,7 +380,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         {
             switch (args.Code)
             {
-                case KnowledgeCollectionNotificationCode.GetKCItemSuccess:
+                case KnowledgeCollectionNotificationCode.AddedToCollection:
                     //Keep track of the collection association so that when the join call starts, we can associate the media with the correct collection    
                     if(args.Payload is KCItemResult kcItemResult &&
                         kcItemResult.ItemType == KnowledgeItemType.Meeting &&
@@ -406,7 +406,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
                     //The call service can notify the view model that a meeting should be joined by raising the UseCase notification.
                     if(args.Payload is MeetingPushNotificationContext meetingUseCasePayload)
                     {
-                        await SetMeetingCommand.ExecuteAsync(new SetMeetingParameters(meetingUseCasePayload.MeetingId));
+                        await SetMeetingCommand.ExecuteAsync(new SetMeetingParameters(meetingUseCasePayload.MeetingId, null));
                     }
 
                     break;

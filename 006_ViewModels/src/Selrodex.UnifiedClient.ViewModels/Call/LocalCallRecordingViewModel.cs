@@ -52,10 +52,10 @@ public partial class LocalCallRecordingViewModel : ViewModelBase<CallNotificatio
         return _callService.IsCallActive &&
             _callService.IsLocalRecordingAvailable &&
             !_callService.IsTeamsMeeting &&
-            _callService.CallState != CallState.Idle &&
+            _callService.CallState != CallState.Disconnected &&
             !string.IsNullOrWhiteSpace(_callService.ActiveCallInfo.CallId) &&
             !isPrivateCall &&
-            _callService.LocalCallRecordingInfo.RecordingRequestState == RecordingRequestState.None;
+            _callService.LocalCallRecordingInfo.RecordingRequestState == RecordingRequestState.Idle;
     }
 
     private bool CanStartRecording()

@@ -37,7 +37,7 @@ public partial class LocalRecordingRequestViewModel : ViewModelBase<CallNotifica
     [RelayCommand]
     public async Task AcceptLocalRecordingRequestAsync(Models.LocalRecordingRequest localRecordingRequest)
     {
-        if (localRecordingRequest.RequestType == LocalRecordingRequestType.StartRecording)
+        if (localRecordingRequest.RequestType == Models.LocalRecordingRequestType.Start)
         {
             await _callService.StartLocalRecordingAsync();
         }
@@ -59,7 +59,7 @@ public partial class LocalRecordingRequestViewModel : ViewModelBase<CallNotifica
     {
         return CanPerformCallOperation() &&
                !IsPrivateCall &&
-               ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.CanRecord, parameters.ParticipantId);
+               ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.RecordingControl, parameters.ParticipantId);
     }
 
     [RelayCommand(CanExecute = nameof(CanSendStartLocalRecordingRequest))]
@@ -72,7 +72,7 @@ public partial class LocalRecordingRequestViewModel : ViewModelBase<CallNotifica
     {
         return CanPerformCallOperation() &&
                !IsPrivateCall &&
-               ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.CanRecord, parameters.ParticipantId);
+               ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.RecordingControl, parameters.ParticipantId);
     }
 
     [RelayCommand(CanExecute = nameof(CanSendStopLocalRecordingRequest))]
@@ -142,7 +142,7 @@ public partial class LocalRecordingRequestViewModel : ViewModelBase<CallNotifica
     private bool CanPerformCallOperation()
     {
         return _callService.IsCallActive &&
-               _callService.CallState != CallState.Idle &&
+               _callService.CallState != Services.Models.Call.CallState.Disconnected &&
                !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId);
     }
 

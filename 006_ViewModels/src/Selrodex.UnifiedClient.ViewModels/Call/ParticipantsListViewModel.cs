@@ -184,7 +184,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
 
         private void HandleCallStateChanged()
         {
-            if (_callService.CallState == Services.Models.Call.CallState.None)
+            if (_callService.CallState == Services.Models.Call.CallState.Disconnected)
             {
                 ParticipantList.Clear();
                 return;
@@ -291,7 +291,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
 
         private bool CanPerformCallOperation()
         {
-            return _callService.IsCallActive && _callService.CallState != Services.Models.Call.CallState.None && !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId);
+            return _callService.IsCallActive && _callService.CallState != Services.Models.Call.CallState.Disconnected && !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId);
         }
 
         private bool CanEnableCamera()
@@ -306,12 +306,12 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
 
         private bool CanEnableRemoteParticipantCamera(string userId)
         {
-            return CanPerformCallOperation() && ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.Camera, userId) && _callService.CameraEnabledStates.Any(p => p.ParticipantId == userId && !p.IsEnabled && p.RequestState == ParticipantControlEnabledRequestState.None) && ParticipantList.Any(p => p.AcsUserId == userId && !p.HasVideo);
+            return CanPerformCallOperation() && ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.CameraControl, userId) && _callService.CameraEnabledStates.Any(p => p.ParticipantId == userId && !p.IsEnabled && p.RequestState == ParticipantControlEnabledRequestState.Idle) && ParticipantList.Any(p => p.AcsUserId == userId && !p.HasVideo);
         }
 
         private bool CanDisableRemoteParticipantCamera(string userId)
         {
-            return CanPerformCallOperation() && ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.Camera, userId) && _callService.CameraEnabledStates.Any(p => p.ParticipantId == userId && p.IsEnabled && p.RequestState == ParticipantControlEnabledRequestState.None) && ParticipantList.Any(p => p.AcsUserId == userId && p.HasVideo);
+            return CanPerformCallOperation() && ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.CameraControl, userId) && _callService.CameraEnabledStates.Any(p => p.ParticipantId == userId && p.IsEnabled && p.RequestState == ParticipantControlEnabledRequestState.Idle) && ParticipantList.Any(p => p.AcsUserId == userId && p.HasVideo);
         }
 
 
