@@ -63,7 +63,7 @@ public partial class CreateOrUpdateMeetingViewModel : ViewModelBase<MeetingNotif
 
             if (!CanToggleGuests)
             {
-                MeetingParameters.AllowGuests = guestsAllowed == MeetingGuestsAllowed.GuestsAllowed;
+                MeetingParameters.AllowGuests = guestsAllowed == MeetingGuestsAllowed.AlwaysAllowed;
             }
         });
     }
@@ -330,11 +330,11 @@ public partial class CreateOrUpdateMeetingViewModel : ViewModelBase<MeetingNotif
                 CurrentMeeting = _mapper.Map<MeetingDM>(meeting);
                 if (creating)
                 {
-                    NotificationHelper.RaiseSuccess(MeetingNotificationCodeDM.CreateSuccess);
+                    NotificationHelper.RaiseSuccess(MeetingNotificationCodeDM.CreatedSuccessfully);
                 }
                 else
                 {
-                    NotificationHelper.RaiseSuccess(MeetingNotificationCodeDM.UpdateSuccess);
+                    NotificationHelper.RaiseSuccess(MeetingNotificationCodeDM.UpdatedSuccessfully);
                 }
             }
             else
@@ -401,7 +401,7 @@ public partial class CreateOrUpdateMeetingViewModel : ViewModelBase<MeetingNotif
     private bool GetDefaultGuestsAllowed()
     {
         var guestsAllowed = _appConfigurationService.EffectiveSettings?.MeetingGuestsAllowed?.EffectiveValue;
-        return guestsAllowed == MeetingGuestsAllowed.GuestsAllowed || guestsAllowed == MeetingGuestsAllowed.GuestsAllowedAndCanToggle;
+        return guestsAllowed == MeetingGuestsAllowed.AlwaysAllowed || guestsAllowed == MeetingGuestsAllowed.DefaultEnabled;
     }
 
     private static bool IsValidEmail(string email)

@@ -138,7 +138,7 @@ public partial class UserManagementViewModel : ViewModelBase, IUserManagementVie
         var result = await _userManagementService.UpdateUserAsync(new UserUpdateRequest
         {
             Id = user.Contact?.UserId ?? string.Empty,
-            State = user.State ? UserState.Disabled : UserState.Active
+            State = user.State ? UserState.Inactive : UserState.Active
         });
 
         if (result is not null)
@@ -151,10 +151,10 @@ public partial class UserManagementViewModel : ViewModelBase, IUserManagementVie
     {
         var result = userType switch
         {
-            UserType.External => Strings.ExternalGuest,
-            UserType.Employee | UserType.Invitee => Strings.ExternalUser,
-            UserType.Invitee => Strings.InternalGuest,
-            UserType.Employee => Strings.InternalUser,
+            UserType.ExternalGuest => Strings.ExternalGuest,
+            UserType.ExternalUser => Strings.ExternalUser,
+            UserType.InternalGuest => Strings.InternalGuest,
+            UserType.InternalUser => Strings.InternalUser,
             _ => Strings.Unknown
         };
 

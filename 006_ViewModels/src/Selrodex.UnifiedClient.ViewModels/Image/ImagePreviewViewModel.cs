@@ -105,7 +105,7 @@ public partial class ImagePreviewViewModel : ViewModelBase<KnowledgeCollectionNo
 
     private void HandleContentManagementMessage(object o, ContentManagementMessage message)
     {
-        if (message.Type == ContentManagementMessageType.End
+        if (message.Type == ContentManagementMessageType.ItemUploaded
             && message.ItemType == ContentManagementItemType.Image)
         {
             // Remote captures are handled by HandleRemoteCaptureMessage,
@@ -125,7 +125,7 @@ public partial class ImagePreviewViewModel : ViewModelBase<KnowledgeCollectionNo
 
     private void HandleRemoteCaptureMessage(object o, RemoteCaptureMessage message)
     {
-        if (message.Type == RemoteCaptureMessageType.KCUploadComplete)
+        if (message.Type == RemoteCaptureMessageType.Complete)
         {
             _pendingRemoteCaptureDriveId = message.DriveId;
         }
@@ -206,7 +206,7 @@ public partial class ImagePreviewViewModel : ViewModelBase<KnowledgeCollectionNo
         if (args.Code == KnowledgeCollectionNotificationCode.ItemUpdated)
         {
             if (args.Payload is KCItemResult result
-                && result.Result == KCItemResultCode.Successful)
+                && result.Result == KCItemResultCode.Success)
             {
                 var item = result.Item;
                 if (item is ImageKnowledgeItem updatedImage)
@@ -216,7 +216,7 @@ public partial class ImagePreviewViewModel : ViewModelBase<KnowledgeCollectionNo
                         && _pendingRemoteCaptureDriveId.Equals(updatedImage.DriveId))
                     {
                         // Use thumbnail, which is the same preview used for normal uploaded images.
-                        var response = await _imageProvider.GetThumbnailAsGuestAsync(updatedImage.DriveId, string.Empty);
+                        var response = await _imageProvider.GetThumbnailAsGuestAsync(updatedImage.DriveId, string.Empty, default);
                         PreviewUrl = response.ImageUrl;
                         ImageUrl = updatedImage.Url;
                         InvokeUploadCompletedChanged();

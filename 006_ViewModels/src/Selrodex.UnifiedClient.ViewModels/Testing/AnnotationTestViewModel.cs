@@ -143,7 +143,7 @@ public partial class AnnotationTestViewModel : ViewModelBase<AnnotationNotificat
             points.Add(new PointF(x, y));
         }
 
-        return new AnnotationItem(AnnotationType.Scribble, points);
+        return new AnnotationItem(AnnotationType.Freehand, points);
     }
 
     /// <summary>

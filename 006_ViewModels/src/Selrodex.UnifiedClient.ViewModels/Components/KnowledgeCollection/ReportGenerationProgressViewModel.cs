@@ -29,15 +29,15 @@ public partial class ReportGenerationProgressViewModel : ViewModelBase, IReportG
 
     private void HandleReportGenerationMessage(object o, ReportGenerationMessage message)
     {
-        if (message.Type == ReportGenerationMessageType.Started)
+        if (message.Type == ReportGenerationMessageType.ReportStarted)
         {
             ProcessingInProgress = true;
         }
-        else if (message.Type == ReportGenerationMessageType.Succeeded)
+        else if (message.Type == ReportGenerationMessageType.ReportFinished)
         {
             ProcessingInProgress = false;
         }
-        else if (message.Type == ReportGenerationMessageType.Failed)
+        else if (message.Type == ReportGenerationMessageType.ReportError)
         {
             ProcessingInProgress = false;
         }

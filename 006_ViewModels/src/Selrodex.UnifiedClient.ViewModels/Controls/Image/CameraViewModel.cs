@@ -335,7 +335,7 @@ namespace Selrodex.UnifiedClient.ViewModels
             {
                 return _cameraService.IsStarted &&
                     _cameraService.IsVideoRecordingAvailable &&
-                    _cameraService.VideoRecordingRequestState == VideoRecordingRequestState.None &&
+                    _cameraService.VideoRecordingRequestState == VideoRecordingRequestState.Idle &&
                     !string.IsNullOrWhiteSpace(KnowledgeCollectionId) &&
                     !_cameraService.IsVideoRecordingActive;
             }
@@ -364,7 +364,7 @@ namespace Selrodex.UnifiedClient.ViewModels
             {
                 return _cameraService.IsStarted &&
                     _cameraService.IsVideoRecordingAvailable &&
-                    _cameraService.VideoRecordingRequestState == VideoRecordingRequestState.None &&
+                    _cameraService.VideoRecordingRequestState == VideoRecordingRequestState.Idle &&
                     _cameraService.IsVideoRecordingActive;
             }
         }
@@ -449,7 +449,7 @@ namespace Selrodex.UnifiedClient.ViewModels
         /// <param name="forCV"></param>
         private void SendMessage(JSImageReference jsImageReference, GeoCoordinate location, bool forCV)
         {
-            _messengerService.Send(new ImageCaptureMessage(forCV ? ImageCaptureMessageType.ForComputerVision : ImageCaptureMessageType.ForKnowledgeCollection, jsImageReference, KnowledgeCollectionId, location: location));
+            _messengerService.Send(new ImageCaptureMessage(forCV ? ImageCaptureMessageType.ImageCapturedForCV : ImageCaptureMessageType.ImageCaptured, jsImageReference, KnowledgeCollectionId, location: location));
 
             if (forCV)
             {
@@ -465,9 +465,9 @@ namespace Selrodex.UnifiedClient.ViewModels
 
         private void ComputerVisionService_NotificationRaised(NotificationArgs<ComputerVisionNotificationCode, object> args)
         {
-            if (args.Code == ComputerVisionNotificationCode.UnknownError)
+            if (args.Code == ComputerVisionNotificationCode.ErrorGettingVisionResults)
             {
-                NotificationHelper.RaiseError(CameraNotificationCodeDM.ComputerVisionError, ComputerVisionNotificationCode.UnknownError.ToString());
+                NotificationHelper.RaiseError(CameraNotificationCodeDM.ComputerVisionError, ComputerVisionNotificationCode.ErrorGettingVisionResults.ToString());
             }
         }
 
@@ -505,7 +505,7 @@ namespace Selrodex.UnifiedClient.ViewModels
 
         async partial void OnKnowledgeCollectionIdChanged(string value)
         {
-            KnowledgeCollection knowledgeCollection = string.IsNullOrEmpty(value) ? null : await _knowledgeCollectionService.GetKnowledgeCollectionAsync(value);
+            var knowledgeCollection = string.IsNullOrEmpty(value) ? null : await _knowledgeCollectionService.GetKnowledgeCollectionAsync(value);
             KnowledgeCollectionName = knowledgeCollection?.Name;
         }
 
