@@ -53,7 +53,7 @@ public partial class LocalScreenShareViewModel : ViewModelBase, ILocalScreenShar
 
     private void HandleCallStateChanged()
     {
-        IsCallActive = _callService.IsCallActive && _callService.CallState != Services.Models.Call.CallState.None && !string.IsNullOrWhiteSpace(_callService.ActiveCallInfo.CallId);
+        IsCallActive = _callService.IsCallActive && _callService.CallState != Services.Models.Call.CallState.Disconnected && !string.IsNullOrWhiteSpace(_callService.ActiveCallInfo.CallId);
         ToggleLocalScreenShareCommand.NotifyCanExecuteChanged();
     }
 }

@@ -71,7 +71,7 @@ public partial class MuteAllViewModel : ViewModelBase<CallNotificationCodeDM>, I
 
     private bool CanPerformCallOperation()
     {
-        return _callService.IsCallActive && _callService.CallState != Services.Models.Call.CallState.None && !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId);
+        return _callService.IsCallActive && _callService.CallState != Services.Models.Call.CallState.Disconnected && !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId);
     }
 
     private void CallService_NotificationRaised(NotificationArgs<CallNotificationCode, object> args)

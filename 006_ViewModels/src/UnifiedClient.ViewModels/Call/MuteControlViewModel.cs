@@ -53,7 +53,7 @@ public partial class MuteControlViewModel : ViewModelBase, IMuteControlViewModel
 
     private bool CanPerformCallOperation()
     {
-        return _callService.IsCallActive && _callService.CallState != Services.Models.Call.CallState.None && !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId);
+        return _callService.IsCallActive && _callService.CallState != Services.Models.Call.CallState.Disconnected && !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId);
     }
 
     private bool CanMute()
@@ -77,8 +77,8 @@ public partial class MuteControlViewModel : ViewModelBase, IMuteControlViewModel
     private bool CanUnmuteRemoteParticipant(string userId)
     {
         return CanPerformCallOperation()
-               && ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.Microphone, userId)
-               && _callService.MicrophoneEnabledStates.Any(p => p.ParticipantId == userId && !p.IsEnabled && p.RequestState == ParticipantControlEnabledRequestState.Unknown);
+               && ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.MicrophoneControl, userId)
+               && _callService.MicrophoneEnabledStates.Any(p => p.ParticipantId == userId && !p.IsEnabled && p.RequestState == ParticipantControlEnabledRequestState.Idle);
     }
 
     private bool ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType capabilityType, string userId)

@@ -18,6 +18,6 @@ public partial class AddParticipantViewModel : ObservableObject, IAddParticipant
 
     private bool CanAddParticipant(AddParticipantParameters parameters) =>
         _callService.IsCallActive &&
-        _callService.CallState != Services.Models.Call.CallState.None &&
+        _callService.CallState != Services.Models.Call.CallState.Disconnected &&
         !String.IsNullOrEmpty(_callService.ActiveCallInfo.CallId);
 }

@@ -46,7 +46,7 @@ public partial class CallOptionsDrawerViewModel : ObservableObject, ICallOptions
         this.MeetingId = _callService.ActiveCallInfo.MeetingId;
         this.Meeting = _mapper.Map<MeetingDM>(_callService.ActiveCallInfo.Meeting);
         string? collectionId = (_callService.ActiveCallInfo.Context as KnowledgeCollectionContext)?.CollectionId;
-        KnowledgeCollection? collection = null;
+        Services.Models.KnowledgeCollection.KnowledgeCollection? collection = null;
         if (!String.IsNullOrWhiteSpace(collectionId))
             collection = await _knowledgeCollectionService.GetKnowledgeCollectionAsync(collectionId);
         this.ActiveCallCollectionName = collection?.Name ?? String.Empty;

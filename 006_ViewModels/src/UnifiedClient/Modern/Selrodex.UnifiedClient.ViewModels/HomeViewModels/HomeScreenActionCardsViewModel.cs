@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.Utility.Extensions;
 
 namespace Selrodex.UnifiedClient.ViewModels
 {

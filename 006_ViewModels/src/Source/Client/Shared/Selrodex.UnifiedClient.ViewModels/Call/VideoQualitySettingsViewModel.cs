@@ -108,6 +108,6 @@ public partial class VideoQualitySettingsViewModel : ObservableObject, IVideoQua
 
     private bool CanApplyMediaProfile()
     {
-        return (_callService.IsCallActive && _callService.CallState != Services.Models.Call.CallState.Initial && !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId));
+        return (_callService.IsCallActive && _callService.CallState != Services.Models.Call.CallState.Disconnected && !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId));
     }
 }
