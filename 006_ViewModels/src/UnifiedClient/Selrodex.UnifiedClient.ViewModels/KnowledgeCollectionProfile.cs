@@ -8,7 +8,7 @@ namespace Selrodex.UnifiedClient.ViewModels
     {
         public KnowledgeCollectionProfile() 
         {
-            CreateMap<KnowledgeCollection, KnowledgeCollectionDM>()
+            CreateMap<Services.Models.KnowledgeCollection.KnowledgeCollection, KnowledgeCollectionDM>()
                 .IgnoreAllPropertiesWithAnInaccessibleSetter();
             
             CreateMap<KnowledgeItem, KnowledgeItemDM>()

@@ -36,12 +36,12 @@ namespace Selrodex.UnifiedClient.ViewModels
 
 		private async void HandleAppConfigurationServiceMessage(object o, AppConfigurationMessage message)
 		{
-			if (_authService.IsLoggedIn && message.Type == AppConfigurationMessageType.ConfigurationChanged)
+			if (_authService.IsLoggedIn && message.Type == AppConfigurationMessageType.Configured)
 			{
 				var customMessagesSettingsJson = _appConfigurationService.EffectiveSettings?.CustomMessagesSettingsJson?.EffectiveValue;
 				var customMessageSettings = CustomMessagesSettingsDM.FromJson(customMessagesSettingsJson);
 
-				LoginMessageAccepted = await _userSettingsService.GetAsync<bool>(ACCEPTED_LOGIN_MESSAGE_KEY);
+				LoginMessageAccepted = await _userSettingsService.GetAsync<bool>(ACCEPTED_LOGIN_MESSAGE_KEY, false);
 				LoginMessage = customMessageSettings.LoginMessage;
 
 				if (!customMessageSettings.ShowLoginMessage)

@@ -96,10 +96,10 @@ public partial class CalendarEventViewModel : ViewModelBase<MeetingNotificationC
     {
         if (args.Payload is KCItemResult result)
         {
-            if ((args.Code == KnowledgeCollectionNotificationCode.Added)
-                || ((args.Code == KnowledgeCollectionNotificationCode.Synced) && (result.Result == KCItemResultCode.Added)))
+            if ((args.Code == KnowledgeCollectionNotificationCode.AddedToCollection)
+                || ((args.Code == KnowledgeCollectionNotificationCode.ItemUpdated) && (result.Result == KCItemResultCode.Success)))
             {
-                if ((result.ItemType == KnowledgeItemType.CalendarEvent) && (result.ItemReferenceId == Event.ReferenceIdForCollections))
+                if ((result.ItemType == KnowledgeItemType.Meeting) && (result.ItemReferenceId == Event.ReferenceIdForCollections))
                 {
                     CollectionId = result.CollectionId ?? string.Empty;
                     OnPropertyChanged(nameof(Event));
@@ -134,11 +134,11 @@ public partial class CalendarEventViewModel : ViewModelBase<MeetingNotificationC
                 Meeting = null;
             }
 
-            KnowledgeCollection? collection = null;
+            Services.Models.KnowledgeCollection.KnowledgeCollection? collection = null;
 
             if (!string.IsNullOrEmpty(value.ReferenceIdForCollections))
             {
-                collection = await knowledgeCollectionService.GetKnowledgeCollectionForItem(KnowledgeItemType.CalendarEvent, value.ReferenceIdForCollections);
+                collection = await knowledgeCollectionService.GetKnowledgeCollectionForItem(KnowledgeItemType.Meeting, value.ReferenceIdForCollections);
             }
 
             CollectionId = collection?.Id ?? string.Empty;

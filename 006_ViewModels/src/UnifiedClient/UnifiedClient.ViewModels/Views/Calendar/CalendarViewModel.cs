@@ -71,7 +71,7 @@ public partial class CalendarViewModel : ViewModelBase, ICalendarViewModel
         {
             case MeetingNotificationCode.Cancelled:
             case MeetingNotificationCode.Updated:
-            case MeetingNotificationCode.Invited:
+            case MeetingNotificationCode.Created:
                 if (args.Payload is MeetingNotificationArgs meetingNotificationArgs)
                 {
                     bool oldMeetingInRange = IsWithinEventsDateRange(meetingNotificationArgs.OldMeeting?.StartTime);

@@ -77,7 +77,7 @@ public partial class SpotlightImageViewModel : ViewModelBase<SpotlightImageCodeD
     {
         switch (args.Code)
         {
-            case SpotlightImageNotificationCode.SpotlightImageDownloaded:
+            case SpotlightImageNotificationCode.ImageLoaded:
                 if (args.Payload is SpotlightedImage spotlight)
                 {
                     if (spotlight.ImageId == SpotlightedImageDM.ImageId && spotlight.SpotlightId == SpotlightedImageDM.SpotlightId)
@@ -88,7 +88,7 @@ public partial class SpotlightImageViewModel : ViewModelBase<SpotlightImageCodeD
                     }
                 }
                 break;
-            case SpotlightImageNotificationCode.SpotlightImageFailedToLoad:
+            case SpotlightImageNotificationCode.ImageLoadFailed:
                 if (args.Payload is SpotlightedImage failedSpotlight)
                 {
                     if (failedSpotlight.ImageId == SpotlightedImageDM.ImageId && failedSpotlight.SpotlightId == SpotlightedImageDM.SpotlightId)

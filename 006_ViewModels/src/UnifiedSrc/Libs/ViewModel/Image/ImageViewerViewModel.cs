@@ -176,7 +176,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Image
         {
             switch (args.Code)
             {
-            case KnowledgeCollectionNotificationCode.ItemAdded:
+            case KnowledgeCollectionNotificationCode.AddedToCollection:
                 if (args.Payload is KCItemResult result)
                 {
                     if (_displaySavedImage &&
@@ -191,7 +191,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Image
                 }
                 break;
 
-            case KnowledgeCollectionNotificationCode.CVAnalysisComplete:
+            case KnowledgeCollectionNotificationCode.ItemUpdated:
                 if (args.Payload is KCItemResult { Result: KCItemResultCode.Success } cvAnalysisResult &&
                     cvAnalysisResult.Item is ImageKnowledgeItem imageWithAnalysis &&
                     imageWithAnalysis.Id == Image?.Id)
@@ -202,7 +202,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Image
                 }
                 break;
 
-            case KnowledgeCollectionNotificationCode.CollectionSyncing:
+            case KnowledgeCollectionNotificationCode.AddToCollectionFailed:
                 if (IsSaving &&
                     args.Payload is KCItemResult syncResult &&
                     syncResult.ItemType == KnowledgeItemType.Image)
@@ -257,12 +257,12 @@ namespace Selrodex.UnifiedClient.ViewModels.Image
 
         private void HandleImageMessage(object? sender, ImageMessage message)
         {
-            if (message.Type == ImageMessageType.NewImage)
+            if (message.Type == ImageMessageType.GotImage)
             {
                 Image = _nextImage;
                 ImageUrl = message.Item.Image;
             }
-            else if (message.Type == ImageMessageType.NavigatedAway)
+            else if (message.Type == ImageMessageType.FailedToGetImage)
             {
                 Image = null;
                 ImageUrl = string.Empty;
@@ -279,7 +279,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Image
                 _nextImage = _mapper.Map<ImageKnowledgeItemDM>(knowledgeItem);
                 var withAnnotations = !string.IsNullOrEmpty(_activeCallServerCallId) &&
                     _nextImage.ServerCallId == _activeCallServerCallId;
-                var uri = _imageService.GetImage(_nextImage.DriveId, _nextImage.Id, withAnnotations: withAnnotations);
+                var uri = _imageService.GetImage(_nextImage.DriveId, _nextImage.Id);
                 if (!string.IsNullOrEmpty(uri))
                 {
                     Image = _nextImage;
@@ -411,7 +411,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Image
                 var substringStart = ImageUrl.IndexOf("base64,") + 7;
                 byte[] img = Convert.FromBase64String(ImageUrl[substringStart..]);
 
-                var analysis = await _computerVisionService.AnalyseImageDataAsync(img);
+                var analysis = await _computerVisionService.AnalyseImageDataAsync(img, default);
                 if (analysis != null && Image != null)
                 {
                     await _knowledgeCollectionService.UpdateImageAnalysis(CollectionId, Image.Id, analysis);

@@ -138,7 +138,7 @@ namespace Selrodex.UnifiedClient.ViewModels
         }
 
         private bool CanSendMessage() => !string.IsNullOrEmpty(ChatThreadId)
-            && _idaChatService.State == IdaChatServiceState.Chatting;
+            && _idaChatService.State == IdaChatServiceState.Idle;
 
         public bool SaveDraftChatMessage(string draftMessage) => true;
 
