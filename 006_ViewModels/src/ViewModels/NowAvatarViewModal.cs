@@ -54,7 +54,7 @@ public partial class NowAvatarViewModel : ViewModelBase, INowAvatarViewModel
 
     private void HandleImageMessage(object sender, ImageMessage message)
     {
-        if (message.Type == ImageMessageType.Person)
+        if (message.Type == ImageMessageType.GotProfilePicture)
         {
             if (Contact is not null && !string.IsNullOrEmpty(Contact.UserPrincipalName) && (Contact.UserPrincipalName == message.Item.Id))
             {

@@ -101,7 +101,7 @@ public partial class CallRecordingViewModel : ViewModelBase<CallNotificationCode
 
             if (recording != null)
             {
-                status = recording.HasValidDriveId() ? CallRecordingStatus.Active : CallRecordingStatus.PendingSync;
+                status = recording.HasValidDriveId() ? CallRecordingStatus.Available : CallRecordingStatus.InProgress;
             }
             else
             {
@@ -190,12 +190,12 @@ public partial class CallRecordingViewModel : ViewModelBase<CallNotificationCode
     {
         return _callService.IsCallActive &&
                !IsTeamsMeeting &&
-               _callService.CallState != CallState.EndingCall &&
+               _callService.CallState != CallState.Disconnecting &&
                !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId) &&
                _callService.CallRecordingInfo.IsEnabled &&
                !IsPrivateCall &&
                !string.IsNullOrWhiteSpace(_appConfigurationService.EffectiveSettings?.KnowledgeCaptureDriveId?.EffectiveValue) &&
-               _callService.CallRecordingInfo.RecordingRequestState == RecordingRequestState.None;
+               _callService.CallRecordingInfo.RecordingRequestState == RecordingRequestState.Idle;
     }
 
     private bool CanPauseRecording()

@@ -104,7 +104,7 @@ public partial class FlashlightViewModel : ViewModelBase<CallNotificationCodeDM>
     private bool CanPerformCallOperation()
     {
         return this._callService.IsCallActive &&
-            this._callService.CallState != CallState.None &&
+            this._callService.CallState != CallState.Disconnected &&
             !string.IsNullOrEmpty(this._callService.ActiveCallInfo.CallId);
     }
 
@@ -144,12 +144,12 @@ public partial class FlashlightViewModel : ViewModelBase<CallNotificationCodeDM>
     private bool CanStartRemoteParticipantFlashlight(string userId)
     {
         return CanPerformCallOperation() &&
-               ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.FlashlightCapability, userId) &&
+               ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.FlashlightControl, userId) &&
                this._callService.FlashlightEnabledStates.Any(
                    p => p.ParticipantId == userId
                     && !p.IsEnabled
                     && p.IsSupported
-                    && p.RequestState == ParticipantControlEnabledRequestState.NoRequest);
+                    && p.RequestState == ParticipantControlEnabledRequestState.Idle);
     }
 
     /// <summary>
@@ -162,12 +162,12 @@ public partial class FlashlightViewModel : ViewModelBase<CallNotificationCodeDM>
     private bool CanStopRemoteParticipantFlashlight(string userId)
     {
         return CanPerformCallOperation() &&
-               ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.FlashlightCapability, userId) &&
+               ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.FlashlightControl, userId) &&
                this._callService.FlashlightEnabledStates.Any(
                    p => p.ParticipantId == userId
                     && p.IsEnabled
                     && p.IsSupported
-                    && p.RequestState == ParticipantControlEnabledRequestState.NoRequest);
+                    && p.RequestState == ParticipantControlEnabledRequestState.Idle);
     }
 
     /// <summary>

@@ -199,7 +199,7 @@ namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection
 
         private async void HandleCallStateChanged()
         {
-            _activeServerCallId = (_callService.CallState == CallState.CallConnected) ? await _callService.GetServerCallIdAsync() : string.Empty;
+            _activeServerCallId = (_callService.CallState == CallState.Connected) ? await _callService.GetServerCallIdAsync() : string.Empty;
             SetIsActiveCall();
         }
 

@@ -259,7 +259,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         [RelayCommand(CanExecute = nameof(CanGotoCallChat))]
         public async Task GotoCallChatAsync()
         {
-            GotoCallChatThreadId = await _chatService.StartCallChatAsync(string.Empty); //--> gets the call chat thread ID for the current call
+            GotoCallChatThreadId = await _chatService.StartCallChatAsync(string.Empty, true); //--> gets the call chat thread ID for the current call
             return;
         }
 
@@ -276,7 +276,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         {
             CallState = _mapper.Map<Models.Call.CallState>(_callService.CallState);
 
-            if (CallState == ViewModel.CallState.None)
+            if (CallState == ViewModel.CallState.Disconnected)
             {
                 IsContentFocused = false;
             }
@@ -293,7 +293,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         {            
             CallId = _callService.ActiveCallInfo.CallId;
             MeetingId = _callService.ActiveCallInfo.MeetingId;
-            Meeting = _mapper.Map<Models.MeetingDM>(_callService.ActiveCallInfo.Meeting);            
+            Meeting = _mapper.Map<MeetingDM>(_callService.ActiveCallInfo.Meeting);            
             KnowledgeCollectionId = (_callService.ActiveCallInfo.Context as Services.Models.KnowledgeCollection.KnowledgeCollectionContext)?.CollectionId ?? string.Empty;
             await UpdateCallTitleAsync(KnowledgeCollectionId);
             return;
@@ -392,7 +392,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
 
         private async Task UpdateCallTitleAsync(string id)
         {
-            KnowledgeCollection? collection = await _knowledgeCollectionService.GetKnowledgeCollectionAsync(id);
+            var collection = await _knowledgeCollectionService.GetKnowledgeCollectionAsync(id);
             CallTitle = collection != null ? collection.Name : string.Empty;            
         }
         #endregion
@@ -404,7 +404,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         /// <returns><see langword="true"/> if the operation can be calls; otherwise, <see langword="false"/>.</returns>
         private bool CanPerformCallOperation()
         {
-            return IsActive && CallState != ViewModel.CallState.None && !string.IsNullOrEmpty(CallId);
+            return IsActive && CallState != ViewModel.CallState.Disconnected && !string.IsNullOrEmpty(CallId);
         }
 
         //---------------------------------------------------------------------

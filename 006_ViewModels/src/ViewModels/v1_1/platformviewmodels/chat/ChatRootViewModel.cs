@@ -76,7 +76,7 @@ namespace Selrodex.UnifiedClient.ViewModels
 
         private void HandleIdaChatServiceStateChanged()
         {
-            IsIdaBusy = _idaChatService.State != IdaChatServiceState.Inactive;
+            IsIdaBusy = _idaChatService.State != IdaChatServiceState.Idle;
         }
 
         private void UpdateIsIdaChat()
