@@ -13,8 +13,6 @@ using Selrodex.UnifiedClient.Services.Models.UserSettings;
 using Selrodex.UnifiedClient.PlatformInterfaces.Models.PushNotification;
 using SetMeetingParameters = Selrodex.UnifiedClient.ViewModels.Models.Call.SetMeetingParameters;
 using JoinGroupCallParameters = Selrodex.UnifiedClient.ViewModels.Models.Call.JoinGroupCallParameters;
-using Selrodex.UnifiedClient.Services.Models.Company;
-using Selrodex.UnifiedClient.Services.Models.Call;
 
 namespace Selrodex.UnifiedClient.ViewModels.Call
 {
@@ -382,7 +380,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         {
             switch (args.Code)
             {
-                case KnowledgeCollectionNotificationCode.GetKCItemSuccess:
+                case KnowledgeCollectionNotificationCode.AddedToCollection:
                     //Keep track of the collection association so that when the join call starts, we can associate the media with the correct collection    
                     if(args.Payload is KCItemResult kcItemResult &&
                         kcItemResult.ItemType == KnowledgeItemType.Meeting &&
@@ -408,7 +406,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
                     //The call service can notify the view model that a meeting should be joined by raising the UseCase notification.
                     if(args.Payload is MeetingPushNotificationContext meetingUseCasePayload)
                     {
-                        await SetMeetingCommand.ExecuteAsync(new SetMeetingParameters(meetingUseCasePayload.MeetingId));
+                        await SetMeetingCommand.ExecuteAsync(new SetMeetingParameters(meetingUseCasePayload.MeetingId, null));
                     }
 
                     break;
@@ -441,7 +439,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         /// Returns false if a call is already active or there is an incoming call active.  We do not want to let the user join a meeting if the app is already engaged in a call.
         /// </summary>
         /// <returns>True if the user can initiate a call.</returns>
-        private bool CanJoinTeamsMeeting(JoinTeamsMeetingParameters? _)
+        private bool CanJoinTeamsMeeting(JoinTeamsMeetingParameters _)
         {
             return CanJoinCall();
         }
@@ -450,7 +448,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         /// Returns false if a call is already active or there is an incoming call active.  We do not want to let the user join a meeting if the app is already engaged in a call.
         /// </summary>
         /// <returns>True if the user can initiate a call.</returns>
-        private bool CanJoinMeeting(JoinMeetingParameters? _)
+        private bool CanJoinMeeting(JoinMeetingParameters _)
         {
             return CanJoinCall();
         }

@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using Selrodex.UnifiedClient.ViewModels.Components.KnowledgeCollection.Interfaces;
 using Selrodex.UnifiedClient.Services;
 
 using CommunityToolkit.Mvvm.Messaging;
@@ -30,15 +29,15 @@ public partial class ReportGenerationProgressViewModel : ViewModelBase, IReportG
 
     private void HandleReportGenerationMessage(object o, ReportGenerationMessage message)
     {
-        if (message.Type == ReportGenerationMessageType.Started)
+        if (message.Type == ReportGenerationMessageType.ReportStarted)
         {
             ProcessingInProgress = true;
         }
-        else if (message.Type == ReportGenerationMessageType.Succeeded)
+        else if (message.Type == ReportGenerationMessageType.ReportFinished)
         {
             ProcessingInProgress = false;
         }
-        else if (message.Type == ReportGenerationMessageType.Failed)
+        else if (message.Type == ReportGenerationMessageType.ReportError)
         {
             ProcessingInProgress = false;
         }
