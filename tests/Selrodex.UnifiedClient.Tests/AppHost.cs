@@ -3,11 +3,15 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.JSInterop;
+using CommunityToolkit.Mvvm.Messaging;
 using MudBlazor.Services;
 using Selrodex.UnifiedClient.PlatformInterfaces;
 using Selrodex.UnifiedClient.PlatformInterfaces.Interfaces.Auth;
 using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.Services.Auth;
+using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Wasm;
 using Selrodex.UnifiedClient.Wasm.PlatformServices;
 
@@ -28,6 +32,9 @@ public sealed class AppHost : IAsyncLifetime
     public IServiceCollection Registrations { get; } = new ServiceCollection();
 
     public IServiceProvider Services { get; private set; } = null!;
+
+    /// <summary>Whether the host signs in (as AuthService.LoginAsync does from the login page) before the tests run.</summary>
+    public bool SignIn { get; init; } = true;
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
 
@@ -76,10 +83,26 @@ public sealed class AppHost : IAsyncLifetime
         services.AddSingleton<IPermissionsService, WasmPermissionsService>();
         services.AddMudServices();
         services.AddUnifiedClientServices();
+        services.TryAddSingleton<IClientCredentialTokenProvider, ClientCredentialTokenProvider>();
 
         Services = services.BuildServiceProvider();
-        using var browser = Browser();
-        (await browser.GetAsync("bff/login?returnUrl=%2F")).Dispose();
+        await WhiteLabelling.WhiteLabelling.InitializeAsync(Configuration, Get<IJSRuntime>());
+        if (!SignIn) return;
+        var configured = MessageAsync<AppConfigurationMessage>(m => m.Type == AppConfigurationMessageType.Configured);
+        await Get<IAuthService>().LoginAsync();
+        await configured;
+    }
+
+    private readonly List<object> recipients = new();
+
+    /// <summary>The first message of this type that matches, sent from now on (or the last one sent before).</summary>
+    public Task<T> MessageAsync<T>(Func<T, bool> match) where T : class
+    {
+        var received = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var recipient = new object();
+        recipients.Add(recipient);
+        Get<IMessengerService>().Register<T>(recipient, (_, m) => { if (match(m)) received.TrySetResult(m); });
+        return received.Task.WaitAsync(TimeSpan.FromSeconds(10));
     }
 
     public Task DisposeAsync() => backend.DisposeAsync().AsTask();

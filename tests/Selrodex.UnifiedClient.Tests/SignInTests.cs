@@ -1,29 +1,34 @@
-using System.Net;
-using System.Net.Http.Json;
-using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.Authorization;
+using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.Services.Messages;
 
 namespace Selrodex.UnifiedClient.Tests;
 
-public class SignInTests(WebApplicationFactory<Program> factory) : IClassFixture<WebApplicationFactory<Program>>
+/// <summary>Jobs 1 and 2: sign in through the BFF, the gates that follow from it, and sign out.</summary>
+public class SignInTests
 {
-    private record ClaimRecord(string Type, string Value);
-
     [Fact]
-    public async Task BffSignInGivesTheClaimsTheDefaultPolicyNeedsAndSignOutEndsIt()
+    public async Task SignInOpensTheRoleAndFlagGatesKeepsTheLicenceGatesClosedAndSignOutEndsTheSession()
     {
-        var client = factory.CreateClient(new WebApplicationFactoryClientOptions { AllowAutoRedirect = false, HandleCookies = true });
-        client.DefaultRequestHeaders.Add("X-CSRF", "1");
-        Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("bff/user?slide=false")).StatusCode);
+        var app = new AppHost { SignIn = false };
+        await app.InitializeAsync();
+        var auth = app.Get<IAuthService>();
+        var configured = app.MessageAsync<AppConfigurationMessage>(m => m.Type == AppConfigurationMessageType.Configured);
+        await auth.LoginAsync();
+        await configured;
+        Assert.True(auth.IsLoggedIn);
+        Assert.Equal("Alex Wilber", auth.User?.DisplayName);
 
-        var login = await client.GetAsync("bff/login?returnUrl=%2Fcollections");
-        Assert.Equal("/collections", login.Headers.Location?.OriginalString);
+        var policies = app.Get<IAuthorizationPolicyProvider>();
+        foreach (var (name, open) in new[] { ("", true), ("Flow", true), ("ScheduleMeetings", true), ("Ida", false), ("ExternalApplications", false) })
+        {
+            var policy = name == "" ? await policies.GetDefaultPolicyAsync() : (await policies.GetPolicyAsync(name))!;
+            Assert.True(open == (await app.Get<IAuthorizationService>().AuthorizeAsync(auth.ClaimsUser!, null, policy)).Succeeded, name);
+        }
 
-        var claims = await client.GetFromJsonAsync<List<ClaimRecord>>("bff/user?slide=false");
-        foreach (var type in new[] { "sub", "name", "tenant_id" })
-            Assert.Contains(claims!, c => c.Type == type && c.Value.Length > 0);
-        Assert.Contains(claims!, c => c.Type == "role" && c.Value == "USER");
-
-        await client.GetAsync($"bff/logout?sid={claims!.Single(c => c.Type == "sid").Value}&returnurl=%2F");
-        Assert.Equal(HttpStatusCode.Unauthorized, (await client.GetAsync("bff/user?slide=false")).StatusCode);
+        await auth.LogoutAsync();
+        Assert.False(auth.IsLoggedIn);
+        Assert.Null(await auth.GetClaimsPrincipalAsync());
+        await app.DisposeAsync();
     }
 }

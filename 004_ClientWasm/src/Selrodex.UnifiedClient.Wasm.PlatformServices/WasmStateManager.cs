@@ -1,6 +1,8 @@
 using Selrodex.UnifiedClient.PlatformInterfaces;
 using Microsoft.JSInterop;
+using System.Security.Claims;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Selrodex.UnifiedClient.Wasm.PlatformServices;
 
@@ -10,6 +12,8 @@ namespace Selrodex.UnifiedClient.Wasm.PlatformServices;
 public class WasmStateManager : IStateManager
 {
     private const string KeyPrefix = "state";
+
+    private static readonly JsonSerializerSettings Settings = new() { Converters = { new ClaimsPrincipalConverter() } };
 
     private readonly IJSRuntime _jsRuntime;
 
@@ -28,7 +32,7 @@ public class WasmStateManager : IStateManager
 
         try
         {
-            return JsonConvert.DeserializeObject<T>(json) ?? defaultValue;
+            return JsonConvert.DeserializeObject<T>(json, Settings) ?? defaultValue;
         }
         catch (JsonException)
         {
@@ -45,7 +49,7 @@ public class WasmStateManager : IStateManager
             return;
         }
 
-        await _jsRuntime.InvokeVoidAsync("localStorage.setItem", cancellationToken, storageKey, JsonConvert.SerializeObject(value));
+        await _jsRuntime.InvokeVoidAsync("localStorage.setItem", cancellationToken, storageKey, JsonConvert.SerializeObject(value, Settings));
     }
 
     public async Task<bool> ContainsKeyAsync(string key, string context, CancellationToken cancellationToken = default)
@@ -54,4 +58,15 @@ public class WasmStateManager : IStateManager
     }
 
     private static string StorageKey(string key, string context) => $"{KeyPrefix}:{context}:{key}";
+
+    /// <summary>A ClaimsPrincipal (kept in saved identities) as its identities and claims; the runtime refuses to serialize it.</summary>
+    private sealed class ClaimsPrincipalConverter : JsonConverter<ClaimsPrincipal>
+    {
+        public override void WriteJson(JsonWriter writer, ClaimsPrincipal? value, JsonSerializer serializer) =>
+            serializer.Serialize(writer, value?.Identities.Select(i => new { i.AuthenticationType, i.NameClaimType, i.RoleClaimType, Claims = i.Claims.Select(c => new { c.Type, c.Value }) }));
+
+        public override ClaimsPrincipal ReadJson(JsonReader reader, Type objectType, ClaimsPrincipal? existingValue, bool hasExistingValue, JsonSerializer serializer) =>
+            reader.TokenType == JsonToken.Null ? new ClaimsPrincipal() : new ClaimsPrincipal(JArray.Load(reader).Select(i => new ClaimsIdentity(
+                i["Claims"]!.Select(c => new Claim((string)c["Type"]!, (string)c["Value"]!)), (string?)i["AuthenticationType"], (string?)i["NameClaimType"], (string?)i["RoleClaimType"])));
+    }
 }
