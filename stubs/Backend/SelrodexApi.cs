@@ -480,7 +480,9 @@ public static class SelrodexApi
                 IdaMessage(chat, u.Str("id"), Var(b, "userName"), b.Str("input"), new JsonArray());
                 IdaMessage(chat, "bot", "bot", answer, refs);
                 chat["value"] = answer;
-                return J.Json(IdaResult(chat, answer));
+                var result = IdaResult(chat, answer);
+                result.Arr("variables").Add(new JsonObject { ["key"] = "references", ["value"] = refs.ToJsonString() });
+                return J.Json(result);
             });
         });
         api.MapPost("/suggestion", async (HttpContext ctx) =>
@@ -577,7 +579,7 @@ public static class SelrodexApi
     private static void IdaMessage(JsonObject chat, string userId, string userName, string content, JsonArray refs) =>
         chat.Arr("messages").Add(new JsonObject
         {
-            ["userId"] = userId, ["userName"] = userName, ["content"] = content, ["context"] = "", ["rawContext"] = "", ["timestamp"] = J.Iso(DateTimeOffset.UtcNow), ["references"] = refs
+            ["userId"] = userId, ["userName"] = userName, ["content"] = content, ["context"] = "", ["rawContext"] = "", ["timestamp"] = J.Iso(DateTimeOffset.UtcNow), ["references"] = refs.ToJsonString()
         });
 
     private static (string, JsonArray) Answer(Store s, JsonObject u, string question)
@@ -588,7 +590,7 @@ public static class SelrodexApi
         if (found.Count == 0) return ($"I found nothing in your collections about \"{question}\".", new JsonArray());
         var text = "These collections match your question:\n" + string.Join("\n", found.Select(f =>
             $"- {f.c.Str("Name")} ({f.c.Arr("Items").Count} items, by {f.c.Str("Author")}){(f.c.Str("Description") is { Length: > 0 } d ? ": " + d : "")}"));
-        return (text, found.Select(f => (JsonNode?)new JsonObject { ["title"] = f.c.Str("Name"), ["url"] = "/collections/" + f.c.Str("Id") }).ToArr());
+        return (text, found.Select((f, i) => (JsonNode?)new JsonObject { ["Number"] = i + 1, ["LinkLabel"] = f.c.Str("Name"), ["Source"] = "/collections/" + f.c.Str("Id") }).ToArr());
     }
 
     private static void MapCalls(WebApplication app, Store s)

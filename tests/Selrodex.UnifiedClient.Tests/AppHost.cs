@@ -38,6 +38,9 @@ public sealed class AppHost : IAsyncLifetime
 
     public T Get<T>() where T : notnull => Services.GetRequiredService<T>();
 
+    /// <summary>The backend stand-in's state, for what no client screen reads back.</summary>
+    public Backend.Store Store => backend.Services.GetRequiredService<Backend.Store>();
+
     /// <summary>A request as the browser sends it: the session cookies kept, the BFF's X-CSRF header added.</summary>
     public HttpMessageHandler BrowserHandler() => new AntiforgeryHandler { InnerHandler = new CookieHandler(cookies) { InnerHandler = backend.Server.CreateHandler() } };
 
