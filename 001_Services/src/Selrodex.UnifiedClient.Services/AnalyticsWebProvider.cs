@@ -8,14 +8,16 @@ namespace Selrodex.UnifiedClient.Services;
 
 public class AnalyticsWebProvider : IAnalyticsProvider
 {
-    private const string PowerBITokenEndpoint = "api/tokens/powerbi/token";
+    private static readonly string[] PowerBIScopes = ["https://analysis.windows.net/powerbi/api/.default"];
     private const string ReportsEndpoint = "api/analytics/reports";
     private readonly IHttpClientFactory _httpClientFactory;
+    private readonly IClientCredentialTokenProvider _tokenProvider;
     private CancellationTokenSource _cancellation = new();
 
-    public AnalyticsWebProvider(IHttpClientFactory httpClientFactory)
+    public AnalyticsWebProvider(IHttpClientFactory httpClientFactory, IClientCredentialTokenProvider tokenProvider)
     {
         _httpClientFactory = httpClientFactory;
+        _tokenProvider = tokenProvider;
     }
 
     public string AccessToken { get; private set; } = string.Empty;
@@ -35,10 +37,7 @@ public class AnalyticsWebProvider : IAnalyticsProvider
             _cancellation = new CancellationTokenSource();
         }
 
-        var httpClient = _httpClientFactory.CreateClient("AUTH_TOKEN_API");
-        using var response = await httpClient.PostAsync(PowerBITokenEndpoint, null, _cancellation.Token);
-        response.EnsureSuccessStatusCode();
-        var token = await response.Content.ReadAsStringAsync(_cancellation.Token);
+        var token = await _tokenProvider.GetAccessTokenAsync(PowerBIScopes);
         if (string.IsNullOrEmpty(token))
         {
             return null;

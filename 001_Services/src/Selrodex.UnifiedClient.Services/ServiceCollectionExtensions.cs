@@ -57,6 +57,7 @@ public static class ServiceCollectionExtensions
         services.TryAddResolvableSingleton<IApplicationInsightsProvider, ApplicationInsightsProvider>();
         services.TryAddResolvableSingleton<IApplicationInsightsService, ApplicationInsightsService>();
         services.TryAddSingleton<IAccessTokenProvider>(x => x.GetRequiredService<IIdentityService>()); ;
+        services.TryAddSingleton<IClientCredentialTokenProvider, Auth.ClientCredentialTokenProvider>();
         services.TryAddSingleton<IPublicClientApplicationFactory, PublicClientApplicationFactory>();
         services.TryAddSingleton<IMsalAuthProvider, MsalAuthProvider>();
         services.TryAddSingleton<IOidcClientFactory, OidcClientFactory>();
