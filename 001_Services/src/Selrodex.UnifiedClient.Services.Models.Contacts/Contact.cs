@@ -24,6 +24,8 @@ public class Contact
 
     public bool IsSelected { get; set; }
 
+    public List<string> MemberOf { get; set; } = new();
+
     public string Name => !string.IsNullOrWhiteSpace(DisplayName) ? DisplayName
         : !string.IsNullOrWhiteSpace($"{GivenName} {SurName}") ? $"{GivenName} {SurName}".Trim()
         : !string.IsNullOrWhiteSpace(UserPrincipalName) ? UserPrincipalName : Email;

@@ -169,13 +169,13 @@ public partial class IndexViewModel : ViewModelBase, IIndexViewModel
     {
         if (ShowAllCollectionsWidget)
         {
-            List<KnowledgeCollection> sharedWithCollections = await _knowledgeCollectionService.GetSharedWithCollectionsAsync(MaxSharedWithCollections, loadMore);
+            var sharedWithCollections = await _knowledgeCollectionService.GetSharedWithCollectionsAsync(MaxSharedWithCollections, loadMore);
             SharedWithMeKnowledgeCollections = new List<KnowledgeCollectionDM>(_mapper.Map<List<KnowledgeCollectionDM>>(sharedWithCollections).OrderCollections().Take(MaxSharedWithCollections));
         }
 
         if (ShowOpenCollectionsWidget)
         {
-            List<KnowledgeCollection> authoredCollections = await _knowledgeCollectionService.GetAuthoredCollectionsAsync(MaxAuthoredCollections, loadMore);
+            var authoredCollections = await _knowledgeCollectionService.GetAuthoredCollectionsAsync(MaxAuthoredCollections, loadMore);
             AuthoredCollections = new List<KnowledgeCollectionDM>(_mapper.Map<List<KnowledgeCollectionDM>>(authoredCollections).OrderCollections().Take(MaxAuthoredCollections));
         }
     }
@@ -278,7 +278,7 @@ public partial class IndexViewModel : ViewModelBase, IIndexViewModel
 
     private bool CanStartCall(StartCallParameters scp) =>
         scp.IsValid() &&
-        _callService.RegistrationState == RegistrationState.Registered &&
+        _callService.RegistrationState == Services.Models.Call.RegistrationState.Registered &&
         !IsCallActive &&
         !_callService.IsIncomingActive &&
         !IsBusy;

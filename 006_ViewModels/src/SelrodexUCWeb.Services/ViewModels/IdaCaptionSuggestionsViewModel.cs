@@ -94,10 +94,10 @@ namespace Selrodex.UnifiedClient.ViewModels
                 //  - Yes, this means IDA is using caption text past the user's selection.  
 
                 await _idaSuggestionService.GetSuggestionAsync(
-                    lastUtterance: new Services.Models.Ida.IdaMessage("", caption.Contact?.UserId ?? "",
+                    request: new Services.Models.Ida.IdaMessage("", caption.Contact?.UserId ?? "",
                                                                       caption.ClosedCaption.DisplayName, caption.ClosedCaption.Text,
                                                                       caption.ClosedCaption.Timestamp),
-                    context: messages.OrderBy(c => c.Timestamp));
+                    history: messages.OrderBy(c => c.Timestamp));
 
             }
         }
@@ -118,10 +118,10 @@ namespace Selrodex.UnifiedClient.ViewModels
 
             var captionInfo = e.ClosedCaptionsReceivedInfo;
             var cc = new Models.Call.ClosedCaption(
-                            timestamp: captionInfo.Timestamp,
-                            displayName: captionInfo.DisplayName,
-                            text: captionInfo.Text,
-                            isInCaptionLanguage: captionInfo.IsInCaptionLanguage);
+                            Timestamp: captionInfo.Timestamp,
+                            DisplayName: captionInfo.DisplayName,
+                            Text: captionInfo.Text,
+                            IsInCaptionLanguage: captionInfo.IsInCaptionLanguage);
             var contact = _contactsService.Instance.FindContactById(captionInfo.ParticipantId);
             var contactDM = (contact != null) ? _mapper.Map<Models.ContactDM>(contact) : null;
 
@@ -214,7 +214,7 @@ namespace Selrodex.UnifiedClient.ViewModels
 
         private async void HandleSystemCallLanguageChanged()
         {
-            if ((_callService.SystemCallLanguage != null) && (_callService.CallState == Services.Models.Call.CallState.Active))
+            if ((_callService.SystemCallLanguage != null) && (_callService.CallState == Services.Models.Call.CallState.Connected))
             {
                 await StartClosedCaptionsAsync();
             }

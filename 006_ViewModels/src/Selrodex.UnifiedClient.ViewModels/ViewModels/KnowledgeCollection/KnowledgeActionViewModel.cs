@@ -89,7 +89,7 @@ public partial class KnowledgeActionViewModel : ViewModelBase, IKnowledgeActionV
 
         // Except for chats, an active collection is required to start collecting
         if (KnowledgeItemType != KnowledgeItemTypeDM.Chat 
-        && (collection == null || collection.State != KnowledgeCollectionState.Active))
+        && (collection == null || collection.State != KnowledgeCollectionState.Open))
         {
             return;
         }

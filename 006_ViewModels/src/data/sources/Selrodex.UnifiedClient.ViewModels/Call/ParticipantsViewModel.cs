@@ -15,6 +15,9 @@ using Selrodex.UnifiedClient.Services.Models.Contacts;
 using CallState = Selrodex.UnifiedClient.ViewModels.Models.Call.CallState;
 using ScalingMode = Selrodex.UnifiedClient.ViewModels.Models.Call.ScalingMode;
 using MediaStreamType = Selrodex.UnifiedClient.Services.Models.Call.MediaStreamType;
+using LocalRecordingParticipantInfo = Selrodex.UnifiedClient.ViewModels.Models.Call.LocalRecordingParticipantInfo;
+using LocalRecordingParticipantRequestState = Selrodex.UnifiedClient.ViewModels.Models.Call.LocalRecordingParticipantRequestState;
+using Selrodex.UnifiedClient.Services.Models.Camera;
 using Microsoft.JSInterop;
 using System.Collections.Concurrent;
 using System.Diagnostics.CodeAnalysis;
@@ -190,7 +193,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
 
     private void HandleImageCaptureMessage(object o, ImageCaptureMessage imageCaptureMessage)
     {
-        if (imageCaptureMessage.Type == ImageCaptureMessageType.ReadyForSnapshot && LocalParticipantStream is not null && !TakeSnapshotForRemoteUser)
+        if (imageCaptureMessage.Type == ImageCaptureMessageType.RemoteImageCaptureRequested && LocalParticipantStream is not null && !TakeSnapshotForRemoteUser)
         {
             _remoteCaptureUuid = imageCaptureMessage.RemoteCaptureUuid;
             _snapshotForRemoteUserStreamType = imageCaptureMessage.StreamType ?? _snapshotForRemoteUserStreamType;
@@ -200,7 +203,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
 
     private void HandleRemoteCaptureMessage(object o, RemoteCaptureMessage remoteCaptureMessage)
     {
-        if (remoteCaptureMessage.Type == RemoteCaptureMessageType.ReceivedRemoteSnapshot && TakingSnapShot && !string.IsNullOrEmpty(_remoteCaptureService.CurrentRemoteSnapshotUuid))
+        if (remoteCaptureMessage.Type == RemoteCaptureMessageType.PromptingForLocation && TakingSnapShot && !string.IsNullOrEmpty(_remoteCaptureService.CurrentRemoteSnapshotUuid))
         {
             RemoteSnapshotPromptingForLocation = true;
         }
@@ -252,7 +255,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
                 GeoCoordinate? location = null;
                 if(participantStreamInfo.IsLocal)
                 {
-                    _messengerService.Send<ImageCaptureMessage>(new ImageCaptureMessage(ImageCaptureMessageType.BeforeSaveImage, null, null, "", null, _remoteCaptureUuid));
+                    _messengerService.Send<ImageCaptureMessage>(new ImageCaptureMessage(ImageCaptureMessageType.ImageCaptureRequestingLocation, null, null, "", null, _remoteCaptureUuid));
                     location = await _locationService.GetCurrentLocationAsync();
                 }
 
@@ -270,7 +273,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
                 else if (imageReference is not null)
                 {
                     string callId = await _callService.GetServerCallIdAsync() ?? string.Empty;
-                    _messengerService.Send<ImageCaptureMessage>(new ImageCaptureMessage(ImageCaptureMessageType.AfterSaveImage,
+                    _messengerService.Send<ImageCaptureMessage>(new ImageCaptureMessage(ImageCaptureMessageType.ImageCaptured,
                         imageReference, (_callService.ActiveCallInfo.Context as KnowledgeCollectionContext)?.CollectionId ?? string.Empty, callId, location, _remoteCaptureUuid));
                 }
             }
@@ -283,7 +286,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
                 //Attempt to restore UI if not successful.
                 if (TakeSnapshotForRemoteUser && imageReference is null)
                 {
-                    _messengerService.Send<ImageCaptureMessage>(new ImageCaptureMessage(ImageCaptureMessageType.CaptureError, null, null, "", null, _remoteCaptureUuid));
+                    _messengerService.Send<ImageCaptureMessage>(new ImageCaptureMessage(ImageCaptureMessageType.RemoteImageCaptureFailed, null, null, "", null, _remoteCaptureUuid));
                 }
                 
                 RemoteSnapshotPromptingForLocation = false;
@@ -326,12 +329,12 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
                     };
 
                     string kcId = (_callService.ActiveCallInfo.Context as KnowledgeCollectionContext)?.CollectionId ?? string.Empty;
-                    KnowledgeCollection? kc = _knowledgeCollectionService.KnowledgeCollections.FirstOrDefault(kc => kc.Id == kcId);
+                    var kc = _knowledgeCollectionService.KnowledgeCollections.FirstOrDefault(kc => kc.Id == kcId);
                     ImageKnowledgeItem? annotatedImageKI = kc?.Images.FirstOrDefault(image => image.Id == participantStreamInfo?.SpotlightedImage?.ImageId);
                     GeoCoordinate? imageGeolocation = annotatedImageKI?.Location ?? new GeoCoordinate();
                     
                     string callId = await _callService.GetServerCallIdAsync() ?? string.Empty;
-                    await _cameraService.AddImageAsync(imageReference, kcId, callId, imageGeolocation);
+                    await _cameraService.AddImageAsync(imageReference, kcId, callId, imageGeolocation, false);
                 }
             }
             catch (Exception ex)
@@ -348,7 +351,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
     [RelayCommand(CanExecute = nameof(CanPerformCallOperation))]
     public void StartPin(RemoteSpotlightParameters parameters)
     {
-        _pinnedParticipant = new SpotlightedParticipant(parameters.Id, SpotlightViewMode.ViewAll);
+        _pinnedParticipant = new SpotlightedParticipant(parameters.Id, 0);
         HandleParticipantsChanged();
     }
 
@@ -540,7 +543,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
             bool isFlashlightEnabled = _callService.FlashlightEnabledStates.Any(x => x.ParticipantId == serviceRemoteParticipant.UserId && x.IsEnabled);
             bool isFlashlightSupported = _callService.FlashlightEnabledStates.Any(x => x.ParticipantId == serviceRemoteParticipant.UserId && x.IsSupported);
 
-            LocalRecordingParticipantInfo? localRecordingParticipantInfo =
+            Services.Models.Call.LocalRecordingParticipantInfo? localRecordingParticipantInfo =
                 _callService.LocalRecordingParticipants.FindIndex(x => x.ParticipantId == serviceRemoteParticipant.UserId) is var index and >=0
                         ? _callService.LocalRecordingParticipants[index]
                         : null;
@@ -571,7 +574,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
                             ? new LocalRecordingParticipantInfo(string.Empty, LocalRecordingParticipantRequestState.Idle, 
                                     false, false, false, false)
                             : _mapper.Map<LocalRecordingParticipantInfo>(localRecordingParticipantInfo),
-                        HasLocalRecordingCapability = ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.SupportsLocalRecording, serviceRemoteParticipant.UserId),
+                        HasLocalRecordingCapability = ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.RecordingControl, serviceRemoteParticipant.UserId),
                         IsFlashlightEnabled = isFlashlightEnabled,
                         IsFlashlightSupported = isFlashlightSupported,
                     });
@@ -595,7 +598,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
                             ? new LocalRecordingParticipantInfo(string.Empty, LocalRecordingParticipantRequestState.Idle, 
                                     false, false, false, false)
                             : _mapper.Map<LocalRecordingParticipantInfo>(localRecordingParticipantInfo),
-                    HasLocalRecordingCapability = ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.SupportsLocalRecording, serviceRemoteParticipant.UserId),
+                    HasLocalRecordingCapability = ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.RecordingControl, serviceRemoteParticipant.UserId),
                 });
             }
 
@@ -621,7 +624,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
                                 ? new LocalRecordingParticipantInfo(string.Empty, LocalRecordingParticipantRequestState.Idle,
                                         false, false, false, false)
                                 : _mapper.Map<LocalRecordingParticipantInfo>(localRecordingParticipantInfo),
-                        HasLocalRecordingCapability = ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.SupportsLocalRecording, serviceRemoteParticipant.UserId),
+                        HasLocalRecordingCapability = ParticipantHasCapabilityEnabled(ParticipantControlCapabilityType.RecordingControl, serviceRemoteParticipant.UserId),
                     });
                 }
             }
@@ -659,7 +662,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
         bool isSpotlighted = _callService.SpotlightedParticipants.Any(x => x.Id == _callService.UserId);
         bool isPinned = _callService.UserId == _pinnedParticipant?.Id;
         int index = _callService.LocalRecordingParticipants.FindIndex(x => x.ParticipantId == _callService.UserId);
-        LocalRecordingParticipantInfo? localRecordingParticipantInfo = index < 0
+        Services.Models.Call.LocalRecordingParticipantInfo? localRecordingParticipantInfo = index < 0
                  ? null
                  : _callService.LocalRecordingParticipants[index];
 
@@ -715,7 +718,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
 
     private bool CanPerformCallOperation()
     {
-        return _callService.IsCallActive && _callService.CallState != Services.Models.Call.CallState.Unknown
+        return _callService.IsCallActive && _callService.CallState != Services.Models.Call.CallState.Disconnected
             && !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId);
     }
 
@@ -782,15 +785,15 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
     {
         switch (args.Code)
         {
-            case SpotlightImageNotificationCode.SpotlightedImageLoaded: 
-            case SpotlightImageNotificationCode.SpotlightImageLoadError: 
+            case SpotlightImageNotificationCode.ImageLoaded: 
+            case SpotlightImageNotificationCode.ImageLoadFailed: 
                 if (args.Payload is SpotlightedImage spotlightedImage)
                 {
                     ParticipantStreamInfo? si = ParticipantStreamInfos.FirstOrDefault((i) => !string.IsNullOrEmpty(i.SpotlightedImage?.SpotlightId) && i.SpotlightedImage?.SpotlightId == spotlightedImage?.SpotlightId);
                     if (si?.SpotlightedImage is not null && spotlightedImage.ImageId == si.SpotlightedImage.ImageId && spotlightedImage.SpotlightId == si.SpotlightedImage.SpotlightId)
                     {
                         si.SpotlightedImage.LoadStatus = _mapper.Map<SpotlightImageLoadStatusDM>(spotlightedImage.LoadStatus);
-                        if (args.Code == SpotlightImageNotificationCode.SpotlightedImageLoaded)
+                        if (args.Code == SpotlightImageNotificationCode.ImageLoaded)
                         {
                             si.SpotlightedImage.Image = spotlightedImage.Image;
                         }
@@ -803,7 +806,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
 
     private void HandleStreamPanZoomServiceNotification(NotificationArgs<StreamPanZoomNotificationCode, object> args)
     {
-        if (args.Code == StreamPanZoomNotificationCode.PanZoomUnavailable)
+        if (args.Code == StreamPanZoomNotificationCode.PanZoomFeatureUnavailable)
         {
             NotificationHelper.RaiseNormal(ParticipantsCodeDM.StreamPanZoomUnavailable);
         }
@@ -853,7 +856,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
             int index = participantControlCapabilities.FindIndex(x => x.ParticipantId == userId);
             if (index >= 0)
             {
-                ParticipantControlCapabilities? capabilities = participantControlCapabilities[index];
+                ParticipantControlCapabilities capabilities = participantControlCapabilities[index];
                 if (capabilities.TryGetCapability(capabilityType, out ParticipantControlCapability? capability) && capability.HasValue)
                 {
                     result = capability.Value.Enabled;

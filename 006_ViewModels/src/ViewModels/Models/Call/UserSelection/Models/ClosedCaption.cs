@@ -15,6 +15,13 @@ public class ContactClosedCaption
     // global variables
     private static int _idCounter { get; set; }
 
+    public ContactClosedCaption(ClosedCaption closedCaption, ContactDM? contact)
+    {
+        Id = (++_idCounter).ToString();
+        ClosedCaption = closedCaption;
+        Contact = contact;
+    }
+
     // override object.Equals
     public override bool Equals(object obj)
     {
