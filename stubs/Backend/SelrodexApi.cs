@@ -1,4 +1,4 @@
-// Stands in for the Selrodex cloud APIs: app configuration, licences, users, contacts, groups, teams, tenant, meetings, API clients, push, Ida, search, vision, recording, captions, timestamps, call container maps, call events and Flow.
+// Stands in for the Selrodex cloud APIs: app configuration, licences, users, contacts, groups, teams, tenant, meetings, API clients, push, Ida, search, vision, recording, captions and their translation, timestamps, call container maps, call events and Flow.
 using System.Text.Json.Nodes;
 
 namespace Backend;
@@ -604,6 +604,16 @@ public static class SelrodexApi
                 return Results.Ok();
             });
         });
+        app.MapMethods("/push/remove-device-token", ["POST", "DELETE"], async (HttpContext ctx) =>
+        {
+            var deviceId = (await ctx.Request.Body())?.AsObject().Get("deviceInfo")?.AsObject().Str("deviceId") ?? "";
+            return Locked(s, ctx, u =>
+            {
+                var gone = s.PushDevices.Where(d => d.Value.Str("userId") == u.Str("id") && (deviceId.Length == 0 || d.Key == deviceId)).Select(d => d.Key).ToList();
+                gone.ForEach(k => s.PushDevices.Remove(k));
+                return gone.Count > 0 ? Results.Ok() : Results.NotFound();
+            });
+        });
         app.MapPost("/push/get-web-push-public-key", () => { lock (s.Gate) return Results.Text(s.WebPushPublicKey); });
 
         app.MapPost("/vision/analyze", async (HttpContext ctx) =>
@@ -648,6 +658,14 @@ public static class SelrodexApi
                 list.AddRange(b.Arr("captions").Select(c => c!.AsObject().C()));
             }
             return Results.Ok();
+        });
+        app.MapPost("/captions/translate", async (HttpContext ctx) =>
+        {
+            var b = (await ctx.Request.Body())?.AsObject() ?? new JsonObject();
+            string Base(string l) => l.Split('-')[0].ToLowerInvariant();
+            return Base(b.Str("sourceLanguage")) == Base(b.Str("targetLanguage"))
+                ? J.Json(new JsonObject { ["language"] = b.Str("targetLanguage"), ["text"] = b.Str("text") })
+                : Results.Problem($"No translation from {b.Str("sourceLanguage")} to {b.Str("targetLanguage")} is available here.", statusCode: 501);
         });
         app.MapPost("/timestamp", () => Results.Text(DateTimeOffset.UtcNow.ToString("o")));
 
