@@ -71,7 +71,7 @@ public partial class AppIntegrationViewModel : ViewModelBase<NotificationCode>, 
                 eventCode = NotificationCode.AuthorizationError;
                 eventMessage = Strings.AppIntegrationUnauthorized;
                 break;
-            case AppIntegrationNotificationCode.ErrorGettingFile:
+            case AppIntegrationNotificationCode.NetworkError:
                 eventCode = NotificationCode.ErrorGettingFile;
                 eventMessage = $"{Strings.CantLoadAppsData}{(args?.Payload as AppIntegrationNetworkErrorDetails)?.StatusCode}";
                 break;
