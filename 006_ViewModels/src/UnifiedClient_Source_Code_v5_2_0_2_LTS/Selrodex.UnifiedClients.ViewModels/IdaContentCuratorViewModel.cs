@@ -27,7 +27,7 @@ public partial class IdaContentCuratorViewModel : ViewModelBase, IIdaContentCura
 
     public IList<KeyValuePair<DocumentTypeDM, string>> DocumentTypes => new List<KeyValuePair<DocumentTypeDM, string>>()
     {
-        new(DocumentTypeDM.Collection, KnowledgeCollections.PluralCollectionDetails),
+        new(DocumentTypeDM.Collection, PluralCollectionDetails),
         new(DocumentTypeDM.Call, Resources.Strings.Call),
         new(DocumentTypeDM.Image, Resources.Strings.Image)
     };
@@ -159,7 +159,7 @@ public partial class IdaContentCuratorViewModel : ViewModelBase, IIdaContentCura
                 DocumentId = document.Type == null ? document.CorrelationId : document.DocumentId,
                 DocumentSourceId = IndexId == OnsightNowIndexKey ? string.Empty : IndexId,
                 Id = Guid.NewGuid().ToString(),
-                Type = DocumentFeedback.FeedbackType.DocumentState,
+                Type = DocumentFeedback.FeedbackType.State,
                 Value = document.State
             });
         }
@@ -191,7 +191,7 @@ public partial class IdaContentCuratorViewModel : ViewModelBase, IIdaContentCura
     {
         Indices = new ObservableCollection<KeyValuePair<string, string>>(_documentSourceService.Sources.Select(x => new KeyValuePair<string, string>(x.Id, x.Name)).Concat(new[]
         {
-            new KeyValuePair<string, string>(OnsightNowIndexKey, KnowledgeCollections.PluralCollectionsTerm)
+            new KeyValuePair<string, string>(OnsightNowIndexKey, PluralCollectionsTerm)
         }));
 
         _indexSourceUrlMap = _documentSourceService.Sources.Select(x => new KeyValuePair<string, string>(x.Id, x is IdaSharePointDocumentSource sharePointDocumentSource ? new IdaSharepointDocumentSourceDM(sharePointDocumentSource).SharePointDocumentLibraryUrl : string.Empty)).ToDictionary();

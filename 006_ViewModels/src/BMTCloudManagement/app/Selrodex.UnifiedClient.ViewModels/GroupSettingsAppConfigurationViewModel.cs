@@ -212,7 +212,7 @@ namespace Selrodex.UnifiedClient.ViewModels {
                     SetHomePageCustomizationSettings();
                     break;
                 case "KnowledgeCollectionServiceSettings:CollectionsTerm":
-                    SelectedGroup.GroupSettings.CollectionsTerm = applied ? GetEffectiveAppSettingForAppliedGroupSetting(key, SelectedGroup.Id, serviceGroup.GroupSettings.CollectionsTerm, OrganizationSettings.CollectionsTerm?.EffectiveValue ?? CollectionsTerm.SECTION) : null;
+                    SelectedGroup.GroupSettings.CollectionsTerm = applied ? GetEffectiveAppSettingForAppliedGroupSetting(key, SelectedGroup.Id, serviceGroup.GroupSettings.CollectionsTerm, OrganizationSettings.CollectionsTerm?.EffectiveValue ?? CollectionsTerm.Collections) : null;
                     break;
                 case "KnowledgeCollectionServiceSettings:KnowledgeCaptureDriveId":
                     SelectedGroup.GroupSettings.KnowledgeCaptureDriveUrl = applied ? GetEffectiveAppSettingForAppliedGroupSetting(key, SelectedGroup.Id, serviceGroup.GroupSettings.KnowledgeCaptureDriveId, OrganizationSettings.KnowledgeCaptureDriveUrl?.EffectiveValue ?? string.Empty) : null;

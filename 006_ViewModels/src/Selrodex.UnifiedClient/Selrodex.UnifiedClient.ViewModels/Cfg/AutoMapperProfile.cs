@@ -7,7 +7,7 @@ namespace Selrodex.UnifiedClient.ViewModels
         public PowerBIEmbeddableProfile()
         {
             //to dm
-            CreateMap<Services.Models.Analytics.PowerBIEmbeddable, ViewModels.Models.Analytics.PowerBIEmbeddableDM>();            
+            CreateMap<Services.Models.Analytics.PowerBIEmbeddable, Models.Analytics.PowerBIEmbeddableDM>();            
         }
     }
 
@@ -16,11 +16,11 @@ namespace Selrodex.UnifiedClient.ViewModels
         public AnnotationProfile()
         {
             //to dm
-            CreateMap<Services.Models.Annotation.AnnotationItem, ViewModels.Models.AnnotationItemDM>();
-            CreateMap<ViewModels.Models.AnnotationItemDM,Services.Models.Annotation.AnnotationItem>();
-            CreateMap<Services.Models.Annotation.AnnotationUser, ViewModels.Models.AnnotationUserDM>();
-            CreateMap<Services.Models.Annotation.AnnotationSet, ViewModels.Models.AnnotationSetDM>();            
-            CreateMap<Services.Models.Annotation.AnnotationSetType, ViewModels.Models.AnnotationSetTypeDM>();            
+            CreateMap<Services.Models.Annotation.AnnotationItem, Models.AnnotationItemDM>();
+            CreateMap<Models.AnnotationItemDM,Services.Models.Annotation.AnnotationItem>();
+            CreateMap<Services.Models.Annotation.AnnotationUser, Models.AnnotationUserDM>();
+            CreateMap<Services.Models.Annotation.AnnotationSet, Models.AnnotationSetDM>();            
+            CreateMap<Services.Models.Annotation.AnnotationSetType, Models.AnnotationSetTypeDM>();            
         }
     }
 
@@ -36,7 +36,7 @@ namespace Selrodex.UnifiedClient.ViewModels
                     opts.Condition((src, dest, srcMember) => srcMember != null);
                 });
 
-            CreateMap<Services.Models.AppConfiguration.MicrosoftPermissions, ViewModels.Models.AppConfiguration.MicrosoftPermissionsDM>().ReverseMap();
+            CreateMap<Services.Models.AppConfiguration.MicrosoftPermissions, Models.AppConfiguration.MicrosoftPermissionsDM>().ReverseMap();
 
             CreateMap(typeof(Services.Models.AppConfiguration.EffectiveAppSetting<>), typeof(EffectiveAppSettingDM<>)).ReverseMap();
 

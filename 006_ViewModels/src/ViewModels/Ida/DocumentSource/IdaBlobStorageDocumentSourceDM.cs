@@ -22,7 +22,7 @@ namespace Selrodex.UnifiedClient.ViewModels
             Key = source.Key;
             Bm25Options = source.Bm25Options;
             IndexStatus = source.IndexStatus;
-            Type = IdaDocumentSourceType.BlobStorage;
+            Type = IdaDocumentSourceType.Blob;
             DocumentStorageAccountContainerName = source.DocumentStorageAccountContainerName;
             DocumentStorageAccountConnectionString = source.DocumentStorageAccountConnectionString;
         }
@@ -30,7 +30,7 @@ namespace Selrodex.UnifiedClient.ViewModels
         public IdaBlobStorageDocumentSourceDM(IdaBlobDocumentSource source)
             : base(source)
         {
-            Type = IdaDocumentSourceType.BlobStorage;
+            Type = IdaDocumentSourceType.Blob;
             DocumentStorageAccountContainerName = source.DocumentStorageAccountContainerName;
             DocumentStorageAccountConnectionString = source.DocumentStorageAccountConnectionString;
         }

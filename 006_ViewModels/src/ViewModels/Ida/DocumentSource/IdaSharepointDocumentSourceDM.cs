@@ -17,7 +17,7 @@ namespace Selrodex.UnifiedClient.ViewModels
         public IdaSharepointDocumentSourceDM(string name)
         {
             Name = name;
-            Type = IdaDocumentSourceType.Sharepoint;
+            Type = IdaDocumentSourceType.SharePoint;
             UseDefaultAISearch = true;
         }
 
@@ -42,7 +42,7 @@ namespace Selrodex.UnifiedClient.ViewModels
             : base(source)
         {
             SharePointSite = source.SharePointSite;
-            Type = IdaDocumentSourceType.Sharepoint;
+            Type = IdaDocumentSourceType.SharePoint;
             AzureTenantId = source.AzureTenantId;
             QueryPath = source.QueryPath;
         }

@@ -99,7 +99,7 @@ namespace Selrodex.UnifiedClient.ViewModels
         {
             switch (args?.Code)
             {
-                case UserManagementNotificationCode.SearchUsersFailed:
+                case UserManagementNotificationCode.SearchError:
                     NotificationHelper.RaiseError(AppConfigurationNotificationCodeDM.UserManagementError, Strings.FailedToSearchUsers);
                     break;
             }
@@ -109,19 +109,19 @@ namespace Selrodex.UnifiedClient.ViewModels
         {
             switch (args?.Code)
             {
-                case IdaDocumentSourceServiceNotificationCode.LoadFailed:
+                case IdaDocumentSourceServiceNotificationCode.IdaDocumentSourceLoadError:
                     NotificationHelper.RaiseError(AppConfigurationNotificationCodeDM.IdaDocumentSourceError, Strings.FailedToLoadIdaDocumentSource);
                     break;
-                case IdaDocumentSourceServiceNotificationCode.DeleteFailed:
+                case IdaDocumentSourceServiceNotificationCode.IdaDocumentSourceDeleteError:
                     NotificationHelper.RaiseError(AppConfigurationNotificationCodeDM.IdaDocumentSourceError, Strings.FailedToDeleteIdaDocumentSource);
                     break;
-                case IdaDocumentSourceServiceNotificationCode.UpdateFailed:
+                case IdaDocumentSourceServiceNotificationCode.IdaDocumentSourceUpdateError:
                     NotificationHelper.RaiseError(AppConfigurationNotificationCodeDM.IdaDocumentSourceError, Strings.FailedToUpdateIdaDocumentSource);
                     break;
-                case IdaDocumentSourceServiceNotificationCode.CreateFailed:
+                case IdaDocumentSourceServiceNotificationCode.IdaDocumentSourceCreateError:
                     NotificationHelper.RaiseError(AppConfigurationNotificationCodeDM.IdaDocumentSourceError, Strings.FailedToCreateIdaDocumentSource);
                     break;
-                case IdaDocumentSourceServiceNotificationCode.IndexFailed:
+                case IdaDocumentSourceServiceNotificationCode.IdaDocumentSourceIndexError:
                     NotificationHelper.RaiseError(AppConfigurationNotificationCodeDM.IdaDocumentSourceError, Strings.FailedToIndexIdaDocumentSource);
                     break;
             }

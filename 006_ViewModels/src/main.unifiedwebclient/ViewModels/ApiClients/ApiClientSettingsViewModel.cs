@@ -56,19 +56,19 @@ namespace Selrodex.UnifiedClient.ViewModels.ApiClient
             {
                 switch (args.Code)
                 {
-                    case ApiClientNotificationCode.GetApiClientFailed:
+                    case ApiClientNotificationCode.GetClientError:
                         NotificationHelper.RaiseError(args.Code, FailedToRetrieveApiClient);
                         break;
-                    case ApiClientNotificationCode.CreateApiClientFailed:
+                    case ApiClientNotificationCode.SaveClientError:
                         NotificationHelper.RaiseError(args.Code, FailedToCreateApiClient);
                         break;
-                    case ApiClientNotificationCode.DeleteApiClientFailed:
+                    case ApiClientNotificationCode.DeleteClientError:
                         NotificationHelper.RaiseError(args.Code, FailedToDeleteApiClient);
                         break;
-                    case ApiClientNotificationCode.DeleteApiClientSecretFailed:
+                    case ApiClientNotificationCode.DeleteSecretError:
                         NotificationHelper.RaiseError(args.Code, FailedToDeleteApiClientSecret);
                         break;
-                    case ApiClientNotificationCode.CreateApiClientSecretFailed:
+                    case ApiClientNotificationCode.CreateSecretError:
                         NotificationHelper.RaiseError(args.Code, FailedToCreateApiClientSecret);
                         break;
                     default:
