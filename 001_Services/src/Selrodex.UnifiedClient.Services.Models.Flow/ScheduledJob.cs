@@ -24,6 +24,7 @@ public class ScheduledJob
     public string PerformerId { get; set; } = string.Empty;
     public string Performer { get; set; } = string.Empty;
     public string CreatorId { get; set; } = string.Empty;
+    public string DebuGLastJobRecordId { get; set; } = string.Empty;
 
     public class Attachment
     {

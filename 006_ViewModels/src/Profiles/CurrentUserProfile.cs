@@ -12,6 +12,9 @@ namespace Selrodex.UnifiedClient.ViewModels
             CreateMap<EntraGroup, EntraGroupDM>().ReverseMap();
 
             CreateMap<Group, GroupDM>()
+                .ForMember(d => d.HomePageCustomizationSettings, o => o.Ignore())
+                .ForMember(d => d.CustomMessagesSettings, o => o.Ignore())
+                .ForMember(d => d.SelectedIdaDocumentSources, o => o.Ignore())
                 .IgnoreAllSourcePropertiesWithAnInaccessibleSetter();
 
             CreateMap<GroupDM, Group>()

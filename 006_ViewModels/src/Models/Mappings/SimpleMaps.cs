@@ -15,7 +15,7 @@ internal class SimpleMaps : Profile
     public SimpleMaps()
     {
         CreateMap<Contact, ContactDM>();
-        CreateMap<ContactGroup, ContactGroupDM>();
+        CreateMap<ContactGroup, ContactGroupDM>().ForMember(d => d.Contacts, o => o.Ignore());
         CreateMap<DoclinkResult, DoclinkResultDM>();
         CreateMap<ContentHighlights, ContentHighlightsDM>();
         CreateMap<ContentSearchResult, ContentSearchResultDM>();
@@ -23,7 +23,7 @@ internal class SimpleMaps : Profile
         CreateMap<KnowledgeCollectionSearchResult, KnowledgeCollectionSearchResultDM>();
         CreateMap<CVProperty, CVPropertyDM>();
         CreateMap<CVAnalysis, CVAnalysisDM>();
-        CreateMap<Division, DivisionDM>();
+        CreateMap<Division, DivisionDM>().ForMember(d => d.EntraGroups, o => o.Ignore());
        
         CreateMap<DivisionRequestDM, DivisionRequest>();
     }

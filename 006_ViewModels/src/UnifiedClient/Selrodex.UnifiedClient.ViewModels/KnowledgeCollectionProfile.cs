@@ -12,11 +12,12 @@ namespace Selrodex.UnifiedClient.ViewModels
                 .IgnoreAllPropertiesWithAnInaccessibleSetter();
             
             CreateMap<KnowledgeItem, KnowledgeItemDM>()
-                .IncludeAllDerived();
+                .IncludeAllDerived()
+                .ForMember(d => d.Location, o => o.Ignore());
 
-            CreateMap<ImageKnowledgeItem, ImageKnowledgeItemDM>();
-            CreateMap<KnowledgeItemThumbnail, KnowledgeItemThumbnailDM>();
-            CreateMap<CallKnowledgeItem, CallKnowledgeItemDM>();
+            CreateMap<ImageKnowledgeItem, ImageKnowledgeItemDM>().ForMember(d => d.Location, o => o.MapFrom(s => s.Location));
+            CreateMap<KnowledgeItemThumbnail, KnowledgeItemThumbnailDM>().ForMember(d => d.Url, o => o.Ignore());
+            CreateMap<CallKnowledgeItem, CallKnowledgeItemDM>().ForMember(d => d.Duration, o => o.Ignore());
             CreateMap<MeetingKnowledgeItem, MeetingKnowledgeItemDM>();
             CreateMap<KnowledgeIntegration, KnowledgeIntegrationDM>();
             CreateMap<CallDetailsParticipant, CallDetailsParticipantDM>();

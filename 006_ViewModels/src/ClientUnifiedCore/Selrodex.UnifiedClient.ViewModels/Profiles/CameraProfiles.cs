@@ -7,6 +7,6 @@ public class CameraProfile : Profile
     public CameraProfile()
     {
         CreateMap<CameraDM, JSCameraInfoDM>();
-        CreateMap<JSCameraInfoDM, CameraDM>();
+        CreateMap<JSCameraInfoDM, CameraDM>().ForMember(d => d.Facing, o => o.Ignore()).ForMember(d => d.Width, o => o.Ignore()).ForMember(d => d.Height, o => o.Ignore());
     }
 }

@@ -28,8 +28,22 @@ namespace Selrodex.UnifiedClient.ViewModels
     {
         public AppSettingsProfile()
         {
-            CreateMap<Services.Models.AppConfiguration.RemoteAppSettings, RemoteAppSettingsDM>();
+            var toDM = CreateMap<Services.Models.AppConfiguration.RemoteAppSettings, RemoteAppSettingsDM>()
+                .ForMember(d => d.KnowledgeCaptureDriveUrl, o => o.MapFrom(s => s.KnowledgeCaptureDriveId))
+                .ForMember(d => d.IdaAllDocumentSourcesJson, o => o.Ignore())
+                .ForMember(d => d.InstantMeetings, o => o.Ignore())
+                .ForMember(d => d.ScheduledMeetings, o => o.Ignore());
+            // The lists of group setting changes are worked out by the data model, not read from the settings.
+            foreach (var changes in typeof(RemoteAppSettingsDM).GetProperties().Where(p => p.PropertyType == typeof(List<SettingChange>)))
+            {
+                toDM.ForMember(changes.Name, o => o.Ignore());
+            }
             CreateMap<RemoteAppSettingsDM, Services.Models.AppConfiguration.RemoteAppSettings>()
+                .ForMember(d => d.KnowledgeCaptureDriveId, o => o.MapFrom(s => s.KnowledgeCaptureDriveUrl))
+                .ForMember(d => d.ApplicationInsightsConnectionString, o => o.Ignore())
+                .ForMember(d => d.AllowEnvironmentSwitching, o => o.Ignore())
+                .ForMember(d => d.Capacity, o => o.Ignore())
+                .ForMember("Item", o => o.Ignore())
                 .ForAllMembers(opts =>
                 {
                     opts.AllowNull();

@@ -58,7 +58,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Models.Call
     {
         public SpotlightImageProfile()
         {
-            CreateMap<SpotlightedImage, SpotlightedImageDM>();
+            CreateMap<SpotlightedImage, SpotlightedImageDM>().ForMember(d => d.ScalingMode, o => o.Ignore());
             CreateMap<SpotlightImageNotificationCode, SpotlightImageCodeDM>();
         }
     }

@@ -9,6 +9,7 @@ public class DeviceModelsProfile : Profile
         CreateMap<Selrodex.CommunicationsApi.ACS.RazorLib.AudioDeviceInfo, AudioDeviceInfo>()
             .ReverseMap();
         CreateMap<Selrodex.CommunicationsApi.ACS.RazorLib.VideoDeviceInfo, VideoDeviceInfo>()
+            .ForMember(d => d.Facing, o => o.Ignore())
             .ReverseMap();
     }
 }

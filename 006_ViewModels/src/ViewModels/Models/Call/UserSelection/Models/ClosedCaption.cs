@@ -15,6 +15,10 @@ public class ContactClosedCaption
     // global variables
     private static int _idCounter { get; set; }
 
+    public ContactClosedCaption()
+    {
+    }
+
     public ContactClosedCaption(ClosedCaption closedCaption, ContactDM? contact)
     {
         Id = (++_idCounter).ToString();
