@@ -7,7 +7,7 @@ namespace Selrodex.UnifiedClient.ViewModels
         public PowerBIEmbeddableProfile()
         {
             //to dm
-            CreateMap<Services.Models.Analytics.PowerBIEmbeddable, ViewModels.Models.Analytics.PowerBIEmbeddableDM>();            
+            CreateMap<Services.Models.Analytics.PowerBIEmbeddable, Models.Analytics.PowerBIEmbeddableDM>();            
         }
     }
 
@@ -16,11 +16,11 @@ namespace Selrodex.UnifiedClient.ViewModels
         public AnnotationProfile()
         {
             //to dm
-            CreateMap<Services.Models.Annotation.AnnotationItem, ViewModels.Models.AnnotationItemDM>();
-            CreateMap<ViewModels.Models.AnnotationItemDM,Services.Models.Annotation.AnnotationItem>();
-            CreateMap<Services.Models.Annotation.AnnotationUser, ViewModels.Models.AnnotationUserDM>();
-            CreateMap<Services.Models.Annotation.AnnotationSet, ViewModels.Models.AnnotationSetDM>();            
-            CreateMap<Services.Models.Annotation.AnnotationSetType, ViewModels.Models.AnnotationSetTypeDM>();            
+            CreateMap<Services.Models.Annotation.AnnotationItem, Models.AnnotationItemDM>();
+            CreateMap<Models.AnnotationItemDM,Services.Models.Annotation.AnnotationItem>();
+            CreateMap<Services.Models.Annotation.AnnotationUser, Models.AnnotationUserDM>();
+            CreateMap<Services.Models.Annotation.AnnotationSet, Models.AnnotationSetDM>();            
+            CreateMap<Services.Models.Annotation.AnnotationSetType, Models.AnnotationSetTypeDM>();            
         }
     }
 
@@ -28,15 +28,29 @@ namespace Selrodex.UnifiedClient.ViewModels
     {
         public AppSettingsProfile()
         {
-            CreateMap<Services.Models.AppConfiguration.RemoteAppSettings, RemoteAppSettingsDM>();
+            var toDM = CreateMap<Services.Models.AppConfiguration.RemoteAppSettings, RemoteAppSettingsDM>()
+                .ForMember(d => d.KnowledgeCaptureDriveUrl, o => o.MapFrom(s => s.KnowledgeCaptureDriveId))
+                .ForMember(d => d.IdaAllDocumentSourcesJson, o => o.Ignore())
+                .ForMember(d => d.InstantMeetings, o => o.Ignore())
+                .ForMember(d => d.ScheduledMeetings, o => o.Ignore());
+            // The lists of group setting changes are worked out by the data model, not read from the settings.
+            foreach (var changes in typeof(RemoteAppSettingsDM).GetProperties().Where(p => p.PropertyType == typeof(List<SettingChange>)))
+            {
+                toDM.ForMember(changes.Name, o => o.Ignore());
+            }
             CreateMap<RemoteAppSettingsDM, Services.Models.AppConfiguration.RemoteAppSettings>()
+                .ForMember(d => d.KnowledgeCaptureDriveId, o => o.MapFrom(s => s.KnowledgeCaptureDriveUrl))
+                .ForMember(d => d.ApplicationInsightsConnectionString, o => o.Ignore())
+                .ForMember(d => d.AllowEnvironmentSwitching, o => o.Ignore())
+                .ForMember(d => d.Capacity, o => o.Ignore())
+                .ForMember("Item", o => o.Ignore())
                 .ForAllMembers(opts =>
                 {
                     opts.AllowNull();
                     opts.Condition((src, dest, srcMember) => srcMember != null);
                 });
 
-            CreateMap<Services.Models.AppConfiguration.MicrosoftPermissions, ViewModels.Models.AppConfiguration.MicrosoftPermissionsDM>().ReverseMap();
+            CreateMap<Services.Models.AppConfiguration.MicrosoftPermissions, Models.AppConfiguration.MicrosoftPermissionsDM>().ReverseMap();
 
             CreateMap(typeof(Services.Models.AppConfiguration.EffectiveAppSetting<>), typeof(EffectiveAppSettingDM<>)).ReverseMap();
 
