@@ -12,6 +12,7 @@ using Selrodex.UnifiedClient.PlatformInterfaces.Interfaces.Auth;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Auth;
 using Selrodex.UnifiedClient.Services.Messages;
+using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.Wasm;
 using Selrodex.UnifiedClient.Wasm.PlatformServices;
 
@@ -85,7 +86,7 @@ public sealed class AppHost : IAsyncLifetime
         services.AddSingleton<IMeasurementService, WasmMeasurementService>();
         services.AddSingleton<IPermissionsService, WasmPermissionsService>();
         services.AddMudServices();
-        services.AddUnifiedClientServices();
+        services.AddUnifiedClientViewModels();
         services.TryAddSingleton<IClientCredentialTokenProvider, ClientCredentialTokenProvider>();
 
         Services = services.BuildServiceProvider();
