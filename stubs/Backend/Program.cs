@@ -4,6 +4,7 @@ using Backend;
 var builder = WebApplication.CreateBuilder(args);
 builder.WebHost.UseStaticWebAssets();
 builder.Services.AddSignalR();
+builder.Services.AddHostedService<FluidLocalService>();
 builder.Services.AddSingleton(new Store(Path.Combine(AppContext.BaseDirectory, "seed.json")));
 var app = builder.Build();
 var store = app.Services.GetRequiredService<Store>();
