@@ -36,12 +36,19 @@ public sealed class FluidLocalService(IWebHostEnvironment environment, ILogger<F
         return Task.CompletedTask;
     }
 
-    public async Task StopAsync(CancellationToken cancellationToken)
+    public Task StopAsync(CancellationToken cancellationToken)
     {
-        if (_process is null || _process.HasExited)
-            return;
-        _process.Kill(entireProcessTree: true);
-        await _process.WaitForExitAsync(cancellationToken);
-        _process.Dispose();
+        var process = Interlocked.Exchange(ref _process, null);
+        if (process is null)
+            return Task.CompletedTask;
+        using (process)
+        {
+            if (!process.HasExited)
+            {
+                process.Kill(entireProcessTree: true);
+                process.WaitForExit(TimeSpan.FromSeconds(5));
+            }
+        }
+        return Task.CompletedTask;
     }
 }
