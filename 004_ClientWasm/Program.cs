@@ -39,6 +39,8 @@ builder.Services.AddSingleton<ILocationProvider, WasmLocationProvider>();
 builder.Services.AddSingleton<IMapsProvider, WasmMapsProvider>();
 builder.Services.AddSingleton<IMeasurementService, WasmMeasurementService>();
 builder.Services.AddSingleton<IPermissionsService, WasmPermissionsService>();
+builder.Services.AddSingleton<IPushNotificationService, WasmPushNotificationService>();
+builder.Services.AddSingleton<IScreenCaptureProvider, WasmScreenCaptureProvider>();
 
 builder.Services.AddMudServices();
 
