@@ -3,7 +3,6 @@ namespace Selrodex.UnifiedClient.ViewModels.Call;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Models.Call;
 using Selrodex.UnifiedClient.Utility.Extensions;
-using Localization = Selrodex.UnifiedClient.Resources.Localization;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -74,7 +73,7 @@ public partial class CallSpotlightViewModel : ObservableObject, ICallSpotlightVi
     private bool CanPerformCallOperation()
     {
         return _callService.IsCallActive
-            && _callService.CallState != CallState.Idle
+            && _callService.CallState != CallState.Disconnected
             && !string.IsNullOrEmpty(_callService.ActiveCallInfo.CallId);
     }
 
