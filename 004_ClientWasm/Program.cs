@@ -1,21 +1,27 @@
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using MudBlazor.Services;
 using Selrodex.UnifiedClient.PlatformInterfaces;
 using Selrodex.UnifiedClient.PlatformInterfaces.Interfaces.Auth;
+using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.Services.Auth;
 using Selrodex.UnifiedClient.Wasm;
 using Selrodex.UnifiedClient.Wasm.PlatformServices;
 
 var builder = WebAssemblyHostBuilder.CreateDefault(args);
 builder.RootComponents.Add<App>("#app");
 builder.RootComponents.Add<HeadOutlet>("head::after");
+// Services are checked when first resolved, not when the container is built (some handlers are registered by type but made by factories).
+builder.ConfigureContainer(new DefaultServiceProviderFactory(new ServiceProviderOptions { ValidateScopes = builder.HostEnvironment.IsDevelopment() }));
 
 builder.Services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(builder.HostEnvironment.BaseAddress) });
 builder.Services.AddTransient<AntiforgeryHandler>();
-foreach (var api in builder.Configuration.GetSection("ApiBaseAddresses").GetChildren())
+foreach (var api in ApiDictionary.ApiNames.Append(WasmAuthProvider.ServiceName))
 {
-    var baseAddress = new Uri(new Uri(builder.HostEnvironment.BaseAddress), api.Value);
-    builder.Services.AddHttpClient(api.Key, client => client.BaseAddress = baseAddress)
+    var address = builder.Configuration[api] ?? builder.Configuration[$"ApiBaseAddresses:{api}"] ?? builder.HostEnvironment.BaseAddress;
+    var baseAddress = new Uri(new Uri(builder.HostEnvironment.BaseAddress), address);
+    builder.Services.AddHttpClient(api, client => client.BaseAddress = baseAddress)
         .AddHttpMessageHandler<AntiforgeryHandler>();
 }
 
@@ -31,6 +37,7 @@ builder.Services.AddSingleton<IAuthProvider, WasmAuthProvider>();
 builder.Services.AddSingleton<IAudioService, WasmAudioService>();
 builder.Services.AddSingleton<IBranchIOProvider, WasmBranchIOProvider>();
 builder.Services.AddSingleton<IBrowser, WasmBrowser>();
+builder.Services.AddSingleton<IdentityModel.OidcClient.Browser.IBrowser, WasmOidcBrowser>();
 builder.Services.AddSingleton<IClipboardService, WasmClipboard>();
 builder.Services.AddSingleton<IConnectivityService, WasmConnectivityService>();
 builder.Services.AddSingleton<ICustomAppSettingsProvider, WasmCustomAppSettingsProvider>();
@@ -43,6 +50,9 @@ builder.Services.AddSingleton<IPushNotificationService, WasmPushNotificationServ
 builder.Services.AddSingleton<IScreenCaptureProvider, WasmScreenCaptureProvider>();
 
 builder.Services.AddMudServices();
+builder.Services.AddUnifiedClientServices();
+builder.Services.TryAddSingleton<IClientCredentialTokenProvider, ClientCredentialTokenProvider>();
 
 var host = builder.Build();
+await host.Services.ConfigureUnifiedClientServices();
 await host.RunAsync();
