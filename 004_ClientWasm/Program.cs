@@ -17,11 +17,10 @@ builder.ConfigureContainer(new DefaultServiceProviderFactory(new ServiceProvider
 
 builder.Services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(builder.HostEnvironment.BaseAddress) });
 builder.Services.AddTransient<AntiforgeryHandler>();
-foreach (var api in ApiDictionary.ApiNames.Append(WasmAuthProvider.ServiceName))
+foreach (var api in ((IConfiguration)builder.Configuration).GetChildren().Where(c => c.Key.EndsWith("_API") || c.Key == "WASM_AUTH_PROVIDER"))
 {
-    var address = builder.Configuration[api] ?? builder.Configuration[$"ApiBaseAddresses:{api}"] ?? builder.HostEnvironment.BaseAddress;
-    var baseAddress = new Uri(new Uri(builder.HostEnvironment.BaseAddress), address);
-    builder.Services.AddHttpClient(api, client => client.BaseAddress = baseAddress)
+    var baseAddress = new Uri(new Uri(builder.HostEnvironment.BaseAddress), api.Value);
+    builder.Services.AddHttpClient(api.Key, client => client.BaseAddress = baseAddress)
         .AddHttpMessageHandler<AntiforgeryHandler>();
 }
 
