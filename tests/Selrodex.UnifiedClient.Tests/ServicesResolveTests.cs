@@ -3,12 +3,8 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
-using MudBlazor.Services;
-using Selrodex.UnifiedClient.PlatformInterfaces;
-using Selrodex.UnifiedClient.PlatformInterfaces.Interfaces.Auth;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Wasm;
-using Selrodex.UnifiedClient.Wasm.PlatformServices;
 
 namespace Selrodex.UnifiedClient.Tests;
 
@@ -44,37 +40,7 @@ public class ServicesResolveTests
         services.AddSingleton<IJSRuntime, NoBrowserJSRuntime>();
         services.AddSingleton<NavigationManager, TestNavigationManager>();
 
-        services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(BaseAddress) });
-        services.AddTransient<AntiforgeryHandler>();
-        foreach (var api in configuration.GetSection("ApiBaseAddresses").GetChildren())
-        {
-            var baseAddress = new Uri(new Uri(BaseAddress), api.Value);
-            services.AddHttpClient(api.Key, client => client.BaseAddress = baseAddress)
-                .AddHttpMessageHandler<AntiforgeryHandler>();
-        }
-
-        services.AddSingleton<IJSRuntimeProvider, WasmJSRuntimeProvider>();
-        services.AddSingleton<IUnsecureLocalStorageProvider, WasmUnsecureLocalStorageProvider>();
-        services.AddSingleton<IStateManager, WasmStateManager>();
-        services.AddSingleton<IAppLifecycleProvider, WasmAppLifecycleProvider>();
-        services.AddSingleton<IAuthRoutesProvider, WasmAuthRoutesProvider>();
-        services.AddSingleton<IExternalLoginProvider, WasmExternalLoginProvider>();
-        services.AddSingleton<IParentActivityOrWindowProvider, WasmParentActivityOrWindowProvider>();
-        services.AddSingleton<IAssetsService, WasmAssetsService>();
-        services.AddSingleton<IAuthProvider, WasmAuthProvider>();
-        services.AddSingleton<IAudioService, WasmAudioService>();
-        services.AddSingleton<IBranchIOProvider, WasmBranchIOProvider>();
-        services.AddSingleton<IBrowser, WasmBrowser>();
-        services.AddSingleton<IClipboardService, WasmClipboard>();
-        services.AddSingleton<IConnectivityService, WasmConnectivityService>();
-        services.AddSingleton<ICustomAppSettingsProvider, WasmCustomAppSettingsProvider>();
-        services.AddSingleton<IHubConnectionProvider, WasmHubConnectionProvider>();
-        services.AddSingleton<ILocationProvider, WasmLocationProvider>();
-        services.AddSingleton<IMapsProvider, WasmMapsProvider>();
-        services.AddSingleton<IMeasurementService, WasmMeasurementService>();
-        services.AddSingleton<IPermissionsService, WasmPermissionsService>();
-        services.AddMudServices();
-
+        services.AddWasmPlatformServices(configuration, BaseAddress);
         services.AddUnifiedClientServices();
         var registered = ((List<Type>)typeof(Selrodex.UnifiedClient.Services.ServiceCollectionExtensions)
             .GetField("servicesToResolve", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!).Distinct().ToList();
