@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
-using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.Wasm;
 
 var builder = WebAssemblyHostBuilder.CreateDefault(args);
@@ -10,8 +10,8 @@ builder.RootComponents.Add<HeadOutlet>("head::after");
 builder.ConfigureContainer(new DefaultServiceProviderFactory(new ServiceProviderOptions { ValidateScopes = builder.HostEnvironment.IsDevelopment() }));
 
 builder.Services.AddWasmPlatformServices(builder.Configuration, builder.HostEnvironment.BaseAddress);
-builder.Services.AddUnifiedClientServices();
+builder.Services.AddUnifiedClientViewModels();
 
 var host = builder.Build();
-await host.Services.ConfigureUnifiedClientServices();
+await host.Services.ConfigureUnifiedClientViewModelsAsync();
 await host.RunAsync();
