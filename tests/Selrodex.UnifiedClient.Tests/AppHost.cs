@@ -3,18 +3,12 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.JSInterop;
 using CommunityToolkit.Mvvm.Messaging;
-using MudBlazor.Services;
-using Selrodex.UnifiedClient.PlatformInterfaces;
-using Selrodex.UnifiedClient.PlatformInterfaces.Interfaces.Auth;
 using Selrodex.UnifiedClient.Services;
-using Selrodex.UnifiedClient.Services.Auth;
 using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.Wasm;
-using Selrodex.UnifiedClient.Wasm.PlatformServices;
 
 namespace Selrodex.UnifiedClient.Tests;
 
@@ -54,42 +48,15 @@ public sealed class AppHost : IAsyncLifetime
         services.AddLogging();
         services.AddSingleton<IJSRuntime, FakeJSRuntime>();
         services.AddSingleton<NavigationManager>(new TestNavigationManager(this));
-        services.AddSingleton<IdentityModel.OidcClient.Browser.IBrowser, NoOidcBrowser>();
         services.ConfigureHttpClientDefaults(b => b.ConfigurePrimaryHttpMessageHandler(() => new CookieHandler(cookies) { InnerHandler = backend.Server.CreateHandler() }));
 
-        // As 004_ClientWasm/Program.cs registers them.
+        // As 004_ClientWasm/Program.cs registers them; the unnamed HttpClient goes to the backend as the browser's would.
+        services.AddWasmPlatformServices(Configuration, Origin);
         services.AddScoped(sp => new HttpClient(BrowserHandler()) { BaseAddress = new Uri(Origin) });
-        services.AddTransient<AntiforgeryHandler>();
-        foreach (var api in Configuration.GetChildren().Where(c => c.Key.EndsWith("_API") || c.Key == "WASM_AUTH_PROVIDER"))
-        {
-            var baseAddress = new Uri(new Uri(Origin), api.Value);
-            services.AddHttpClient(api.Key, client => client.BaseAddress = baseAddress).AddHttpMessageHandler<AntiforgeryHandler>();
-        }
-        services.AddSingleton<IJSRuntimeProvider, WasmJSRuntimeProvider>();
-        services.AddSingleton<IUnsecureLocalStorageProvider, WasmUnsecureLocalStorageProvider>();
-        services.AddSingleton<IStateManager, WasmStateManager>();
-        services.AddSingleton<IAppLifecycleProvider, WasmAppLifecycleProvider>();
-        services.AddSingleton<IAuthRoutesProvider, WasmAuthRoutesProvider>();
-        services.AddSingleton<IExternalLoginProvider, WasmExternalLoginProvider>();
-        services.AddSingleton<IParentActivityOrWindowProvider, WasmParentActivityOrWindowProvider>();
-        services.AddSingleton<IAssetsService, WasmAssetsService>();
-        services.AddSingleton<IAuthProvider, WasmAuthProvider>();
-        services.AddSingleton<IAudioService, WasmAudioService>();
-        services.AddSingleton<IBranchIOProvider, WasmBranchIOProvider>();
-        services.AddSingleton<IBrowser, WasmBrowser>();
-        services.AddSingleton<IClipboardService, WasmClipboard>();
-        services.AddSingleton<IConnectivityService, WasmConnectivityService>();
-        services.AddSingleton<ICustomAppSettingsProvider, WasmCustomAppSettingsProvider>();
-        services.AddSingleton<IHubConnectionProvider, WasmHubConnectionProvider>();
-        services.AddSingleton<ILocationProvider, WasmLocationProvider>();
-        services.AddSingleton<IMapsProvider, WasmMapsProvider>();
-        services.AddSingleton<IMeasurementService, WasmMeasurementService>();
-        services.AddSingleton<IPermissionsService, WasmPermissionsService>();
-        services.AddMudServices();
         services.AddUnifiedClientViewModels();
-        services.TryAddSingleton<IClientCredentialTokenProvider, ClientCredentialTokenProvider>();
 
         Services = services.BuildServiceProvider();
+        await Services.ConfigureUnifiedClientViewModelsAsync();
         await WhiteLabelling.WhiteLabelling.InitializeAsync(Configuration, Get<IJSRuntime>());
         if (!SignIn) return;
         var configured = MessageAsync<AppConfigurationMessage>(m => m.Type == AppConfigurationMessageType.Configured);
@@ -156,7 +123,7 @@ public sealed class AppHost : IAsyncLifetime
         }
     }
 
-    /// <summary>The page's JS: localStorage in memory; modules whose calls do nothing and return defaults.</summary>
+    /// <summary>The page's JS: localStorage in memory; modules and JS objects whose calls do nothing, as in a browser with no devices.</summary>
     private sealed class FakeJSRuntime : IJSInProcessRuntime, IJSObjectReference
     {
         private readonly Dictionary<string, string> storage = new();
@@ -171,24 +138,21 @@ public sealed class AppHost : IAsyncLifetime
                     case "localStorage.getItem": return (TResult)(object?)storage.GetValueOrDefault(key)!;
                     case "localStorage.setItem": storage[key] = args![1]!.ToString()!; break;
                     case "localStorage.removeItem": storage.Remove(key); break;
-                    case "import": return (TResult)(object)this;
                 }
             }
-            return default!;
+            return this is TResult jsObject ? jsObject : (TResult)Empty(typeof(TResult))!;
         }
+
+        private static object? Empty(Type type) =>
+            type.IsArray ? Array.CreateInstance(type.GetElementType()!, 0)
+            : type.IsGenericType && typeof(List<>).MakeGenericType(type.GetGenericArguments()[0]) is var list && type.IsAssignableFrom(list) ? Activator.CreateInstance(list)
+            : type.IsValueType || type.GetConstructor(Type.EmptyTypes) != null ? Activator.CreateInstance(type) : null;
 
         public ValueTask<TValue> InvokeAsync<TValue>(string identifier, object?[]? args) => ValueTask.FromResult(Invoke<TValue>(identifier, args));
 
         public ValueTask<TValue> InvokeAsync<TValue>(string identifier, CancellationToken cancellationToken, object?[]? args) => InvokeAsync<TValue>(identifier, args);
 
         public ValueTask DisposeAsync() => ValueTask.CompletedTask;
-    }
-
-    /// <summary>No pop-up window for OIDC sign-ins; the app signs in through the BFF.</summary>
-    private sealed class NoOidcBrowser : IdentityModel.OidcClient.Browser.IBrowser
-    {
-        public Task<IdentityModel.OidcClient.Browser.BrowserResult> InvokeAsync(IdentityModel.OidcClient.Browser.BrowserOptions options, CancellationToken cancellationToken = default) =>
-            Task.FromResult(new IdentityModel.OidcClient.Browser.BrowserResult { ResultType = IdentityModel.OidcClient.Browser.BrowserResultType.UnknownError, Error = "No browser window" });
     }
 }
 

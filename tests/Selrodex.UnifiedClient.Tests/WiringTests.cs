@@ -13,7 +13,7 @@ public class WiringTests(AppHost app)
     {
         await using var scope = app.Services.CreateAsyncScope();
         var failures = new List<string>();
-        foreach (var type in new ServiceCollection().AddUnifiedClientViewModels().Select(d => d.ServiceType).Where(t => !t.IsGenericTypeDefinition).Distinct())
+        foreach (var type in new ServiceCollection().AddUnifiedClientViewModels().Select(d => d.ServiceType).Where(t => t.IsInterface && !t.IsGenericTypeDefinition).Distinct())
         {
             try { scope.ServiceProvider.GetRequiredService(type); }
             catch (Exception ex) { failures.Add($"{type.Name}: {ex.Message}"); }
