@@ -433,7 +433,7 @@ public partial class WasmPushNotificationService : ServiceBase, IPushNotificatio
                                                                                      deviceId,
                                                                                      string.Empty,
                                                                                      JsonConvert.SerializeObject(_pushSubscription),
-                                                                                     PushRegistrationPlatform.WebPush);
+                                                                                     PushRegistrationPlatform.Web);
 
                 if (pushRegistrationSucceeded)
                 {
@@ -464,7 +464,7 @@ public partial class WasmPushNotificationService : ServiceBase, IPushNotificatio
     /// <param name="message"><see cref="LoginMessage"/>.</param>
     private async void HandleLoginMessage(object o, LoginMessage message)
     {
-        if (message.Type == LoginMessageType.Authenticated)
+        if (message.Type == LoginMessageType.LoggedIn)
         {
             await InitializePushNotificationsAsync(promptForPermission: false);
         }
@@ -551,7 +551,7 @@ public partial class WasmPushNotificationService : ServiceBase, IPushNotificatio
     /// <param name="message"><see cref="AcsTokenMessage"/>.</param>
     private async void HandleAcsTokenMessage(object o, AcsTokenMessage message)
     {
-        if (message.Type == AcsTokenMessageType.Updated)
+        if (message.Type == AcsTokenMessageType.TokenAvailable)
         {
             if (_acsUserId != message.AcsUserId)
             {
@@ -559,7 +559,7 @@ public partial class WasmPushNotificationService : ServiceBase, IPushNotificatio
                 await RegisterPushSubscriptionAsync();
             }
         }
-        else if (message.Type == AcsTokenMessageType.Cleared)
+        else if (message.Type == AcsTokenMessageType.TokenRevoked)
         {
             _acsUserId = string.Empty;
         }
@@ -603,7 +603,7 @@ public partial class WasmPushNotificationService : ServiceBase, IPushNotificatio
     /// <param name="chatServiceMessage"><see cref="ChatServiceMessage"/>.</param>
     private async void HandleChatServiceMessage(object o, ChatServiceMessage chatServiceMessage)
     {
-        if (chatServiceMessage.Type == ChatServiceMessageType.Ready)
+        if (chatServiceMessage.Type == ChatServiceMessageType.ReadyForUse)
         {
             var data = new OnsightNowChatServiceMessageData
             {
@@ -626,7 +626,7 @@ public partial class WasmPushNotificationService : ServiceBase, IPushNotificatio
     /// <param name="callServiceMessage"><see cref="CallServiceMessage"/>.</param>
     private async void HandleCallServiceMessage(object o, CallServiceMessage callServiceMessage)
     {
-        if (callServiceMessage.Type == CallServiceMessageType.Ready)
+        if (callServiceMessage.Type == CallServiceMessageType.ReadyForUse)
         {
             var data = new OnsightNowCallServiceMessageData
             {
