@@ -2,7 +2,6 @@ using AutoMapper;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Selrodex.UnifiedClient.Services;
-using Selrodex.UnifiedClient.Services.Extensions;
 using Selrodex.UnifiedClient.Services.Models.Contacts;
 using Selrodex.UnifiedClient.Services.Models.KnowledgeCollection;
 using Selrodex.UnifiedClient.Services.Models.Meetings;
@@ -64,7 +63,7 @@ public partial class CreateOrUpdateMeetingViewModel : ViewModelBase<MeetingNotif
 
             if (!CanToggleGuests)
             {
-                MeetingParameters.AllowGuests = guestsAllowed == MeetingGuestsAllowed.GuestsAllowed;
+                MeetingParameters.AllowGuests = guestsAllowed == MeetingGuestsAllowed.AlwaysAllowed;
             }
         });
     }
@@ -331,11 +330,11 @@ public partial class CreateOrUpdateMeetingViewModel : ViewModelBase<MeetingNotif
                 CurrentMeeting = _mapper.Map<MeetingDM>(meeting);
                 if (creating)
                 {
-                    NotificationHelper.RaiseSuccess(MeetingNotificationCodeDM.CreateSuccess);
+                    NotificationHelper.RaiseSuccess(MeetingNotificationCodeDM.CreatedSuccessfully);
                 }
                 else
                 {
-                    NotificationHelper.RaiseSuccess(MeetingNotificationCodeDM.UpdateSuccess);
+                    NotificationHelper.RaiseSuccess(MeetingNotificationCodeDM.UpdatedSuccessfully);
                 }
             }
             else
@@ -402,7 +401,7 @@ public partial class CreateOrUpdateMeetingViewModel : ViewModelBase<MeetingNotif
     private bool GetDefaultGuestsAllowed()
     {
         var guestsAllowed = _appConfigurationService.EffectiveSettings?.MeetingGuestsAllowed?.EffectiveValue;
-        return guestsAllowed == MeetingGuestsAllowed.GuestsAllowed || guestsAllowed == MeetingGuestsAllowed.GuestsAllowedAndCanToggle;
+        return guestsAllowed == MeetingGuestsAllowed.AlwaysAllowed || guestsAllowed == MeetingGuestsAllowed.DefaultEnabled;
     }
 
     private static bool IsValidEmail(string email)

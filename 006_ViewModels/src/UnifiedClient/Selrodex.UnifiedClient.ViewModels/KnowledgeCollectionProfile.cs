@@ -8,15 +8,16 @@ namespace Selrodex.UnifiedClient.ViewModels
     {
         public KnowledgeCollectionProfile() 
         {
-            CreateMap<KnowledgeCollection, KnowledgeCollectionDM>()
+            CreateMap<Services.Models.KnowledgeCollection.KnowledgeCollection, KnowledgeCollectionDM>()
                 .IgnoreAllPropertiesWithAnInaccessibleSetter();
             
             CreateMap<KnowledgeItem, KnowledgeItemDM>()
-                .IncludeAllDerived();
+                .IncludeAllDerived()
+                .ForMember(d => d.Location, o => o.Ignore());
 
-            CreateMap<ImageKnowledgeItem, ImageKnowledgeItemDM>();
-            CreateMap<KnowledgeItemThumbnail, KnowledgeItemThumbnailDM>();
-            CreateMap<CallKnowledgeItem, CallKnowledgeItemDM>();
+            CreateMap<ImageKnowledgeItem, ImageKnowledgeItemDM>().ForMember(d => d.Location, o => o.MapFrom(s => s.Location));
+            CreateMap<KnowledgeItemThumbnail, KnowledgeItemThumbnailDM>().ForMember(d => d.Url, o => o.Ignore());
+            CreateMap<CallKnowledgeItem, CallKnowledgeItemDM>().ForMember(d => d.Duration, o => o.Ignore());
             CreateMap<MeetingKnowledgeItem, MeetingKnowledgeItemDM>();
             CreateMap<KnowledgeIntegration, KnowledgeIntegrationDM>();
             CreateMap<CallDetailsParticipant, CallDetailsParticipantDM>();
