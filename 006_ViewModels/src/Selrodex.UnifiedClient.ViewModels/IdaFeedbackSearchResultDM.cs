@@ -15,7 +15,7 @@ public class IdaFeedbackSearchResultDM
 
     public string Title { get; set; } = string.Empty;
 
-    public int State { get; set; } = 1;
+    public DocumentStateDM State { get; set; } = DocumentStateDM.Included;
 
     public DocumentTypeDM? Type { get; set; }
 

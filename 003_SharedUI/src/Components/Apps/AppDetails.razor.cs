@@ -1,5 +1,6 @@
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.SharedUI.Shared;
+using static Selrodex.UnifiedClient.ViewModels.Models.Apps.AppIntegrationDM;
 using Microsoft.AspNetCore.Components;
 using MudBlazor;
 using System.IO;

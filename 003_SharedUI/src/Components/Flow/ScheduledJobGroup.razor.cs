@@ -1,4 +1,3 @@
-using Blazor.IntersectionObserver;
 
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.ViewModels;

@@ -6,4 +6,5 @@ namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
 public class KnowledgeCollectionsEventArgs
 {
     public string KnowledgeCollectionId { get; set; }
+    public string NewCollectionId { get; set; } = string.Empty;
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Blazor.IntersectionObserver;
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.SharedUI.Components;
 using Selrodex.UnifiedClient.SharedUI.Components.Chat;

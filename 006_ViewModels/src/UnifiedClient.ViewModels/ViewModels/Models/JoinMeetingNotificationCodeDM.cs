@@ -12,5 +12,7 @@ public enum JoinMeetingNotificationCodeDM
     MeetingNotFound,
 
     /// User does not have access - either meeting is private or private to organization.
-    MeetingInviteOnly
+    MeetingInviteOnly,
+    ViewerWasDisconnectedWhileAttemptingToJoin,
+    JoinAttemptFailedBecauseMeetingIsFull
 }

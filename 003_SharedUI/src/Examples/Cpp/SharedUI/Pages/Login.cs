@@ -1,7 +1,6 @@
 using System;
 using System.Threading.Tasks;
 
-using Blazor.IntersectionObserver;
 
 using EverCodo.ChangesMonitoring;
 

@@ -2,6 +2,8 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
+using Selrodex.UnifiedClient.ViewModels.Call;
+using Selrodex.UnifiedClient.ViewModels.Models.Call;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared;
 

@@ -1,6 +1,9 @@
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using MudBlazor;
+using Selrodex.UnifiedClient.Utility.Notification;
+using Selrodex.UnifiedClient.ViewModels;
+using Selrodex.UnifiedClient.ViewModels.Models.Call;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared;
 

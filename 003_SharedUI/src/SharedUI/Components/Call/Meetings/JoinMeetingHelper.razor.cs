@@ -61,7 +61,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Meetings
         {
             switch (notification.Code)
             {
-                case JoinMeetingNotificationCodeDM.PasswordRequired:
+                case JoinMeetingNotificationCodeDM.MeetingSet:
                     dialog.Show<JoinMeetingDialog>(string.Empty, new DialogOptions() { BackdropClick = false });
                     break;
 
@@ -75,7 +75,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Meetings
                     });
                     break;
 
-                case JoinMeetingNotificationCodeDM.JoinDenied:
+                case JoinMeetingNotificationCodeDM.MeetingInviteOnly:
                     snackbar.Add(Strings.JoinMeetingNotPermitted, Severity.Error, config =>
                     {
                         snackbar.Configuration.PositionClass = Defaults.Classes.Position.TopCenter;

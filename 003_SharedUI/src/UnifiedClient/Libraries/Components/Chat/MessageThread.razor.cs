@@ -1,5 +1,3 @@
-using Blazor.IntersectionObserver;
-using Blazor.IntersectionObserver.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Selrodex.UnifiedClient.Resources;
@@ -11,7 +9,6 @@ using MudBlazor;
 using System.Collections.Concurrent;
 using Selrodex.UnifiedClient.SharedUI.Shared;
 using static MudBlazor.Colors;
-using AsyncAwaitBestPractices.MVVM;
 using Selrodex.UnifiedClient.SharedUI.Pages;
 using System.Globalization;
 using System.Windows.Input;

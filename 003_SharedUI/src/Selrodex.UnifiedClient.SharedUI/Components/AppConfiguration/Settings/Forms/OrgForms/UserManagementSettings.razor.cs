@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using AsyncAwaitBestPractices;
-using Blazor.IntersectionObserver;
 using Selrodex.UnifiedClient.SharedUI.Shared;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.Models;
