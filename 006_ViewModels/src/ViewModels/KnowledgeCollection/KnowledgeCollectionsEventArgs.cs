@@ -6,5 +6,4 @@ namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
 public class KnowledgeCollectionsEventArgs
 {
     public string KnowledgeCollectionId { get; set; }
-    public string NewCollectionId { get; set; } = string.Empty;
 }
