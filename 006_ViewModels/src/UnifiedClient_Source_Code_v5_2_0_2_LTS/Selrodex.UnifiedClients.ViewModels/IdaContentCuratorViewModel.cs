@@ -160,7 +160,7 @@ public partial class IdaContentCuratorViewModel : ViewModelBase, IIdaContentCura
                 DocumentSourceId = IndexId == OnsightNowIndexKey ? string.Empty : IndexId,
                 Id = Guid.NewGuid().ToString(),
                 Type = DocumentFeedback.FeedbackType.State,
-                Value = document.State
+                Value = (int)document.State
             });
         }
         finally
