@@ -34,6 +34,8 @@ namespace Selrodex.UnifiedClient.ViewModels
             _appEnvironmentService.RegisterPropertyChangedCallback(s => s.AppEnvironment, HandleAppEnvironmentChanged);
 
             AllowEnvironmentSwitching = settingsProvider.AllowEnvironmentSwitching; 
+            HandleUserChanged();
+            HandleAppEnvironmentChanged();
         }
 
         public string AppVersion => (Assembly.GetExecutingAssembly().GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion ?? throw new NullReferenceException()).RemoveVersionSuffix();
