@@ -40,16 +40,16 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
 
             switch (args.Code)
             {
-                case CallNotificationCodeDM.CallTranscriptionStarted:
+                case CallNotificationCodeDM.CallTranscriptionEnabled:
                     removePreviousMessage = true;
                     requireInteraction = true;
                     showMessage = true;
                     break;
-                case CallNotificationCodeDM.CallTranscriptionStopped:
+                case CallNotificationCodeDM.CallTranscriptionDisabled:
                     removePreviousMessage = true;
                     showMessage = true;
                     break;
-                case CallNotificationCodeDM.CallTranscriptionError:
+                case CallNotificationCodeDM.CallDeactivated:
                     removePreviousMessage = true;
                     break;
             }

@@ -32,9 +32,9 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration
 
         private void HandleAppConfigurationNotification(Utility.Notification.NotificationArgs<AppConfigurationNotificationCodeDM, object> args)
         {
-            if (args.Code == AppConfigurationNotificationCodeDM.AppConfigurationUpdated ||
-                args.Code == AppConfigurationNotificationCodeDM.EffectiveAppConfigurationUpdated ||
-                args.Code == AppConfigurationNotificationCodeDM.ConsentRequired)
+            if (args.Code == AppConfigurationNotificationCodeDM.RemoteAppSettingsRetrievalFailed ||
+                args.Code == AppConfigurationNotificationCodeDM.IdaDocumentSourceError ||
+                args.Code == AppConfigurationNotificationCodeDM.UserManagementError)
             {
                 Snackbar.Clear();
                 Snackbar.Configuration.PositionClass = Defaults.Classes.Position.BottomLeft;

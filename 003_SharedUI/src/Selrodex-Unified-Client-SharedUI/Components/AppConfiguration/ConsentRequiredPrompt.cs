@@ -102,7 +102,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration
         private void NavigateToSettings()
         {
             closed = true;
-            navManager.NavigateTo("/settings/" + SettingsCategoriesDM.AppConfiguration.ToString().ToLowerInvariant(), false);
+            navManager.NavigateTo("/settings/" + SettingsCategoriesDM.Microsoft.ToString().ToLowerInvariant(), false);
         }
     }
 }

@@ -36,17 +36,17 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.CallRecording
 
             switch (args.Code)
             {
-                case CallNotificationCodeDM.ClearRecordingEnabled:
+                case CallNotificationCodeDM.TeamsRecordingStarted:
                     requireInteraction = true;
                     shouldDisplaySnackbar = true;
                     shouldClearExistingSnackbar = true;
                     break;
-                case CallNotificationCodeDM.ClearRecordingDisabled:
+                case CallNotificationCodeDM.TeamsRecordingStopped:
                     requireInteraction = false;
                     shouldDisplaySnackbar = true;
                     shouldClearExistingSnackbar = true;
                     break;
-                case CallNotificationCodeDM.Stop:
+                case CallNotificationCodeDM.CallDeactivated:
                     shouldClearExistingSnackbar = true;
                     break;
             }

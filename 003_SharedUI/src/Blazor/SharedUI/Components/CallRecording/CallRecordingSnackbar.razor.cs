@@ -41,17 +41,17 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.CallRecording
 
             switch (args.Code)
             {
-                case CallNotificationCodeDM.RecordingStarted:
+                case CallNotificationCodeDM.CallRecordingStarted:
                     requireInteraction = true;
                     removeRecordingNotificationSnackbar = true;
                     showRecordingNotificationSnackbar = true;
                     break;
-                case CallNotificationCodeDM.RecordingStopped:
+                case CallNotificationCodeDM.CallRecordingStopped:
                     requireInteraction = true;
                     removeRecordingNotificationSnackbar = true;
                     showRecordingNotificationSnackbar = true;
                     break;
-                case CallNotificationCodeDM.CallEnded:
+                case CallNotificationCodeDM.CallDeactivated:
                     removeRecordingNotificationSnackbar = true;
                     break;
             }

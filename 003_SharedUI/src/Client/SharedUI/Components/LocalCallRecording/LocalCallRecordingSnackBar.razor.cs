@@ -62,7 +62,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.LocalCallRecording
                     removeActiveSnackbar = true;
                     showSnackbar = true;
                     break;
-                case CallNotificationCodeDM.CallConnected:
+                case CallNotificationCodeDM.CallDeactivated:
                     removeActiveSnackbar = true;
                     break;
             }

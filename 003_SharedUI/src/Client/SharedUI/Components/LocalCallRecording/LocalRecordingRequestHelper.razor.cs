@@ -40,7 +40,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.LocalCallRecording
 
         private async void HandleLocalRecordingRequestNotification(Utility.Notification.NotificationArgs<CallNotificationCodeDM, object> args)
         {
-            if (args.Code == CallNotificationCodeDM.ReceivedLocalRecordingRequest)
+            if (args.Code == CallNotificationCodeDM.LocalRecordingRequestReceived)
             {
                 if(args.Payload is LocalRecordingRequest localRecordingRequest)
                 {

@@ -46,28 +46,28 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection
 
             switch (args.Code)
             {
-                case KnowledgeCollectionNotificationCodeDM.CollectionSharedAndClosed:
+                case KnowledgeCollectionNotificationCodeDM.CollectionClosed:
                     message = Strings.CollectionSharedAndClosed;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.DeleteCollectionSucceeded:
+                case KnowledgeCollectionNotificationCodeDM.CollectionDeleted:
                     message = Strings.CollectionDeleted;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.DeleteCollectionFailed:
+                case KnowledgeCollectionNotificationCodeDM.CollectionDeletedFailed:
                     message = Strings.CollectionNotDeleted;
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.UploadItemToSharePointFailed:
+                case KnowledgeCollectionNotificationCodeDM.ItemUploadFailed:
                     if (args.Payload is KCItemResultDM uploadResultDM)
                     {
                         switch (uploadResultDM.Result)
                         {
-                            case KCItemResultCodeDM.AccessDenied:
+                            case KCItemResultCodeDM.UploadErrorAccessDenied:
                                 message = Strings.CollectionItemUploadAccessDenied;
                                 break;
                             case KCItemResultCodeDM.AlreadyExists:
                                 message = string.Format(Strings.CollectionItemUploadAlreadyExistsPartial, uploadResultDM.FileName);
                                 break;
-                            case KCItemResultCodeDM.BadRequest:
+                            case KCItemResultCodeDM.UploadErrorBadRequest:
                                 message = Strings.CollectionItemUploadBadRequest;
                                 break;
                             default:
@@ -81,15 +81,15 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection
                     }
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.DeleteItemFromSharePointFailed:
+                case KnowledgeCollectionNotificationCodeDM.ItemDeleteFailed:
                     if (args.Payload is KCItemResultDM itemResultDM)
                     {
                         switch (itemResultDM.Result)
                         {
-                            case KCItemResultCodeDM.DeleteAccessDenied:
+                            case KCItemResultCodeDM.DeleteErrorAccessDenied:
                                 message = Strings.AccessDeniedDeletingItemFromSharePoint;
                                 break;
-                            case KCItemResultCodeDM.DeleteBadRequest:
+                            case KCItemResultCodeDM.DeleteErrorBadRequest:
                                 message = Strings.ProblemDeletingItemFromSharePoint;
                                 break;
                             default:
@@ -103,60 +103,60 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection
                     }
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.AddItemFailed:
+                case KnowledgeCollectionNotificationCodeDM.AddToCollectionFailed:
                     message = string.Format(Strings.CollectionAddingItemFailed, item);
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.DeleteItemFailed:
+                case KnowledgeCollectionNotificationCodeDM.DeleteFromCollectionFailed:
                     message = string.Format(Strings.ProblemDeletingCollectionItem, item);
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.ShareSucceeded:
+                case KnowledgeCollectionNotificationCodeDM.CollectionShared:
                     message = Strings.CollectionShared;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.ShareFailed:
+                case KnowledgeCollectionNotificationCodeDM.CollectionSharedFailed:
                     message = Strings.CollectionNotShared;
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.ExportDataFailed:
+                case KnowledgeCollectionNotificationCodeDM.EndOfCallNotesUpdateFailed:
                     message = Strings.EndOfCallNotesNotUpdated;
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.ReportGenerationFailure:
+                case KnowledgeCollectionNotificationCodeDM.ReportGenerationFailed:
                     message = Strings.ReportGenerationFailed;
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.DeleteItemSucceeded:
+                case KnowledgeCollectionNotificationCodeDM.DeleteFromCollection:
                     message = Strings.ItemDeletedFromCollection;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.UpdateFileSucceeded:
+                case KnowledgeCollectionNotificationCodeDM.ItemUpdated:
                     message = string.Format(Strings.ItemUpdatedSuccessfullyPartial, item);
                     break;
-                case KnowledgeCollectionNotificationCodeDM.UpdateFileFailed:
+                case KnowledgeCollectionNotificationCodeDM.ItemUpdateFailed:
                     message = string.Format(Strings.FailedToUpdateItemPartial, item);
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.UpdateFileFailedDueToNameExists:
+                case KnowledgeCollectionNotificationCodeDM.ItemUpdateConflict:
                     message = string.Format(Strings.ItemAlreadyExistsWithNamePartial, item.ToLower());
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.DownloadItemFailed:
+                case KnowledgeCollectionNotificationCodeDM.ItemDownloadFailed:
                     message = string.Format(Strings.FailedToDownloadItemPartial, item.ToLower());
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.DeleteTagsFailed:
+                case KnowledgeCollectionNotificationCodeDM.UpdateManagedMetadataCategoryFailed:
                     message = Strings.FailedToUpdateCategory;
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.AddTagsFailed:
+                case KnowledgeCollectionNotificationCodeDM.UpdateManagedMetadataTagsFailed:
                     message = Strings.FailedToUpdateTags;
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.DeleteTagsFailedWithMessage:
+                case KnowledgeCollectionNotificationCodeDM.UpdateManagedMetadataCategoryFailedFileLocked:
                     message = !string.IsNullOrEmpty(args.Message) ? args.Message : Strings.FailedToUpdateCategory;
                     severity = Severity.Error;
                     break;
-                case KnowledgeCollectionNotificationCodeDM.AddTagsFailedWithMessage:
+                case KnowledgeCollectionNotificationCodeDM.UpdateManagedMetadataTagsFailedFileLocked:
                     message = !string.IsNullOrEmpty(args.Message) ? args.Message : Strings.FailedToUpdateTags;
                     severity = Severity.Error;
                     break;

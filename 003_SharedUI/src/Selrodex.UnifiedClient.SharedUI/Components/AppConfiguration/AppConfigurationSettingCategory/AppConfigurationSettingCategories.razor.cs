@@ -42,12 +42,12 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.AppConfigu
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            AddCategory(builder, 0, Strings.HomepageLayout, SettingsCategoriesDM.HomepageLayout, HomepageLayoutIcon);
+            AddCategory(builder, 0, Strings.HomepageLayout, SettingsCategoriesDM.Homepage, HomepageLayoutIcon);
             builder.AddMarkupContent(1, "\r\n");
             AddCategory(builder, 2, Strings.Permissions, SettingsCategoriesDM.Permissions, PermissionsIcon);
             builder.AddMarkupContent(3, "\r\n");
             AddAuthorizeView(builder, 4, "Ida", inner =>
-                AddCategory(inner, 0, Strings.IdaKnowledgeSources, SettingsCategoriesDM.IdaKnowledgeSources, IdaKnowledgeSourcesIcon));
+                AddCategory(inner, 0, Strings.IdaKnowledgeSources, SettingsCategoriesDM.Ida, IdaKnowledgeSourcesIcon));
             builder.AddMarkupContent(5, "\r\n");
             AddCategory(builder, 6, Strings.Collections, SettingsCategoriesDM.Collections, CollectionsIcon);
             builder.AddMarkupContent(7, "\r\n");
@@ -60,13 +60,13 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.AppConfigu
             AddCategory(builder, 14, Strings.Licenses, SettingsCategoriesDM.Licenses, LicensesIcon);
             builder.AddMarkupContent(15, "\r\n\r\n");
             AddAuthorizeView(builder, 16, "UserManagement", inner =>
-                AddCategory(inner, 0, Strings.Users, SettingsCategoriesDM.Users, UsersIcon));
+                AddCategory(inner, 0, Strings.Users, SettingsCategoriesDM.UserManagement, UsersIcon));
             builder.AddMarkupContent(17, "\r\n");
             AddAuthorizeView(builder, 18, "GroupContacts", inner =>
             {
                 if (ForGroupSettings)
                 {
-                    AddCategory(inner, 0, Strings.ContactsList, SettingsCategoriesDM.ContactsList, ContactsListIcon);
+                    AddCategory(inner, 0, Strings.ContactsList, SettingsCategoriesDM.ContactLists, ContactsListIcon);
                 }
             });
         }

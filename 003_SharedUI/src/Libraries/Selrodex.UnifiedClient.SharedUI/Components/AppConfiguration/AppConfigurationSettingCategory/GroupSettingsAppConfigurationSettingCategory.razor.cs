@@ -30,7 +30,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.AppConfigu
 
 		private int LocalCategoryChanges => Category switch
 		{
-			SettingsCategoriesDM.Homepages => viewModel.SelectedGroup?.GroupSettings.LocalHomepageChanges.Count ?? 0,
+			SettingsCategoriesDM.Homepage => viewModel.SelectedGroup?.GroupSettings.LocalHomepageChanges.Count ?? 0,
 			SettingsCategoriesDM.Permissions => viewModel.SelectedGroup?.GroupSettings.LocalPermissionsChanges.Count ?? 0,
 			SettingsCategoriesDM.Ida => viewModel.SelectedGroup?.GroupSettings.LocalIdaChanges.Count ?? 0,
 			SettingsCategoriesDM.Collections => viewModel.SelectedGroup?.GroupSettings.LocalCollectionsChanges.Count ?? 0,

@@ -33,7 +33,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.ParticipantControl
 
         private async void HandleCameraControlRequestNotification(Utility.Notification.NotificationArgs<CallNotificationCodeDM, object?> args)
         {
-            if (args.Code == CallNotificationCodeDM.CameraControlSent)
+            if (args.Code == CallNotificationCodeDM.CameraControlRequestReceived)
             {
                 if (args.Payload is ParticipantControlEnableRequest request)
                 {

@@ -33,7 +33,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.ParticipantControl
 
         private async void HandleFlashlightControlRequestNotification(Utility.Notification.NotificationArgs<CallNotificationCodeDM, object?> args)
         {
-            if (args.Code == CallNotificationCodeDM.FlashlightControlSent)
+            if (args.Code == CallNotificationCodeDM.FlashlightControlRequestReceived)
             {
                 if (args.Payload is ParticipantControlEnableRequest request)
                 {

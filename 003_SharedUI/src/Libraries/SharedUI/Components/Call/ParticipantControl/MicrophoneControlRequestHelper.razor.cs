@@ -33,7 +33,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.ParticipantControl
 
         private async void HandleMicrophoneControlRequestNotification(Utility.Notification.NotificationArgs<CallNotificationCodeDM, object?> args)
         {
-            if (args.Code == CallNotificationCodeDM.MicrophoneControlSent)
+            if (args.Code == CallNotificationCodeDM.MicrophoneControlRequestReceived)
             {
                 if (args.Payload is ParticipantControlEnableRequest request)
                 {

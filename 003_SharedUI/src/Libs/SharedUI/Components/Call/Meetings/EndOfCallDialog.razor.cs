@@ -267,7 +267,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Meetings
 
         private void HandleEndOfCallNotesNotification(NotificationArgs<EndOfCallNotesNotificationCode, object> args)
         {
-            if (args.Code == EndOfCallNotesNotificationCode.NotesLockGranted)
+            if (args.Code == EndOfCallNotesNotificationCode.LockRetrieved)
             {
                 JS.InvokeVoidAsync("SetFocusForElement", BuildId("notes"), true);
             }

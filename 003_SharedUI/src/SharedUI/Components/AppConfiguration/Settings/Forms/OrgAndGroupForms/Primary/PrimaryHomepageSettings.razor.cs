@@ -20,7 +20,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.F
         private const string SectionTitleStyle = "font-weight:bold;";
 
         [Inject] private IBaseAppConfigurationViewModel viewModel { get; set; } = default!;
-        SettingsCategoriesDM _category = SettingsCategoriesDM.Forms;
+        SettingsCategoriesDM _category = SettingsCategoriesDM.Homepage;
 
         [Parameter, EditorRequired]
         public RemoteAppSettingsDM EffectiveAppSettings { get; set; } = null!;

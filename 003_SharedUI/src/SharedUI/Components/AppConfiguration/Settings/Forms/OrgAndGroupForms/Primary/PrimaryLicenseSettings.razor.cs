@@ -20,7 +20,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.F
         [Inject]
         private IBaseAppConfigurationViewModel viewModel { get; set; }
 
-        private SettingsCategoriesDM _category = SettingsCategoriesDM.License;
+        private SettingsCategoriesDM _category = SettingsCategoriesDM.Licenses;
         private string _licenseUploadMessage = null;
         private Color _licenseUploadMessageColor = MudBlazor.Color.Default;
 

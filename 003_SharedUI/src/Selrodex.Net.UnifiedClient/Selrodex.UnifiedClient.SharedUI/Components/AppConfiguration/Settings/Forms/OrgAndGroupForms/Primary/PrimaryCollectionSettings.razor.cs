@@ -32,7 +32,7 @@ public class PrimaryCollectionSettings : SettingsForm, IDisposable
 
     private MudTextField<string> _sharePointUrlRef = new();
 
-    private SettingsCategoriesDM _category = SettingsCategoriesDM.CollectionSettings;
+    private SettingsCategoriesDM _category = SettingsCategoriesDM.Collections;
 
     private bool AutoTagImages
     {

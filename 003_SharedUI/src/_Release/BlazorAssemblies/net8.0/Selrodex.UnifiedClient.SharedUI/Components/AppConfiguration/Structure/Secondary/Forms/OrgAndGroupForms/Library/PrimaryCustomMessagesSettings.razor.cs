@@ -36,7 +36,7 @@ public class PrimaryCustomMessagesSettings : SettingsForm, IDisposable
     }
 
     private const int CustomMessageMaxLength = 750;
-    private SettingsCategoriesDM _category = SettingsCategoriesDM.customMessageSettings;
+    private SettingsCategoriesDM _category = SettingsCategoriesDM.CustomMessages;
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
@@ -120,7 +120,7 @@ public class PrimaryCustomMessagesSettings : SettingsForm, IDisposable
 
     protected override void OnInitialized()
     {
-        InitializeTracking(nameof(SettingsLevels.forms), nameof(SettingsCategoriesDM.customMessageSettings));
+        InitializeTracking(nameof(SettingsLevels.forms), nameof(SettingsCategoriesDM.CustomMessages));
         SetBindingContext(viewModel);
     }
     public new void Dispose() => base.Dispose();
