@@ -15,14 +15,24 @@ namespace Selrodex.UnifiedClient.Tests;
 /// <summary>The backend stand-in hosted in the test process, and the client's services built as the Wasm start builds them, signed in.</summary>
 public sealed class AppHost : IAsyncLifetime
 {
-    public const string Origin = "http://127.0.0.1:5080/";
     public static readonly string Root = FindRoot();
 
+    /// <summary>The backend on a free loopback port, as SignalR, the chat SDK and Power BI reach it with their own clients.</summary>
     private readonly WebApplicationFactory<Program> backend = new();
     private readonly CookieContainer cookies = new();
 
-    public IConfiguration Configuration { get; } = new ConfigurationBuilder()
-        .AddJsonFile(Path.Combine(Root, "004_ClientWasm", "wwwroot", "appsettings.json")).Build();
+    public string Origin { get; }
+
+    public IConfiguration Configuration { get; }
+
+    public AppHost()
+    {
+        backend.UseKestrel(0);
+        backend.StartServer();
+        Origin = backend.ClientOptions.BaseAddress.GetLeftPart(UriPartial.Authority).Replace("localhost", "127.0.0.1") + "/";
+        var json = new ConfigurationBuilder().AddJsonFile(Path.Combine(Root, "004_ClientWasm", "wwwroot", "appsettings.json")).Build();
+        Configuration = new ConfigurationBuilder().AddInMemoryCollection(json.AsEnumerable().Select(kv => KeyValuePair.Create(kv.Key, kv.Value?.Replace("http://127.0.0.1:5080/", Origin)))).Build();
+    }
 
     public IServiceCollection Registrations { get; } = new ServiceCollection();
 
@@ -37,7 +47,7 @@ public sealed class AppHost : IAsyncLifetime
     public Backend.Store Store => backend.Services.GetRequiredService<Backend.Store>();
 
     /// <summary>A request as the browser sends it: the session cookies kept, the BFF's X-CSRF header added.</summary>
-    public HttpMessageHandler BrowserHandler() => new AntiforgeryHandler { InnerHandler = new CookieHandler(cookies) { InnerHandler = backend.Server.CreateHandler() } };
+    public HttpMessageHandler BrowserHandler() => new AntiforgeryHandler { InnerHandler = new CookieHandler(cookies) { InnerHandler = new SocketsHttpHandler { UseCookies = false, AllowAutoRedirect = false } } };
 
     public HttpClient Browser() => new(BrowserHandler()) { BaseAddress = new Uri(Origin) };
 
@@ -48,7 +58,7 @@ public sealed class AppHost : IAsyncLifetime
         services.AddLogging();
         services.AddSingleton<IJSRuntime, FakeJSRuntime>();
         services.AddSingleton<NavigationManager>(new TestNavigationManager(this));
-        services.ConfigureHttpClientDefaults(b => b.ConfigurePrimaryHttpMessageHandler(() => new CookieHandler(cookies) { InnerHandler = backend.Server.CreateHandler() }));
+        services.ConfigureHttpClientDefaults(b => b.ConfigurePrimaryHttpMessageHandler(() => new CookieHandler(cookies) { InnerHandler = new SocketsHttpHandler { UseCookies = false, AllowAutoRedirect = false } }));
 
         // As 004_ClientWasm/Program.cs registers them; the unnamed HttpClient goes to the backend as the browser's would.
         services.AddWasmPlatformServices(Configuration, Origin);
@@ -106,7 +116,7 @@ public sealed class AppHost : IAsyncLifetime
         public TestNavigationManager(AppHost host)
         {
             this.host = host;
-            Initialize(Origin, Origin);
+            Initialize(host.Origin, host.Origin);
         }
 
         protected override void NavigateToCore(string uri, NavigationOptions options)

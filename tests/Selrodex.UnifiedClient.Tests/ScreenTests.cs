@@ -5,7 +5,7 @@ using Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
 
 namespace Selrodex.UnifiedClient.Tests;
 
-/// <summary>Jobs 3–6, 8 and 25: what the screens' view models show after their commands, signed in.</summary>
+/// <summary>Jobs 3–6, 8, 25 and 27: what the screens' view models show after their commands, signed in.</summary>
 [Collection("app")]
 public class ScreenTests(AppHost app)
 {
@@ -18,7 +18,7 @@ public class ScreenTests(AppHost app)
     [Fact]
     public async Task HomeShowsFavouriteContactsAndMyCollectionsOnceTheLayoutTurnsThemOn()
     {
-        var collection = (await app.Get<IKnowledgeCollectionWebProvider>().CreateKnowledgeCollectionAsync(new KnowledgeCollection { Name = "Home screen turbine" })).ResultObj;
+        var collection = (await app.Get<IKnowledgeCollectionWebProvider>().CreateKnowledgeCollectionAsync(new KnowledgeCollection { Name = "Home screen gantry" })).ResultObj;
         var home = app.Get<IIndexViewModel>();
         app.Get<ISettingsProvider>().HomepageCustomizationJson = """{"Widgets":[{"Name":"myCollections","Enabled":true},{"Name":"favoriteContacts","Enabled":true}]}""";
 
@@ -88,5 +88,14 @@ public class ScreenTests(AppHost app)
         await Eventually(() => contacts.Favourites.All(f => f.DisplayName != "Megan Bowen"));
         await contacts.ToggleFavouriteCommand.ExecuteAsync(megan);
         await Eventually(() => contacts.Favourites.Any(f => f.DisplayName == "Megan Bowen"));
+    }
+
+    [Fact]
+    public async Task AnalyticsListsThePowerBIReports()
+    {
+        var analytics = app.Get<IAnalyticsViewModel>();
+        await analytics.GetEmbeddablesAsync();
+        await Eventually(() => analytics.Embeddables.Any(e => e.Name == "Collections activity" && e.EmbedToken != ""));
+        Assert.DoesNotContain(analytics.Embeddables, e => e.Name == "Ida usage");
     }
 }
