@@ -34,7 +34,7 @@ public partial class CallTranscriptLink : NowComponent
     {
         if (CallDetails is not null && KnowledgeCollectionId is not null)
         {
-            await Components.CallTranscript.CallTranscriptDialog.ShowCallTranscriptDialog(dialogService, CallDetails, KnowledgeCollectionId).Result;
+            await SharedUI.Components.CallTranscript.CallTranscriptDialog.ShowCallTranscriptDialog(dialogService, CallDetails, KnowledgeCollectionId).Result;
         }
     }
     

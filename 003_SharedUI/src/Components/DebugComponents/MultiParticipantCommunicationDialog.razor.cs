@@ -27,7 +27,7 @@ namespace Selrodex.UnifiedClient.SharedUI.DebugComponents
 
 		protected override void OnInitialized()
 		{
-			InitializeTracking(controlGroup: "debugComponents", controlNames: ["multiParticipantDialog"]);
+			InitializeTracking(root: "debugComponents", components: ["multiParticipantDialog"]);
 			SetBindingContext(multiParticipantCommunicationViewModel);
 		}
 

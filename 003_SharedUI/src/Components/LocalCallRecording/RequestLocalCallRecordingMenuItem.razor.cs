@@ -25,7 +25,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.LocalCallRecording
         public LocalRecordingParticipantInfo LocalRecordingParticipantInfo { get; set; } = new(string.Empty, LocalRecordingParticipantRequestState.Idle, false, false, false, false);
 
         private bool ButtonDisabled => !(!string.IsNullOrWhiteSpace(ParticipantId) && !ParticipantRecordingOtherStream &&
-                                     LocalRecordingParticipantInfo.RequestState is not (LocalRecordingParticipantRequestState.Starting or LocalRecordingParticipantRequestState.Stopping) &&
+                                     LocalRecordingParticipantInfo.RequestState is not (LocalRecordingParticipantRequestState.StartRequested or LocalRecordingParticipantRequestState.StopRequested) &&
                                      CanExecute);
 
         private bool IsActive => LocalRecordingParticipantInfo.IsActive;

@@ -415,7 +415,7 @@ public partial class MeetingSchedule : NowComponent, IDisposable
     protected override async Task OnInitializedAsync()
     {
         await base.OnInitializedAsync();
-        InitializeTracking(general: "meetings", specific: new[] { "schedule" });
+        InitializeTracking(root: "meetings", components: new[] { "schedule" });
         SetBindingContext(viewModel);
         StartProcessingBreakpointChanges();
         StartProcessingViewportSizeChanges();
@@ -479,14 +479,14 @@ public partial class MeetingSchedule : NowComponent, IDisposable
     {
         switch (notification.Code)
         {
-            case MeetingNotificationCodeDM.MeetingCreatedSuccessfully:
-            case MeetingNotificationCodeDM.MeetingUpdatedSuccessfully:
+            case MeetingNotificationCodeDM.CreatedSuccessfully:
+            case MeetingNotificationCodeDM.UpdatedSuccessfully:
                 if (viewModel.IsScheduledMeeting)
                 {
                     snackbar.Add(
-                        message: notification.Code == MeetingNotificationCodeDM.MeetingCreatedSuccessfully ? Strings.MeetingCreated : Strings.MeetingUpdated,
+                        message: notification.Code == MeetingNotificationCodeDM.CreatedSuccessfully ? Strings.MeetingCreated : Strings.MeetingUpdated,
                         severity: Severity.Normal,
-                        config: (config) =>
+                        configure: (config) =>
                         {
                             snackbar.Configuration.PositionClass = Defaults.Classes.Position.TopCenter;
                             config.HideTransitionDuration = 3;
@@ -501,13 +501,13 @@ public partial class MeetingSchedule : NowComponent, IDisposable
                 await drawerManager.CloseOpenDrawersAsync();
                 break;
 
-            case MeetingNotificationCodeDM.CreateMeetingFailed:
-            case MeetingNotificationCodeDM.UpdateMeetingFailed:
+            case MeetingNotificationCodeDM.CreateFailed:
+            case MeetingNotificationCodeDM.UpdateFailed:
                 _notification = new()
                 {
                     Visible = true,
                     Severity = Severity.Error,
-                    Text = notification.Code == MeetingNotificationCodeDM.CreateMeetingFailed ? Strings.FailedToCreateMeeting : Strings.FailedToUpdateMeeting,
+                    Text = notification.Code == MeetingNotificationCodeDM.CreateFailed ? Strings.FailedToCreateMeeting : Strings.FailedToUpdateMeeting,
                 };
                 break;
         }

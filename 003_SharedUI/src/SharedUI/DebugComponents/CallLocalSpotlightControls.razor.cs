@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Input;
 using Selrodex.UnifiedClient.SharedUI.Components;
+using Selrodex.UnifiedClient.SharedUI.Shared;
 using Selrodex.UnifiedClient.ViewModels.Call;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

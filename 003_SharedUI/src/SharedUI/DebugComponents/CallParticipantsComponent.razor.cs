@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Selrodex.UnifiedClient.SharedUI.Components;
+using Selrodex.UnifiedClient.SharedUI.Shared;
 using Selrodex.UnifiedClient.ViewModels.Call;
 using Selrodex.UnifiedClient.ViewModels.Models.Call;
 using Microsoft.AspNetCore.Components;

@@ -13,8 +13,8 @@ public partial class MeetingWaitingRoom : NowComponent, IDisposable {
     private bool ShowVideo => LocalParticipantStream?.VideoStreamInfo?.VideoStreamViewModel is not null &&
         LocalParticipantStream.VideoStreamInfo.IsRendering &&
         // Don't show video if localparticipantstream contains an old linked call
-        (participantsViewModel.CallState == CallState.IncomingCall ||
-        participantsViewModel.CallState == CallState.Waiting);
+        (participantsViewModel.CallState == CallState.InLobby ||
+        participantsViewModel.CallState == CallState.Connected);
 
     private string WaitingMessage => GetWaitingMessage(participantsViewModel.CallState);
 
@@ -24,12 +24,12 @@ public partial class MeetingWaitingRoom : NowComponent, IDisposable {
 
     private string GetWaitingMessage(CallState callState) {
         return callState switch {
-            CallState.Idle => $"{CallStateUtility.GetCallStateDisplayString(callState)}...",
-            CallState.IncomingCall => $"{Resources.Strings.WaitingInLobby}...",
-            CallState.Waiting => $"{Resources.Strings.WaitingForParticipantsToJoin}...",
-            CallState.OutGoingCall => $"{CallStateUtility.GetCallStateDisplayString(callState)}...",
-            CallState.Live => $"{CallStateUtility.GetCallStateDisplayString(callState)}...",
-            CallState.Error => $"{CallStateUtility.GetCallStateDisplayString(callState)}...",
+            CallState.Connecting => $"{CallStateUtility.GetCallStateDisplayString(callState)}...",
+            CallState.InLobby => $"{Resources.Strings.WaitingInLobby}...",
+            CallState.Connected => $"{Resources.Strings.WaitingForParticipantsToJoin}...",
+            CallState.Ringing => $"{CallStateUtility.GetCallStateDisplayString(callState)}...",
+            CallState.Accepting => $"{CallStateUtility.GetCallStateDisplayString(callState)}...",
+            CallState.Disconnected => $"{CallStateUtility.GetCallStateDisplayString(callState)}...",
             CallState.Disconnecting => $"{CallStateUtility.GetCallStateDisplayString(callState)}...",
             _ => string.Empty
         };

@@ -80,7 +80,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
 
             if (participantsViewModel.RemoteParticipantStreams.Any() || participantsViewModel.IsMeeting)
             {
-                if (!(participantsViewModel.CallState == CallState.Connecting || participantsViewModel.CallState == CallState.Sent))
+                if (!(participantsViewModel.CallState == CallState.Connecting || participantsViewModel.CallState == CallState.Ringing))
                 {
                     __builder.OpenComponent<ParticipantCard>(0);
                     __builder.AddComponentParameter(1, "AcceptClickEvents", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<bool>(false 

@@ -27,7 +27,7 @@ public class CallHeader : NowComponent, IDisposable
     /// <inheritdoc/>
     protected override void BuildRenderTree(RenderTreeBuilder __builder)
     {
-        if(callViewModel.CallState == CallState.Connected || callViewModel.CallState == CallState.Joined)
+        if(callViewModel.CallState == CallState.Connected || callViewModel.CallState == CallState.InLobby)
         {
             if (!LayoutViewModel.IsMobile)
             {

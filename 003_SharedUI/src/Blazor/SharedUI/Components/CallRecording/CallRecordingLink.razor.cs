@@ -102,7 +102,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.CallRecording
         {
             if (CallRecordingKnowledgeItem != null)
             {
-                Components.Video.VideoViewerDialog.Show(DialogService, CollectionId, CallRecordingKnowledgeItem.Id, true);
+                SharedUI.Components.Video.VideoViewerDialog.Show(DialogService, CollectionId, CallRecordingKnowledgeItem.Id, true);
             }
         }
     }

@@ -26,7 +26,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.LocalCallRecording
 
         [Parameter]
         [EditorRequired]
-        public LocalRecordingParticipantInfo LocalRecordingParticipantInfo { get; set; } = new LocalRecordingParticipantInfo(string.Empty, LocalRecordingParticipantRequestState.None, false, false, false, false);
+        public LocalRecordingParticipantInfo LocalRecordingParticipantInfo { get; set; } = new LocalRecordingParticipantInfo(string.Empty, LocalRecordingParticipantRequestState.Idle, false, false, false, false);
 
         [Inject]
         private ILocalRecordingRequestViewModel _localRecordingRequestViewModel { get; set; }
@@ -35,8 +35,8 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.LocalCallRecording
         #region Properties
         private bool ButtonDisabled => !(string.IsNullOrWhiteSpace(ParticipantId) 
             || ParticipantRecordingOtherStream
-            || LocalRecordingParticipantInfo.RequestState == LocalRecordingParticipantRequestState.Pending
-            || LocalRecordingParticipantInfo.RequestState == LocalRecordingParticipantRequestState.Accepted)
+            || LocalRecordingParticipantInfo.RequestState == LocalRecordingParticipantRequestState.StartRequested
+            || LocalRecordingParticipantInfo.RequestState == LocalRecordingParticipantRequestState.StopRequested)
             ? !CanExecute
             : true;
 

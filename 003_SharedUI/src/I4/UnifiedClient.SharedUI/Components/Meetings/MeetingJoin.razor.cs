@@ -140,12 +140,12 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Meetings
                 string meetingId = joinMeetingViewModel.GetMeetingId(_meetingLink);
                 if (!string.IsNullOrEmpty(meetingId))
                 {
-                    await joinMeetingViewModel.SetMeetingCommand.ExecuteAsync(new SetMeetingParameters(meetingId));
+                    await joinMeetingViewModel.SetMeetingCommand.ExecuteAsync(new SetMeetingParameters(meetingId, null));
                     joined = true;
                 }
                 else if (_meetingLink.Contains("teams.microsoft"))
                 {
-                    await joinMeetingViewModel.SetTeamsMeetingCommand.ExecuteAsync(new SetTeamsMeetingParameters(_meetingLink));
+                    await joinMeetingViewModel.SetTeamsMeetingCommand.ExecuteAsync(new SetTeamsMeetingParameters(_meetingLink, null));
                     joined = true;
                 }
 

@@ -240,7 +240,7 @@ public class SpotlightImageTile : NowComponent, IDisposable
 
     private void HandleNotificationRaised(NotificationArgs<SpotlightImageCodeDM, object?> args)
     {
-        if (args.Code == SpotlightImageCodeDM.SpotlightError)
+        if (args.Code == SpotlightImageCodeDM.CallSpotlightImageFailedToLoad)
         {
             if (args.Payload is SpotlightedImageDM spotlightedImageDM)
             {

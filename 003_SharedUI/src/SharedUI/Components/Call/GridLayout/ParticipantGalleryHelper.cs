@@ -72,7 +72,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.GridLayout
         /// <param name="participantStreamInfos">The participant stream infos to order.</param>
         /// <param name="groupSize">The size of the grouping.</param>
         /// <returns>Participant stream infos ordered by their dominant speaker rank group.</returns>
-        public static List<ParticipantStreamInfo> OrderByDominantSpeakerRankGroup(List<ParticipantStreamInfo> participantStreamInfos, int groupSize)
+        public static List<ParticipantStreamInfo> OrderByDominantSpeakerRankGroup(this List<ParticipantStreamInfo> participantStreamInfos, int groupSize)
         {
             DominantSpeakerRankComparer comparer = new();
 

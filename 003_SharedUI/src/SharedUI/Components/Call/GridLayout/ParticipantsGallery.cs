@@ -58,7 +58,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.GridLayout
 
             bool hasParticipants = participantsViewModel.RemoteParticipantStreams.Any() || participantsViewModel.IsMeeting;
             bool isCallActive = participantsViewModel.CallState != CallState.Disconnecting &&
-                                participantsViewModel.CallState != CallState.None;
+                                participantsViewModel.CallState != CallState.Disconnected;
 
             if (hasParticipants && isCallActive)
             {

@@ -167,8 +167,8 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
 
         private void RenderCardContent(RenderTreeBuilder builder)
         {
-            bool isConnected = ParticipantStreamInfo != null && ParticipantStreamInfo.State == ParticipantState.CONNECTED;
-            bool isLocalInLobby = ParticipantStreamInfo != null && ParticipantStreamInfo.IsLocal && ParticipantStreamInfo.State == ParticipantState.IN_LOBBY;
+            bool isConnected = ParticipantStreamInfo != null && ParticipantStreamInfo.State == ParticipantState.Connected;
+            bool isLocalInLobby = ParticipantStreamInfo != null && ParticipantStreamInfo.IsLocal && ParticipantStreamInfo.State == ParticipantState.InLobby;
 
             if (!isConnected && !isLocalInLobby)
             {
@@ -189,7 +189,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
                 RenderAvatarPaper(builder);
             }
 
-            if (ParticipantStreamInfo != null && ParticipantStreamInfo.Kind == ParticipantKind.TEAMS)
+            if (ParticipantStreamInfo != null && ParticipantStreamInfo.Kind == ParticipantKind.MicrosoftTeamsUser)
             {
                 builder.OpenComponent<MudImage>(86);
                 builder.AddComponentParameter(87, "id", BuildId("teamsLogoImage"));
@@ -504,7 +504,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
                 if (ParticipantStreamInfo != null)
                 {
                     string setId = (ParticipantStreamInfo.SpotlightedImage?.SpotlightId) ?? ParticipantStreamInfo.UserId ?? Strings.Unknown;
-                    AnnotationSetTypeDM setType = ParticipantStreamInfo.IsScreenShare ? AnnotationSetTypeDM.PARTICIPANTSHARESCREEN : AnnotationSetTypeDM.PARTICIPANTVIDEO;
+                    AnnotationSetTypeDM setType = ParticipantStreamInfo.IsScreenShare ? AnnotationSetTypeDM.SharedScreen : AnnotationSetTypeDM.Camera;
 
                     if (ParticipantStreamInfo.IsLocal)
                     {
@@ -659,11 +659,11 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
         {
             if (ParticipantStreamInfo != null)
             {
-                if (ParticipantStreamInfo.State == ParticipantState.IN_LOBBY)
+                if (ParticipantStreamInfo.State == ParticipantState.InLobby)
                     return Strings.InLobby;
-                else if (ParticipantStreamInfo.State == ParticipantState.IS_RINGING)
+                else if (ParticipantStreamInfo.State == ParticipantState.Ringing)
                     return Strings.Ringing;
-                else if (ParticipantStreamInfo.State == ParticipantState.DISCONNECTING)
+                else if (ParticipantStreamInfo.State == ParticipantState.Disconnected)
                     return Strings.Disconnecting;
                 else
                     return Strings.Connecting;
@@ -675,7 +675,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
         {
             switch (args.Code)
             {
-                case ParticipantsCodeDM.SPOTLIGHTED_IMAGE_SCALING_MODE:
+                case ParticipantsCodeDM.SpotlightedImageScalingModeChanged:
                     var streamInfo = args.Payload as ParticipantStreamInfo;
                     if (streamInfo?.SpotlightedImage != null && ParticipantStreamInfo?.SpotlightedImage != null && streamInfo.SpotlightedImage.SpotlightId == ParticipantStreamInfo.SpotlightedImage.SpotlightId)
                     {
@@ -683,7 +683,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
                         InvokeStateHasChanged();
                     }
                     break;
-                case ParticipantsCodeDM.PAN_ZOOM_FEATURE_SET_UNAVAILABLE:
+                case ParticipantsCodeDM.StreamPanZoomUnavailable:
                     participantCardSnackBar.Configuration.PositionClass = Defaults.Classes.Position.TopCenter;
                     participantCardSnackBar.Configuration.SnackbarVariant = Variant.Filled;
                     participantCardSnackBar.Configuration.ShowCloseIcon = true;

@@ -87,7 +87,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
                 StreamPanZoomViewModel.PanZoomUpdated += StreamPanZoomViewModel_PanZoomUpdated;
             }
 
-            if (VideoStreamViewModel is not null && VideoStreamViewModel.MediaStreamType == MediaStreamType.ScreenShare)
+            if (VideoStreamViewModel is not null && VideoStreamViewModel.MediaStreamType == MediaStreamType.ScreenSharing)
             {
                 await VideoStreamViewModel.SetScalingModeAsync(ScalingMode.Fit);
             }

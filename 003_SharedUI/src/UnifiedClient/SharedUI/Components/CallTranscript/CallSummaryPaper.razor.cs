@@ -60,7 +60,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.CallTranscript
 
         private string AvailabilityStr => callTranscriptViewModel.SummaryAvailabilityStatus switch
         {
-            CallTranscriptSummaryStatus.Loading => Strings.Loading,
+            CallTranscriptSummaryStatus.Unknown => Strings.Loading,
             _ => Strings.NotAvailable,
         };
 

@@ -10,8 +10,8 @@ public static class CallStateUtility
     {
         return state switch
         {
-            CallState.Connecting or CallState.ConnectingLobby => Resources.Strings.Connecting,
-            CallState.Disconnecting or CallState.DisconnectingLobby => Resources.Strings.Disconnecting,
+            CallState.Connecting or CallState.Accepting => Resources.Strings.Connecting,
+            CallState.Disconnecting or CallState.Disconnected => Resources.Strings.Disconnecting,
             CallState.Ringing => Resources.Strings.Ringing,
             CallState.InLobby => Resources.Strings.InLobby,
             _ => Resources.Strings.Unknown,

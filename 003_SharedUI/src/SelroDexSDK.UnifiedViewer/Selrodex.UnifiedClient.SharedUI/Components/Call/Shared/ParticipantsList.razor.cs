@@ -325,7 +325,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
 
         private void OnNotificationRaised(NotificationArgs<MeetingNotificationCodeDM, object> notification)
         {
-            if (notification.Code == MeetingNotificationCodeDM.MeetingParticipantsUpdated)
+            if (notification.Code == MeetingNotificationCodeDM.UpdatedSuccessfully)
             {
                 _meetingParticipantSelectorDrawerOpen = false;
                 StateHasChanged();

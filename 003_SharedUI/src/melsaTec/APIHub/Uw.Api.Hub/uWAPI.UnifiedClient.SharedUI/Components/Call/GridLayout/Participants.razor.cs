@@ -45,7 +45,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.GridLayout
             get
             {
                 return _callViewModel.CallState == CallState.Disconnecting ||
-					_callViewModel.CallState == CallState.RetryWaitConnecting ||
+					_callViewModel.CallState == CallState.Disconnected ||
                        (!_participantsViewModel.RemoteParticipantStreams.Any() && !_participantsViewModel.IsMeeting);
             }
         }
