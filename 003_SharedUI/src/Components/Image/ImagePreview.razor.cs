@@ -74,7 +74,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Image
 
         private void HandleImageUpdated(NotificationArgs<KnowledgeCollectionNotificationCodeDM, object> args)
         {
-            if (args.Code == KnowledgeCollectionNotificationCodeDM.SpotlightImage)
+            if (args.Code == KnowledgeCollectionNotificationCodeDM.ItemUpdated)
             {
                 StateHasChanged();
             }
