@@ -73,7 +73,7 @@ public interface IDrawerManager
     void CloseCameraOptionsDrawer();
     void ToggleCameraOptionsDrawer();
     void CloseMeetingScheduleDrawer();
-    void OpenMeetingScheduleDrawer(MeetingDM meeting, DateTime? selectedTime, string? knowledgeCollectionId = null);
+    void OpenMeetingScheduleDrawer(MeetingDM meeting = null, DateTime? selectedTime = null, string? knowledgeCollectionId = null);
     void CloseMeetingKCSelectorDrawer();
     void OpenMeetingKCSelectorDrawer();
     void CloseMeetingParticipantSelectorDrawer();

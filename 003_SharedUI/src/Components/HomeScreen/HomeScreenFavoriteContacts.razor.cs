@@ -88,7 +88,7 @@ public partial class HomeScreenFavoriteContacts : NowComponent, IDisposable
     {
         drawerManager.CloseContactsDrawer();
 
-        if (e.Action == ContactSelectorAction.Message)
+        if (e.Action == ContactSelectorAction.NewChat)
         {
             if (LayoutViewModel.IsMobile)
             {

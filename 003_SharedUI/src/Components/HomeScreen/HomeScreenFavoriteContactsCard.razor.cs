@@ -127,7 +127,7 @@ public class HomeScreenFavoriteContactsCard : NowComponent
     {
         var contacts = new List<ContactDM>() { contact };
         await drawerManager.CloseOpenDrawersAsync();
-        await drawerManager.OpenKnowledgeActionDrawerWithSelectedContactsAsync(KnowledgeItemTypeDM.VideoCall, contacts, true);
+        await drawerManager.OpenKnowledgeActionDrawerWithSelectedContactsAsync(KnowledgeItemTypeDM.Call, contacts, true);
     }
 
     private void OnChatClicked(ContactDM contact)

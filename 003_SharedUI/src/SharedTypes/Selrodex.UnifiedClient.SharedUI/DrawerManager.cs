@@ -282,7 +282,7 @@ public class DrawerManager : IDrawerManager
         OnMeetingScheduleDrawerOpenChanged?.Invoke(this, new MeetingEventArgs(MeetingScheduleDrawerOpen, null, null, null));
     }
 
-    public void OpenMeetingScheduleDrawer(MeetingDM meeting, DateTime? selectedTime, string? knowledgeCollectionId = null)
+    public void OpenMeetingScheduleDrawer(MeetingDM meeting = null, DateTime? selectedTime = null, string? knowledgeCollectionId = null)
     {
         MeetingScheduleDrawerOpen = true;
         OnMeetingScheduleDrawerOpenChanged?.Invoke(this, new MeetingEventArgs(MeetingScheduleDrawerOpen, meeting, selectedTime, knowledgeCollectionId));

@@ -337,7 +337,7 @@ public class CalendarEventCard : NowComponent, IDisposable
         if (Event.IsTeamsEvent || viewModel.Meeting != null && !viewModel.Meeting.Private)
         {
             await drawerManager.CloseOpenDrawersAsync();
-            await drawerManager.OpenKnowledgeActionDrawerAsync(KnowledgeItemTypeDM.Event, Event, String.Empty, false);
+            await drawerManager.OpenKnowledgeActionDrawerAsync(KnowledgeItemTypeDM.Meeting, Event, String.Empty, false);
         }
         else
         {
@@ -360,7 +360,7 @@ public class CalendarEventCard : NowComponent, IDisposable
     {
         switch (notification.Code)
         {
-            case MeetingNotificationCodeDM.Cancelled:
+            case MeetingNotificationCodeDM.CancelledSuccessfully:
                 Snackbar.Add(Strings.MeetingCancelled, Severity.Normal, config =>
                 {
                     Snackbar.Configuration.PositionClass = "mud-snackbar-location-top-center";
@@ -368,7 +368,7 @@ public class CalendarEventCard : NowComponent, IDisposable
                     config.Icon = "<path d=\"M0 0h24v24H0z\" fill=\"none\"/><path d=\"M9 11H7v2h2v-2zm4 0h-2v2h2v-2zm4 0h-2v2h2v-2zm2-7h-1V2h-2v2H8V2H6v2H5c-1.11 0-1.99.9-1.99 2L3 20c0 1.1.89 2 2 2h14c1.1 0 2-.9 2-2V6c0-1.1-.9-2-2-2zm0 16H5V9h14v11z\"/>";
                 });
                 break;
-            case MeetingNotificationCodeDM.Exception:
+            case MeetingNotificationCodeDM.CancelFailed:
                 ShowError(Strings.CancelFailed);
                 break;
         }

@@ -6,6 +6,7 @@ using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
+using MudBlazor;
 using Selrodex.UnifiedClient.SharedUI.Components.Chat;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.Ida;

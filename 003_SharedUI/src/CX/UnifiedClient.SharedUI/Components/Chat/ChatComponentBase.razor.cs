@@ -64,7 +64,7 @@ public class ChatComponentBase : NowComponent, IDisposable
 
     protected virtual void OnNotificationRaised(NotificationArgs<ChatNotificationCodeDM, object> notification)
     {
-        if (notification.Code == ChatNotificationCodeDM.GoToMessage)
+        if (notification.Code == ChatNotificationCodeDM.GoToMessageDate)
         {
             if (notification.Payload is DateTimeOffset messageDateTime)
             {

@@ -4,6 +4,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using MudBlazor;
+using Selrodex.UnifiedClient.SharedUI.Shared;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.Search;
 

@@ -84,7 +84,7 @@ public class MenuActionCards : NowComponent, IDisposable
         if (viewModel.ShowCaptureImagesAndVideoActionCard)
         {
             RenderActionCard(builder, 32, "openCamera", Strings.OpenCamera,
-                "_content/Selrodex.UnifiedClient.SharedUI/images/Camera.svg", KnowledgeItemTypeDM.Media);
+                "_content/Selrodex.UnifiedClient.SharedUI/images/Camera.svg", KnowledgeItemTypeDM.Image);
         }
 
         if (viewModel.ShowStartChatActionCard)

@@ -293,7 +293,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Chat
         {
             List<ContactDM> contacts = chatViewModel.GetChatParticipantContacts();
             await drawerManager.CloseOpenDrawersAsync();
-            await drawerManager.OpenKnowledgeActionDrawerWithSelectedContactsAsync(KnowledgeItemTypeDM.End, contacts, withVideo);
+            await drawerManager.OpenKnowledgeActionDrawerWithSelectedContactsAsync(KnowledgeItemTypeDM.Call, contacts, withVideo);
         }
 
     }
