@@ -31,7 +31,7 @@ public class KnowledgeActionSelectorButtons : NowComponent
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         EventCallback<MouseEventArgs> meetingClicked = EventCallback.Factory.Create<MouseEventArgs>(this, HandleMeetingButtonClicked);
-        EventCallback<MouseEventArgs> captureClicked = EventCallback.Factory.Create<MouseEventArgs>(this, () => OnSelected.InvokeAsync(KnowledgeItemTypeDM.Capture));
+        EventCallback<MouseEventArgs> captureClicked = EventCallback.Factory.Create<MouseEventArgs>(this, () => OnSelected.InvokeAsync(KnowledgeItemTypeDM.Image));
 
         if (RenderAsButtons)
         {
