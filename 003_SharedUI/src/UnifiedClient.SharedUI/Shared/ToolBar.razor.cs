@@ -15,7 +15,7 @@ public class ToolBar : NowComponent, IDisposable
     protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
         builder.OpenComponent<MudDrawer>(0);
-        builder.AddComponentParameter(1, "Open", LayoutViewModel.BarMode != ToolBarMode.None);
+        builder.AddComponentParameter(1, "Open", LayoutViewModel.BarMode != ToolBarMode.Hidden);
         builder.AddComponentParameter(2, "Anchor", Anchor.Bottom);
         builder.AddComponentParameter(3, "Variant", DrawerVariant.Temporary);
         builder.AddComponentParameter(4, "Overlay", false);

@@ -53,7 +53,7 @@ public class ContactsGroupsSelected : NowComponent, IDisposable
 
     protected override void OnInitialized()
     {
-        InitializeTracking(component: "contacts", "groupsSelected");
+        InitializeTracking(root: "contacts", "groupsSelected");
         SetBindingContext(contactsViewModel);
     }
 

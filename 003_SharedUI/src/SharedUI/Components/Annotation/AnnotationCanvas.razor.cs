@@ -46,7 +46,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Annotation
         public IAnnotationCanvasViewModel ViewModel { get; set; }
 
         [Parameter]
-        public ScalingMode ScalingMode { get; set; } = ScalingMode.FillVideoContainer;
+        public ScalingMode ScalingMode { get; set; } = ScalingMode.Stretch;
 
         [Parameter]
         public bool EnableInput { get; set; } = true;
@@ -107,7 +107,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Annotation
         private bool _hasVideo;
         private int _redrawCount;
 
-        private ScalingMode _lastScalingMode = ScalingMode.FillVideoContainer;
+        private ScalingMode _lastScalingMode = ScalingMode.Stretch;
 
         private const float MinDistance = 5.0f;
         private const int TextFieldOffsetX = 14;
@@ -247,7 +247,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Annotation
 
         public void ToggleScalingMode()
         {
-            ScalingMode = ScalingMode == ScalingMode.FillVideoContainer ? ScalingMode.Letterbox : ScalingMode.FillVideoContainer;
+            ScalingMode = ScalingMode == ScalingMode.Stretch ? ScalingMode.Fit : ScalingMode.Stretch;
         }
         #endregion Public Methods
 
@@ -443,8 +443,8 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Annotation
                     var videoAspectRatio = (float)ViewModel.VideoSize.Width / (float)ViewModel.VideoSize.Height;
                     var containerAspectRatio = _videoElementRect.Width / _videoElementRect.Height;
 
-                    if ((ScalingMode == ScalingMode.FillVideoContainer && containerAspectRatio > videoAspectRatio) ||
-                        (ScalingMode == ScalingMode.Letterbox && containerAspectRatio <= videoAspectRatio))
+                    if ((ScalingMode == ScalingMode.Stretch && containerAspectRatio > videoAspectRatio) ||
+                        (ScalingMode == ScalingMode.Fit && containerAspectRatio <= videoAspectRatio))
                     {
                         _videoRect.Width = _videoElementRect.Height * videoAspectRatio;
                         _videoRect.X = (_videoElementRect.Width - _videoRect.Width) / 2;
@@ -483,7 +483,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Annotation
 
         private PointF GetAnnotationPoint(CanvasMouseArgs args)
         {
-            var normPoint = new PointF(args.ClientX - _videoElementRect.Left, args.ClientY - _videoElementRect.Top);
+            var normPoint = new PointF((float)(args.ClientX - _videoElementRect.Left), (float)(args.ClientY - _videoElementRect.Top));
             return new PointF((normPoint.X - _videoRect.X) / _videoRect.Width, (normPoint.Y - _videoRect.Y) / _videoRect.Height);
         }
 
@@ -509,7 +509,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Annotation
         private void AddPoint(CanvasMouseArgs args)
         {
             var point = GetAnnotationPoint(args);
-            if (_item.Type == AnnotationTypeDM.Scribble)
+            if (_item.Type == AnnotationTypeDM.Freehand)
             {
                 _item.Points.Add(point);
             }

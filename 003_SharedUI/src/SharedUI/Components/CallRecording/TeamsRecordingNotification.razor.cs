@@ -31,11 +31,11 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.CallRecording
         {
             string message = string.Empty;
 
-            if (NotificationCode == CallNotificationCodeDM.ClearRecordingEnabled)
+            if (NotificationCode == CallNotificationCodeDM.TeamsRecordingStarted)
             {
                 message = Strings.TeamsUserStartedRecordingNotification;
             }
-            else if (NotificationCode == CallNotificationCodeDM.ClearRecordingDisabled)
+            else if (NotificationCode == CallNotificationCodeDM.TeamsRecordingStopped)
             {
                 message = Strings.TeamsUserStoppedRecordingNotification;
             }

@@ -584,7 +584,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Image
 
         private void HandleImageNotification(NotificationArgs<ImageViewerNotificationCodeDM, object?> args)
         {
-            if (args.Code == ImageViewerNotificationCodeDM.RenameCompleted)
+            if (args.Code == ImageViewerNotificationCodeDM.Success)
             {
                 _renameEnabled = false;
                 StateHasChanged();
@@ -593,7 +593,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Image
             }
 
             string errorMessage =
-                args.Code == ImageViewerNotificationCodeDM.RenameEmpty
+                args.Code == ImageViewerNotificationCodeDM.InvalidWhiteSpace
                     ? Strings.ImageNameBlank
                     : Strings.ImageNameInvalidChars;
             snackbar.Add(errorMessage,

@@ -68,7 +68,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection
         {
             await drawerManager.CloseKnowledgeActionDrawerAsync();
 
-            if (e.ItemType == KnowledgeItemTypeDM.Capture)
+            if (e.ItemType == KnowledgeItemTypeDM.Image)
                 navManager.NavigateTo($"/capture/{e.CollectionId}");
             else if (e.ItemType == KnowledgeItemTypeDM.Chat)
             {

@@ -193,7 +193,7 @@ namespace Selrodex.UnifiedClient.ViewModels
 
                 switch (item.Type)
                 {
-                    case AnnotationTypeDM.Freeform:
+                    case AnnotationTypeDM.Freehand:
                         var points = new List<PointF>();
                         foreach (PointF point in item.Points)
                         {
@@ -224,7 +224,7 @@ namespace Selrodex.UnifiedClient.ViewModels
                         await _context.StrokeAsync();
                         break;
 
-                    case AnnotationTypeDM.Lines:
+                    case AnnotationTypeDM.Line:
                         if (item.Points.Count == 2)
                         {
                             PointF point1 = GetDrawingPoint(item.Points[0]);
@@ -236,7 +236,7 @@ namespace Selrodex.UnifiedClient.ViewModels
                         }
                         break;
 
-                    case AnnotationTypeDM.Arrows:
+                    case AnnotationTypeDM.Arrow:
                         if (item.Points.Count == 2)
                         {
                             PointF point1 = GetDrawingPoint(item.Points[0]);
@@ -281,7 +281,7 @@ namespace Selrodex.UnifiedClient.ViewModels
                         }
                         break;
 
-                    case AnnotationTypeDM.Ellipse:
+                    case AnnotationTypeDM.Circle:
                         if (item.Points.Count == 2)
                         {
                             PointF point1 = GetDrawingPoint(item.Points[0]);

@@ -21,11 +21,11 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.CallRecording
             string message = string.Empty;
             string additionalInfoMessage = string.Empty;
 
-            if (NotificationCode == CallNotificationCodeDM.RecordingStarted)
+            if (NotificationCode == CallNotificationCodeDM.CallRecordingStarted)
             {
                 message = Strings.CallRecordingStartedNotification;
             }
-            else if (NotificationCode == CallNotificationCodeDM.RecordingStopped)
+            else if (NotificationCode == CallNotificationCodeDM.CallRecordingStopped)
             {
                 message = Strings.CallRecordingStoppedNotification;
                 if (callRecordingViewModel.IsAcsRecordingActive && !callRecordingViewModel.IsAcsRecordingStarted)

@@ -17,11 +17,11 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
         protected override void BuildRenderTree(RenderTreeBuilder __builder)
         {
             string message = string.Empty;
-            if (NotificationCode == CallNotificationCodeDM.CallTranscriptionStarted)
+            if (NotificationCode == CallNotificationCodeDM.CallTranscriptionEnabled)
             {
                 message = Strings.CallTranscriptionStartedNotification;
             }
-            else if (NotificationCode == CallNotificationCodeDM.CallTranscriptionStopped)
+            else if (NotificationCode == CallNotificationCodeDM.CallTranscriptionDisabled)
             {
                 message = Strings.CallTranscriptionStoppedNotification;
             }
