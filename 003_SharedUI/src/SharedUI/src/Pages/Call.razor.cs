@@ -70,7 +70,7 @@ public partial class Call : NowComponent, IDisposable
 
     private void HandleLocationChanged(object? sender, Microsoft.AspNetCore.Components.Routing.LocationChangedEventArgs e)
     {
-        if (navManager.IsOnBasePage(Page.Call))
+        if (navManager.IsOnBasePage("/call"))
         {
             activityMonitor.Reset();
         }

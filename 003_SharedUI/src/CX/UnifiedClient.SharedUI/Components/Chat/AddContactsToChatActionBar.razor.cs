@@ -101,7 +101,7 @@ public class AddContactsToChatActionBar : NowComponent, IDisposable
     {
         _drawerManager.CloseAddContactsToChatDrawer();
 
-        if (e.Action == ContactSelectorAction.MessageOrAdd)
+        if (e.Action == ContactSelectorAction.AddParticipantsToChat)
         {
             if (LayoutViewModel.IsMobile)
             {
