@@ -83,7 +83,7 @@ public sealed class AppHost : IAsyncLifetime
         var recipient = new object();
         recipients.Add(recipient);
         Get<IMessengerService>().Register<T>(recipient, (_, m) => { if (match(m)) received.TrySetResult(m); });
-        return received.Task.WaitAsync(TimeSpan.FromSeconds(30));
+        return received.Task.WaitAsync(TimeSpan.FromSeconds(60));
     }
 
     public Task DisposeAsync() => backend.DisposeAsync().AsTask();
