@@ -10,6 +10,9 @@ using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.Wasm;
 
+// The hosts share the app's static state (the strings' collection term, the white label), so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Selrodex.UnifiedClient.Tests;
 
 /// <summary>The backend stand-in hosted in the test process, and the client's services built as the Wasm start builds them, signed in.</summary>

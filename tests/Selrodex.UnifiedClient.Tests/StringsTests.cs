@@ -13,7 +13,7 @@ public class StringsTests
         var table = JsonSerializer.Deserialize<Dictionary<string, string>>(stream)!;
         var properties = new[] { typeof(Strings) }.Concat(typeof(Strings).GetNestedTypes())
             .SelectMany(t => t.GetProperties(BindingFlags.Public | BindingFlags.Static))
-            .Where(p => p.PropertyType == typeof(string) && p.GetMethod != null && p.Name != nameof(Strings.AppName)).ToList();
+            .Where(p => p.PropertyType == typeof(string) && p.GetMethod != null && p.Name is not (nameof(Strings.AppName) or nameof(Strings.Collection) or nameof(Strings.Collections))).ToList();
         Assert.True(properties.Count > 700);
         foreach (var property in properties)
         {
