@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Components.WebAssembly.Hosting;
+using Selrodex.UnifiedClient.SharedUI;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.Wasm;
 
@@ -11,6 +12,8 @@ builder.ConfigureContainer(new DefaultServiceProviderFactory(new ServiceProvider
 
 builder.Services.AddWasmPlatformServices(builder.Configuration, builder.HostEnvironment.BaseAddress);
 builder.Services.AddUnifiedClientViewModels();
+builder.Services.AddSharedUISharedStateClasses();
+builder.Services.AddSyncFusion(builder.Configuration.GetSection("SyncfusionLicenseKey"));
 
 var host = builder.Build();
 await host.Services.ConfigureUnifiedClientViewModelsAsync();

@@ -7,6 +7,7 @@ using Microsoft.JSInterop;
 using CommunityToolkit.Mvvm.Messaging;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Messages;
+using Selrodex.UnifiedClient.SharedUI;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.Wasm;
 
@@ -67,6 +68,7 @@ public sealed class AppHost : IAsyncLifetime
         services.AddWasmPlatformServices(Configuration, Origin);
         services.AddScoped(sp => new HttpClient(BrowserHandler()) { BaseAddress = new Uri(Origin) });
         services.AddUnifiedClientViewModels();
+        services.AddSharedUISharedStateClasses();
 
         Services = services.BuildServiceProvider();
         await Services.ConfigureUnifiedClientViewModelsAsync();

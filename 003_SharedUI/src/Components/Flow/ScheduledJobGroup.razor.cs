@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
 using MudBlazor;
+using Selrodex.UnifiedClient.SharedUI.Shared;
 
 
 
@@ -60,7 +61,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Flow
             builder.OpenComponent<Collection<ScheduledJobDM>>(9);
             builder.AddComponentParameter(10, "Items", viewModel.Jobs);
             builder.AddComponentParameter(11, "Spacing", 3);
-            builder.AddComponentParameter(12, "EmptyContent", (RenderFragment)(emptyBuilder =>
+            builder.AddComponentParameter(12, "EmptyResults", (RenderFragment)(emptyBuilder =>
             {
                 emptyBuilder.OpenComponent<MudText>(0);
                 emptyBuilder.AddComponentParameter(1, "Class", "mt-2");

@@ -197,7 +197,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Contacts
         public void HandleCommandCompletedEvent(object? sender, ContactActionEventArgs e)
         {
             drawerManager.CloseContactsDrawer();
-            if (e.Action == ContactSelectorAction.Chat)
+            if (e.Action == ContactSelectorAction.NewChat)
             {
                 if (LayoutViewModel.IsMobile)
                 {
@@ -211,7 +211,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Contacts
                     }
                 }
             }
-            else if (e.Action == ContactSelectorAction.AddParticipant)
+            else if (e.Action == ContactSelectorAction.AddParticipantToMeetingFailed)
             {
                 snackbar.Add(Strings.FailedToAddParticipants, Severity.Error, config =>
                 {
@@ -299,7 +299,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Contacts
         {
             var selectedContacts = new List<ContactDM>(Contacts);
             await drawerManager.CloseOpenDrawersAsync();
-            await drawerManager.OpenKnowledgeActionDrawerWithSelectedContactsAsync(KnowledgeItemTypeDM.Document, selectedContacts, false);
+            await drawerManager.OpenKnowledgeActionDrawerWithSelectedContactsAsync(KnowledgeItemTypeDM.File, selectedContacts, false);
         }
     }
 }

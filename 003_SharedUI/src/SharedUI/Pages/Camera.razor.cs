@@ -204,7 +204,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Pages
 			cameraViewModel.RegisterPropertyChangedCallback(nameof(cameraViewModel.AnnotationsViewModel), HandleAnnotationsViewModelChanged);
 			cameraViewModel.NotificationRaised += HandleNotificationRaised;
 
-			await annotationCanvasViewModel.CreateSetAsync(AnnotationSetTypeDM.InSession, string.Empty);
+			await annotationCanvasViewModel.CreateSetAsync(AnnotationSetTypeDM.Camera, string.Empty);
 
             FullScreenLayout.HideOverflow = true;
         }

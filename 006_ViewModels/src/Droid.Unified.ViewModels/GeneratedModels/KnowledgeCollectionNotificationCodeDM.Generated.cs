@@ -64,4 +64,5 @@ public enum KnowledgeCollectionNotificationCodeDM
     UpdateManagedMetadataCategoryFailedFileLocked,
 
     UpdateManagedMetadataTagsFailedFileLocked,
+    PrivacySetSuccess,
 }

@@ -8,5 +8,11 @@ public enum KnowledgeItemThumbnailStateDM
     Unknown = 0,
     Available = 1,
     NotFound = 2,
-    AccessDenied = 3
+    AccessDenied = 3,
+    Error,
+    Unavailable,
+    CheckedOut,
+    Loaded,
+    Failed,
+    Submitted
 }

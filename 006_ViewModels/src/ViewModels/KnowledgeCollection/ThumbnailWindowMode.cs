@@ -3,5 +3,7 @@ namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
 public enum ThumbnailPlaceholderType
 {
     Square, 
-    Rectangle
+    Rectangle,
+    Activity,
+    None
 }

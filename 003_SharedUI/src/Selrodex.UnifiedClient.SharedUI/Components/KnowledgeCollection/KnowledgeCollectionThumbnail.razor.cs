@@ -300,11 +300,11 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection
 			{
 				if (viewModel.ItemType == KnowledgeItemTypeDM.Image)
 				{
-					await ImageViewerDialog.ShowAsync(DialogService, CollectionId, ItemId, preferKnowledgeItemFullImage: true);
+					await ImageViewerDialog.ShowAsync(DialogService, CollectionId, ItemId, siblingNavigator: true);
 				}
 				else if (viewModel.ItemType == KnowledgeItemTypeDM.VideoRecording)
 				{
-					VideoViewerDialog.Show(DialogService, CollectionId, ItemId, preferKnowledgeItemVideo: false);
+					VideoViewerDialog.Show(DialogService, CollectionId, ItemId, isCallRecording: false);
 				}
 				else if (viewModel.ItemType == KnowledgeItemTypeDM.File)
 				{

@@ -2,6 +2,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Ida;
 
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.SharedUI.Shared;
+using Selrodex.UnifiedClient.Utility.Extensions;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.Models.Analytics;
 using Microsoft.AspNetCore.Authorization;

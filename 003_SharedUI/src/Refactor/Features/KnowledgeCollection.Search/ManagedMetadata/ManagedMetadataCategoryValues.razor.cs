@@ -333,13 +333,13 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection.Managed
         bool CategoryCanBeSearched(ManagedMetadataCategoryDM category)
         {
             // List categories should always be searchable
-            if (category.Type == ManagedMetadataAcceptedCategoryValueTypesDM.List)
+            if (category.Type == ManagedMetadataAcceptedCategoryValueTypesDM.Multi)
             {
                 return true;
             }
 
             // Date time category should only be searchable if no values are already assigned to it, as it only allows one value per category
-            return category.Type == ManagedMetadataAcceptedCategoryValueTypesDM.DateTime && category.Values.Count == 0;
+            return category.Type == ManagedMetadataAcceptedCategoryValueTypesDM.Single && category.Values.Count == 0;
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection.Drawers
                 return;
             }
 
-            if (!PreviewMode && CollectionDetails.State == KnowledgeCollectionStateDM.Active)
+            if (!PreviewMode && CollectionDetails.State == KnowledgeCollectionStateDM.Open)
             {
                 if (!addingTags)
                 {
@@ -92,12 +92,12 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection.Drawers
             builder.AddComponentParameter(34, "Spacing", 0);
             builder.AddComponentParameter(35, "Row", true);
             builder.AddComponentParameter(36, "Class", "flex-wrap");
-            builder.AddAttribute(37, "ChildContent", (RenderFragment<string>)(tag => chipBuilder =>
+            builder.AddAttribute(37, "ItemTemplate", (RenderFragment<string>)(tag => chipBuilder =>
             {
                 if (PreviewMode)
                 {
                     chipBuilder.OpenComponent<MudChip<string>>(38);
-                    chipBuilder.AddComponentParameter(39, "Disabled", CollectionDetails.State != KnowledgeCollectionStateDM.Active);
+                    chipBuilder.AddComponentParameter(39, "Disabled", CollectionDetails.State != KnowledgeCollectionStateDM.Open);
                     chipBuilder.AddComponentParameter(40, "Variant", (Variant?)Variant.Outlined);
                     chipBuilder.AddComponentParameter(41, "Text", tag);
                     chipBuilder.CloseComponent();
@@ -105,7 +105,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection.Drawers
                 }
 
                 chipBuilder.OpenComponent<MudChip<string>>(42);
-                chipBuilder.AddComponentParameter(43, "Disabled", CollectionDetails.State != KnowledgeCollectionStateDM.Active);
+                chipBuilder.AddComponentParameter(43, "Disabled", CollectionDetails.State != KnowledgeCollectionStateDM.Open);
                 chipBuilder.AddComponentParameter(44, "Variant", (Variant?)Variant.Outlined);
                 chipBuilder.AddComponentParameter(45, "OnClose", EventCallback.Factory.Create<MudChip<string>>(this, RemoveTag));
                 chipBuilder.AddComponentParameter(46, "Text", tag);

@@ -65,16 +65,15 @@ public partial class KnowledgeCollectionInfoDrawer : IDisposable
 
     private async Task ShowDeleteCollectionDialog()
     {
-        var result = await OkCancelDialog.ShowOkCancelDialog(
-            Dialog: Dialog,
-            Message: string.Empty,
-            AutomationId: "confirmDeleteCollection",
-            Title: Resources.Strings.DeleteCollection,
-            Color: true,
-            CancelText: string.Empty,
-            ConfirmationText: string.Empty);
+        var result = OkCancelDialog.ShowOkCancelDialog(
+            dialogService: Dialog,
+            confirmationText: string.Empty,
+            context: "confirmDeleteCollection",
+            header: Resources.Strings.DeleteCollection,
+            destructive: true,
+            cancelText: string.Empty);
 
-        if (!(result.Result?.Canceled ?? true))
+        if (!((await result.Result)?.Canceled ?? true))
         {
             await OnDeleteCollectionClicked();
             drawerManager.CloseKCInfoDrawer();

@@ -190,7 +190,7 @@ public class KnowledgeCollectionsSearchResults : NowComponent
         builder.AddAttribute(8, "Spacing", 0);
         builder.AddAttribute(9, "Row", true);
         builder.AddAttribute(10, "Class", "flex-wrap");
-        builder.AddAttribute(11, "ChildContent", (RenderFragment<string>)(tag => chip =>
+        builder.AddAttribute(11, "ItemTemplate", (RenderFragment<string>)(tag => chip =>
         {
             chip.OpenComponent<MudChip<string>>(0);
             chip.AddAttribute(1, "Variant", (Variant?)Variant.Outlined);

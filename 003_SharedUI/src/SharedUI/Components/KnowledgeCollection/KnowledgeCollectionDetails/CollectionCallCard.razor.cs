@@ -56,7 +56,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.KnowledgeCollection.Knowled
         private string FormattedDuration => DateTimeUtils.GetDateTimeFromStartToEnd(
             start: CallDetails.StartTime,
             end: CallDetails.StartTime.Add(CallDetails.Duration),
-            useSpacing: true);
+            showDay: true);
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {

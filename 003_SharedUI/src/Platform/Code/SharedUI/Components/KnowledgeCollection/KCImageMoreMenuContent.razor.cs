@@ -144,7 +144,7 @@ public class KCImageMoreMenuContent : NowComponent, IDisposable
     {
         if (CanDeleteImage)
         {
-            var result = await OkCancelDialog.ShowOkCancelDialog(dialog, Strings.DeleteImage, "kcImage", Strings.DeleteImageConfirmationText);
+            var result = await OkCancelDialog.ShowOkCancelDialog(dialog, Strings.DeleteImage, "kcImage", Strings.DeleteImageConfirmationText).Result;
             if (!(result?.Canceled ?? true))
             {
                 if (OnPerformingAction.HasDelegate)

@@ -99,7 +99,7 @@ public class KCVideoRecordingMoreMenuContent : NowComponent
     {
         if (CanDeleteItem)
         {
-            var result = await OkCancelDialog.ShowOkCancelDialog(dialog, Strings.DeleteVideo, "kcVideoRecording", Strings.DeleteVideoConfirmationText);
+            var result = await OkCancelDialog.ShowOkCancelDialog(dialog, Strings.DeleteVideo, "kcVideoRecording", Strings.DeleteVideoConfirmationText).Result;
             if (!(result?.Canceled ?? true))
             {
                 if (OnPerformingAction.HasDelegate)

@@ -1,6 +1,7 @@
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.Resources;
 using MudBlazor;
+using Selrodex.UnifiedClient.SharedUI.Shared;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 
@@ -15,7 +16,7 @@ public class WorkflowGroup : NowComponent
     {
         builder.OpenComponent<Collection<WorkflowDM>>(0);
         builder.AddComponentParameter(1, "Items", Workflows);
-        builder.AddComponentParameter(2, "MaxColumns", MaxColumns);
+        builder.AddComponentParameter(2, "Columns", MaxColumns);
         builder.AddComponentParameter(3, "Spacing", 2);
         builder.AddComponentParameter(4, "EmptyResults", (RenderFragment)(emptyBuilder =>
         {
