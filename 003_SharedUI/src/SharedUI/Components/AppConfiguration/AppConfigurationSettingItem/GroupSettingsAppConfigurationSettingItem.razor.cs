@@ -24,7 +24,7 @@ public partial class GroupSettingsAppConfigurationSettingItem<TItem> : NowCompon
 
     [Parameter]
     [EditorRequired]
-    public required SettingsCategoriesDM Category { get; set; } = null!;
+    public required SettingsCategoriesDM Category { get; set; } = default;
 
     [Parameter]
     [EditorRequired]

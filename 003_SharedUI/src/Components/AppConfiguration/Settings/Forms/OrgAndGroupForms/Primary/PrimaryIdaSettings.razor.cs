@@ -134,7 +134,7 @@ public partial class PrimaryIdaSettings : SettingsForm, IDisposable
 
     private void HandleAppConfigurationNotification(NotificationArgs<AppConfigurationNotificationCodeDM, object> args)
     {
-        if (args.Code == AppConfigurationNotificationCodeDM.IdaDocumentSourcesSelectionUpdated)
+        if (args.Code == AppConfigurationNotificationCodeDM.IdaDocumentSourcesUpdated)
         {
             // Force selection to get reset when IDA document sources get reloaded.
             var oldSelection = SelectedIdaDocumentSources;

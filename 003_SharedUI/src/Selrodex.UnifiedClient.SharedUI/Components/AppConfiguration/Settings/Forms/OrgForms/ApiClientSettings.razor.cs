@@ -27,7 +27,7 @@ public partial class ApiClientSettings : NowComponent, IDisposable
 	#region Lifetime
 	protected override void OnInitialized()
 	{
-		InitializeTracking(Forms, FormKey.ApiClientSettings);
+		InitializeTracking("forms", "apiClientSettings");
 
 		SetBindingContext(viewModel);
 

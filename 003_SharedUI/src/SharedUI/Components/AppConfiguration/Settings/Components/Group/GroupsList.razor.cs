@@ -30,8 +30,8 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.C
         protected override void OnInitialized()
         {
             InitializeTracking(
-                trackingKey: "groups",
-                requiredChildElements: new string[] { "groupsList" });
+                "groups",
+                new string[] { "groupsList" });
             SetBindingContext(viewModel);
             StartProcessingBreakpointChanges(null);
             viewModel.NotificationRaised += HandleNotificationRaised;
@@ -74,8 +74,8 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.C
                 "confirmDeleteGroup",
                 Strings.DeleteGroupMessage ?? "",
                 true,
-                cancelButtonLabel: "",
-                okButtonLabel: "",
+                "",
+                "",
                 new List<string>(1) { group.DisplayName }).Result;
 
             if (confirmation?.Canceled is false)

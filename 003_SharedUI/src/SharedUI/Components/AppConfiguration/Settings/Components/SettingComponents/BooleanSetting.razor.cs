@@ -34,7 +34,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.C
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            builder.OpenComponent<AppConfigurationSettingItem<bool>>(0);
+            builder.OpenComponent<AppConfigurationSettingItem.AppConfigurationSettingItem<bool>>(0);
             builder.AddAttribute(1, "EffectiveAppSetting", EffectiveAppSetting);
             builder.AddAttribute(2, "Key", Key);
             builder.AddAttribute(3, "Category", Category);

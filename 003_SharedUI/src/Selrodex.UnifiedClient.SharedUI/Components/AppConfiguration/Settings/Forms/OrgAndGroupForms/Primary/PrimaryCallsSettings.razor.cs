@@ -417,7 +417,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.F
         private void AddSettingItem(RenderTreeBuilder builder, int sequence, EffectiveAppSettingDM<string>? setting, string key, RenderFragment content)
         {
             builder.OpenRegion(sequence);
-            builder.OpenComponent<AppConfigurationSettingItem<string>>(0);
+            builder.OpenComponent<AppConfigurationSettingItem.AppConfigurationSettingItem<string>>(0);
             builder.AddComponentParameter(1, "EffectiveAppSetting", setting);
             builder.AddComponentParameter(2, "Key", key);
             builder.AddComponentParameter(3, "Category", _category);

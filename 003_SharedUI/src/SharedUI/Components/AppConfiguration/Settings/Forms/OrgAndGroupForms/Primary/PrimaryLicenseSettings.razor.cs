@@ -65,7 +65,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.F
             builder.AddAttribute(9, "ChildContent", (RenderFragment)BuildHeader);
             builder.CloseComponent();
 
-            builder.OpenComponent<AppConfigurationSettingItem<LicenseKeyDM>>(10);
+            builder.OpenComponent<AppConfigurationSettingItem.AppConfigurationSettingItem<LicenseKeyDM>>(10);
             builder.AddComponentParameter(11, "Setting", EffectiveAppSettings?.Licenses);
             builder.AddComponentParameter(12, "SettingName", "Licenses");
             builder.AddComponentParameter(13, "Category", _category);

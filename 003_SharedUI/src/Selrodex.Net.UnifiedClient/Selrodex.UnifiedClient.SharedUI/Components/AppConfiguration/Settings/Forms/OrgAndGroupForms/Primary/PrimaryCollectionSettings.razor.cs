@@ -147,7 +147,7 @@ public class PrimaryCollectionSettings : SettingsForm, IDisposable
         builder.AddAttribute(18, "CheckedChanged", EventCallback.Factory.Create<bool>(this, value => EnableLocationOnImages = value));
         builder.CloseComponent();
 
-        builder.OpenComponent<AppConfigurationSettingItem<CameraFlashDM>>(19);
+        builder.OpenComponent<AppConfigurationSettingItem.AppConfigurationSettingItem<CameraFlashDM>>(19);
         builder.AddAttribute(20, "EffectiveAppSetting", EffectiveAppSettings?.AllowFlashWhenTakingImages);
         builder.AddAttribute(21, "Key", "KnowledgeCollectionServiceSettings:AllowFlashWhenTakingImages");
         builder.AddAttribute(22, "Category", _category);
@@ -156,7 +156,7 @@ public class PrimaryCollectionSettings : SettingsForm, IDisposable
         builder.AddAttribute(25, "ChildContent", (RenderFragment)BuildFlashSelection);
         builder.CloseComponent();
 
-        builder.OpenComponent<AppConfigurationSettingItem<CollectionsTerm>>(26);
+        builder.OpenComponent<AppConfigurationSettingItem.AppConfigurationSettingItem<CollectionsTerm>>(26);
         builder.AddAttribute(27, "EffectiveAppSetting", EffectiveAppSettings?.CollectionsTerm);
         builder.AddAttribute(28, "Key", "KnowledgeCollectionServiceSettings:CollectionsTerm");
         builder.AddAttribute(29, "Category", _category);
@@ -165,7 +165,7 @@ public class PrimaryCollectionSettings : SettingsForm, IDisposable
         builder.AddAttribute(32, "ChildContent", (RenderFragment)BuildCollectionsTermSelection);
         builder.CloseComponent();
 
-        builder.OpenComponent<AppConfigurationSettingItem<string>>(33);
+        builder.OpenComponent<AppConfigurationSettingItem.AppConfigurationSettingItem<string>>(33);
         builder.AddAttribute(34, "EffectiveAppSetting", EffectiveAppSettings?.KnowledgeCaptureDriveUrl);
         builder.AddAttribute(35, "Key", "KnowledgeCollectionServiceSettings:KnowledgeCaptureDriveId");
         builder.AddAttribute(36, "Category", _category);
@@ -331,7 +331,7 @@ public class PrimaryCollectionSettings : SettingsForm, IDisposable
 
     protected override void OnInitialized()
     {
-        InitializeTracking(localisationPrefix: "forms", "collectionSettings");
+        InitializeTracking("forms", "collectionSettings");
 
         SetBindingContext(viewModel);
     }

@@ -52,7 +52,7 @@ public class PrimaryCustomMessagesSettings : SettingsForm, IDisposable
                 paperContent.AddComponentParameter(7, "Icon", "<path d=\"M0 0h24v24H0V0z\" fill=\"none\"/><path d=\"M18 16v-5c0-3.07-1.64-5.64-4.5-6.32V4c0-.83-.67-1.5-1.5-1.5s-1.5.67-1.5 1.5v.68C7.63 5.36 6 7.92 6 11v5l-2 2v1h16v-1l-2-2zm-5 0h-2v-2h2v2zm0-4h-2V8h2v4zm-1 10c1.1 0 2-.9 2-2h-4c0 1.1.89 2 2 2z\"/>");
                 paperContent.CloseComponent();
 
-                paperContent.OpenComponent<AppConfigurationSettingItem<string>>(9);
+                paperContent.OpenComponent<AppConfigurationSettingItem.AppConfigurationSettingItem<string>>(9);
                 paperContent.AddComponentParameter(10, "Value", EffectiveAppSettings?.CustomMessagesSettingsJson);
                 paperContent.AddComponentParameter(11, "Key", "UserInterface:CustomMessages");
                 paperContent.AddComponentParameter(12, "Category", _category);
