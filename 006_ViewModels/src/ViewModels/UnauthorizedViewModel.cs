@@ -8,6 +8,12 @@ public partial class UnauthorizedViewModel : ViewModelBase, IUnauthorizedViewMod
 {
     private readonly IAuthService _authService;
 
+    public UnauthorizedViewModel(IAuthService authService)
+    {
+        _authService = authService;
+        IsGuest = _authService.User?.IsGuest ?? false;
+    }
+
     [ObservableProperty]
     [NotifyCanExecuteChangedFor(nameof(LogoutCommand))]
     private bool isGuest;

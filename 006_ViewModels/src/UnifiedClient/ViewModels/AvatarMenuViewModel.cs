@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.Utility.Extensions;
 using Selrodex.UnifiedClient.Services.Messages;
 
 namespace Selrodex.UnifiedClient.ViewModels
@@ -29,6 +30,16 @@ namespace Selrodex.UnifiedClient.ViewModels
 		private readonly IAuthService _authService;
         private readonly IAppConfigurationService _appConfigurationService;
         private readonly IMessengerService _messengerService;
+
+        public AvatarMenuViewModel(IAuthService authService, IAppConfigurationService appConfigurationService, IMessengerService messengerService)
+        {
+            _authService = authService;
+            _appConfigurationService = appConfigurationService;
+            _messengerService = messengerService;
+            _authService.RegisterPropertyChangedCallback(nameof(IAuthService.User), OnUserChanged);
+            OnUserChanged();
+            RegisterEvents();
+        }
 
         private void RegisterEvents()
         {

@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 
 using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.Utility.Extensions;
 using Selrodex.UnifiedClient.Services.Models;
 using Selrodex.UnifiedClient.Services.Models.AppConfiguration;
 using Selrodex.UnifiedClient.Services.Models.Call;
@@ -20,6 +21,19 @@ public partial class ContactsActionViewModel : ViewModelBase, IContactsActionVie
     private readonly IChatService _chatService;
     private readonly IMeetingService _meetingService;
     private readonly IAuthService _authService;
+
+    public ContactsActionViewModel(IAppConfigurationService appConfigurationService, ICallService callService, IChatService chatService, IMeetingService meetingService, IAuthService authService)
+    {
+        _appConfigurationService = appConfigurationService;
+        _callService = callService;
+        _chatService = chatService;
+        _meetingService = meetingService;
+        _authService = authService;
+        _appConfigurationService.RegisterPropertyChangedCallback(nameof(IAppConfigurationService.EffectiveSettings), HandleApplicationSettingsChanged);
+        _callService.RegisterPropertyChangedCallback(nameof(ICallService.IsCallActive), () => IsCallActive = _callService.IsCallActive);
+        HandleApplicationSettingsChanged();
+        IsCallActive = _callService.IsCallActive;
+    }
 
     [ObservableProperty()]
     [NotifyCanExecuteChangedFor(nameof(AddParticipantCommand))]

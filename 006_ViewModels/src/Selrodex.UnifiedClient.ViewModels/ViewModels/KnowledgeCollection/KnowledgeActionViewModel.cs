@@ -56,6 +56,14 @@ public partial class KnowledgeActionViewModel : ViewModelBase, IKnowledgeActionV
     private readonly ICallService _callService;
     private readonly IChatService _chatService;
 
+    public KnowledgeActionViewModel(IKnowledgeCollectionService knowledgeCollectionService, ICallService callService, IChatService chatService)
+    {
+        _knowledgeCollectionService = knowledgeCollectionService;
+        _callService = callService;
+        _chatService = chatService;
+        _selectedContacts = new List<ContactDM>();
+    }
+
     private List<string> SelectedContactAcsIds()
     {
         return SelectedContacts.Select(c => c.AcsId).ToList();

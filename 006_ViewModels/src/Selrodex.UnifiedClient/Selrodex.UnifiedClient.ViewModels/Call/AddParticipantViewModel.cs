@@ -9,6 +9,11 @@ public partial class AddParticipantViewModel : ObservableObject, IAddParticipant
 {
     private readonly ICallService _callService;
 
+    public AddParticipantViewModel(ICallService callService)
+    {
+        _callService = callService;
+    }
+
     [RelayCommand(CanExecute = nameof(CanAddParticipant))]
     public Task AddParticipantAsync(AddParticipantParameters parameters)
     {

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.Utility.Extensions;
 using Selrodex.UnifiedClient.Utility.Notification;
 using Selrodex.UnifiedClient.ViewModels.Models;
 using Microsoft.IdentityModel.Tokens;
@@ -14,6 +15,14 @@ namespace Selrodex.UnifiedClient.ViewModels
     public partial class IdaChatViewModel : ViewModelBase<ChatNotificationCodeDM>, IIdaChatViewModel
     {
         private readonly IIdaChatService _idaChatService;
+
+        public IdaChatViewModel(IIdaChatService idaChatService)
+        {
+            _idaChatService = idaChatService;
+            _idaChatService.NotificationRaised += IdaChatServiceNotificationRaised;
+            _idaChatService.RegisterPropertyChangedCallback(nameof(IIdaChatService.IdaChatThread), HandleIdaChatThreadChanged);
+            HandleIdaChatThreadChanged();
+        }
         private bool disposed = false;
         private ChatThreadDM? _idaChatThreadDM = null;
 
