@@ -59,7 +59,7 @@ function identifierModel(identifier) {
 
 export function isPropertyNull(obj, propertyName) { return obj?.[propertyName] === null || obj?.[propertyName] === undefined; }
 
-export function getProperty(obj, propertyName) { return obj?.[propertyName] ?? null; }
+export function getProperty(obj, propertyName) { return obj[propertyName] ?? null; }
 
 export function getNestedProperty(obj, propertyNames) { return propertyNames.reduce((o, name) => o?.[name], obj) ?? null; }
 

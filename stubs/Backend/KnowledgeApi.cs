@@ -58,10 +58,10 @@ public static class KnowledgeApi
         {
             var type = int.TryParse(itemType, out var n) ? n : Array.IndexOf(ItemTypes, itemType);
             var found = Visible(s, u).FirstOrDefault(c => c.Arr("Items").Select(i => i!.AsObject()).Any(i => Type(i) == type && RefId(i) == itemIdentifier));
-            return found is null ? Results.NotFound() : J.Json(found.C());
+            return found is null ? Results.NoContent() : J.Json(found.C());
         }));
         kc.MapGet("/pendingcalls/{callId}", (HttpContext ctx, string callId) => SelrodexApi.Locked(s, ctx, _ =>
-            s.PendingCalls.TryGetValue(callId, out var id) && s.Collections.TryGetValue(id, out var c) ? J.Json(c.C()) : Results.NotFound()));
+            s.PendingCalls.TryGetValue(callId, out var id) && s.Collections.TryGetValue(id, out var c) ? J.Json(c.C()) : Results.NoContent()));
         kc.MapPost("/pendingcalls/{callId}", (HttpContext ctx, string callId, string knowledgeCollectionId) => WithCollection(s, ctx, knowledgeCollectionId, (c, _) =>
         {
             s.PendingCalls[callId] = c.Str("Id");

@@ -636,7 +636,7 @@ public static class SelrodexApi
         }));
         app.MapGet("/callrecording/{serverCallId}", (HttpContext ctx, string serverCallId) => Locked(s, ctx, _ =>
             s.Recordings.LastOrDefault(r => r.Value.Str("serverCallId") == serverCallId) is { Value: not null } r
-                ? J.Json(new JsonObject { ["state"] = r.Value.Str("state"), ["recordingId"] = r.Key }) : Results.NotFound()));
+                ? J.Json(new JsonObject { ["state"] = r.Value.Str("state"), ["recordingId"] = r.Key }) : J.Json(new JsonObject { ["state"] = "Unknown", ["recordingId"] = "" })));
         app.MapPatch("/callrecording/{serverCallId}/{recordingId}", async (HttpContext ctx, string serverCallId, string recordingId) =>
         {
             var b = (await ctx.Request.Body())!.AsObject();
@@ -674,9 +674,9 @@ public static class SelrodexApi
         var maps = app.MapGroup("/callcontainermaps");
         maps.MapGet("", (HttpContext ctx) => Locked(s, ctx, _ => J.Json(new JsonObject { ["callContainerMaps"] = s.ContainerMaps.Values.Select(m => (JsonNode?)m).ToArr() })));
         maps.MapGet("/{callId}", (HttpContext ctx, string callId) => Locked(s, ctx, _ =>
-            s.ContainerMaps.TryGetValue(callId, out var m) ? J.Json(new JsonObject { ["callContainerMap"] = m.C() }) : Results.NotFound()));
-        maps.MapPost("", async (HttpContext ctx) => await SaveMap(ctx, s, true));
-        maps.MapPut("", async (HttpContext ctx) => await SaveMap(ctx, s, false));
+            J.Json(new JsonObject { ["callContainerMap"] = s.ContainerMaps.TryGetValue(callId, out var m) ? m.C() : null })));
+        maps.MapPost("", async (HttpContext ctx) => { return await SaveMap(ctx, s, true); });
+        maps.MapPut("", async (HttpContext ctx) => { return await SaveMap(ctx, s, false); });
         maps.MapDelete("/{callId}", (HttpContext ctx, string callId) => Locked(s, ctx, _ => s.ContainerMaps.Remove(callId) ? Results.NoContent() : Results.NotFound()));
 
         app.MapPost("/callevents", async (HttpContext ctx) =>

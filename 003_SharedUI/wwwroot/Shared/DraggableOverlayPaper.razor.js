@@ -8,6 +8,7 @@ function clamp(el, x, y) {
 
 export function initialize(element, dotNetRef, methodName) {
     cleanUp();
+    if (!element) return; // the overlay left the page before the module loaded
     const s = { element, dotNetRef, methodName, dragging: false, dx: 0, dy: 0 };
     const place = (x, y) => {
         [x, y] = clamp(element, x, y);
