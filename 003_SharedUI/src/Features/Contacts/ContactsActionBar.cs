@@ -299,7 +299,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Contacts
         {
             var selectedContacts = new List<ContactDM>(Contacts);
             await drawerManager.CloseOpenDrawersAsync();
-            await drawerManager.OpenKnowledgeActionDrawerWithSelectedContactsAsync(KnowledgeItemTypeDM.File, selectedContacts, false);
+            await drawerManager.OpenKnowledgeActionDrawerWithSelectedContactsAsync(KnowledgeItemTypeDM.Call, selectedContacts, false);
         }
     }
 }
