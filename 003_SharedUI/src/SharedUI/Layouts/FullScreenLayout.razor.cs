@@ -100,6 +100,7 @@ public class FullScreenLayout : LayoutComponentBase, IAsyncDisposable
         viewModel.RegisterPropertyChangedCallback(nameof(ILayoutViewModel.IsCallActive), UpdateLayoutHeight);
 
         navMan.LocationChanged += HandleLocationChanged;
+        viewModel.ConfigureBarMode(navMan.Uri, navMan.BaseUri);
     }
 
     protected override async Task OnAfterRenderAsync(bool firstRender)

@@ -24,6 +24,7 @@ namespace Selrodex.UnifiedClient.ViewModels
         {
             _settingsProvider = settingsProvider;
             _settingsProvider.RegisterPropertyChangedCallback(s => s.HomepageCustomizationJson, HandleCustomizationSettingsChanged);
+            HandleCustomizationSettingsChanged();
         }
 
         /// <summary>
