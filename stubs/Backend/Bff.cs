@@ -16,6 +16,7 @@ public static class Bff
     private static readonly Dictionary<string, string> Tokens = new();
     private static readonly Dictionary<string, string> IdpSessions = new();
     private const string IdpCookie = "idp.session";
+    private const string SignedOutCookie = "idp.signedout";
 
     private static string Origin(HttpRequest r) => $"{r.Scheme}://{r.Host}";
 
@@ -30,6 +31,10 @@ public static class Bff
                 if (prompt == "none" && !signedIn && idpUser is null)
                     return Results.Redirect(Local(returnUrl) + (Local(returnUrl).Contains('?') ? "&" : "?") + "error=login_required");
                 if (signedIn && (prompt == "none" || user is null)) return Results.Redirect(Local(returnUrl));
+                if (!signedIn && idpUser is null && user is null && ctx.Request.Cookies.ContainsKey(SignedOutCookie))
+                    return Results.Content("<!DOCTYPE html><html><head><link rel=\"icon\" href=\"data:,\"/></head><body><h3>Sign in</h3><form action=\"/bff/login\"><input type=\"hidden\" name=\"returnUrl\" value=\"" + System.Net.WebUtility.HtmlEncode(Local(returnUrl)) + "\"/><select name=\"user\">" +
+                        string.Concat(s.Users.Select(x => $"<option value=\"{x.Str("id")}\">{System.Net.WebUtility.HtmlEncode(x.Str("displayName"))}</option>")) + "</select> <button id=\"signIn\">Sign in</button></form></body></html>", "text/html");
+                ctx.Response.Cookies.Delete(SignedOutCookie);
                 var u = s.UserById(prompt == "none" ? idpUser : user ?? idpUser ?? s.SignInUser) ?? s.Users[0];
                 if (idpUser != u.Str("id"))
                 {
@@ -84,6 +89,7 @@ public static class Bff
             }
             ctx.Response.Cookies.Delete(Cookie);
             ctx.Response.Cookies.Delete(IdpCookie);
+            ctx.Response.Cookies.Append(SignedOutCookie, "1", new CookieOptions { HttpOnly = true, SameSite = SameSiteMode.Lax, Path = "/" });
             return Results.Redirect(Local(returnUrl));
         });
 

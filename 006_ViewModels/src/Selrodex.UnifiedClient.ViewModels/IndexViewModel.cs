@@ -38,7 +38,10 @@ public partial class IndexViewModel
         _knowledgeCollectionService.RegisterPropertyChangedCallback(k => k.ActiveCallCollectionId, () => ActiveCallCollectionId = _knowledgeCollectionService.ActiveCallCollectionId ?? string.Empty);
         _callService.RegisterPropertyChangedCallback(c => c.IsCallActive, () => IsCallActive = _callService.IsCallActive);
         HandleCustomizationSettingsChanged();
-        HandleIsCalendarEnabledChanged();
+        if (authService.IsLoggedIn)
+        {
+            HandleIsCalendarEnabledChanged();
+        }
     }
 
     private void HandleFavoriteIdsChanged(object? sender, NotifyCollectionChangedEventArgs e) => ReloadFavorites();

@@ -36,6 +36,7 @@ namespace Selrodex.UnifiedClient.ViewModels
             _authService = authService;
             _appConfigurationService = appConfigurationService;
             _messengerService = messengerService;
+            this.Bind(vm => vm.IsLoggedIn, _authService, s => s.IsLoggedIn, BindingMode.OneWay);
             _authService.RegisterPropertyChangedCallback(nameof(IAuthService.User), OnUserChanged);
             OnUserChanged();
             RegisterEvents();
@@ -68,7 +69,7 @@ namespace Selrodex.UnifiedClient.ViewModels
 		
 		private bool CanLogout()
 		{
-			return _authService.IsLoggedIn && _authService.State == AuthServiceState.AuthenticationSucceeded && !LogoutCommand.IsRunning;
+			return _authService.IsLoggedIn && _authService.State == AuthServiceState.Idle && !LogoutCommand.IsRunning;
 		}
 	}
 }
