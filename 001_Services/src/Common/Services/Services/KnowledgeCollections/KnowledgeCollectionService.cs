@@ -369,7 +369,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
         if (!string.IsNullOrWhiteSpace(imageCaptureMessage.KnowledgeCollectionId) ||
             !string.IsNullOrWhiteSpace(imageCaptureMessage.RemoteCaptureUuid))
         {
-            if (imageCaptureMessage.Type == ImageCaptureMessageType.ImageCaptured && imageCaptureMessage.JSImageReference != null)
+            if (imageCaptureMessage.Type is ImageCaptureMessageType.ImageCaptured or ImageCaptureMessageType.ImageCapturedForMessageText && imageCaptureMessage.JSImageReference != null)
             {
                 await UploadImageForCollection(
                     imageCaptureMessage.KnowledgeCollectionId ?? string.Empty,
