@@ -19,7 +19,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.AppConfigu
         public string Class { get; set; } = string.Empty;
 
         [Parameter, EditorRequired]
-        public RenderFragment Content { get; set; } = default!;
+        public RenderFragment ChildContent { get; set; } = default!;
 
         /// <summary>
         /// Changes behavior to disable local setting
@@ -35,7 +35,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.AppConfigu
                 __builder.AddComponentParameter(1, "EffectiveAppSetting", EffectiveAppSetting);
                 __builder.AddComponentParameter(2, "Key", Key);
                 __builder.AddComponentParameter(3, "Category", Category);
-                __builder.AddComponentParameter(4, "Content", Content);
+                __builder.AddComponentParameter(4, "Content", ChildContent);
                 __builder.AddComponentParameter(5, "Class", Class);
                 __builder.CloseComponent();
             }
@@ -44,7 +44,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.AppConfigu
                 __builder.OpenComponent<NonGroupSettingsAppConfigurationSettingItem<TItem>>(6);
                 __builder.AddComponentParameter(7, "EffectiveAppSetting", EffectiveAppSetting);
                 __builder.AddComponentParameter(8, "Key", Key);
-                __builder.AddComponentParameter(9, "Content", Content);
+                __builder.AddComponentParameter(9, "Content", ChildContent);
                 __builder.CloseComponent();
             }
         }

@@ -102,7 +102,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.F
                     paperBuilder.AddMarkupContent(8, "\r\n\r\n        ");
 
                     paperBuilder.OpenComponent<AppConfigurationSettingItem.AppConfigurationSettingItem<string>>(9);
-                    paperBuilder.AddComponentParameter(10, "Value", EffectiveAppSettings?.HomepageCustomizationJson);
+                    paperBuilder.AddComponentParameter(10, "EffectiveAppSetting", EffectiveAppSettings?.HomepageCustomizationJson);
                     paperBuilder.AddComponentParameter(11, "Key", HomepageCustomizationKey);
                     paperBuilder.AddComponentParameter(12, "Category", _category);
                     paperBuilder.AddComponentParameter(13, "ForGroupSettings", ForGroupSettings);

@@ -66,8 +66,8 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.F
             builder.CloseComponent();
 
             builder.OpenComponent<AppConfigurationSettingItem.AppConfigurationSettingItem<LicenseKeyDM>>(10);
-            builder.AddComponentParameter(11, "Setting", EffectiveAppSettings?.Licenses);
-            builder.AddComponentParameter(12, "SettingName", "Licenses");
+            builder.AddComponentParameter(11, "EffectiveAppSetting", EffectiveAppSettings?.Licenses);
+            builder.AddComponentParameter(12, "Key", "Licenses");
             builder.AddComponentParameter(13, "Category", _category);
             builder.AddComponentParameter(14, "ForGroupSettings", ForGroupSettings);
             builder.AddAttribute(15, "ChildContent", (RenderFragment)BuildLicenseContent);

@@ -53,7 +53,7 @@ public class PrimaryCustomMessagesSettings : SettingsForm, IDisposable
                 paperContent.CloseComponent();
 
                 paperContent.OpenComponent<AppConfigurationSettingItem.AppConfigurationSettingItem<string>>(9);
-                paperContent.AddComponentParameter(10, "Value", EffectiveAppSettings?.CustomMessagesSettingsJson);
+                paperContent.AddComponentParameter(10, "EffectiveAppSetting", EffectiveAppSettings?.CustomMessagesSettingsJson);
                 paperContent.AddComponentParameter(11, "Key", "UserInterface:CustomMessages");
                 paperContent.AddComponentParameter(12, "Category", _category);
                 paperContent.AddComponentParameter(13, "ForGroupSettings", ForGroupSettings);
