@@ -376,9 +376,15 @@ public static class KnowledgeApi
             return WithItem(ctx, id, itemId, () =>
             {
                 if (s.Categories.FirstOrDefault(c => c.Str("Id") == categoryId) is not { } cat) return Results.NotFound();
-                var valueId = b.Get("CategoryValue")!.AsObject().Str("Id");
+                var value = b.Get("CategoryValue")!.AsObject();
+                var valueId = value.Str("Id");
                 if (!cat.Arr("Values").Any(v => v!.AsObject().Str("Id") == valueId))
-                    return J.Json(new JsonObject { ["ResponseCode"] = 1, ["ErrorMessage"] = "Unknown category value." });
+                {
+                    if (value.Str("Name").Trim() is not { Length: > 0 } name) return J.Json(new JsonObject { ["ResponseCode"] = 1, ["ErrorMessage"] = "Unknown category value." });
+                    var known = cat.Arr("Values").Select(v => v!.AsObject()).FirstOrDefault(v => v.Str("Name").Equals(name, StringComparison.OrdinalIgnoreCase));
+                    if (known is null) cat.Arr("Values").Add(known = new JsonObject { ["Id"] = J.NewId(), ["Name"] = name });
+                    valueId = known.Str("Id");
+                }
                 var cats = Meta(itemId)["categories"]!.AsObject();
                 var chosen = cats[categoryId] as JsonArray ?? (JsonArray)(cats[categoryId] = new JsonArray());
                 foreach (var x in chosen.Where(x => x!.ToString() == valueId).ToList()) chosen.Remove(x);

@@ -16,7 +16,7 @@
         GetBoundingRectById: id => rect(byId(id)),
         GetProperty: (el, name) => (el ? el[name] : null),
         SetProperty: (el, name, value) => { if (el) el[name] = value; },
-        GetPropertyById: (id, name) => { const el = byId(id); return el ? el[name] : null; },
+        GetPropertyById: (id, name) => { const el = byId(id); return el ? el[name] : false; },
         SetPropertyById: (id, name, value) => { const el = byId(id); if (el) el[name] = value; },
         GetTopOfElementById: id => { const el = byId(id); return el ? Math.round(el.getBoundingClientRect().top) : 0; },
         GetBottomOfElementById: id => { const el = byId(id); return el ? Math.round(el.getBoundingClientRect().bottom) : 0; },
