@@ -110,7 +110,9 @@ export async function captureImageAsync(name, flash, imageCache) {
         canvas.getContext('2d').drawImage(video, 0, 0, width, height);
         blob = await new Promise(resolve => canvas.toBlob(resolve, 'image/jpeg', 0.92));
     }
-    return { id: name, blobUrl: URL.createObjectURL(blob), width, height };
+    const image = { id: name, blobUrl: URL.createObjectURL(blob), width, height };
+    await imageCache?.addImageAsync(name, image.blobUrl, width, height);
+    return image;
 }
 
 export function getRecordingStream() {
