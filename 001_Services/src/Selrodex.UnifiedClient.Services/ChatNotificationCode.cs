@@ -13,8 +13,8 @@ public enum ChatNotificationCode
     IdaChatResponseUnavailable,
     IdaChatResponseUnavailableError,
     IdaChatThreadNotFound,
-    RaiseGoToChatThreadFromNotification,
-    RaiseOpenChatInCallFromNotification,
     ChatMessageFromPushNotificationForActiveCallChatThread,
     ChatMessageFromPushNotificationForInactiveCallChatThread,
+    RaiseGoToChatThreadFromNotification = ChatMessageFromPushNotificationForInactiveCallChatThread,
+    RaiseOpenChatInCallFromNotification = ChatMessageFromPushNotificationForActiveCallChatThread,
 }

@@ -24,6 +24,7 @@ public partial class UserSettingsViewModel : ViewModelBase, IUserSettingsViewMod
         _userSettingsService = userSettingsService;
         _mapper = mapper;
         _userSettingsService.RegisterPropertyChangedCallback(s => s.UserSettings, HandleUserSettingsChanged);
+        ResetUserSettingsInternal();
     }
 
     [ObservableProperty]

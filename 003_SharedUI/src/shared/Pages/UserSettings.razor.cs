@@ -149,11 +149,13 @@ public class UserSettings : NowComponent, IDisposable
         SetBindingContext(userSettingsViewModel);
 
         pushPromptViewModel.RegisterPropertyChangedCallback(nameof(pushPromptViewModel.CurrentNotificationPermission), HandlePushNotificationsAllowedChanged);
+        pushPromptViewModel.RegisterPropertyChangedCallback(nameof(pushPromptViewModel.SupportsPushNotifications), HandlePushNotificationsAllowedChanged);
     }
 
     public void Dispose()
     {
         pushPromptViewModel.RemovePropertyChangedCallback(nameof(pushPromptViewModel.CurrentNotificationPermission), HandlePushNotificationsAllowedChanged);
+        pushPromptViewModel.RemovePropertyChangedCallback(nameof(pushPromptViewModel.SupportsPushNotifications), HandlePushNotificationsAllowedChanged);
         base.Dispose();
     }
 

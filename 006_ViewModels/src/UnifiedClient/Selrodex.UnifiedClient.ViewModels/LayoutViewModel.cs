@@ -85,6 +85,7 @@ namespace Selrodex.UnifiedClient.ViewModels
             _layoutModel.IsFullScreenChanged += HandleFullScreenChanged;
 
             _userSettingsService.RegisterPropertyChangedCallback(vm => vm.UserSettings, HandleUserSettingsChanged);
+            HandleUserSettingsChanged();
         }
 
         private void HandleCurrentBreakpointChanged(object? sender, EventArgs e)

@@ -126,6 +126,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Layouts
             {
                 await _mudThemeProvider.WatchSystemPreference(OnSystemPreferenceChanged);
             }
+            HandleAppThemeChanged();
 
             // ({Justification for INotifyPropertyChanged}) 
             // Problem: How do we make sure that there's an event listener available
