@@ -31,14 +31,19 @@ public class ChatHub(Store s) : Hub
 
     public Task DeleteChat(string threadId, List<string> ids) => Clients.Groups(ids).SendAsync("DeleteChat", threadId, ids);
 
-    public void SendMessageWithMessage(string threadId, string message, string acsUserId, DateTimeOffset time)
+    public Task SendMessageWithMessage(string threadId, string message, string acsUserId, DateTimeOffset time)
     {
         lock (s.Gate)
-            if (s.Threads.TryGetValue(threadId, out var t) && ChatApi.Members(t).Contains(acsUserId) && time >= DateTimeOffset.Parse(t.Str("lastActivity")))
+        {
+            if (!s.Threads.TryGetValue(threadId, out var t) || !ChatApi.Members(t).Contains(acsUserId)) return Task.CompletedTask;
+            if (time >= DateTimeOffset.Parse(t.Str("lastActivity")))
             {
                 t["lastMessage"] = message;
                 t["lastActivity"] = J.Iso(time);
             }
+        }
+        // The other members heard of the message when it was posted; the sender's clients fetch it now.
+        return Clients.Group(acsUserId).SendAsync("ReceiveMessage", threadId);
     }
 }
 
@@ -110,9 +115,14 @@ public static class ChatApi
         if (added.Count > 0) AddMessage(t, "participantAdded", initiator, s.UserById(initiator)?.Str("displayName") ?? "", new JsonObject { ["participants"] = added, ["initiatorCommunicationIdentifier"] = Ident(initiator) }, null);
     }
 
+    /// <summary>A thread started without a topic is named, for each member, after the other members.</summary>
+    private static string Topic(JsonObject t, string me) => t.Str("topic") is "<topic-not-set>" or ""
+        ? string.Join(", ", t.Arr("participants").Where(p => p!["communicationIdentifier"]!["rawId"]!.ToString() != me).Select(p => p!["displayName"]?.ToString()))
+        : t.Str("topic");
+
     private static JsonObject History(JsonObject t, string me) => new()
     {
-        ["chatThreadId"] = t.Str("id"), ["lastActivityUtc"] = t.Str("lastActivity"), ["lastMessage"] = t.Str("lastMessage"), ["topic"] = t.Str("topic"), ["groupId"] = t.Str("groupId"),
+        ["chatThreadId"] = t.Str("id"), ["lastActivityUtc"] = t.Str("lastActivity"), ["lastMessage"] = t.Str("lastMessage"), ["topic"] = Topic(t, me), ["groupId"] = t.Str("groupId"),
         ["newMessageCount"] = (int?)t["counts"]![me] ?? 0,
         ["participants"] = t.Arr("participants").Select(p => (JsonNode?)new JsonObject { ["id"] = p!["communicationIdentifier"]!["rawId"]!.ToString(), ["displayName"] = p["displayName"]?.ToString() }).ToArr()
     };

@@ -291,7 +291,7 @@ public static class GraphApi
             ["value"] = events.Skip(skip).Take(top).Select(m => (JsonNode?)new JsonObject
             {
                 ["id"] = m.Str("Id"), ["subject"] = m.Str("Topic"), ["start"] = When(m.Str("StartTime")),
-                ["end"] = When(m.Str("EndTime") is { Length: > 0 } en ? en : m.Str("StartTime")), ["isCancelled"] = false, ["webLink"] = m.Str("JoinUrl"),
+                ["end"] = When(m.Str("EndTime") is { Length: > 0 } en ? en : m.Str("StartTime")), ["isCancelled"] = false, ["webLink"] = m.Str("JoinUrl"), ["location"] = new JsonObject { ["displayName"] = m.Str("JoinUrl") },
                 ["body"] = new JsonObject { ["contentType"] = "text", ["content"] = m.Str("Message") + "\n" + m.Str("JoinUrl") },
                 ["onlineMeeting"] = new JsonObject { ["joinUrl"] = m.Str("JoinUrl") },
                 ["organizer"] = new JsonObject { ["emailAddress"] = new JsonObject { ["name"] = s.Name(m.Str("OwnerId")), ["address"] = s.UserById(m.Str("OwnerId"))?.Str("email") } },

@@ -20,7 +20,7 @@ public static class KnowledgeApi
 
     private static int Type(JsonObject item) => item.Get("ItemType") is JsonValue v && v.TryGetValue<int>(out var n) ? n : Array.IndexOf(ItemTypes, item.Str("ItemType"));
 
-    private static string RefId(JsonObject i) => Type(i) switch { 3 => i.Str("ServerCallId"), 1 or 8 or 9 or 10 => i.Str("DriveId"), _ => i.Str("Id") };
+    private static string RefId(JsonObject i) => Type(i) switch { 3 => i.Str("ServerCallId"), 7 => i.Str("MeetingId"), 1 or 8 or 9 or 10 => i.Str("DriveId"), _ => i.Str("Id") };
 
     private static IResult WithCollection(Store s, HttpContext ctx, string id, Func<JsonObject, JsonObject, IResult> f) => SelrodexApi.Locked(s, ctx, u =>
         !s.Collections.TryGetValue(id, out var c) ? Results.NotFound() : !CanSee(c, u) ? Results.Forbid() : f(c, u));
@@ -58,7 +58,7 @@ public static class KnowledgeApi
         {
             var type = int.TryParse(itemType, out var n) ? n : Array.IndexOf(ItemTypes, itemType);
             var found = Visible(s, u).FirstOrDefault(c => c.Arr("Items").Select(i => i!.AsObject()).Any(i => Type(i) == type && RefId(i) == itemIdentifier));
-            return found is null ? Results.NotFound() : J.Json(found.C());
+            return found is null ? Results.NoContent() : J.Json(found.C());
         }));
         kc.MapGet("/pendingcalls/{callId}", (HttpContext ctx, string callId) => SelrodexApi.Locked(s, ctx, _ =>
             s.PendingCalls.TryGetValue(callId, out var id) && s.Collections.TryGetValue(id, out var c) ? J.Json(c.C()) : Results.NotFound()));

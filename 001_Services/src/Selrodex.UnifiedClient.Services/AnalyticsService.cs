@@ -71,6 +71,7 @@ public partial class AnalyticsService : ServiceBase<AnalyticsNotificationCode>, 
             _configured = _authService.User != null
                         && !string.IsNullOrEmpty(_authService.User.TenantIdentifier)
                         && !string.IsNullOrEmpty(_authService.User.Email);
+            GetEmbeddablesInBackground();
         }
         else if (appConfigMessage.Type == AppConfigurationMessageType.Reset)
         {

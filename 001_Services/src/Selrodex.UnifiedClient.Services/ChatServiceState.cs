@@ -4,11 +4,12 @@ public enum ChatServiceState
 {
     NotInitialized,
     Initializing,
-    Initialized,
     Idle,
-    Ready,
-    Active,
-    NotInChat,
+    /// <summary>The names the view models give the idle state: started, ready for use, no chat operation running.</summary>
+    Initialized = Idle,
+    Ready = Idle,
+    Active = Idle,
+    NotInChat = Idle,
     RetrievingChatHistory,
     DeletingChat,
     ShuttingDown,

@@ -1,5 +1,6 @@
 namespace Selrodex.UnifiedClient.Services;
 
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.AspNetCore.Components.Authorization;
 using System.Security.Claims;
 using Utility.Extensions;
@@ -21,11 +22,13 @@ public class UCAuthenticationStateProvider : AuthenticationStateProvider
     /// Initializes a new instance of the <see cref="UCAuthenticationStateProvider" /> class.
     /// </summary>
     /// <param name="authService">The authentication service.</param>
-    public UCAuthenticationStateProvider(IAuthService authService)
+    public UCAuthenticationStateProvider(IAuthService authService, IMessengerService messengerService)
     {
         this.authService = authService;
         
         this.authService.RegisterPropertyChangedCallback(nameof(IAuthService.ClaimsUser), ClaimsUserChanged);
+        // The feature-flag policies are decided again once the app configuration is loaded or changed.
+        messengerService.Register<UCAuthenticationStateProvider, Messages.AppConfigurationMessage>(this, (r, _) => r.ClaimsUserChanged());
     }
 
     /// <summary>

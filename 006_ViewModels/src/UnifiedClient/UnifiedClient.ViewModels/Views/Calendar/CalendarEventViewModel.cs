@@ -52,6 +52,7 @@ public partial class CalendarEventViewModel : ViewModelBase<MeetingNotificationC
         this.mapper = mapper;
 
         this.authService.RegisterPropertyChangedCallback(nameof(IAuthService.User), this.HandleAuthUserChanged);
+        this.HandleAuthUserChanged();
     }
 
     public void Dispose()

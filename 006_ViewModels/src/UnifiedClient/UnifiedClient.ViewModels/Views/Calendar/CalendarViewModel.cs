@@ -1,6 +1,7 @@
 using AutoMapper;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models.Meetings;
 using Selrodex.UnifiedClient.Utility.Extensions;
 using Selrodex.UnifiedClient.Utility.Notification;
@@ -22,19 +23,31 @@ public partial class CalendarViewModel : ViewModelBase, ICalendarViewModel
 
     private readonly IMapper _mapper;
 
+    private readonly IMessengerService _messengerService;
+
     private bool disposedValue;
 
     private DateTime lastStartDate = DateTime.MinValue;
     private DateTime lastEndDate = DateTime.MinValue;
+    private bool loadWhenEnabled;
 
-    public CalendarViewModel(ICalendarService calendarService, IIdentityService identityService, IMeetingService meetingService, IMapper mapper)
+    public CalendarViewModel(ICalendarService calendarService, IIdentityService identityService, IMeetingService meetingService, IMapper mapper, IMessengerService messengerService)
     {
         _calendarService = calendarService;
         _meetingService = meetingService;
         _mapper = mapper;
+        _messengerService = messengerService;
 
         _calendarService.RegisterPropertyChangedCallback(nameof(ICalendarService.Events), HandleEventsChanged);
-        _calendarService.RegisterPropertyChangedCallback(nameof(ICalendarService.IsCalendarEnabled), () => ShowCalendar = _calendarService.IsCalendarEnabled);
+        _calendarService.RegisterPropertyChangedCallback(nameof(ICalendarService.IsCalendarEnabled), () =>
+        {
+            ShowCalendar = _calendarService.IsCalendarEnabled;
+            if (ShowCalendar && loadWhenEnabled)
+            {
+                loadWhenEnabled = false;
+                LoadEventsForDateRangeAsync(lastStartDate, lastEndDate);
+            }
+        });
         identityService.RegisterPropertyChangedCallback(nameof(IIdentityService.Identities), () =>
         {
             // If last call was not a success, try it again when the identity is changed
@@ -48,6 +61,13 @@ public partial class CalendarViewModel : ViewModelBase, ICalendarViewModel
 
     public async Task LoadEventsForDateRangeAsync(DateTime startDate, DateTime endDate)
     {
+        // Before the app configuration says whether the calendar is enabled, the range is loaded once it does.
+        if (!_calendarService.IsCalendarEnabled || _messengerService.GetLast<AppConfigurationMessage>() is null or { Type: AppConfigurationMessageType.Reset })
+        {
+            (lastStartDate, lastEndDate, loadWhenEnabled) = (startDate, endDate, true);
+            return;
+        }
+
         // Clear Events to give indication of service call to load calendar events
         IsBusy = true;
         Events.Clear();
