@@ -61,7 +61,7 @@ public static class KnowledgeApi
             return found is null ? Results.NoContent() : J.Json(found.C());
         }));
         kc.MapGet("/pendingcalls/{callId}", (HttpContext ctx, string callId) => SelrodexApi.Locked(s, ctx, _ =>
-            s.PendingCalls.TryGetValue(callId, out var id) && s.Collections.TryGetValue(id, out var c) ? J.Json(c.C()) : Results.NotFound()));
+            s.PendingCalls.TryGetValue(callId, out var id) && s.Collections.TryGetValue(id, out var c) ? J.Json(c.C()) : Results.NoContent()));
         kc.MapPost("/pendingcalls/{callId}", (HttpContext ctx, string callId, string knowledgeCollectionId) => WithCollection(s, ctx, knowledgeCollectionId, (c, _) =>
         {
             s.PendingCalls[callId] = c.Str("Id");
