@@ -20,7 +20,7 @@ public static class KnowledgeApi
 
     private static int Type(JsonObject item) => item.Get("ItemType") is JsonValue v && v.TryGetValue<int>(out var n) ? n : Array.IndexOf(ItemTypes, item.Str("ItemType"));
 
-    private static string RefId(JsonObject i) => Type(i) switch { 3 => i.Str("ServerCallId"), 1 or 8 or 9 or 10 => i.Str("DriveId"), _ => i.Str("Id") };
+    private static string RefId(JsonObject i) => Type(i) switch { 3 => i.Str("ServerCallId"), 7 => i.Str("MeetingId"), 1 or 8 or 9 or 10 => i.Str("DriveId"), _ => i.Str("Id") };
 
     private static IResult WithCollection(Store s, HttpContext ctx, string id, Func<JsonObject, JsonObject, IResult> f) => SelrodexApi.Locked(s, ctx, u =>
         !s.Collections.TryGetValue(id, out var c) ? Results.NotFound() : !CanSee(c, u) ? Results.Forbid() : f(c, u));
