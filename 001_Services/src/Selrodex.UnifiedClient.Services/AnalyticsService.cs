@@ -84,6 +84,7 @@ public partial class AnalyticsService : ServiceBase<AnalyticsNotificationCode>, 
 
     public void GetEmbeddablesInBackground()
     {
+        OnPropertyChanged(nameof(Embeddables));
         Task.Run(GetEmbeddablesAsync);
     }
 

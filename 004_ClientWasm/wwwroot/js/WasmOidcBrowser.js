@@ -19,9 +19,11 @@ export function open(startUrl, endUrl) {
             }
             if (href.startsWith(endUrl)) {
                 clearInterval(timer);
+                // The end address is the app itself: stop its loading before the window closes.
+                popup.stop();
                 popup.close();
                 resolve(href);
             }
-        }, 200);
+        }, 20);
     });
 }

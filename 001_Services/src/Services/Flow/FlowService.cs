@@ -5,8 +5,10 @@ using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
 using Selrodex.UnifiedClient.Resources;
 using Selrodex.UnifiedClient.Services.Api.Flow;
+using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models.Flow;
 using Selrodex.UnifiedClient.Utility.Notification;
 
@@ -34,6 +36,7 @@ public partial class FlowService : ServiceBase<FlowNotificationCode>, IFlowServi
         this.flowWebProvider = flowWebProvider;
         this.identityService = identityService;
         this.appConfigurationService = appConfigurationService;
+        MessengerService.Register<AppConfigurationMessage>(this, async (_, m) => { if (m.Type == AppConfigurationMessageType.Configured) { await GetWorkflowsAsync(); await GetJobsAsync(); } });
     }
 
     /// <summary>
