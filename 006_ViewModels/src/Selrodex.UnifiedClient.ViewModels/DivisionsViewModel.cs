@@ -67,6 +67,7 @@ namespace Selrodex.UnifiedClient.ViewModels
 			_authService, s => s.User, BindingMode.OneWay);
 			_appConfigurationService
 				.RegisterPropertyChangedCallback(x => x.IsAppReadAllEnabled, HandleIsAppReadAllEnabledUpdated);
+			IsAppReadAllEnabled = _appConfigurationService.IsAppReadAllEnabled;
 		}
 
 

@@ -39,7 +39,7 @@ namespace Selrodex.UnifiedClient.ViewModels
                 toDM.ForMember(changes.Name, o => o.Ignore());
             }
             CreateMap<RemoteAppSettingsDM, Services.Models.AppConfiguration.RemoteAppSettings>()
-                .ForMember(d => d.KnowledgeCaptureDriveId, o => o.MapFrom(s => s.KnowledgeCaptureDriveUrl))
+                .ForMember(d => d.KnowledgeCaptureDriveId, o => o.Ignore())
                 .ForMember(d => d.ApplicationInsightsConnectionString, o => o.Ignore())
                 .ForMember(d => d.AllowEnvironmentSwitching, o => o.Ignore())
                 .ForMember(d => d.Capacity, o => o.Ignore())

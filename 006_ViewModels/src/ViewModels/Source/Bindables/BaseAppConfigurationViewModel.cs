@@ -59,6 +59,7 @@ namespace Selrodex.UnifiedClient.ViewModels
             _appConfigurationService.NotificationRaised += AppConfigurationService_NotificationRaised;
             userManagementService.NotificationRaised += UserManagement_NotificationRaised;
             _appConfigurationService.RegisterPropertyChangedCallback(s => s.IsAppReadAllEnabled, () => IsAppReadAllEnabled = _appConfigurationService.IsAppReadAllEnabled);
+            IsAppReadAllEnabled = _appConfigurationService.IsAppReadAllEnabled;
             _authService.RegisterPropertyChangedCallback(s => s.User, () => IsSuperAdmin = _authService.User?.IsTenantSuperAdministrator ?? false);
             this.Bind(vm => vm.ActiveUserCount, _appConfigurationService, s => s.ActiveUserCount, BindingMode.OneWay);
         }
