@@ -147,6 +147,8 @@ public partial class AppConfigurationService : ServiceBase<AppConfigurationNotif
     /// </summary>
     public async Task<bool> IsEnabledAsync(string feature)
     {
+        // A cached flag is answered at once: checks queued on the lock would keep each other waiting.
+        if (featureFlagsReady && cachedFeatures.TryGetValue(feature, out var cached)) return cached;
         await featureFlagsLock.WaitAsync();
 
         try

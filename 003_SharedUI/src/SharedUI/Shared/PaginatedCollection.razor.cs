@@ -24,7 +24,6 @@ public class PaginatedCollection<TItem> : NowComponent
         builder.AddAttribute(1, "Items", Items);
         builder.AddAttribute(2, "ItemTemplate", ItemTemplate);
         builder.AddAttribute(3, "EmptyResults", EmptyResults);
-        builder.AddAttribute(4, "ShowPagination", false);
         builder.AddAttribute(5, "Spacing", Spacing);
         builder.CloseComponent();
 
