@@ -311,7 +311,7 @@ class CallAgent extends Emitter {
         return call;
     }
     accept(incomingCall, options) {
-        const call = new Call(this, { conversationId: incomingCall.conversationId, direction: 'Incoming', scenario: incomingCall.scenario, options });
+        const call = new Call(this, { conversationId: incomingCall.conversationId, serverCallId: incomingCall.serverCallId, direction: 'Incoming', scenario: incomingCall.scenario, options });
         this.#open(call);
         call.addParticipant(createIdentifierFromRawId(incomingCall.callerMri), true);
         call.announce();
@@ -335,7 +335,7 @@ class IncomingCall extends Emitter {
     constructor(agent, invite) {
         super();
         this.#agent = agent;
-        this.id = invite.conversationId; this.conversationId = invite.conversationId; this.callerMri = invite.from;
+        this.id = invite.conversationId; this.conversationId = invite.conversationId; this.callerMri = invite.from; this.serverCallId = invite.serverCallId;
         this.scenario = invite.participants.length > 2 ? 'Multiparty' : 'P2P';
         this.callerInfo = { identifier: createIdentifierFromRawId(invite.from), displayName: invite.displayName };
         this.callEndReason = undefined;
@@ -365,12 +365,12 @@ class Call extends Emitter {
     state = 'None'; isMuted = false; isIncomingAudioMuted = false; isScreenSharingOn = false;
     remoteParticipants = []; localVideoStreams = []; localAudioStreams = []; remoteAudioStreams = [new RemoteAudioStream()];
     localScreenSharingStream; callEndReason;
-    constructor(agent, { conversationId, direction, scenario, groupId, roomId, options }) {
+    constructor(agent, { conversationId, serverCallId, direction, scenario, groupId, roomId, options }) {
         super();
         this.#agent = agent;
-        this.id = uuid(); this.conversationId = conversationId; this.direction = direction;
+        this.id = uuid(); this.conversationId = conversationId; this.serverCallId = serverCallId ?? uuid(); this.direction = direction;
         const call = this;
-        this.info = { groupId, roomId, callScenario: scenario, getServerCallId: async () => call.conversationId };
+        this.info = { groupId, roomId, callScenario: scenario, getServerCallId: async () => call.serverCallId };
         this.mediaConstraintsManager = { currentVideoConstraints: options.videoOptions?.videoConstraints ?? undefined };
         this.isMuted = !!options.audioOptions?.muted;
         this.localAudioStreams = [new LocalAudioStream(agent.deviceManager.selectedMicrophone)];
@@ -389,7 +389,7 @@ class Call extends Emitter {
     #setState(state) { if (state !== this.state) { this.state = state; log('info', 'call', this.id, state); this.emit('stateChanged'); } }
     #isActive() { return !['Disconnecting', 'Disconnected'].includes(this.state); }
     sendToConversation(msg) {
-        post({ ...msg, conversationId: this.conversationId, from: this.me, endpoint: this.#agent.endpoint, displayName: this.#agent.displayName });
+        post({ ...msg, conversationId: this.conversationId, serverCallId: this.serverCallId, from: this.me, endpoint: this.#agent.endpoint, displayName: this.#agent.displayName });
     }
     #localState() {
         return { isMuted: this.isMuted, isSpeaking: !!this.#speaking?.speaking, video: this.localVideoStreams.some(s => s.mediaStreamType !== 'ScreenSharing'), screen: this.isScreenSharingOn };
@@ -443,6 +443,7 @@ class Call extends Emitter {
                 const p = participant ?? this.addParticipant(createIdentifierFromRawId(msg.from), true);
                 p.setState('Connected');
                 p.update(msg);
+                if (msg.type === 'present') this.serverCallId = msg.serverCallId;
                 if (msg.type === 'join') this.sendToConversation({ type: 'present', to: [msg.from], ...this.#localState() });
                 break;
             }

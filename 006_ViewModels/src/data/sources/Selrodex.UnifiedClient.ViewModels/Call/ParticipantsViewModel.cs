@@ -183,6 +183,8 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
         _appConfigurationService.RegisterPropertyChangedCallback(nameof(IAppConfigurationService.EffectiveSettings), HandleApplicationSettingsChanged);
 
         RegisterEvents();
+        UpdateIsMeetingState();
+        HandleCallStateChanged();
     }
 
     private void RegisterEvents()
