@@ -32,6 +32,7 @@ GraphApi.Map(app, store);
 ChatApi.Map(app, store);
 WorkspaceApi.Map(app, store);
 PowerBiApi.Map(app, store);
+CallingApi.Map(app);
 
 app.MapFallbackToFile("index.html");
 app.Run();

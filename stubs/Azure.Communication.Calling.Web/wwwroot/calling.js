@@ -1,4 +1,5 @@
-// Stand-in for the ACS Calling Web SDK (@azure/communication-calling, with the identity client and logger it is used with): calls run in this browser, and tabs of the same origin reach each other over a BroadcastChannel.
+// Stand-in for the ACS Calling Web SDK (@azure/communication-calling, with the identity client and logger it is used with): calls run in this browser,
+// signalled through the backend's stand-in of the calling service (a WebSocket per call agent), with the media carried by WebRTC between the browsers.
 
 const levels = { verbose: 0, info: 1, warning: 2, error: 3 };
 let logLevel = levels.error;
@@ -82,11 +83,17 @@ export class AzureCommunicationTokenCredential {
     dispose() { clearTimeout(this.#timer); }
 }
 
-// Signalling between the call agents of this browser.
-const bus = typeof BroadcastChannel === 'function' ? new BroadcastChannel('acs-calling-stand-in') : null;
-const busListeners = new Set();
-bus?.addEventListener('message', e => busListeners.forEach(l => l(e.data)));
-const post = msg => { log('verbose', 'send', msg.type, msg); bus?.postMessage(msg); };
+// Signalling through the calling service named by the token's issuer: it carries each message to the agents of the users the message
+// names, or else to all in its conversation.
+async function connectSignalling(token, onMessage) {
+    const url = new URL(`${decodeToken(token).iss ?? `${location.origin}/acs`}/calling`);
+    url.protocol = url.protocol === 'https:' ? 'wss:' : 'ws:';
+    url.searchParams.set('access_token', token);
+    const socket = new WebSocket(url);
+    socket.onmessage = e => onMessage(JSON.parse(e.data));
+    await new Promise((resolve, reject) => { socket.onopen = resolve; socket.onerror = () => reject(new Error('The calling service is not reachable')); });
+    return socket;
+}
 
 function browserInfo() {
     const ua = navigator.userAgent;
@@ -108,7 +115,9 @@ export class CallClient {
         const { token } = await credential.getToken();
         const claims = decodeToken(token);
         const mri = claims.skypeid ? (claims.skypeid.startsWith('8:') ? claims.skypeid : `8:${claims.skypeid}`) : undefined;
-        return new CallAgent(deviceManager, credential, options.displayName ?? '', mri);
+        const agent = new CallAgent(deviceManager, credential, options.displayName ?? '', mri);
+        await agent.connect(token);
+        return agent;
     }
     async getEnvironmentInfo() {
         const environment = browserInfo();
@@ -232,52 +241,69 @@ export class LocalAudioStream extends Emitter {
     dispose() { this.#mediaStream?.getTracks().forEach(t => t.stop()); this.#mediaStream = undefined; }
 }
 
-// The mixed incoming audio of a call; no media travels between the tabs, so it carries silence.
+// The mixed incoming audio of a call: the audio of every remote participant.
 class RemoteAudioStream {
-    #mediaStream;
+    #context; #destination;
     mediaStreamType = 'Audio';
-    async getMediaStream() {
-        if (!this.#mediaStream) { const ctx = new AudioContext(); this.#mediaStream = ctx.createMediaStreamDestination().stream; }
-        return this.#mediaStream;
+    #mix() { if (!this.#context) { this.#context = new AudioContext(); this.#destination = this.#context.createMediaStreamDestination(); } }
+    add(track) { this.#mix(); this.#context.createMediaStreamSource(new MediaStream([track])).connect(this.#destination); }
+    async getMediaStream() { this.#mix(); return this.#destination.stream; }
+    dispose() { this.#context?.close(); }
+}
+
+// A WebRTC connection to one remote participant: an audio, a camera and a screen-sharing transceiver, in that order on both sides.
+class Peer {
+    pc = new RTCPeerConnection(); audio = document.createElement('audio'); #queue = Promise.resolve();
+    constructor(call, rawId) {
+        this.pc.onicecandidate = e => e.candidate && call.sendToConversation({ type: 'ice', to: [rawId], candidate: e.candidate.toJSON() });
+        document.body.append(this.audio);
     }
+    get ready() { return this.pc.getTransceivers().length === 3; }
+    run(step) { return this.#queue = this.#queue.then(step).catch(e => log('warning', 'peer connection', e)); }
+    track(index) { return this.pc.getTransceivers()[index]?.receiver.track; }
+    close() { this.pc.close(); this.audio.srcObject = null; this.audio.remove(); }
 }
 
 class RemoteVideoStream extends Emitter {
+    #participant;
     isAvailable = false;
-    constructor(id, mediaStreamType) { super(); this.id = id; this.mediaStreamType = mediaStreamType; }
+    constructor(participant, id, mediaStreamType) { super(); this.#participant = participant; this.id = id; this.mediaStreamType = mediaStreamType; }
     setAvailable(value) { if (value !== this.isAvailable) { this.isAvailable = value; this.emit('isAvailableChanged'); } }
-    async getMediaStream() { return new MediaStream(); }
+    async getMediaStream() { const track = this.#participant.track(this.id); return new MediaStream(track ? [track] : []); }
 }
 
 class RemoteParticipant extends Emitter {
-    #call;
+    #call; #peer; #sends = {};
     isMuted = false; isSpeaking = false; displayName = ''; callEndReason;
     constructor(call, identifier, state) {
         super();
         this.#call = call; this.identifier = identifier; this.state = state;
-        this.videoStreams = [new RemoteVideoStream(1, 'Video'), new RemoteVideoStream(2, 'ScreenSharing')];
+        this.videoStreams = [new RemoteVideoStream(this, 1, 'Video'), new RemoteVideoStream(this, 2, 'ScreenSharing')];
     }
     get rawId() { return getIdentifierRawId(this.identifier); }
     setState(state) { if (state !== this.state) { this.state = state; this.emit('stateChanged'); } }
+    attach(peer) { this.#peer = peer; this.#show(); }
+    track(index) { return this.#peer?.track(index); }
+    #show() { this.videoStreams.forEach((s, i) => s.setAvailable(!!this.#peer && !!this.#sends[i ? 'screen' : 'video'])); }
     update({ displayName, isMuted, isSpeaking, video, screen }) {
         if (displayName !== undefined && displayName !== this.displayName) { this.displayName = displayName; this.emit('displayNameChanged'); }
         if (isMuted !== undefined && isMuted !== this.isMuted) { this.isMuted = isMuted; this.emit('isMutedChanged'); }
         if (isSpeaking !== undefined && isSpeaking !== this.isSpeaking) { this.isSpeaking = isSpeaking; this.emit('isSpeakingChanged'); }
-        if (video !== undefined) this.videoStreams[0].setAvailable(video);
-        if (screen !== undefined) this.videoStreams[1].setAvailable(screen);
+        this.#sends = { video: video ?? this.#sends.video, screen: screen ?? this.#sends.screen };
+        this.#show();
     }
     async mute() { this.#call.sendToConversation({ type: 'muteRequest', to: [this.rawId] }); }
 }
 
 class CallAgent extends Emitter {
-    calls = []; #incoming = new Map(); #listener;
+    calls = []; #incoming = new Map(); #socket;
     constructor(deviceManager, credential, displayName, mri) {
         super();
         this.deviceManager = deviceManager; this.credential = credential; this.displayName = displayName; this.mri = mri;
         this.endpoint = uuid();
-        this.#listener = msg => this.#onMessage(msg);
-        busListeners.add(this.#listener);
     }
+    async connect(token) { this.#socket = await connectSignalling(token, msg => this.#onMessage(msg)); }
+    post(msg) { log('verbose', 'send', msg.type, msg); if (this.#socket?.readyState === WebSocket.OPEN) this.#socket.send(JSON.stringify(msg)); }
     async getUserMri() { return this.mri; }
     #onMessage(msg) {
         if (msg.endpoint === this.endpoint) return;
@@ -326,7 +352,7 @@ class CallAgent extends Emitter {
     async dispose() {
         for (const call of [...this.calls]) await call.hangUp();
         this.#incoming.forEach(c => c.reject());
-        busListeners.delete(this.#listener);
+        this.#socket?.close();
     }
 }
 
@@ -348,7 +374,7 @@ class IncomingCall extends Emitter {
     }
     async reject() {
         if (this.#ended) return;
-        post({ type: 'reject', conversationId: this.conversationId, from: this.#agent.mri, endpoint: this.#agent.endpoint, to: [this.callerMri] });
+        this.#agent.post({ type: 'reject', conversationId: this.conversationId, from: this.#agent.mri, endpoint: this.#agent.endpoint, to: [this.callerMri] });
         this.end(603, 0);
     }
     end(code, subCode) {
@@ -361,7 +387,7 @@ class IncomingCall extends Emitter {
 }
 
 class Call extends Emitter {
-    #agent; #features = new Map(); #timers = new Set(); #speaking;
+    #agent; #features = new Map(); #timers = new Set(); #speaking; #peers = new Map();
     state = 'None'; isMuted = false; isIncomingAudioMuted = false; isScreenSharingOn = false;
     remoteParticipants = []; localVideoStreams = []; localAudioStreams = []; remoteAudioStreams = [new RemoteAudioStream()];
     localScreenSharingStream; callEndReason;
@@ -375,13 +401,14 @@ class Call extends Emitter {
         this.isMuted = !!options.audioOptions?.muted;
         this.localAudioStreams = [new LocalAudioStream(agent.deviceManager.selectedMicrophone)];
         this.localVideoStreams = [...(options.videoOptions?.localVideoStreams ?? [])];
-        this.#onMicChanged = () => this.localAudioStreams[0].switchSource(agent.deviceManager.selectedMicrophone).then(() => this.#applyMute());
+        this.#onMicChanged = () => this.localAudioStreams[0].switchSource(agent.deviceManager.selectedMicrophone).then(() => { this.#applyMute(); this.#updateSenders(); });
         agent.deviceManager.on('selectedMicrophoneChanged', this.#onMicChanged);
         this.#setState('Connecting');
         this.#later(() => { if (this.state === 'Connecting') { this.#setState('Connected'); this.#startSpeakingDetection(); } }, 800);
         this.#applyMute();
     }
     #onMicChanged;
+    #onCameraChanged = () => this.#updateSenders();
     get displayName() { return this.#agent.displayName; }
     get totalParticipantCount() { return 1 + this.remoteParticipants.length; }
     get me() { return this.#agent.mri; }
@@ -389,10 +416,10 @@ class Call extends Emitter {
     #setState(state) { if (state !== this.state) { this.state = state; log('info', 'call', this.id, state); this.emit('stateChanged'); } }
     #isActive() { return !['Disconnecting', 'Disconnected'].includes(this.state); }
     sendToConversation(msg) {
-        post({ ...msg, conversationId: this.conversationId, serverCallId: this.serverCallId, from: this.me, endpoint: this.#agent.endpoint, displayName: this.#agent.displayName });
+        this.#agent.post({ ...msg, conversationId: this.conversationId, serverCallId: this.serverCallId, from: this.me, endpoint: this.#agent.endpoint, displayName: this.#agent.displayName });
     }
     #localState() {
-        return { isMuted: this.isMuted, isSpeaking: !!this.#speaking?.speaking, video: this.localVideoStreams.some(s => s.mediaStreamType !== 'ScreenSharing'), screen: this.isScreenSharingOn };
+        return { isMuted: this.isMuted, isSpeaking: !!this.#speaking?.speaking, video: this.localVideoStreams.some(s => s !== this.localScreenSharingStream), screen: this.isScreenSharingOn };
     }
     #publishState() { if (this.#isActive()) this.sendToConversation({ type: 'state', ...this.#localState() }); }
     invite(mris) {
@@ -427,6 +454,7 @@ class Call extends Emitter {
         this.emit('remoteParticipantsUpdated', { added: [], removed: [participant] });
         this.#participantsChanged();
         this.#features.get(Features.Spotlight)?.drop(participant.rawId);
+        this.#closePeer(participant.rawId);
         if (this.info.callScenario === 'P2P' && this.remoteParticipants.length === 0) this.hangUp();
     }
     #participantsChanged() {
@@ -444,9 +472,10 @@ class Call extends Emitter {
                 p.setState('Connected');
                 p.update(msg);
                 if (msg.type === 'present') this.serverCallId = msg.serverCallId;
-                if (msg.type === 'join') this.sendToConversation({ type: 'present', to: [msg.from], ...this.#localState() });
+                if (msg.type === 'join') { this.sendToConversation({ type: 'present', to: [msg.from], ...this.#localState() }); this.#offer(msg.from); }
                 break;
             }
+            case 'offer': case 'answer': case 'ice': this.#onSignal(msg); break;
             case 'state': participant?.update(msg); this.#features.get(Features.DominantSpeakers)?.speaking(msg.from, msg.isSpeaking); break;
             case 'reject': if (participant) this.#removeParticipant(participant, 603); break;
             case 'leave': if (participant) this.#removeParticipant(participant, 0); this.#features.get(Features.DataChannel)?.senderLeft(msg.from); break;
@@ -454,6 +483,54 @@ class Call extends Emitter {
             default: this.#features.forEach(f => f.onMessage?.(msg));
         }
     }
+    #peer(rawId) {
+        if (!this.#peers.has(rawId)) this.#peers.set(rawId, new Peer(this, rawId));
+        return this.#peers.get(rawId);
+    }
+    #closePeer(rawId) { this.#peers.get(rawId)?.close(); this.#peers.delete(rawId); }
+    // The member who was in the call offers the connection to the one who joins, who answers it.
+    #offer(rawId) {
+        this.#closePeer(rawId);
+        const peer = this.#peer(rawId);
+        peer.run(async () => {
+            ['audio', 'video', 'video'].forEach(kind => peer.pc.addTransceiver(kind, { direction: 'sendrecv' }));
+            await this.#connect(rawId, peer);
+            await peer.pc.setLocalDescription();
+            this.sendToConversation({ type: 'offer', to: [rawId], description: peer.pc.localDescription.toJSON() });
+        });
+    }
+    #onSignal(msg) {
+        if (msg.type === 'offer' && this.#peers.get(msg.from)?.pc.signalingState === 'have-local-offer') {
+            if (this.me < msg.from) return;
+            this.#closePeer(msg.from);
+        }
+        const peer = this.#peer(msg.from);
+        peer.run(async () => {
+            if (msg.type === 'ice') return peer.pc.addIceCandidate(msg.candidate);
+            await peer.pc.setRemoteDescription(msg.description);
+            if (msg.type !== 'offer') return;
+            peer.pc.getTransceivers().forEach(t => t.direction = 'sendrecv');
+            await this.#connect(msg.from, peer);
+            await peer.pc.setLocalDescription();
+            this.sendToConversation({ type: 'answer', to: [msg.from], description: peer.pc.localDescription.toJSON() });
+        });
+    }
+    async #connect(rawId, peer) {
+        await this.#sendTracks(peer);
+        peer.audio.srcObject = new MediaStream([peer.track(0)]);
+        peer.audio.muted = this.isIncomingAudioMuted;
+        peer.audio.setSinkId?.(this.#agent.deviceManager.selectedSpeaker?.deviceId ?? '').catch(() => { });
+        peer.audio.play().catch(e => log('warning', 'incoming audio', e));
+        this.remoteAudioStreams[0].add(peer.track(0));
+        this.remoteParticipants.find(p => p.rawId === rawId)?.attach(peer);
+    }
+    async #sendTracks(peer) {
+        const track = async (stream, kind) => (await stream?.getMediaStream().catch(() => undefined))?.getTracks().find(t => t.kind === kind) ?? null;
+        const tracks = [await track(this.localAudioStreams[0], 'audio'), await track(this.localVideoStreams.find(s => s !== this.localScreenSharingStream), 'video'),
+            await track(this.localScreenSharingStream, 'video')];
+        await Promise.all(peer.pc.getTransceivers().map((t, i) => t.sender.replaceTrack(tracks[i])));
+    }
+    #updateSenders() { this.#peers.forEach(peer => peer.run(() => peer.ready && this.#sendTracks(peer))); }
     #applyMute() {
         this.localAudioStreams[0].getMediaStream().then(ms => ms.getAudioTracks().forEach(t => t.enabled = !this.isMuted), e => {
             this.#feature(Features.UserFacingDiagnostics).media.raise('microphoneNotFunctioning', true);
@@ -479,8 +556,8 @@ class Call extends Emitter {
     async mute() { if (!this.isMuted) { this.isMuted = true; this.#applyMute(); this.emit('isMutedChanged'); this.#publishState(); } }
     async unmute() { if (this.isMuted) { this.isMuted = false; this.#applyMute(); this.emit('isMutedChanged'); this.#publishState(); } }
     async muteAllRemoteParticipants() { this.sendToConversation({ type: 'muteRequest', to: this.remoteParticipants.map(p => p.rawId) }); }
-    async muteIncomingAudio() { if (!this.isIncomingAudioMuted) { this.isIncomingAudioMuted = true; this.emit('isIncomingAudioMutedChanged'); } }
-    async unmuteIncomingAudio() { if (this.isIncomingAudioMuted) { this.isIncomingAudioMuted = false; this.emit('isIncomingAudioMutedChanged'); } }
+    async muteIncomingAudio() { if (!this.isIncomingAudioMuted) { this.isIncomingAudioMuted = true; this.#peers.forEach(p => p.audio.muted = true); this.emit('isIncomingAudioMutedChanged'); } }
+    async unmuteIncomingAudio() { if (this.isIncomingAudioMuted) { this.isIncomingAudioMuted = false; this.#peers.forEach(p => p.audio.muted = false); this.emit('isIncomingAudioMutedChanged'); } }
     async startVideo(localVideoStream) {
         if (this.localVideoStreams.includes(localVideoStream)) return;
         try { await localVideoStream.getMediaStream(); }
@@ -488,13 +565,17 @@ class Call extends Emitter {
         const constraints = this.mediaConstraintsManager.currentVideoConstraints;
         if (constraints) await localVideoStream.applyConstraints?.(trackConstraints(constraints));
         this.localVideoStreams = [...this.localVideoStreams, localVideoStream];
+        localVideoStream.on('videoSourceChanged', this.#onCameraChanged);
         this.emit('localVideoStreamsUpdated', { added: [localVideoStream], removed: [] });
+        this.#updateSenders();
         this.#publishState();
     }
     async stopVideo(localVideoStream) {
         if (!this.localVideoStreams.includes(localVideoStream)) throw new Error('The stream is not in this call');
         this.localVideoStreams = this.localVideoStreams.filter(s => s !== localVideoStream);
+        localVideoStream.off('videoSourceChanged', this.#onCameraChanged);
         this.emit('localVideoStreamsUpdated', { added: [], removed: [localVideoStream] });
+        this.#updateSenders();
         this.#publishState();
     }
     async startScreenSharing(localVideoStream) {
@@ -506,6 +587,7 @@ class Call extends Emitter {
         this.localVideoStreams = [...this.localVideoStreams, stream];
         this.emit('localVideoStreamsUpdated', { added: [stream], removed: [] });
         this.emit('isScreenSharingOnChanged');
+        this.#updateSenders();
         this.#publishState();
     }
     async stopScreenSharing() {
@@ -517,6 +599,7 @@ class Call extends Emitter {
         this.localVideoStreams = this.localVideoStreams.filter(s => s !== stream);
         this.emit('localVideoStreamsUpdated', { added: [], removed: [stream] });
         this.emit('isScreenSharingOnChanged');
+        this.#updateSenders();
         this.#publishState();
     }
     async setConstraints({ video }) {
@@ -541,6 +624,8 @@ class Call extends Emitter {
         this.localAudioStreams.forEach(s => s.dispose());
         if (this.localScreenSharingStream?.mediaStreamType === 'ScreenSharing') this.localScreenSharingStream.getMediaStream().then(ms => ms.getTracks().forEach(t => t.stop()));
         this.#features.forEach(f => f.dispose?.());
+        this.#peers.forEach(p => p.close()); this.#peers.clear();
+        this.remoteAudioStreams[0].dispose();
         this.remoteParticipants.forEach(p => p.setState('Disconnected'));
     }
     dispose() { if (this.#isActive()) this.hangUp(); }
@@ -723,7 +808,7 @@ class DataChannelSender {
     async sendMessage(data) {
         if (this.#closed) throw new Error('The sender is closed');
         if (data.byteLength > this.maxMessageSize) throw new Error('The message is too large');
-        this.#call.sendToConversation({ type: 'data', channelId: this.channelId, data: new Uint8Array(data), sequenceNumber: ++this.#sequence, ...(this.#recipients?.length ? { to: this.#recipients } : {}) });
+        this.#call.sendToConversation({ type: 'data', channelId: this.channelId, data: Array.from(data), sequenceNumber: ++this.#sequence, ...(this.#recipients?.length ? { to: this.#recipients } : {}) });
     }
     setParticipants(identifiers) { this.#recipients = (identifiers ?? []).map(getIdentifierRawId); }
     close() { this.#closed = true; }
@@ -742,7 +827,7 @@ class DataChannel extends Emitter {
             this.#receivers.set(key, receiver);
             this.emit('dataChannelReceiverCreated', receiver);
         }
-        receiver.push({ sequenceNumber: msg.sequenceNumber, data: msg.data });
+        receiver.push({ sequenceNumber: msg.sequenceNumber, data: new Uint8Array(msg.data) });
     }
     senderLeft(rawId) {
         for (const [key, receiver] of this.#receivers) if (key.startsWith(`${rawId}|`)) { this.#receivers.delete(key); receiver.close(); }
