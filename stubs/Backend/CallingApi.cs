@@ -33,25 +33,12 @@ public static class CallingApi
             {
                 Agents.TryRemove(agent, out _);
                 if (!Agents.Keys.Any(a => a.Mri == agent.Mri))
-                    foreach (var (conversationId, members) in Conversations.Where(c => { lock (c.Value) return c.Value.Contains(agent.Mri); }).ToList())
+                    foreach (var conversationId in Conversations.Where(c => { lock (c.Value) return c.Value.Contains(agent.Mri); }).Select(c => c.Key).ToList())
                         await Route(agent, new JsonObject { ["type"] = "leave", ["conversationId"] = conversationId });
             }
             return Results.Empty;
         });
     }
-
-    // Sends a message of the service to all who take part in the conversation of a server call.
-    public static Task SendToServerCall(string serverCallId, JsonObject msg)
-    {
-        if (LastConversation.GetValueOrDefault(serverCallId) is not { } conversationId) return Task.CompletedTask;
-        msg["conversationId"] = conversationId;
-        msg["serverCallId"] = serverCallId;
-        List<string> to;
-        lock (Members(conversationId)) to = [.. Members(conversationId)];
-        return Send(to, null, msg);
-    }
-
-    private static readonly ConcurrentDictionary<string, string> LastConversation = new();
 
     private static HashSet<string> Members(string conversationId) => Conversations.GetOrAdd(conversationId, _ => []);
 
@@ -59,7 +46,6 @@ public static class CallingApi
     {
         msg["from"] = from.Mri;
         var conversationId = msg.Str("conversationId");
-        if (msg.Str("serverCallId") is { Length: > 0 } serverCallId) LastConversation[serverCallId] = conversationId;
         var members = Members(conversationId);
         List<string> to;
         lock (members)
@@ -71,7 +57,7 @@ public static class CallingApi
         return Send(to, from, msg);
     }
 
-    private static async Task Send(IEnumerable<string> mris, Agent? from, JsonObject msg)
+    private static async Task Send(IEnumerable<string> mris, Agent from, JsonObject msg)
     {
         var bytes = Encoding.UTF8.GetBytes(msg.ToJsonString());
         var targets = mris.ToHashSet();
