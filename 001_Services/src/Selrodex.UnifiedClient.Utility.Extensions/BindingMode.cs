@@ -9,6 +9,6 @@ public enum BindingMode
     /// <summary>Source to target only.</summary>
     OneWay,
 
-    /// <summary>Target to source only.</summary>
+    /// <summary>Source to target only, as <see cref="OneWay"/>: the target shows the state that the source owns.</summary>
     OneWayToSource
 }

@@ -70,8 +70,9 @@ public static class INotifyPropertyChangedEx
     }
 
     /// <summary>
-    /// Binds a property of <paramref name="target"/> to a property of <paramref name="source"/>: the value is copied
-    /// once now and then on every change, in the direction that <paramref name="mode"/> gives.
+    /// Binds a property of <paramref name="target"/> to a property of <paramref name="source"/>: the source's value is
+    /// copied once now and then on every change. With <see cref="BindingMode.TwoWay"/> the target's changes go back too,
+    /// but only where <typeparamref name="TSource"/> offers a public setter: state that the source owns is never written.
     /// </summary>
     public static void Bind<TTargetProperty, TTarget, TSource, TSourceProperty>(this TTarget target,
                                                                             Expression<Func<TTarget, TTargetProperty>> targetProperty,
@@ -92,17 +93,10 @@ public static class INotifyPropertyChangedEx
         void SourceToTarget() => SetValue(target, targetName, getSource(source));
         void TargetToSource() => SetValue(source, sourceName, getTarget(target));
 
-        if (mode == BindingMode.OneWayToSource)
-        {
-            TargetToSource();
-            target.RegisterPropertyChangedCallback(targetName, TargetToSource);
-            return;
-        }
-
         SourceToTarget();
         source.RegisterPropertyChangedCallback(sourceName, SourceToTarget);
 
-        if (mode == BindingMode.TwoWay)
+        if (mode == BindingMode.TwoWay && typeof(TSource).GetProperty(sourceName)?.SetMethod is { IsPublic: true })
         {
             target.RegisterPropertyChangedCallback(targetName, TargetToSource);
         }
