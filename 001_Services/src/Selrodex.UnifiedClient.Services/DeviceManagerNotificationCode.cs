@@ -3,7 +3,7 @@ namespace Selrodex.UnifiedClient.Services;
 public enum DeviceManagerNotificationCode
 {
     CamerasChanged,
-    CurrentCamerasChanged,
-    CameraSelected,
+    CurrentCamerasChanged = CamerasChanged,
     SelectedCameraChanged,
+    CameraSelected = SelectedCameraChanged,
 }

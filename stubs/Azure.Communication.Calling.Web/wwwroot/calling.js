@@ -783,9 +783,16 @@ export class VideoStreamRenderer {
         const video = document.createElement('video');
         video.autoplay = true; video.playsInline = true; video.muted = true;
         video.style.width = '100%'; video.style.height = '100%';
-        video.srcObject = await this.#stream.getMediaStream();
+        let view;
+        // A camera stream that switches source shows the new camera in its views; a disposed view stops following it.
+        const show = async () => {
+            if (view?.disposed) this.#stream.off('videoSourceChanged', show);
+            else video.srcObject = await this.#stream.getMediaStream();
+        };
+        await show();
+        this.#stream.on?.('videoSourceChanged', show);
         target.appendChild(video);
-        const view = new VideoStreamRendererView(target, video, options);
+        view = new VideoStreamRendererView(target, video, options);
         this.#views.push(view);
         return view;
     }

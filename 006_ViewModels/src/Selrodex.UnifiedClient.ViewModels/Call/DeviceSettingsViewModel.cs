@@ -63,6 +63,11 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
             var selectedCamera = await _deviceManagerService.GetSelectedCameraAsync();
 
             SelectedCamera = selectedCamera != null ? _mapper.Map<VideoDeviceInfo>(selectedCamera) : null;
+
+            HandleMicrophonesChanged();
+            HandleSpeakersChanged();
+            HandleSelectedMicrophoneChanged();
+            HandleSelectedSpeakerChanged();
         }
 
         [RelayCommand(CanExecute = nameof(CanSelectCamera))]

@@ -104,6 +104,11 @@ public class DeviceSettings : NowComponent, IDisposable
 		SetBindingContext(deviceSettingsViewModel);
 	}
 
+	protected override Task OnInitializedAsync()
+	{
+		return deviceSettingsViewModel.InitializeAsync();
+	}
+
 	public void Dispose()
 	{
 		base.Dispose();
