@@ -21,6 +21,7 @@ public partial class LocalScreenShareViewModel : ViewModelBase, ILocalScreenShar
         _callService.RegisterPropertyChangedCallback(nameof(ICallService.CallState), HandleCallStateChanged);
         _callService.RegisterPropertyChangedCallback(nameof(ICallService.ActiveCallInfo), HandleCallStateChanged);
         _callService.RegisterPropertyChangedCallback(nameof(ICallService.IsCallActive), HandleCallStateChanged);
+        HandleCallStateChanged();
     }
 
     [ObservableProperty]
