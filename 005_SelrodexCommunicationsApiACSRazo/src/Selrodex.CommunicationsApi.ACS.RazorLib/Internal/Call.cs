@@ -1135,6 +1135,11 @@ internal class Call : ICall, IAsyncDisposable
 
                 await jsSpotlightedParticipant.DisposeAsync();
             }
+
+            if (changes && IsCallActive)
+            {
+                _spotlightedParticipants = await GetSpotlightedParticipantsInternalAsync();
+            }
         }
         finally
         {
@@ -1143,8 +1148,6 @@ internal class Call : ICall, IAsyncDisposable
 
         if (changes)
         {
-            _spotlightedParticipants = await GetSpotlightedParticipantsAsync();
-
             SpotlightChanged?.Invoke(this, new SpotlightChangedEventArgs(added, removed));
         }
     }
