@@ -213,17 +213,18 @@ export function updateViewVideoElementProperties(view) {
     video.disablePictureInPicture = true;
 }
 
+// A container that left the page before the call reached here (a tile removed as it was shown) comes as null: there is nothing to place or clear.
 export function addViewToVideoContainer(videoContainer, view) {
-    if (view.target.parentElement !== videoContainer) videoContainer.appendChild(view.target);
+    if (videoContainer && view.target.parentElement !== videoContainer) videoContainer.appendChild(view.target);
     view.target.querySelector('video')?.play().catch(() => { });
 }
 
 export function removeViewFromVideoContainer(videoContainer, view) {
-    if (view.target.parentElement === videoContainer) videoContainer.removeChild(view.target);
+    if (videoContainer && view.target.parentElement === videoContainer) videoContainer.removeChild(view.target);
 }
 
 export function removeChildrenFromElement(element) {
-    while (element.firstChild) element.removeChild(element.firstChild);
+    while (element?.firstChild) element.removeChild(element.firstChild);
 }
 
 // Raw media streams: a canvas whose pictures are sent as video.
