@@ -323,7 +323,8 @@ class CallAgent extends Emitter {
         return call;
     }
     startCall(participants, options = {}) {
-        const call = new Call(this, { conversationId: uuid(), direction: 'Outgoing', scenario: participants.length > 1 ? 'Multiparty' : 'P2P', options });
+        const conversationId = uuid();
+        const call = new Call(this, { id: conversationId, conversationId, direction: 'Outgoing', scenario: participants.length > 1 ? 'Multiparty' : 'P2P', options });
         this.#open(call);
         call.invite(participants.map(getIdentifierRawId));
         return call;
@@ -337,7 +338,7 @@ class CallAgent extends Emitter {
         return call;
     }
     accept(incomingCall, options) {
-        const call = new Call(this, { conversationId: incomingCall.conversationId, serverCallId: incomingCall.serverCallId, direction: 'Incoming', scenario: incomingCall.scenario, options });
+        const call = new Call(this, { id: incomingCall.id, conversationId: incomingCall.conversationId, serverCallId: incomingCall.serverCallId, direction: 'Incoming', scenario: incomingCall.scenario, options });
         this.#open(call);
         call.addParticipant(createIdentifierFromRawId(incomingCall.callerMri), true);
         call.announce();
@@ -391,10 +392,11 @@ class Call extends Emitter {
     state = 'None'; isMuted = false; isIncomingAudioMuted = false; isScreenSharingOn = false;
     remoteParticipants = []; localVideoStreams = []; localAudioStreams = []; remoteAudioStreams = [new RemoteAudioStream()];
     localScreenSharingStream; callEndReason;
-    constructor(agent, { conversationId, serverCallId, direction, scenario, groupId, roomId, options }) {
+    // A placed call and the incoming call it rings as, once accepted, have one id: that of the invitation.
+    constructor(agent, { id, conversationId, serverCallId, direction, scenario, groupId, roomId, options }) {
         super();
         this.#agent = agent;
-        this.id = uuid(); this.conversationId = conversationId; this.serverCallId = serverCallId ?? uuid(); this.direction = direction;
+        this.id = id ?? uuid(); this.conversationId = conversationId; this.serverCallId = serverCallId ?? uuid(); this.direction = direction;
         const call = this;
         this.info = { groupId, roomId, callScenario: scenario, getServerCallId: async () => call.serverCallId };
         this.mediaConstraintsManager = { currentVideoConstraints: options.videoOptions?.videoConstraints ?? undefined };
