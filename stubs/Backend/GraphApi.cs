@@ -76,6 +76,8 @@ public static class GraphApi
         return item;
     }
 
+    private static readonly byte[] BlankVideoThumbnail = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAABAAAAAJCAIAAAC0SDtlAAAAEklEQVR42mOYRyJgGNUwKDQAALX0CrCHqjiRAAAAAElFTkSuQmCC");
+
     private static JsonObject Item(DriveItem i, HttpContext ctx)
     {
         var o = i.Meta.C();
@@ -227,9 +229,12 @@ public static class GraphApi
         }
         if ((m = Regex.Match(sub, @"^/thumbnails/0/(\w+)(/content)?$")).Success && method == "GET")
         {
-            if (item.Meta["file"]?["mimeType"]?.ToString()?.StartsWith("image/") != true) return Error(404, "itemNotFound", "No thumbnail for this item.");
-            if (m.Groups[2].Success) return Results.File(item.Content ?? [], item.Meta["file"]!["mimeType"]!.ToString());
-            var (_, w, h) = Vision.Probe(item.Content ?? []);
+            var mimeType = item.Meta["file"]?["mimeType"]?.ToString() ?? "";
+            if (!mimeType.StartsWith("image/") && !mimeType.StartsWith("video/")) return Error(404, "itemNotFound", "No thumbnail for this item.");
+            // No video frames are drawn here: a video's thumbnail is a blank picture.
+            var (picture, pictureType) = mimeType.StartsWith("video/") ? (BlankVideoThumbnail, "image/png") : (item.Content ?? [], mimeType);
+            if (m.Groups[2].Success) return Results.File(picture, pictureType);
+            var (_, w, h) = Vision.Probe(picture);
             return J.Json(new JsonObject
             {
                 ["url"] = $"{Origin(ctx)}/graph/v1.0/drives/{d.Meta.Str("id")}/items/{item.Meta.Str("id")}/thumbnails/0/{m.Groups[1].Value}/content", ["width"] = w, ["height"] = h
