@@ -56,6 +56,8 @@ public static class GraphApi
         ".pdf" => "application/pdf", ".txt" => "text/plain", ".docx" => "application/vnd.openxmlformats-officedocument.wordprocessingml.document", _ => "application/octet-stream"
     };
 
+    private static readonly byte[] BlankThumbnail = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR4nGMwAAAAMgAxaciY+gAAAABJRU5ErkJggg==");
+
     private static DriveItem? Find(Store s, string driveId, string itemId) =>
         s.Drives.TryGetValue(driveId, out var d) && d.Items.TryGetValue(itemId, out var i) ? i : null;
 
@@ -227,9 +229,12 @@ public static class GraphApi
         }
         if ((m = Regex.Match(sub, @"^/thumbnails/0/(\w+)(/content)?$")).Success && method == "GET")
         {
-            if (item.Meta["file"]?["mimeType"]?.ToString()?.StartsWith("image/") != true) return Error(404, "itemNotFound", "No thumbnail for this item.");
-            if (m.Groups[2].Success) return Results.File(item.Content ?? [], item.Meta["file"]!["mimeType"]!.ToString());
-            var (_, w, h) = Vision.Probe(item.Content ?? []);
+            var mime = item.Meta["file"]?["mimeType"]?.ToString() ?? "";
+            // A video's frame is not decoded here: its thumbnail is a blank placeholder image.
+            var (thumbnail, thumbnailMime) = mime.StartsWith("video/") ? (BlankThumbnail, "image/png") : (item.Content ?? [], mime);
+            if (!thumbnailMime.StartsWith("image/")) return Error(404, "itemNotFound", "No thumbnail for this item.");
+            if (m.Groups[2].Success) return Results.File(thumbnail, thumbnailMime);
+            var (_, w, h) = Vision.Probe(thumbnail);
             return J.Json(new JsonObject
             {
                 ["url"] = $"{Origin(ctx)}/graph/v1.0/drives/{d.Meta.Str("id")}/items/{item.Meta.Str("id")}/thumbnails/0/{m.Groups[1].Value}/content", ["width"] = w, ["height"] = h
