@@ -1,11 +1,12 @@
 using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.Services.Models.Camera;
 using Selrodex.UnifiedClient.Services.Models.KnowledgeCollection;
 using Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
 using Selrodex.UnifiedClient.ViewModels.Models.KnowledgeCollection;
 
 namespace Selrodex.UnifiedClient.Tests;
 
-/// <summary>Job 12, the managed metadata of a collection item: its categories and tags, and their copy to another item.</summary>
+/// <summary>Job 12, the managed metadata of a collection item: its categories and tags, and their copy to an annotated copy of the item.</summary>
 [Collection("app")]
 public class ManagedMetadataTests(AppHost app)
 {
@@ -31,12 +32,22 @@ public class ManagedMetadataTests(AppHost app)
 
         await categories.RefreshMetadataCategoriesCommand.ExecuteAsync(null);
         await tags.RefreshMetadataTagsCommand.ExecuteAsync(null);
-        Assert.Contains(categories.MetadataCategories.Single(c => c.Name == "Equipment").Values, v => v.Name == "Valve");
+        Assert.Equal("Valve", Assert.Single(categories.MetadataCategories.Single(c => c.Name == "Equipment").Values).Name);
         Assert.Contains(tags.MetadataTags, t => t.Name == "corrosion");
 
-        var copy = (await provider.CreateKnowledgeCollectionItemAsync(collection.Id, new ImageKnowledgeItem { Name = "valve annotated.png", DriveId = "valve-copy-item" })).ResultObj;
-        await provider.CopyManagedMetadataAsync(collection.Id, copy.Id, image.Id, includeTags: true, includeCategories: true);
-        Assert.Contains((await provider.GetManagedTagsAsync(collection.Id, copy.Id))!, t => t.Name == "corrosion");
-        Assert.Contains((await provider.GetManagedCategoriesAsync(collection.Id, copy.Id)).Single(c => c.Name == "Equipment").Values, v => v.Name == "Valve");
+        // An annotated copy is saved from the image viewer as a new image of the collection, with the original as its source.
+        var added = new TaskCompletionSource<KnowledgeItem>(TaskCreationOptions.RunContinuationsAsynchronously);
+        app.Get<IKnowledgeCollectionService>().NotificationRaised += a =>
+        {
+            if (a.Code == KnowledgeCollectionNotificationCode.AddedToCollection && a.Payload is KCItemResult { Item: { } item } && item.Id != image.Id) added.TrySetResult(item);
+        };
+        await app.Get<ICameraService>().AddImageAsync(new JSImageReference { Id = "data:image/png;base64,iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR4nGMwAAAAMgAxaciY+gAAAABJRU5ErkJggg==" },
+            collection.Id, string.Empty, null, forCV: false, sourceImageId: image.Id);
+        var copy = await added.Task.WaitAsync(TimeSpan.FromSeconds(60));
+        foreach (var item in new[] { copy.Id, image.Id })
+        {
+            Assert.Contains((await provider.GetManagedTagsAsync(collection.Id, item))!, t => t.Name == "corrosion");
+            Assert.Contains((await provider.GetManagedCategoriesAsync(collection.Id, item)).Single(c => c.Name == "Equipment").Values, v => v.Name == "Valve");
+        }
     }
 }

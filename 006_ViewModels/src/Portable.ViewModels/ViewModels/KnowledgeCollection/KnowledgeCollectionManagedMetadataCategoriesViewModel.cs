@@ -105,7 +105,6 @@ namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection
 
                 foreach (var category in metadataCategories)
                 {
-                    category.Values.AddRange(_mapper.Map<List<ManagedMetadataCategoryValueDM>>(category.Values));
                     MetadataCategories.Add(category);
                 }
             }

@@ -1641,7 +1641,7 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
 
     private async Task CopyManagedMetadataAsync(string id, string sourceItemId, string destinationItemId)
     {
-        await knowledgeCollectionWebProvider.CopyManagedMetadataAsync(id, knowledgeItemId: destinationItemId, sourceKnowledgeItemId: sourceItemId, includeCategories: true, includeTags: true);
+        await knowledgeCollectionWebProvider.CopyManagedMetadataAsync(id, sourceItemId, destinationItemId, includeCategories: true, includeTags: true);
     }
 
     private void HandleImageMessage(object? sender, ImageMessage message)
