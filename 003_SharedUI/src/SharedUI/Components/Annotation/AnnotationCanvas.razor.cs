@@ -503,7 +503,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Annotation
                 var p = item.Points[i];
                 dist += (float)Math.Sqrt(Math.Pow(p.X - pPrev.X, 2) + Math.Pow(p.Y - pPrev.Y, 2));
             }
-            return dist * (ViewModel != null ? ViewModel.VideoSize.Width : 0);
+            return dist * (ViewModel != null ? _videoRect.Width : 0);
         }
 
         private void AddPoint(CanvasMouseArgs args)
