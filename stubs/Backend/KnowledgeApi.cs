@@ -189,7 +189,7 @@ public static class KnowledgeApi
                 ["transcript"] = new JsonObject { ["callId"] = callId, ["transcript"] = caps.Select(x => (JsonNode?)x).ToArr() }, ["lastModified"] = LastCaption(caps)
             })));
         kc.MapGet("/{id}/calls/{callId}/transcript/status", (HttpContext ctx, string id, string callId) => WithCollection(s, ctx, id, (_, _) =>
-            J.Json(new JsonObject { ["exists"] = s.Captions.ContainsKey(callId), ["lastModified"] = s.Captions.TryGetValue(callId, out var caps) ? LastCaption(caps) : null })));
+            J.Json(s.Captions.TryGetValue(callId, out var caps) && LastCaption(caps) is { } last ? new JsonObject { ["exists"] = true, ["lastModified"] = last } : new JsonObject { ["exists"] = false })));
         kc.MapGet("/{id}/calls/{callId}/transcript/summary", (HttpContext ctx, string id, string callId) => WithCollection(s, ctx, id, (_, _) =>
             Summary(s, id, callId) is { } sum ? J.Json(sum.C()) : Results.NotFound()));
         kc.MapGet("/{id}/calls/{callId}/transcript/summary/status", (HttpContext ctx, string id, string callId) => WithCollection(s, ctx, id, (_, _) =>

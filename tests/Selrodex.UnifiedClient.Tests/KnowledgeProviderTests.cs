@@ -1,4 +1,5 @@
 using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.Services.Models.CallTranscript;
 using Selrodex.UnifiedClient.Services.Models.KnowledgeCollection;
 
 namespace Selrodex.UnifiedClient.Tests;
@@ -61,6 +62,7 @@ public class KnowledgeProviderTests(AppHost app)
         var collection = await CreateAsync("Boiler call");
         await Collections.CreateKnowledgeCollectionItemAsync(collection.Id, new CallKnowledgeItem { ServerCallId = "call-boiler" });
         var transcripts = app.Get<ICallTranscriptProvider>();
+        Assert.False(Assert.IsType<CallTranscriptStatus>(await transcripts.GetTranscriptStatusAsync(collection.Id, "call-boiler", default)).Exists);
         Assert.False((await transcripts.GetTranscriptSummaryStatusAsync(collection.Id, "call-boiler", default))?.Exists ?? false);
 
         await transcripts.UpdateTranscriptSummaryAsync(collection.Id, "call-boiler", ["Pressure checked", "Valve replaced"], default);
