@@ -1,6 +1,7 @@
 using System.Net;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.JSInterop;
@@ -21,8 +22,9 @@ public sealed class AppHost : IAsyncLifetime
 {
     public static readonly string Root = FindRoot();
 
-    /// <summary>The backend on a free loopback port, as SignalR, the chat SDK and Power BI reach it with their own clients.</summary>
-    private readonly WebApplicationFactory<Program> backend = new();
+    /// <summary>The backend on a free loopback port, as SignalR, the chat SDK and Power BI reach it with their own clients; without the Fluid relay, which no test uses and which would outlive a test run that ends early.</summary>
+    private readonly WebApplicationFactory<Program> backend = new WebApplicationFactory<Program>().WithWebHostBuilder(b =>
+        b.ConfigureTestServices(s => s.Remove(s.Single(d => d.ImplementationType == typeof(Backend.FluidLocalService)))));
     private readonly CookieContainer cookies = new();
 
     public string Origin { get; }
