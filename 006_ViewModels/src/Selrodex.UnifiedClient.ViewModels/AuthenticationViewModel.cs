@@ -18,6 +18,7 @@ public partial class AuthenticationViewModel : ViewModelBase, IAuthenticationVie
 		_identityService = identityService;
 
 		_identityService.RegisterPropertyChangedCallback(s => s.Identities, UpdateIdentityState);
+		UpdateIdentityState();
 	}
 
 	private void UpdateIdentityState()
