@@ -3,9 +3,9 @@ namespace Selrodex.UnifiedClient.Services;
 public enum AuthServiceState
 {
     Idle,
+    Ready = Idle,
     Processing,
     LoggingIn,
     AuthenticationSucceeded,
-    Ready,
     LoggingOut,
 }

@@ -26,7 +26,7 @@ public class UCAuthenticationStateProvider : AuthenticationStateProvider
     {
         this.authService = authService;
         
-        this.authService.RegisterPropertyChangedCallback(nameof(IAuthService.ClaimsUser), ClaimsUserChanged);
+        this.authService.RegisterPropertyChangedCallback(nameof(IAuthService.User), ClaimsUserChanged);
         // The feature-flag policies are decided again once the app configuration is loaded or changed.
         messengerService.Register<UCAuthenticationStateProvider, Messages.AppConfigurationMessage>(this, (r, _) => r.ClaimsUserChanged());
     }
