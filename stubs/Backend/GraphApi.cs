@@ -264,9 +264,13 @@ public static class GraphApi
         if (types.Any(type => type.EndsWith("driveItem", StringComparison.OrdinalIgnoreCase)))
             hits = s.Drives.Values.SelectMany(d => d.Items.Values).Where(i => words.All(w => i.Meta.Str("name").Has(w)))
                 .OrderByDescending(i => i.Meta.Str("lastModifiedDateTime")).Select(i => Item(i, ctx)).ToList();
+        // Messages are searched in the caller's own mailbox, by subject, preview and sender.
+        if (types.Any(type => type.EndsWith("message", StringComparison.OrdinalIgnoreCase)) && caller != null)
+            hits = s.Messages.GetValueOrDefault(caller.Str("id"), []).Where(m => words.All(w => $"{m.Str("subject")} {m.Str("bodyPreview")} {m["from"]?["emailAddress"]?["name"]} {m["from"]?["emailAddress"]?["address"]}".Has(w)))
+                .OrderByDescending(m => m.Str("receivedDateTime")).ToList();
         var page = hits.Skip(from).Take(size).Select((h, n) => (JsonNode?)new JsonObject
         {
-            ["hitId"] = h.Str("id"), ["rank"] = from + n + 1, ["summary"] = h.Str("name"), ["resource"] = h
+            ["hitId"] = h.Str("id"), ["rank"] = from + n + 1, ["summary"] = h.Str(h.ContainsKey("subject") ? "bodyPreview" : "name"), ["resource"] = h
         }).ToArr();
         return new JsonObject
         {

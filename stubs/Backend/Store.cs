@@ -91,6 +91,7 @@ public class Store
     public List<JsonObject> Groups = new();
     public List<JsonObject> Divisions = new();
     public Dictionary<string, List<string>> Favorites = new();
+    public Dictionary<string, List<JsonObject>> Messages = new();
     public JsonObject Flags = new();
     public List<JsonObject> OrgSettings = new();
     public JsonObject Flow = new();
@@ -140,6 +141,8 @@ public class Store
         }
         foreach (var (k, v) in seed["favorites"]!.AsObject())
             Favorites[k] = v!.AsArray().Select(x => x!.ToString()).ToList();
+        foreach (var (k, v) in seed["messages"]!.AsObject())
+            Messages[k] = v!.AsArray().Select(m => m!.AsObject().C()).ToList();
         foreach (var u in Users)
         {
             u["userType"] = 1;

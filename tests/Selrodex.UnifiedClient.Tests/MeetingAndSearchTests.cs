@@ -1,6 +1,7 @@
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Models.KnowledgeCollection;
 using Selrodex.UnifiedClient.Services.Models.Meetings;
+using Selrodex.UnifiedClient.Services.Services.Graph;
 using Selrodex.UnifiedClient.ViewModels;
 using Selrodex.UnifiedClient.ViewModels.Call;
 using Selrodex.UnifiedClient.ViewModels.Models;
@@ -8,7 +9,7 @@ using Selrodex.UnifiedClient.ViewModels.Models.Call;
 
 namespace Selrodex.UnifiedClient.Tests;
 
-/// <summary>Jobs 22–24: unified search, the meetings calendar and joining from a link.</summary>
+/// <summary>Jobs 22–24: unified search (collections, SharePoint files, e-mails), the meetings calendar and joining from a link.</summary>
 [Collection("app")]
 public class MeetingAndSearchTests(AppHost app)
 {
@@ -42,13 +43,16 @@ public class MeetingAndSearchTests(AppHost app)
     }
 
     [Fact]
-    public async Task SearchFindsACollection()
+    public async Task SearchFindsACollectionASharePointFileAndAnEmail()
     {
         await app.Get<IKnowledgeCollectionWebProvider>().CreateKnowledgeCollectionAsync(new KnowledgeCollection { Name = "Diego's hydraulics" });
+        await app.Get<IGraphDriveWebProvider>().UploadLargeFileAsync("Pump 7 schematic from Diego.pdf", "Search", [1, 2, 3], null, new Progress<long>());
         var search = app.Get<ISearchViewModel>();
         search.SearchTerm = "Diego";
-        for (var i = 0; i < 100 && (search.IsBusy || search.KnowledgeCollections.Entries.Count == 0); i++) await Task.Delay(50);
+        for (var i = 0; i < 100 && (search.IsBusy || search.KnowledgeCollections.Entries.Count == 0 || search.Drive.Entries.Count == 0 || search.Emails.Entries.Count == 0); i++) await Task.Delay(50);
 
         Assert.Contains(search.KnowledgeCollections.Entries, c => c.Name == "Diego's hydraulics");
+        Assert.Contains(search.Drive.Entries, f => f.Name == "Pump 7 schematic from Diego.pdf");
+        Assert.Contains(search.Emails.Entries, e => e.Subject == "Hydraulic pressure readings from pump 7" && e.From == "diego.siciliani@contoso.example");
     }
 }

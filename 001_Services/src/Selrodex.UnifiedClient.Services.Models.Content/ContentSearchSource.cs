@@ -4,5 +4,5 @@ public enum ContentSearchSource
 {
     Workspace,
     Drive,
-    SharePointDrive,
+    SharePointDrive = Drive,
 }
