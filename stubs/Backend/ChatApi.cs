@@ -16,16 +16,17 @@ public class ChatHub(Store s) : Hub
         await base.OnConnectedAsync();
     }
 
-    private List<string> Others(string threadId)
+    private List<string> Others(string threadId, bool andCaller = false)
     {
         lock (s.Gate)
         {
             var me = s.Caller(Context.GetHttpContext()!)?.Str("acsId");
-            return s.Threads.TryGetValue(threadId, out var t) ? ChatApi.Members(t).Where(m => m != me).ToList() : [];
+            return s.Threads.TryGetValue(threadId, out var t) ? ChatApi.Members(t).Where(m => andCaller || m != me).ToList() : [];
         }
     }
 
-    public Task ParticipantJoined(string threadId) => Clients.Groups(Others(threadId)).SendAsync("ParticipantJoined", threadId);
+    // The adder's own clients hear of it too: they show the thread's new name and members from it.
+    public Task ParticipantJoined(string threadId) => Clients.Groups(Others(threadId, andCaller: true)).SendAsync("ParticipantJoined", threadId);
 
     public Task ChatThreadUpdated(string threadId) => Clients.Groups(Others(threadId)).SendAsync("ChatThreadUpdated", threadId);
 
