@@ -267,7 +267,7 @@ public static class GraphApi
         // Messages are searched in the caller's own mailbox, by subject, preview and sender.
         if (types.Any(type => type.EndsWith("message", StringComparison.OrdinalIgnoreCase)) && caller != null)
             hits = s.Messages.GetValueOrDefault(caller.Str("id"), []).Where(m => words.All(w => $"{m.Str("subject")} {m.Str("bodyPreview")} {m["from"]?["emailAddress"]?["name"]} {m["from"]?["emailAddress"]?["address"]}".Has(w)))
-                .OrderByDescending(m => m.Str("receivedDateTime")).ToList();
+                .OrderByDescending(m => m.Str("receivedDateTime")).Select(m => m.C()).ToList();
         var page = hits.Skip(from).Take(size).Select((h, n) => (JsonNode?)new JsonObject
         {
             ["hitId"] = h.Str("id"), ["rank"] = from + n + 1, ["summary"] = h.Str(h.ContainsKey("subject") ? "bodyPreview" : "name"), ["resource"] = h

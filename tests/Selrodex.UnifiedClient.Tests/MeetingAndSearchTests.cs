@@ -54,5 +54,10 @@ public class MeetingAndSearchTests(AppHost app)
         Assert.Contains(search.KnowledgeCollections.Entries, c => c.Name == "Diego's hydraulics");
         Assert.Contains(search.Drive.Entries, f => f.Name == "Pump 7 schematic from Diego.pdf");
         Assert.Contains(search.Emails.Entries, e => e.Subject == "Hydraulic pressure readings from pump 7" && e.From == "diego.siciliani@contoso.example");
+
+        // Searching on, as typing in the search box does, reads the mailbox again.
+        search.SearchTerm = "pressure readings";
+        for (var i = 0; i < 100 && (search.IsBusy || search.Emails.Entries.Count == 0); i++) await Task.Delay(50);
+        Assert.Contains(search.Emails.Entries, e => e.Subject == "Hydraulic pressure readings from pump 7");
     }
 }
