@@ -1,7 +1,10 @@
+using AutoMapper;
 using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.Services.Messages;
 using Selrodex.UnifiedClient.Services.Models;
 using Selrodex.UnifiedClient.Services.Models.KnowledgeCollection;
 using Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
+using Selrodex.UnifiedClient.ViewModels;
 
 namespace Selrodex.UnifiedClient.Tests;
 
@@ -36,5 +39,29 @@ public class CollectionJobTests(AppHost app)
         Assert.Null(await sources.CreateSourceAsync(source));
         Assert.False(await sources.IndexSourceAsync(source));
         Assert.DoesNotContain(sources.EffectiveSources, s => s.Name == "Manuals");
+    }
+}
+
+/// <summary>Job 10, a collection's timeline opened by its address: the collection may load before the feature flags, with a host of its own that signs in later.</summary>
+public class CollectionTimelineTests
+{
+    [Fact]
+    public async Task TimelineShowsFileItemsOnceTheFeatureFlagsArriveAfterTheCollection()
+    {
+        var fresh = new AppHost { SignIn = false };
+        await fresh.InitializeAsync();
+        // The collection is there before the flags: the upload-files flag is not yet loaded, so its file is left out for now.
+        var timeline = fresh.Get<IKnowledgeCollectionTimelineViewModel>();
+        timeline.SetCurrentKnowledgeCollectionCommand.Execute(fresh.Get<IMapper>().Map<KnowledgeCollectionDM>(
+            new KnowledgeCollection { Name = "Gearbox", Items = [new FileKnowledgeItem { Name = "manual.pdf", ContentType = "application/pdf" }] }));
+        for (var i = 0; i < 100 && timeline.IsBusy; i++) await Task.Delay(50);
+        Assert.Empty(timeline.TimelineEntries);
+
+        var configured = fresh.MessageAsync<AppConfigurationMessage>(m => m.Type == AppConfigurationMessageType.Configured);
+        await fresh.Get<IAuthService>().LoginAsync();
+        await configured;
+        for (var i = 0; i < 100 && timeline.TimelineEntries.Count == 0; i++) await Task.Delay(50);
+        Assert.IsType<FileKnowledgeItemDM>(Assert.Single(Assert.Single(timeline.TimelineEntries).Items));
+        await fresh.DisposeAsync();
     }
 }

@@ -2,6 +2,7 @@ using AutoMapper;
 using CommunityToolkit.Mvvm.Input;
 using Selrodex.UnifiedClient.Services.Models.KnowledgeCollection;
 using Selrodex.UnifiedClient.Services;
+using Selrodex.UnifiedClient.Services.Messages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,6 +10,7 @@ using System.Threading.Tasks;
 using Selrodex.UnifiedClient.Services.Models;
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
 using Selrodex.UnifiedClient.ViewModels.Models.KnowledgeCollection;
 using KnowledgeCollectionTimelineEntry = Selrodex.UnifiedClient.ViewModels.Models.KnowledgeCollection.KnowledgeCollectionTimelineEntry;
 using Selrodex.UnifiedClient.Resources;
@@ -30,9 +32,11 @@ namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection
         #endregion Fields
 
         #region Constructors
-        public KnowledgeCollectionTimelineViewModel(IKnowledgeCollectionService knowledgeCollectionService, IAuthService authService, IAppConfigurationService appConfigurationService, IMapper mapper) : base(knowledgeCollectionService, authService, mapper)
+        public KnowledgeCollectionTimelineViewModel(IKnowledgeCollectionService knowledgeCollectionService, IAuthService authService, IAppConfigurationService appConfigurationService, IMapper mapper, IMessengerService messengerService) : base(knowledgeCollectionService, authService, mapper)
         {
             _appConfigurationService = appConfigurationService;
+            // File items show once the feature flags are loaded, which may be after the collection.
+            messengerService.Register<AppConfigurationMessage>(this, (_, m) => { if (m.Type == AppConfigurationMessageType.Configured) CreateTimelineEntriesAsync(); });
         }
         #endregion
 
