@@ -531,7 +531,16 @@ class Call extends Emitter {
         const tracks = [await track(this.localAudioStreams[0], 'audio'), await track(this.localVideoStreams.find(s => s !== this.localScreenSharingStream), 'video'),
             await track(this.localScreenSharingStream, 'video')];
         await Promise.all(peer.pc.getTransceivers().map((t, i) => t.sender.replaceTrack(tracks[i])));
+        await this.#limitBitrate(peer);
     }
+    // The chosen profile's bit rate limit, in bits per second, on the camera sender; none where the profile leaves it open.
+    async #limitBitrate(peer) {
+        const sender = peer.pc.getTransceivers()[1]?.sender, params = sender?.getParameters(), max = this.mediaConstraintsManager.currentVideoConstraints?.send?.bitrate?.max;
+        if (!params?.encodings?.length) return;
+        params.encodings.forEach(e => { if (max) e.maxBitrate = max; else delete e.maxBitrate; });
+        await sender.setParameters(params);
+    }
+    senders(track) { return [...this.#peers.values()].flatMap(p => p.pc.getSenders().filter(s => s.track === track)); }
     #updateSenders() { this.#peers.forEach(peer => peer.run(() => peer.ready && this.#sendTracks(peer))); }
     #applyMute() {
         this.localAudioStreams[0].getMediaStream().then(ms => ms.getAudioTracks().forEach(t => t.enabled = !this.isMuted), e => {
@@ -608,6 +617,7 @@ class Call extends Emitter {
         if (!video) return;
         this.mediaConstraintsManager.currentVideoConstraints = video;
         await Promise.all(this.localVideoStreams.map(s => s.applyConstraints?.(trackConstraints(video))));
+        this.#peers.forEach(peer => peer.run(() => peer.ready && this.#limitBitrate(peer)));
     }
     async hangUp() {
         if (!this.#isActive()) return;
@@ -705,7 +715,7 @@ class MediaStats {
 }
 
 class MediaStatsCollector extends Emitter {
-    #timer;
+    #timer; #bytesSent = new WeakMap();
     constructor(call, { aggregationInterval = 10 } = {}) {
         super();
         this.#timer = setInterval(async () => {
@@ -716,9 +726,18 @@ class MediaStatsCollector extends Emitter {
                 if (!track) continue;
                 const s = track.getSettings();
                 const w = Math.round(s.width ?? 0), h = Math.round(s.height ?? 0), fps = s.frameRate ?? 0;
+                // Bits per second over the last interval, from each peer's outbound RTP statistics of this track: the highest.
+                const rates = await Promise.all(call.senders(track).map(async sender => {
+                    let bytes = 0;
+                    (await sender.getStats()).forEach(r => { if (r.type === 'outbound-rtp') bytes += r.bytesSent ?? 0; });
+                    const before = this.#bytesSent.get(sender);
+                    this.#bytesSent.set(sender, bytes);
+                    return before === undefined ? undefined : Math.round(Math.max(0, bytes - before) * 8 / aggregationInterval);
+                }));
+                const bitrate = rates.filter(r => r !== undefined);
                 (stream.mediaStreamType === 'ScreenSharing' ? screen : video).push({
                     id: track.id, codecName: '', transportId: '', frameWidthInput: w, frameHeightInput: h, frameRateInput: fps,
-                    frameWidthSent: w, frameHeightSent: h, frameRateSent: fps
+                    frameWidthSent: w, frameHeightSent: h, frameRateSent: fps, ...(bitrate.length ? { bitrate: Math.max(...bitrate) } : {})
                 });
             }
             const audioTrack = (await call.localAudioStreams[0]?.getMediaStream().catch(() => undefined))?.getAudioTracks()[0];
