@@ -33,7 +33,7 @@ public sealed class AppHost : IAsyncLifetime
 
     public AppHost()
     {
-        backend.UseKestrel(0);
+        backend.UseKestrel(o => o.Listen(IPAddress.Loopback, 0));
         backend.StartServer();
         Origin = backend.ClientOptions.BaseAddress.GetLeftPart(UriPartial.Authority).Replace("localhost", "127.0.0.1") + "/";
         var json = new ConfigurationBuilder().AddJsonFile(Path.Combine(Root, "004_ClientWasm", "wwwroot", "appsettings.json")).Build();
@@ -53,7 +53,7 @@ public sealed class AppHost : IAsyncLifetime
     public Backend.Store Store => backend.Services.GetRequiredService<Backend.Store>();
 
     /// <summary>A request as the browser sends it: the session cookies kept, the BFF's X-CSRF header added.</summary>
-    public HttpMessageHandler BrowserHandler() => new AntiforgeryHandler { InnerHandler = new CookieHandler(cookies) { InnerHandler = new SocketsHttpHandler { UseCookies = false, AllowAutoRedirect = false } } };
+    public HttpMessageHandler BrowserHandler() => new AntiforgeryHandler { InnerHandler = new CookieHandler(this) { InnerHandler = new SocketsHttpHandler { UseCookies = false, AllowAutoRedirect = false } } };
 
     public HttpClient Browser() => new(BrowserHandler()) { BaseAddress = new Uri(Origin) };
 
@@ -64,7 +64,7 @@ public sealed class AppHost : IAsyncLifetime
         services.AddLogging();
         services.AddSingleton<IJSRuntime, FakeJSRuntime>();
         services.AddSingleton<NavigationManager>(new TestNavigationManager(this));
-        services.ConfigureHttpClientDefaults(b => b.ConfigurePrimaryHttpMessageHandler(() => new CookieHandler(cookies) { InnerHandler = new SocketsHttpHandler { UseCookies = false, AllowAutoRedirect = false } }));
+        services.ConfigureHttpClientDefaults(b => b.ConfigurePrimaryHttpMessageHandler(() => new CookieHandler(this) { InnerHandler = new SocketsHttpHandler { UseCookies = false, AllowAutoRedirect = false } }));
 
         // As 004_ClientWasm/Program.cs registers them; the unnamed HttpClient goes to the backend as the browser's would.
         services.AddWasmPlatformServices(Configuration, Origin);
@@ -93,7 +93,15 @@ public sealed class AppHost : IAsyncLifetime
         return received.Task.WaitAsync(TimeSpan.FromSeconds(60));
     }
 
-    public Task DisposeAsync() => backend.DisposeAsync().AsTask();
+    private int openRequests;
+    private long lastAnswered = Environment.TickCount64;
+
+    /// <summary>Stops the backend once the app has had no request open for a second: the app's handlers of the sign-in's messages go on calling it after those are sent, and a call cut off would fail in them and end the test process.</summary>
+    public async Task DisposeAsync()
+    {
+        while (Volatile.Read(ref openRequests) > 0 || Environment.TickCount64 - Interlocked.Read(ref lastAnswered) < 1000) await Task.Delay(100);
+        await backend.DisposeAsync();
+    }
 
     private static string FindRoot()
     {
@@ -102,16 +110,25 @@ public sealed class AppHost : IAsyncLifetime
         return dir.FullName;
     }
 
-    private sealed class CookieHandler(CookieContainer cookies) : DelegatingHandler
+    private sealed class CookieHandler(AppHost host) : DelegatingHandler
     {
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
         {
             var uri = request.RequestUri!;
-            if (cookies.GetCookieHeader(uri) is { Length: > 0 } header) request.Headers.Add("Cookie", header);
-            var response = await base.SendAsync(request, cancellationToken);
-            if (response.Headers.TryGetValues("Set-Cookie", out var set))
-                foreach (var cookie in set) cookies.SetCookies(uri, cookie);
-            return response;
+            if (host.cookies.GetCookieHeader(uri) is { Length: > 0 } header) request.Headers.Add("Cookie", header);
+            Interlocked.Increment(ref host.openRequests);
+            try
+            {
+                var response = await base.SendAsync(request, cancellationToken);
+                if (response.Headers.TryGetValues("Set-Cookie", out var set))
+                    foreach (var cookie in set) host.cookies.SetCookies(uri, cookie);
+                return response;
+            }
+            finally
+            {
+                Interlocked.Exchange(ref host.lastAnswered, Environment.TickCount64);
+                Interlocked.Decrement(ref host.openRequests);
+            }
         }
     }
 
