@@ -35,7 +35,7 @@ public sealed class AppHost : IAsyncLifetime
     {
         backend.UseKestrel(o => o.Listen(IPAddress.Loopback, 0));
         backend.StartServer();
-        Origin = backend.ClientOptions.BaseAddress.GetLeftPart(UriPartial.Authority).Replace("localhost", "127.0.0.1") + "/";
+        Origin = backend.ClientOptions.BaseAddress.GetLeftPart(UriPartial.Authority) + "/";
         var json = new ConfigurationBuilder().AddJsonFile(Path.Combine(Root, "004_ClientWasm", "wwwroot", "appsettings.json")).Build();
         Configuration = new ConfigurationBuilder().AddInMemoryCollection(json.AsEnumerable().Select(kv => KeyValuePair.Create(kv.Key, kv.Value?.Replace("http://127.0.0.1:5080/", Origin)))).Build();
     }
