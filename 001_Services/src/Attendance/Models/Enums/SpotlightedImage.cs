@@ -77,7 +77,7 @@ public class SpotlightedImage
         var split = key.Split(SplitChar);
         if (split is { Length: 2 })
         {
-            return new SpotlightedImage(userid, split[0], split[1], fullUrl, uuid);
+            return new SpotlightedImage(userid, split[0], split[1], fullUrl, string.Empty, uuid);
         }
 
         return null;
