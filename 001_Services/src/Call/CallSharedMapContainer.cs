@@ -164,7 +164,9 @@ public class CallSharedMapContainer : ObservableObject, ICallSharedMapContainer
     {
         if (_container != null && !local)
         {
-            if (await _container.GetAnnotationSetSharedMapValueExistsAsync(setId) && AddAnnotationSetCallback != null)
+            var setExists = await _container.GetAnnotationSetSharedMapValueExistsAsync(setId);
+
+            if (setExists && AddAnnotationSetCallback != null)
             {
                 await _container.AddAnnotationSetAsync(setId);
                 AddAnnotationSetCallback.Invoke(setId);
@@ -180,7 +182,7 @@ public class CallSharedMapContainer : ObservableObject, ICallSharedMapContainer
                     AddAnnotationUserCallback.Invoke(setId, _localLibreUserId);
                 }
             }
-            else
+            else if (!setExists)
             {
                 await _container.RemoveAnnotationSetAsync(setId);
 
