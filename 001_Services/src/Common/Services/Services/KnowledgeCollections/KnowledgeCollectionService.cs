@@ -416,10 +416,17 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
         {
             if (videoRecordingCaptureMessage.Type == VideoRecordingCaptureMessageType.VideoRecordingCaptured)
             {
-                await UploadVideoRecordingForCollection(
-                    videoRecordingCaptureMessage.KnowledgeCollectionId,
-                    videoRecordingCaptureMessage.RecordingId,
-                    videoRecordingCaptureMessage.ServerCallId);
+                try
+                {
+                    await UploadVideoRecordingForCollection(
+                        videoRecordingCaptureMessage.KnowledgeCollectionId,
+                        videoRecordingCaptureMessage.RecordingId,
+                        videoRecordingCaptureMessage.ServerCallId);
+                }
+                catch (Exception exception)
+                {
+                    logger.LogError(exception, "Problem uploading video to knowledge collection: {Message}", exception.Message);
+                }
             }
         }
     }
