@@ -215,11 +215,14 @@ namespace Selrodex.UnifiedClient.Services
             var url = userEndpoint;
 
             url = QueryHelpers.AddQueryString(url, "tenantId", tenantId);
-            url = QueryHelpers.AddQueryString(url, "searchTerm", searchTerm);
+            if (searchTerm != null)
+            {
+                url = QueryHelpers.AddQueryString(url, "searchTerm", searchTerm);
+            }
             url = QueryHelpers.AddQueryString(url, "page", page.ToString());
             url = QueryHelpers.AddQueryString(url, "pageSize", pageSize.ToString());
 
-            foreach (var orderByElement in orderBy)
+            foreach (var orderByElement in orderBy ?? Enumerable.Empty<string>())
             {
                 url = QueryHelpers.AddQueryString(url, "orderBy", orderByElement);
             }
