@@ -106,7 +106,14 @@ public class RecordingBlobManagementService : ServiceBase<RecordingBlobManagemen
                 break;
 
             case StoreRecordingBlobRequestQueueItem store:
-                await AddRecordingBlobToObjectStoreAsync(store.RecordingId, store.RecordingBlobUrl);
+                try
+                {
+                    await AddRecordingBlobToObjectStoreAsync(store.RecordingId, store.RecordingBlobUrl);
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "Failed to add recording blob to object store for recording {RecordingId}", store.RecordingId);
+                }
                 break;
 
             case EndRecordingBlobStorageRequestQueueItem end:
