@@ -145,7 +145,14 @@ namespace Selrodex.UnifiedClient.Services
         {
             if (_jsImageCache == null && loginMessage.Type == LoginMessageType.LoggedIn)
             {
-                _jsImageCache = await _jsImageCacheService.InvokeAsync<IJSObjectReference>("createImageCache");
+                try
+                {
+                    _jsImageCache = await _jsImageCacheService.InvokeAsync<IJSObjectReference>("createImageCache");
+                }
+                catch (Exception e)
+                {
+                    _logger.LogError(e, "HandleLoginMessage: {Message}", e.Message);
+                }
             }
             else if (_jsImageCache != null)
             {
