@@ -169,6 +169,12 @@ namespace Selrodex.UnifiedClient.Services
                         MessengerService.Send(new CallServiceMessage(CallServiceMessageType.ReadyForUse));
                     }
                 }
+                else
+                {
+                    RegistrationState = RegistrationState.Unregistered;
+                    DisplayName = string.Empty;
+                    UserId = string.Empty;
+                }
             }
             catch (JSException ex)
             {
