@@ -7,7 +7,7 @@ namespace Selrodex.UnifiedClient.Services
 {
     public class MsalAuthProvider : IMsalAuthProvider
     {
-        private readonly IPublicClientApplication _pca;
+        private IPublicClientApplication _pca;
         private readonly IParentActivityOrWindowProvider _parentActivityOrWindowProvider;
         private readonly IPublicClientApplicationFactory _pcaFactory;
         
@@ -53,14 +53,14 @@ namespace Selrodex.UnifiedClient.Services
         public async Task<Identity> RefreshIdentityAsync(Identity identity)
         {
             var pca = CreatePublicClientApplication(identity.Idp);
-            var account = await pca.GetAccountAsync(identity.User.FindFirst("sub")?.Value);
+            var account = (await pca.GetAccountsAsync()).FirstOrDefault();
             var result = await pca.AcquireTokenSilent(identity.Idp.DefaultScopes, account).ExecuteAsync();
             return CreateIdentity(result, identity.Idp);
         }
 
         private IPublicClientApplication CreatePublicClientApplication(IdpSettings idp)
         {
-            return _pca ?? _pcaFactory.Create(idp, _parentActivityOrWindowProvider.ParentActivityOrWindow);
+            return _pca ??= _pcaFactory.Create(idp, _parentActivityOrWindowProvider.ParentActivityOrWindow);
         }
 
         private static Identity CreateIdentity(AuthenticationResult result, IdpSettings idp)
