@@ -234,7 +234,7 @@ namespace Selrodex.UnifiedClient.Services
 
         private ChatMessage? GetLastRequest()
         {
-            return _chatService.ChatMessages.LastOrDefault(x => x.Sender.ToString() != _userId);
+            return _chatService.ChatMessages.LastOrDefault(x => x.Sender?.ToString() != _userId);
         }
 
         private void ClearAllButLastValidSuggestion()
