@@ -6,6 +6,7 @@ public class MessengerService : IMessengerService
 {
     private readonly WeakReferenceMessenger messenger = new WeakReferenceMessenger();
     private readonly Dictionary<Type, object> messageHistory = new Dictionary<Type, object>();
+    private readonly Dictionary<Type, object> messageTokens = new Dictionary<Type, object>();
 
     public bool IsRegistered<TMessage, TToken>(object recipient, TToken token)
         where TMessage : class
@@ -25,7 +26,9 @@ public class MessengerService : IMessengerService
         // This ensures we catch the last message sent
         TMessage message = GetLast<TMessage>();
 
-        if (message != null && handler != null)
+        if (message != null && handler != null
+            && messageTokens.TryGetValue(typeof(TMessage), out var lastToken)
+            && lastToken is TToken sentToken && sentToken.Equals(token))
         {
             handler(recipient, message);
         }
@@ -55,6 +58,7 @@ public class MessengerService : IMessengerService
     {
         // Track our latest messages so we can support registering after messages are sent
         messageHistory[message.GetType()] = message;
+        messageTokens[message.GetType()] = token;
         return messenger.Send(message, token);
     }
 
