@@ -33,6 +33,7 @@ public class RecordingBlobObjectStoreEnumerable : IAsyncEnumerable<byte[]>, IAsy
             {
                 _logger.LogError(ex, "Exception in GetAsyncEnumerator");
                 doLoop = false;
+                throw;
             }
 
             if (item is null)
