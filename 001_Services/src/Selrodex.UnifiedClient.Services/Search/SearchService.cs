@@ -315,7 +315,7 @@ public class SearchService : ServiceBase<SearchServiceNotificationCode>, ISearch
             searchFirstPage = true;
 
             _lastDriveSearchResults.Clear();
-            _lastDriveSearchTerm = searchTerm;
+            _lastDriveSearchTerm = string.Empty;
             _lastDriveSearchNextPageUrl = string.Empty;
         }
 
@@ -336,6 +336,7 @@ public class SearchService : ServiceBase<SearchServiceNotificationCode>, ISearch
             
             _lastDriveSearchNextPageUrl = driveSearchResult.NextPageRequestUrl;
             searchFirstPage = false;
+            _lastDriveSearchTerm = searchTerm;
         }
 
         var resultCount = _lastDriveSearchResults.Count > 0 ? Math.Min(page * pageSize, _lastDriveSearchResults.Count - 1) : 0;
