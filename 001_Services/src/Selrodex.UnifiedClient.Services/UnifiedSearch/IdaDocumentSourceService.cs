@@ -295,7 +295,7 @@ namespace Selrodex.UnifiedClient.Services
             foreach (var newSource in newSources)
             {
                 var oldSource = EffectiveSources.First(x => x.Id == newSource.Id);
-                if (oldSource.Name != newSource.Name)
+                if (System.Text.Json.JsonSerializer.Serialize(oldSource) != System.Text.Json.JsonSerializer.Serialize(newSource))
                 {
                     EffectiveSources[EffectiveSources.IndexOf(oldSource)] = newSource;
                     hasChanges |= shouldRaiseNotify;
