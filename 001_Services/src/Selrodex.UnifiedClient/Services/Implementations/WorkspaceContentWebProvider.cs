@@ -333,8 +333,8 @@ public class WorkspaceContentWebProvider : IWorkspaceContentWebProvider
            ? [.. JArray.Parse(await response.Content.ReadAsStringAsync(cancellationToken))
            .Select(j => new ContentSuggestion
            {
-               Label = (string)j["id"]!,
-               Value = (string)j["displayLabel"]!
+               Label = (string)j["displayLabel"]!,
+               Value = (string)j["id"]!
            })]
            : throw new HttpRequestException(
                $"GetSuggestionAsync failed due to HTTP error {response.StatusCode}",
