@@ -111,6 +111,18 @@ internal partial class Call(
       LocalVideoStream = null;
     }
 
+    if (_acsLocalScreenShareVideoStream is not null)
+    {
+      _acsLocalScreenShareVideoStream.DefaultView.RendererUpdated -= LocalScreenShareVideoStream_DefaultView_RendererUpdated;
+      _acsLocalScreenShareVideoStream = null;
+    }
+
+    if (LocalScreenShareVideoStream is not null)
+    {
+      await LocalScreenShareVideoStream.DisposeAsync().ConfigureAwait(false);
+      LocalScreenShareVideoStream = null;
+    }
+
     _acsCall.DominantSpeakersChanged -= AcsCall_DominantSpeakersChanged;
     _acsCall.StateChanged -= AcsCall_CallStateChanged;
     _acsCall.IsScreenSharingOnChanged -= AcsCall_IsScreenSharingOnChanged;
