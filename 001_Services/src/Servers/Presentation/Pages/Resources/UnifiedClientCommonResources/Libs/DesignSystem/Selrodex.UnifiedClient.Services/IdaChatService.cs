@@ -86,7 +86,8 @@ namespace Selrodex.UnifiedClient.Services
         bool AdvancedCitationEnabled { get; set; }
         private async Task StartupAsync()
         {
-            if (_appConfigServiceConfigured && string.IsNullOrEmpty(LocalUserId) && _acsTokenMessage is not null)
+            if (_appConfigServiceConfigured && _acsTokenMessage is not null &&
+                (string.IsNullOrEmpty(LocalUserId) || _acsTokenMessage.Type == AcsTokenMessageType.TokenRevoked))
             {
                 if (await _appConfigurationService.HasLicenseAsync("Ida", IdaDisplayName))
                 {
@@ -177,6 +178,7 @@ namespace Selrodex.UnifiedClient.Services
                 catch (Exception ex)
                 {
                     _logger.LogError("Exception {message}", ex.Message);
+                    await Task.Delay(TimeSpan.FromMinutes(10), cancellationToken).ContinueWith(_ => { }, TaskScheduler.Default);
                 }
             }
         }
@@ -199,7 +201,17 @@ namespace Selrodex.UnifiedClient.Services
                 return null;
             }
 
-            var chatMessages = await _idaChatProvider.GetChatMessages(thread.Id, _cancellationToken);
+            var chatMessagesTask = _idaChatProvider.GetChatMessages(thread.Id, _cancellationToken);
+            try
+            {
+                await chatMessagesTask;
+            }
+            catch (Exception ex)
+            {
+                _logger.LogError("Exception {message}", ex.Message);
+                return null;
+            }
+            var chatMessages = await chatMessagesTask;
             thread.Messages = chatMessages.Reverse().Select(x =>
             {
                 bool idaMessage = x.UserId is IdaUserId && x.UserName is IdaUserId;
