@@ -32,14 +32,22 @@ public class ContactsServiceSingleton : ServiceBase, IContactsServiceSingleton
         if (message.Type == AppConfigurationMessageType.Configured)
         {
             // check permission
-            bool enableNewContactsService = await _appConfigurationService.IsEnabledAsync("NewContactsApi");
-
-            if (enableNewContactsService)
+            bool enableNewContactsService;
+            try
             {
-                Uri audienceUrl = new (SettingsProvider.SearchServiceSettings.GraphUrl);
-                string graphScope = $"{audienceUrl.Scheme}://{audienceUrl.Host}/.default";
+                enableNewContactsService = await _appConfigurationService.IsEnabledAsync("NewContactsApi");
 
-                enableNewContactsService = enableNewContactsService && (await _accessTokenProvider.HasPermissionsAsync([graphScope], [ "GroupMember.Read.All", "User.ReadBasic.All"]));
+                if (enableNewContactsService)
+                {
+                    Uri audienceUrl = new (SettingsProvider.SearchServiceSettings.GraphUrl);
+                    string graphScope = $"{audienceUrl.Scheme}://{audienceUrl.Host}/.default";
+
+                    enableNewContactsService = enableNewContactsService && (await _accessTokenProvider.HasPermissionsAsync([graphScope], [ "GroupMember.Read.All", "User.ReadBasic.All"]));
+                }
+            }
+            catch (Exception)
+            {
+                enableNewContactsService = false;
             }
 
             Type = enableNewContactsService ? ContactsServiceType.V2 : ContactsServiceType.V1;
