@@ -303,33 +303,36 @@ public partial class ImageService : ServiceBase<ImageNotificationCode>, IImageSe
 
     private void CleanupCaches()
     {
-        for (int index = _profilePictureCache.Count - 1; index >= 0; index--)
+        lock (_cacheLock)
         {
-            var cacheItem = _profilePictureCache[index];
-            if (cacheItem.IsExpired)
+            for (int index = _profilePictureCache.Count - 1; index >= 0; index--)
             {
-                _logger.LogDebug($"removed profile picture {cacheItem.Id} {cacheItem.Image.Length}");
-                _profilePictureCache.RemoveAt(index);
+                var cacheItem = _profilePictureCache[index];
+                if (cacheItem.IsExpired)
+                {
+                    _logger.LogDebug($"removed profile picture {cacheItem.Id} {cacheItem.Image.Length}");
+                    _profilePictureCache.RemoveAt(index);
+                }
             }
-        }
 
-        for (int index = _imageCache.Count - 1; index >= 0; index--)
-        {
-            var cacheItem = _imageCache[index];
-            if (cacheItem.IsExpired)
+            for (int index = _imageCache.Count - 1; index >= 0; index--)
             {
-                _logger.LogDebug($"removed image {cacheItem.Id} {cacheItem.Image.Length}");
-                _imageCache.RemoveAt(index);
+                var cacheItem = _imageCache[index];
+                if (cacheItem.IsExpired)
+                {
+                    _logger.LogDebug($"removed image {cacheItem.Id} {cacheItem.Image.Length}");
+                    _imageCache.RemoveAt(index);
+                }
             }
-        }
 
-        for (int index = _thumbnailCache.Count - 1; index >= 0; index--)
-        {
-            var cacheItem = _thumbnailCache[index];
-            if (cacheItem.IsExpired)
+            for (int index = _thumbnailCache.Count - 1; index >= 0; index--)
             {
-                _logger.LogDebug($"removed thumbnail {cacheItem.Id} {cacheItem.Image.Length}");
-                _thumbnailCache.RemoveAt(index);
+                var cacheItem = _thumbnailCache[index];
+                if (cacheItem.IsExpired)
+                {
+                    _logger.LogDebug($"removed thumbnail {cacheItem.Id} {cacheItem.Image.Length}");
+                    _thumbnailCache.RemoveAt(index);
+                }
             }
         }
     }
