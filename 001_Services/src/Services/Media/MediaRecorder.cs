@@ -106,6 +106,12 @@ internal class MediaRecorder : IMediaRecorder, IAsyncDisposable
             ResetActiveRecordingState();
             UpdateRecordingRequestState(MediaRecorderRequestState.Idle);
         }
+        catch
+        {
+            ResetActiveRecordingState();
+            UpdateRecordingRequestState(MediaRecorderRequestState.Idle);
+            throw;
+        }
         finally
         {
             _objLock.Release();
@@ -187,7 +193,17 @@ internal class MediaRecorder : IMediaRecorder, IAsyncDisposable
         if (_timer is null)
         {
             // Initialize member variable if it's the first time
-            _timer = new Timer(async _ => await StopAsync(), null, _delay, _period);
+            _timer = new Timer(async _ =>
+            {
+                try
+                {
+                    await StopAsync();
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, $"Exception in timed {nameof(StopAsync)}");
+                }
+            }, null, _delay, _period);
         }
         else
         {
