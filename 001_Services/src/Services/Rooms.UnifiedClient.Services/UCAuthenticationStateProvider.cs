@@ -39,7 +39,7 @@ public class UCAuthenticationStateProvider : AuthenticationStateProvider
     {
         var claimsPrincipal = await authService.GetClaimsPrincipalAsync();
 
-        user = claimsPrincipal ?? user;
+        user = claimsPrincipal ?? authService.ClaimsUser;
         
         return new AuthenticationState(user ?? new ClaimsPrincipal());
     }
