@@ -338,7 +338,7 @@ namespace Selrodex.UnifiedClient.Services.Services.Graph
                 var fileSize = fileStream.Length;
 
                 byte[] slice = new byte[MAX_UPLOAD_SLICE_SIZE];
-                var offset = 0;
+                long offset = 0;
                 int sliceLength;
                 DriveItem? driveItem = null;
                 while ((sliceLength = await fileStream.ReadAsync(slice, 0, MAX_UPLOAD_SLICE_SIZE)) > 0)
@@ -732,7 +732,7 @@ namespace Selrodex.UnifiedClient.Services.Services.Graph
                         }),
                     Name = x.Name!,
                     IsFolder = x.Folder != null,
-                    Author = x.CreatedBy.User!.DisplayName,
+                    Author = x.CreatedBy?.User?.DisplayName ?? string.Empty,
                     ModifiedTime = x.LastModifiedDateTime!.Value.LocalDateTime
                 }).ToList()
             };
