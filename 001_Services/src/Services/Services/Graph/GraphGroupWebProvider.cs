@@ -106,26 +106,34 @@ public class GraphGroupWebProvider(ILogger<GraphGroupWebProvider> logger, IHttpP
 			IEnumerable<string> userIds = [];
 			foreach (var groupId in groupIds)
 			{
-				var url = $"v1.0/groups/{groupId}/transitivemembers/microsoft.graph.user" +
+				string? url = $"v1.0/groups/{groupId}/transitivemembers/microsoft.graph.user" +
 						  $"?$filter=accountEnabled eq true and mail ne null" +
 						  $"&$select=id&$orderby=displayName&$count=true";
 
-				var request = new HttpRequestMessage(HttpMethod.Get, url)
+				while (!string.IsNullOrEmpty(url))
 				{
-					Headers = {
-						{ "Accept", "application/json" },
-						{ "ConsistencyLevel", "eventual" }
+					var request = new HttpRequestMessage(HttpMethod.Get, url)
+					{
+						Headers = {
+							{ "Accept", "application/json" },
+							{ "ConsistencyLevel", "eventual" }
+						}
+					};
+
+					await Gsc.AuthenticationProvider.AuthenticateRequestAsync(request);
+					var response = await Gsc.HttpProvider.SendAsync(request, HttpCompletionOption.ResponseContentRead, cancellationToken);
+					response.EnsureSuccessStatusCode();
+
+					var users = await response.Content.ReadFromJsonAsync<GraphGroupUsersResult>(cancellationToken: cancellationToken);
+					url = null;
+					if (users != null)
+					{
+						userIds = userIds.Union(users.Value.Select(u => u.Id));
+						if (!string.IsNullOrEmpty(users.NextLink))
+						{
+							url = new Uri(users.NextLink).PathAndQuery.TrimStart('/');
+						}
 					}
-				};
-
-				await Gsc.AuthenticationProvider.AuthenticateRequestAsync(request);
-				var response = await Gsc.HttpProvider.SendAsync(request, HttpCompletionOption.ResponseContentRead, cancellationToken);
-				response.EnsureSuccessStatusCode();
-
-				var users = await response.Content.ReadFromJsonAsync<GraphGroupUsersResult>(cancellationToken: cancellationToken);
-				if (users != null)
-				{
-					userIds = userIds.Union(users.Value.Select(u => u.Id));
 				}
 			}
 			return userIds.ToList();
