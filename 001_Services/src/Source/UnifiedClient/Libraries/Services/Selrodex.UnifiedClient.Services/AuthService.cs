@@ -177,8 +177,10 @@ public partial class AuthService : ServiceBase<AuthNotificationCode>, IRecipient
             }
             logger.LogDebug(ex, "AuthService.LoginAsync: logout cancelled: {ErrorMessage}", ex.Message);
         }
-
-        State = AuthServiceState.Idle;
+        finally
+        {
+            State = AuthServiceState.Idle;
+        }
     }
 
     public void Cancel()
@@ -426,7 +428,14 @@ public partial class AuthService : ServiceBase<AuthNotificationCode>, IRecipient
     {
         if (message.State == Models.Call.CallState.Disconnected && (User?.IsGuest ?? false))
         {
-            await LogoutAsync();
+            try
+            {
+                await LogoutAsync();
+            }
+            catch (Exception ex)
+            {
+                logger.LogDebug(ex, "AuthService.Receive: guest logout failed: {ErrorMessage}", ex.Message);
+            }
         }
     }
 
