@@ -255,7 +255,13 @@ internal class SharedMapContainer : ISharedMapContainer, IAsyncDisposable
       }
       catch (JSException e)
       {
+        _initialized = false;
         _logger.LogError($"SharedMapContainer::InitializeAsync exception: {e.Message}");
+      }
+      catch
+      {
+        _initialized = false;
+        throw;
       }
     }
   }
