@@ -488,15 +488,12 @@ public partial class AppConfigurationService : ServiceBase<AppConfigurationNotif
         var categorySettings = RemoteAppSettings.GetGroupConfigurableSettingAttributesForCategory(category);
         if (categorySettings.Count > 0)
         {
-            var returnValue = true;
+            var returnValue = false;
             var i = 0;
-            while (i < categorySettings.Count && returnValue)
+            while (i < categorySettings.Count && !returnValue)
             {
                 var setting = categorySettings[i];
-                if (!string.IsNullOrEmpty(setting.FeatureFlag))
-                {
-                    returnValue = await IsEnabledAsync(setting.FeatureFlag);
-                }
+                returnValue = string.IsNullOrEmpty(setting.FeatureFlag) || await IsEnabledAsync(setting.FeatureFlag);
                 i++;
             }
 
