@@ -103,6 +103,7 @@ public partial class DeviceManagerService : ServiceBase<DeviceManagerNotificatio
     public async Task<List<VideoDeviceInfo>> GetCamerasAsync(bool force = false)
     {
         await _getCamerasSemaphore.WaitAsync();
+        try {
 
         if (!_gotVideoPermission) {
             var permissions = await AskDevicePermissionsAsync(false, true);
@@ -140,7 +141,10 @@ public partial class DeviceManagerService : ServiceBase<DeviceManagerNotificatio
             }
         }
 
-        _getCamerasSemaphore.Release();
+        }
+        finally {
+            _getCamerasSemaphore.Release();
+        }
 
         return _cameras;
     }
@@ -148,12 +152,16 @@ public partial class DeviceManagerService : ServiceBase<DeviceManagerNotificatio
     public async Task<VideoDeviceInfo?> GetSelectedCameraAsync()
     {
         await _getSelectedCameraSemaphore.WaitAsync();
+        try {
 
         if (_selectedCamera == null) {
             await GetCamerasAsync();
         }
 
-        _getSelectedCameraSemaphore.Release();
+        }
+        finally {
+            _getSelectedCameraSemaphore.Release();
+        }
 
         return _selectedCamera;
     }
@@ -161,6 +169,8 @@ public partial class DeviceManagerService : ServiceBase<DeviceManagerNotificatio
     private async Task GetFrontBackCamerasAsync(List<VideoDeviceInfo> cameras)
     {
         if (_acsCallClient != null) {
+            _frontCamera = null;
+            _backCamera = null;
             var frontCameraId = await _userSettingsService.GetAsync(DeviceManagerFrontCameraKey, "");
             var backCameraId = await _userSettingsService.GetAsync(DeviceManagerBackCameraKey, "");
 
