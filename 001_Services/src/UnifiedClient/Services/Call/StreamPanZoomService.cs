@@ -70,9 +70,17 @@ public partial class StreamPanZoomService : ServiceBase<StreamPanZoomNotificatio
             {
                 _callSharedMapContainer.RegisterPanZoomTransformationUpdatedCallback(HandlePanZoomTransformationUpdated);
 
-                _streamPanZoomTransformations = await _callSharedMapContainer.GetAllPanZoomTransformationsAsync();
+                try
+                {
+                    _streamPanZoomTransformations = await _callSharedMapContainer.GetAllPanZoomTransformationsAsync();
 
-                IsCallContainerReady = true;
+                    IsCallContainerReady = true;
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "Failed to retrieve pan-zoom transformations from the call container.");
+                    ResetServiceState();
+                }
             }
             else
             {
