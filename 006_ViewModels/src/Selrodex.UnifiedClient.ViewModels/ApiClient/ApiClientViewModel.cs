@@ -112,6 +112,7 @@ public partial class ApiClientViewModel : ViewModelBase, IApiClientViewModel
     {
         await _apiClientService.SaveClient(new ApiClient()
         {
+            LocalId = LocalId,
             Id = Id,
             Name = Name,
             Description = Description,

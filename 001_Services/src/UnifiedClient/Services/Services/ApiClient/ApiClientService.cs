@@ -75,7 +75,7 @@ namespace Selrodex.UnifiedClient.Services.Services.ApiClient
             {
                 NotificationHelper.RaiseError(ApiClientNotificationCode.DeleteClientError);
                 _logger.LogError(e, "DeleteClient: Failed to delete client: {message}", e.Message);
-                Clients = new List<Models.ApiClient.ApiClient>();
+                OnPropertyChanged(nameof(Clients));
             }
             finally
             {
@@ -91,7 +91,7 @@ namespace Selrodex.UnifiedClient.Services.Services.ApiClient
 
         public async Task SaveClient(Models.ApiClient.ApiClient client)
         {
-            var localClient = Clients.Find(c => c.Id == client.Id);
+            var localClient = Clients.Find(c => c.LocalId == client.LocalId);
             if (localClient == null)
                 return;
 
