@@ -168,6 +168,9 @@ public partial class Version1ContactsService : BaseContactsService, IVersion1Con
         {
             _cancellationTokenLogin.Cancel();
             _cancellationTokenLogin.Dispose();
+            var cancelledSource = new CancellationTokenSource();
+            cancelledSource.Cancel();
+            _cancellationTokenLogin = cancelledSource;
         }
     }
 
@@ -258,6 +261,11 @@ public partial class Version1ContactsService : BaseContactsService, IVersion1Con
             catch (TaskCanceledException)
             {
                 ClearContacts();
+            }
+            catch (Exception e)
+            {
+                logger.LogError(e, "ContactsService::LoadAllContactsAsync: {ExceptionMessage}", e.Message);
+                NotificationHelper.RaiseError(ContactsNotificationCode.ErrorGettingContacts);
             }
 
             State = ContactsServiceState.Idle;
