@@ -281,6 +281,7 @@ public class KnowledgeCollectionWebProvider : IKnowledgeCollectionWebProvider
         catch (Exception e)
         {
             System.Console.WriteLine("KnowledgeCollectionWebProvider::SendRequestAsync: " + e.Message);
+            result.StatusCode = null;
         }
         return result;
 
