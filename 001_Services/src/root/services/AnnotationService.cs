@@ -188,9 +188,16 @@ namespace Selrodex.UnifiedClient.Services
     {
       if (callServiceMessage.Type == CallServiceMessageType.ScreenShareStopped)
       {
-        // Remove screenshare when screenshare is stopped.
-        AnnotationSet screenShareToRemove = new(AnnotationSetType.SharedScreen, callServiceMessage.Id);
-        await RemoveAllAnnotationsAsync(screenShareToRemove.Id);
+        try
+        {
+          // Remove screenshare when screenshare is stopped.
+          AnnotationSet screenShareToRemove = new(AnnotationSetType.SharedScreen, callServiceMessage.Id);
+          await RemoveAllAnnotationsAsync(screenShareToRemove.Id);
+        }
+        catch (Exception ex)
+        {
+          _logger.LogError(ex, "HandleCallServiceIdentifierMessage: Call Service Message could not be handled: {Message}", ex.Message);
+        }
       }
     }
 
