@@ -32,7 +32,7 @@ public class ClosedCaptions : NowComponent, IDisposable
         base.Dispose();
     }
 
-    private async void OnClosedCaptionsClicked(ContactClosedCaption caption)
+    private async Task OnClosedCaptionsClicked(ContactClosedCaption caption)
     {
         if (caption != null)
         {
