@@ -7,7 +7,7 @@ using MudBlazor;
 
 namespace Selrodex.UnifiedClient.SharedUI.Shared
 {
-    public class CircularButton : NowComponent
+    public class CircularButton : NowComponent, IDisposable
     {
         [Parameter, EditorRequired] public string Id { get; set; } = string.Empty;
         [Parameter, EditorRequired] public string Icon { get; set; } = string.Empty;
