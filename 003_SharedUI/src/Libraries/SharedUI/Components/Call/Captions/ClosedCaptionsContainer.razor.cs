@@ -222,10 +222,12 @@ public class ClosedCaptionsContainer : NowComponent, IDisposable
     {
         if (EnableSuggestions)
         {
+            var wasSelected = caption.Selected;
             UnselectCaption();
 
-            if (!caption.Selected) // Selected
+            if (!wasSelected) // Selected
             {
+                caption.Selected = true;
                 _selectedCaption = caption;
                 _ignoreScroll = true;
                 await OnClosedCaptionClicked.InvokeAsync(caption);
