@@ -82,6 +82,9 @@ public class ExpandableMarkdown : NowComponent
     protected override void OnInitialized()
     {
         InitializeTracking("shared", "expandableMarkdown");
+        int id = idCounter++;
+        _divId = $"expandable-markdown-div-{id}";
+        _buttonId = $"expandable-markdown-button-{id}";
     }
 
     protected override async Task OnParametersSetAsync()
