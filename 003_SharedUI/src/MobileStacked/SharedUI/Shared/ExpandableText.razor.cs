@@ -91,6 +91,9 @@ public class ExpandableText : NowComponent
     protected override void OnInitialized()
     {
         InitializeTracking("shared", "expandableText");
+        int id = ++idCounter;
+        _textId = $"expandable-text-content-{id}";
+        _buttonId = $"expandable-text-button-{id}";
     }
 
     protected override async Task OnParametersSetAsync()
