@@ -143,6 +143,13 @@ namespace Selrodex.UnifiedClient.SharedUI.Pages
                 _selectedReport.Add(viewModel.Embeddables[0]);
 
                 _containerClass = "flex-grow-1";
+
+                var first = viewModel.Embeddables[0];
+                _ = InvokeAsync(async () =>
+                {
+                    StateHasChanged();
+                    await OnSelectedReportChangedAsync(first);
+                });
             }
 
             _numResponses++;
