@@ -56,12 +56,23 @@ public partial class UploadFileDialog : NowComponent, IDisposable
     {
         _uploadError = false;
         
+        if (e.FileCount > 10)
+        {
+            _uploadError = true;
+            return;
+        }
+
         foreach (var file in e.GetMultipleFiles(10))
         {
             if (file.Size > 0)
             {
                 if (file.ContentType.StartsWith("image"))
                 {
+                    if (file.Size > _maxPictureSize)
+                    {
+                        _uploadError = true;
+                        continue;
+                    }
                     var bytes = await GetFileBytes(file, _maxPictureSize);
                     _selectedFiles.Add(new UploadedFile(file.Name, $"data:{file.ContentType};base64,{Convert.ToBase64String(bytes)}", file.ContentType));
                 }
