@@ -227,9 +227,10 @@ public class SpotlightImageTile : NowComponent, IDisposable
 
     private void LoadError()
     {
+        StopCheckingStatus(false);
         _errorIcon = spotlightImageViewModel.SpotlightedImageDM.LoadStatus == SpotlightImageLoadStatusDM.AccessDenied ? Icons.Material.Filled.Lock : Icons.Material.Filled.HideImage;
         _errorStyle = ErrorPosition;
-        StopCheckingStatus();
+        StateHasChanged();
     }
 
     private void ClearError()
