@@ -678,8 +678,8 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Annotation
         }
         #endregion Private Methods
 
-        static SemaphoreSlim connectSemaphore = new SemaphoreSlim(1, 1);
-        static SemaphoreSlim refreshSemaphore = new SemaphoreSlim(1, 1);
-        static SemaphoreSlim rendererSemaphore = new SemaphoreSlim(1, 1);
+        SemaphoreSlim connectSemaphore = new SemaphoreSlim(1, 1);
+        SemaphoreSlim refreshSemaphore = new SemaphoreSlim(1, 1);
+        SemaphoreSlim rendererSemaphore = new SemaphoreSlim(1, 1);
     }
 }
