@@ -221,7 +221,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.F
         private void BuildPrimaryInputSelect(RenderTreeBuilder builder)
         {
             bool disabled = EffectiveAppSettings?.HomepageCustomizationJson == null
-                || (EffectiveHomePageCustomizationSettings?.SearchBar.Any(s => !s.Enabled) ?? false);
+                || (EffectiveHomePageCustomizationSettings?.SearchBar?.Any(s => !s.Enabled) ?? false);
 
             builder.OpenComponent<MudSelect<Models.SearchBarPrimaryInputDM>>(44);
             builder.AddComponentParameter(45, "Label", Strings.PrimaryInput);
