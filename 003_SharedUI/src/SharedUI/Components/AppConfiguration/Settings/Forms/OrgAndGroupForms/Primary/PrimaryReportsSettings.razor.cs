@@ -75,7 +75,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.AppConfiguration.Settings.F
                     AddBooleanSetting(paperBuilder, 9, EffectiveAppSettings?.ReportsIncludeCallSummary, "Reports:IncludeCallSummary",
                         Strings.CallSummary, ReportsIncludeCallSummary, value => ReportsIncludeCallSummary = value);
 
-                    AddBooleanSetting(paperBuilder, 18, EffectiveAppSettings?.ReportsIncludeCallNotes, "CallServiceSettings:EndOfCallNotesEnabled",
+                    AddBooleanSetting(paperBuilder, 18, EffectiveAppSettings?.ReportsIncludeCallNotes, "Reports:IncludeCallNotes",
                         Strings.CallNotes, ReportsIncludeCallNotes, value => ReportsIncludeCallNotes = value);
 
                     AddBooleanSetting(paperBuilder, 27, EffectiveAppSettings?.ReportsIncludeImages, "Reports:IncludeImages",
