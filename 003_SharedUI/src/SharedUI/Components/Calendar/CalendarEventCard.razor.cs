@@ -40,6 +40,18 @@ public class CalendarEventCard : NowComponent, IDisposable
         viewModel.NotificationRaised += OnNotificationRaised;
     }
 
+    private CalendarEventDM? _lastEvent;
+
+    protected override void OnParametersSet()
+    {
+        base.OnParametersSet();
+        if (!ReferenceEquals(_lastEvent, Event))
+        {
+            _lastEvent = Event;
+            viewModel.Event = Event;
+        }
+    }
+
     public void Dispose()
     {
         base.Dispose();
