@@ -183,6 +183,7 @@ public partial class FeaturedParticipants : NowComponent, IDisposable
         }
 
         // There are both landscape and portrait participants so analyze layouts.
+        portraitParticipants.AddRange(_selectedParticipants.FindAll(p => p.VideoAspectRatio == 1));
         LayoutDifferentOrientations(landscapeParticipants, landscapeAspectRatio, portraitParticipants, portraitAspectRatio);
 	}
 
@@ -246,6 +247,13 @@ public partial class FeaturedParticipants : NowComponent, IDisposable
                 bestPortraitSize = portraitSize;
                 useTopSideLayout = false;
             }
+        }
+
+        if (bestLandscapeCols == 0 || bestPortraitCols == 0)
+        {
+            (bestLandscapeRows, bestLandscapeCols, bestLandscapeSize) = GetParticipantSize(Width, ParticipantsHeight / 2, landscapeParticipants, landscapeAspectRatio);
+            (bestPortraitRows, bestPortraitCols, bestPortraitSize) = GetParticipantSize(Width, ParticipantsHeight - ParticipantsHeight / 2, portraitParticipants, portraitAspectRatio);
+            useTopSideLayout = true;
         }
 
 		List<string> landscapeStyles = [];
