@@ -63,11 +63,12 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
         private const string TileContainerStyle = "position: relative; width: 100%; height: 100%;";
 
         private static int _containerIdCounter = 0;
+        private readonly string _fallbackSpotlightImageId = System.Threading.Interlocked.Increment(ref _containerIdCounter).ToString();
         private ElementReference? _participantCardMainContainer;
         private MudCard _participantCardContainer;
         private MudAvatar _participantAvatar;
         private AnnotationCanvas _canvas;
-        private string _videoContainerId;
+        private string _videoContainerId = "videoContainer" + Guid.NewGuid().ToString();
         private string _mudAvatarStyle;
         private string _participantCardStyle;
         private double _participantCardContainerOffSetHeight = 0;
@@ -103,7 +104,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
 
         private string _spotlightImageId
         {
-            get { return "spotlightImage" + (participantsViewModel.IsSpotlightImageInCallRecordingFeatureSet && ParticipantStreamInfo != null ? (object)ParticipantStreamInfo.UserId : ++_containerIdCounter)?.ToString(); }
+            get { return "spotlightImage" + (participantsViewModel.IsSpotlightImageInCallRecordingFeatureSet && ParticipantStreamInfo != null ? (object)ParticipantStreamInfo.UserId : _fallbackSpotlightImageId)?.ToString(); }
         }
 
         private bool IsSpotlightedImageOnThisCard { get { return !string.IsNullOrEmpty(ParticipantStreamInfo?.SpotlightedImage?.SpotlightId); } }
