@@ -406,12 +406,19 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Image
         /// <param name="stateInfo"></param>
         private async void CheckLoadStatusAsync(object? stateInfo)
         {
-            await InvokeAsync(async () =>
+            try
             {
-                bool imageLoaded = await JS.InvokeAsync<bool>("GetPropertyById", MudImageId, "complete");
-                if (imageLoaded && viewModel.ImageUrl is not null)
-                    StopCheckingStatus();
-            });
+                await InvokeAsync(async () =>
+                {
+                    bool imageLoaded = await JS.InvokeAsync<bool>("GetPropertyById", MudImageId, "complete");
+                    if (imageLoaded && viewModel.ImageUrl is not null)
+                        StopCheckingStatus();
+                });
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("ImageViewerDialog.razor CheckLoadStatusAsync: " + ex.Message);
+            }
         }
 
         #endregion
@@ -511,7 +518,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Image
 
                 var imgId = await JS.InvokeAsync<IJSObjectReference>("GetElementById", MudImageId);
 
-                await viewModel.AnalyzeImageAsync(imgId, annotationCanvasViewModel, ImageId);
+                await viewModel.AnalyzeImageAsync(imgId, annotationCanvasViewModel, CurrentImageId);
 
                 //Force an update.  Otherwise we'll have to wait for the OnRenderAsync.
                 StateHasChanged();
