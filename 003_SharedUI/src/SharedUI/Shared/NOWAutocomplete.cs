@@ -142,9 +142,9 @@ namespace Selrodex.UnifiedClient.SharedUI.Shared
                             listBuilder.AddAttribute(29, "id", BuildListItemId(captureIndex));
                             listBuilder.AddAttribute(30, "Value", item);
                             listBuilder.AddAttribute(31, "OnClickPreventDefault", true);
-                            listBuilder.AddAttribute(32, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, args =>
+                            listBuilder.AddAttribute(32, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, async args =>
                             {
-                                OnListItemClick(captureIndex);
+                                await OnListItemClick(captureIndex);
                             }));
                             listBuilder.AddAttribute(33, "Class", GetListItemClassname(isSelected));
                             listBuilder.AddAttribute(34, "ChildContent", (RenderFragment)(itemBuilder =>
@@ -243,7 +243,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Shared
             }
             else if (!_inputRef.HasErrors && _value != null && (args.Code == "Enter" || args.Code == "NumpadEnter" || args.Key == "Enter"))
             {
-                FireItemSelected(_value);
+                await FireItemSelected(_value);
             }
             else if (args.Key == "Escape")
             {
@@ -263,7 +263,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Shared
         // This signals that this has failed and will later request the selction for which it failed again.
         private bool _onItemSelectedFailed = false;
 
-        private void FireItemSelected(TItem selectedValue)
+        private async Task FireItemSelected(TItem selectedValue)
         {
             TItem selectedItem = selectedValue;
             if (_items.Length > 0)
@@ -279,11 +279,19 @@ namespace Selrodex.UnifiedClient.SharedUI.Shared
 
             if (OnItemSelected.HasDelegate)
             {
-                OnItemSelected.InvokeAsync(selectedItem);
+                try
+                {
+                    await OnItemSelected.InvokeAsync(selectedItem);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("NOWAutocomplete.FireItemSelected: " + ex.Message);
+                }
             }
 
             if (_onItemSelectedFailed)
             {
+                _onItemSelectedFailed = false;
                 return;
             }
 
@@ -303,9 +311,9 @@ namespace Selrodex.UnifiedClient.SharedUI.Shared
             StartDebounceTimer();
         }
 
-        private void OnListItemClick(int index)
+        private async Task OnListItemClick(int index)
         {
-            FireItemSelected(_items[index]);
+            await FireItemSelected(_items[index]);
         }
 
         private async Task MoveSelectionAsync(int direction)
