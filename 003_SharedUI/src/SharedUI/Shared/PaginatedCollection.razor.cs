@@ -16,6 +16,7 @@ public class PaginatedCollection<TItem> : NowComponent
     [Parameter] public EventCallback<int> SelectedPageChanged { get; set; }
     [Parameter] public int TotalPages { get; set; }
     private int currentPage;
+    private int lastSelectedPage;
     public int CurrentPage { get => currentPage; set { currentPage = value; SelectedPageChanged.InvokeAsync(value); } }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -47,5 +48,16 @@ public class PaginatedCollection<TItem> : NowComponent
     {
         InitializeTracking("shared", new[] { "paginatedCollection" });
         CurrentPage = SelectedPage;
+        lastSelectedPage = SelectedPage;
+    }
+
+    protected override void OnParametersSet()
+    {
+        base.OnParametersSet();
+        if (SelectedPage != lastSelectedPage)
+        {
+            lastSelectedPage = SelectedPage;
+            currentPage = SelectedPage;
+        }
     }
 }
