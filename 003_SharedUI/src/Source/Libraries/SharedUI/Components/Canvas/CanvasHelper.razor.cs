@@ -5,7 +5,7 @@ using Microsoft.JSInterop;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.Canvas
 {
-    public class CanvasHelper : NowComponent
+    public class CanvasHelper : NowComponent, IAsyncDisposable
     {
         private const string JsPath = "./_content/Selrodex.UnifiedClient.SharedUI/Components/Canvas/CanvasHelper.razor.js?v=1"; // $Version$
 
@@ -40,6 +40,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Canvas
         private string _id = $"canvasHelper{++idCounter}";
         private IJSObjectReference? _jsModule;
         private IJSObjectReference? _canvasHelper;
+        private DotNetObjectReference<CanvasHelper>? _dotNetRef;
         private DateTime _lastRender;
 
         #region Lifecycle
@@ -59,7 +60,8 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Canvas
 
                 if (_jsModule != null)
                 {
-                    _canvasHelper = await _jsModule.InvokeAsync<IJSObjectReference>("initCanvas", _id, DotNetObjectReference.Create(this));
+                    _dotNetRef = DotNetObjectReference.Create(this);
+                    _canvasHelper = await _jsModule.InvokeAsync<IJSObjectReference>("initCanvas", _id, _dotNetRef);
 
                     if (_canvasHelper != null)
                     {
@@ -74,6 +76,26 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Canvas
             {
                 await _jsModule.InvokeVoidAsync("stopRendering", _canvasHelper);
             }
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            try
+            {
+                await StopAsync();
+                if (_canvasHelper != null)
+                {
+                    await _canvasHelper.DisposeAsync();
+                }
+                if (_jsModule != null)
+                {
+                    await _jsModule.DisposeAsync();
+                }
+            }
+            catch (JSDisconnectedException)
+            {
+            }
+            _dotNetRef?.Dispose();
         }
 
         #endregion
