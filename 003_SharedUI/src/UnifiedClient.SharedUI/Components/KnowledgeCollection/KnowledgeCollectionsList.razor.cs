@@ -98,6 +98,8 @@ public partial class KnowledgeCollectionsList : NowComponent, IDisposable
     void SelectKnowledgeCollection(string collectionId)
     {
         SelectedKnowledgeCollectionId = collectionId;
+        viewModel.SelectedKnowledgeCollectionId = collectionId;
+        SelectedKnowledgeCollectionIdChanged.InvokeAsync(collectionId).SafeFireAndForget();
     }
 
     private async Task HandleListFilterChangedAsync(IReadOnlyCollection<KnowledgeCollectionsListFilters> values)
