@@ -36,6 +36,11 @@ public partial class IdaFeedbackContentDialog : NowComponent, IDisposable
         base.Dispose();
     }
 
+    void IDisposable.Dispose()
+    {
+        Dispose();
+    }
+
     private void OnTitleChanged()
     {
         MudDialog?.StateHasChanged();
