@@ -30,7 +30,7 @@ public class PrimaryCustomMessagesSettings : SettingsForm, IDisposable
         get => EffectiveCustomMessagesSettings?.LoginMessage ?? viewModel.CustomMessagesSettings.LoginMessage ?? string.Empty;
         set
         {
-            if (EffectiveCustomMessagesSettings?.LoginMessage is not null)
+            if (EffectiveCustomMessagesSettings is not null)
                 EffectiveCustomMessagesSettings.LoginMessage = value;
         }
     }
