@@ -48,17 +48,30 @@ namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal
                 _initializationCancellationTokenSource?.Cancel();
                 _createViewCancellationTokenSource?.Cancel();
 
-                await CleanupAcsRenderersAndViewsAsyncInternal();
-                await _defaultView.DisposeAsync().ConfigureAwait(false);
-                foreach (var view in _createdViews)
+                await _objLock.WaitAsync().ConfigureAwait(false);
+                try
                 {
-                    await view.DisposeAsync().ConfigureAwait(false);
+                    if (_disposed)
+                    {
+                        return;
+                    }
+
+                    await CleanupAcsRenderersAndViewsAsyncInternal();
+                    await _defaultView.DisposeAsync().ConfigureAwait(false);
+                    foreach (var view in _createdViews)
+                    {
+                        await view.DisposeAsync().ConfigureAwait(false);
+                    }
+                    _createdViews.Clear();
+
+                    await JSVideoStream.DisposeAsync().ConfigureAwait(false);
+
+                    _disposed = true;
                 }
-                _createdViews.Clear();
-
-                await JSVideoStream.DisposeAsync().ConfigureAwait(false);
-
-                _disposed = true;
+                finally
+                {
+                    _objLock.Release();
+                }
             }
         }
 
