@@ -169,7 +169,7 @@ namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal
                             }
                         };
 
-                        var content = new StringContent(JsonSerializer.Serialize(body));
+                        var content = new StringContent(JsonSerializer.Serialize(body), System.Text.Encoding.UTF8, "application/json");
 
                         (await _httpClient.PostAsync(string.Empty, content))?.EnsureSuccessStatusCode();
                     }
