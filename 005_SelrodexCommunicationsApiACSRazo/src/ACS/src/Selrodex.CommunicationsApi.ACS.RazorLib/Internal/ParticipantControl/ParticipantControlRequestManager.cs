@@ -87,6 +87,8 @@ namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.ParticipantControl
 
         private async void DataChannel_MessageReady(object? sender, DataChannelMessageReadyEventArgs e)
         {
+            try
+            {
             var message = JsonSerializer.Deserialize<DataChannelMessage>(e.Message);
 
             switch (message.Type)
@@ -127,6 +129,11 @@ namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.ParticipantControl
                     }
                     break;
 
+            }
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Debug.WriteLine(ex);
             }
         }
 
