@@ -299,9 +299,9 @@ internal class ResourceInitializationManager(int maxActive)
     {
         return resource.Initializer.ResourceInitializationState switch
         {
-            ResourceInitializationState.Uninitialized => true,
+            ResourceInitializationState.Uninitialized => false,
             ResourceInitializationState.Initialized => true,
-            ResourceInitializationState.Failed => true,
+            ResourceInitializationState.Failed => false,
             _ => false,
         };
     }
