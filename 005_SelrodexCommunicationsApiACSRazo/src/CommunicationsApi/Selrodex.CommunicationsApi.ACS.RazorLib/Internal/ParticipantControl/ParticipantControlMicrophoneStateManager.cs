@@ -154,8 +154,18 @@ internal class ParticipantControlMicrophoneStateManager : BaseParticipantControl
         if (e.State == CallState.Connected)
         {
             await SendParticipantControlEnabledStateRequestMessageAsync(null);
-            _microphoneEnabledStates[_localParticipantId] = GetLocalMicrophoneEnabledState();
-            await SendParticipantControlEnabledStateUpdateMessageAsync(null, _microphoneEnabledStates[_localParticipantId]);
+            ParticipantControlEnabledState localMicrophoneEnabledState;
+            try
+            {
+                await _objLock.WaitAsync();
+                localMicrophoneEnabledState = GetLocalMicrophoneEnabledState();
+                _microphoneEnabledStates[_localParticipantId] = localMicrophoneEnabledState;
+            }
+            finally
+            {
+                _objLock.Release();
+            }
+            await SendParticipantControlEnabledStateUpdateMessageAsync(null, localMicrophoneEnabledState);
             _remoteParticipantControl.InvokeMicrophoneEnabledStatesUpdatedEvent();
         }
     }
@@ -189,7 +199,16 @@ internal class ParticipantControlMicrophoneStateManager : BaseParticipantControl
 
     private async void DataChannel_MessageReady(object? sender, DataChannelMessageReadyEventArgs e)
     {
-        var dataChannelMessage = JsonSerializer.Deserialize<DataChannelMessage>(e.Message);
+        DataChannelMessage dataChannelMessage;
+        try
+        {
+            dataChannelMessage = JsonSerializer.Deserialize<DataChannelMessage>(e.Message);
+        }
+        catch (JsonException ex)
+        {
+            _logger.LogError(ex, $"Exception in {nameof(DataChannel_MessageReady)}");
+            return;
+        }
         switch (dataChannelMessage.Type)
         {
             case MessageType.MicrophoneStateRequest:
