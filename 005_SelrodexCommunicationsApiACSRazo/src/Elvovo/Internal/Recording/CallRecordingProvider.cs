@@ -97,7 +97,7 @@ internal class CallRecordingProvider
             return null;
         }
 
-        var recordingInfoResponseBody = new RecordingInfoResponseBody();
+        RecordingInfoResponseBody? recordingInfoResponseBody = null;
 
         try
         {
