@@ -163,6 +163,8 @@ namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.Captions;
 
                 // If transcriptions are not active then start them
                 success = IsActive || await StartAsync(spokenLanguage);
+                if (!success)
+                    _subscribers.Remove(token);
             }
             finally
             {
