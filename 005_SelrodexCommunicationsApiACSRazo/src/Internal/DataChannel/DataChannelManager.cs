@@ -189,7 +189,7 @@ internal class DataChannelManager : IDataChannel, IAsyncDisposable
         {
             if (_messageReadyHandlers.TryGetValue(channelId, out var messageReadyHandlers) && messageReadyHandlers is not null)
             {
-                foreach (var handler in messageReadyHandlers)
+                foreach (var handler in new List<EventHandler<DataChannelMessageReadyEventArgs>>(messageReadyHandlers))
                 {
                     handler(this, ea);
                 }
