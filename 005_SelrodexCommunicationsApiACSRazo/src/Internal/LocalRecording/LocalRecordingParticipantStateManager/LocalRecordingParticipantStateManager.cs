@@ -160,22 +160,33 @@ namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.LocalRecording.LocalR
 
         private async void DataChannel_MessageReady(object? sender, DataChannelMessageReadyEventArgs e)
         {
-            var dataChannelMessage = JsonSerializer.Deserialize<DataChannelMessage>(e.Message)!;
-
-            switch (dataChannelMessage.Type)
+            try
             {
-                case MessageType.LocalRecordingParticipantStateRequest:
-                    var localRecordingParticipantStateRequestMessage = dataChannelMessage.Data is null ? (LocalRecordingParticipantStateRequestMessage?)null : JsonSerializer.Deserialize<LocalRecordingParticipantStateRequestMessage>(dataChannelMessage.Data.Value);
+                var dataChannelMessage = JsonSerializer.Deserialize<DataChannelMessage>(e.Message)!;
 
-                    if (localRecordingParticipantStateRequestMessage is not null)
-                        await HandleLocalRecordingParticipantStateRequestMessageAsync(localRecordingParticipantStateRequestMessage.Value);
-                    break;
-                case MessageType.LocalRecordingParticipantStateUpdate:
-                    var localRecordingParticipantStateUpdateMessage = dataChannelMessage.Data is null ? (LocalRecordingParticipantStateUpdateMessage?)null : JsonSerializer.Deserialize<LocalRecordingParticipantStateUpdateMessage>(dataChannelMessage.Data.Value);
+                switch (dataChannelMessage.Type)
+                {
+                    case MessageType.LocalRecordingParticipantStateRequest:
+                        var localRecordingParticipantStateRequestMessage = dataChannelMessage.Data is null ? (LocalRecordingParticipantStateRequestMessage?)null : JsonSerializer.Deserialize<LocalRecordingParticipantStateRequestMessage>(dataChannelMessage.Data.Value);
 
-                    if (localRecordingParticipantStateUpdateMessage is not null)
-                        await HandleLocalRecordingParticipantStateUpdateMessageAsync(localRecordingParticipantStateUpdateMessage.Value);
-                    break;
+                        if (localRecordingParticipantStateRequestMessage is not null)
+                            await HandleLocalRecordingParticipantStateRequestMessageAsync(localRecordingParticipantStateRequestMessage.Value);
+                        break;
+                    case MessageType.LocalRecordingParticipantStateUpdate:
+                        var localRecordingParticipantStateUpdateMessage = dataChannelMessage.Data is null ? (LocalRecordingParticipantStateUpdateMessage?)null : JsonSerializer.Deserialize<LocalRecordingParticipantStateUpdateMessage>(dataChannelMessage.Data.Value);
+
+                        if (localRecordingParticipantStateUpdateMessage is not null)
+                            await HandleLocalRecordingParticipantStateUpdateMessageAsync(localRecordingParticipantStateUpdateMessage.Value);
+                        break;
+                }
+            }
+            catch (JsonException jex)
+            {
+                _logger.LogError(jex, "Exception in DataChannel_MessageReady");
+            }
+            catch (NullReferenceException nrex)
+            {
+                _logger.LogError(nrex, "Exception in DataChannel_MessageReady");
             }
         }
 
