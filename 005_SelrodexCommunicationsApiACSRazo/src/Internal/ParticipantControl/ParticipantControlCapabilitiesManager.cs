@@ -151,7 +151,16 @@ internal class ParticipantControlCapabilitiesManager : BaseParticipantControlSta
         {
             await SendParticipantControlCapabilitiesRequestMessageAsync(null);
 
-            _participantControlCapabilities[_localParticipantId] = _localParticipantControlCapabilities;
+            try
+            {
+                await _objLock.WaitAsync();
+
+                _participantControlCapabilities[_localParticipantId] = _localParticipantControlCapabilities;
+            }
+            finally
+            {
+                _objLock.Release();
+            }
             await SendParticipantControlCapabilitiesUpdateMessageAsync(null, _localParticipantControlCapabilities);
             _remoteParticipantControl.InvokeCapabilitiesUpdatedEvent();
         }
