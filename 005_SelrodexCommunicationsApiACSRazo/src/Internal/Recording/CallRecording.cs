@@ -301,7 +301,7 @@ internal class CallRecording : ICallRecording, IAsyncDisposable
 
       UpdateRecordingRequestState(RecordingRequestState.Busy);
       var success = await _callRecordingProvider.StopAsync(serverCallId, _activeRecordingId, _cancellationTokenSource.Token);
-      _activeRecordingId = string.Empty;
+      _activeRecordingId = success ? string.Empty : _activeRecordingId;
       if (!success)
       {
         _logger.LogError("Error encountered while attempting to stop recording.");
