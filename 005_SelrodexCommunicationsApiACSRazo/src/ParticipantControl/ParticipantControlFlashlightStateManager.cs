@@ -317,6 +317,14 @@ internal class ParticipantControlFlashlightStateManager : BaseParticipantControl
     {
         if (e.State == CallState.Connected)
         {
+            if (_localVideoStream is not null)
+            {
+                _localVideoStream.FlashlightEnabledChanged -= LocalVideoStream_FlashlightEnabledChanged;
+                _localVideoStream.FlashlightSupportedChanged -= LocalVideoStream_FlashlightSupportedChanged;
+                _localVideoStream.VideoSourceChanged -= LocalVideoStream_VideoSourceChanged;
+                _localVideoStream = null!;
+            }
+
             _localVideoStream = _call.LocalVideoStreams.FirstOrDefault(x => x.IsLocalVideoStream)!;
 
             if (_localVideoStream is not null)
@@ -327,8 +335,21 @@ internal class ParticipantControlFlashlightStateManager : BaseParticipantControl
             }
 
             await SendParticipantControlEnabledStateRequestMessageAsync(null);
-            _flashlightEnabledStates[_localParticipantId] = GetLocalFlashlightControlEnabledState();
-            await SendParticipantControlEnabledStateUpdateMessageAsync(null, _flashlightEnabledStates[_localParticipantId]);
+
+            ParticipantControlEnabledState localFlashlightEnabledState;
+
+            try
+            {
+                await _objLock.WaitAsync();
+                localFlashlightEnabledState = GetLocalFlashlightControlEnabledState();
+                _flashlightEnabledStates[_localParticipantId] = localFlashlightEnabledState;
+            }
+            finally
+            {
+                _objLock.Release();
+            }
+
+            await SendParticipantControlEnabledStateUpdateMessageAsync(null, localFlashlightEnabledState);
             _remoteParticipantControl.InvokeFlashlightEnabledStatesUpdatedEvent();
         }
     }
@@ -398,23 +419,30 @@ internal class ParticipantControlFlashlightStateManager : BaseParticipantControl
     /// <param name="e">The <see cref="DataChannelMessageReadyEventArgs"/> instance containing the event data.</param>
     private async void DataChannel_MessageReady(object? sender, DataChannelMessageReadyEventArgs e)
     {
-        var msg = JsonSerializer.Deserialize<DataChannelMessage>(e.Message);
-        switch (msg!.Type)
+        try
         {
-            case MessageType.FlashlightStateRequest:
-                var participantControlEnabledStateRequestMessage = msg.Data is null ? (ParticipantControlEnabledStateRequestMessage?)null : JsonSerializer.Deserialize<ParticipantControlEnabledStateRequestMessage>(msg.Data.Value);
-                if (participantControlEnabledStateRequestMessage.HasValue)
-                {
-                    await HandleParticipantControlEnabledStateRequestMessageAsync(participantControlEnabledStateRequestMessage.Value);
-                }
-                break;
-            case MessageType.FlashlightStateUpdate:
-                var participantControlEnabledStateUpdateMessage = msg.Data is null ? (ParticipantControlEnabledStateUpdateMessage?)null : JsonSerializer.Deserialize<ParticipantControlEnabledStateUpdateMessage>(msg.Data.Value);
-                if (participantControlEnabledStateUpdateMessage.HasValue)
-                {
-                    await HandleParticipantControlEnabledStateUpdateMessageAsync(participantControlEnabledStateUpdateMessage.Value);
-                }
-                break;
+            var msg = JsonSerializer.Deserialize<DataChannelMessage>(e.Message);
+            switch (msg!.Type)
+            {
+                case MessageType.FlashlightStateRequest:
+                    var participantControlEnabledStateRequestMessage = msg.Data is null ? (ParticipantControlEnabledStateRequestMessage?)null : JsonSerializer.Deserialize<ParticipantControlEnabledStateRequestMessage>(msg.Data.Value);
+                    if (participantControlEnabledStateRequestMessage.HasValue)
+                    {
+                        await HandleParticipantControlEnabledStateRequestMessageAsync(participantControlEnabledStateRequestMessage.Value);
+                    }
+                    break;
+                case MessageType.FlashlightStateUpdate:
+                    var participantControlEnabledStateUpdateMessage = msg.Data is null ? (ParticipantControlEnabledStateUpdateMessage?)null : JsonSerializer.Deserialize<ParticipantControlEnabledStateUpdateMessage>(msg.Data.Value);
+                    if (participantControlEnabledStateUpdateMessage.HasValue)
+                    {
+                        await HandleParticipantControlEnabledStateUpdateMessageAsync(participantControlEnabledStateUpdateMessage.Value);
+                    }
+                    break;
+            }
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Exception in " + nameof(DataChannel_MessageReady));
         }
     }
 
