@@ -235,7 +235,7 @@ namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.ParticipantControl
                 await _call.MuteAsync();
                 _call.InvokeMutedByOthersEvent();
             }
-            else
+            else if (microphoneEnableMessage.Enable)
             {
                 _participantControlCapabilitiesManager.TryGetCapability(_localParticipantId, ParticipantControlCapabilityType.MicrophoneControl, out ParticipantControlCapability? participantControlCapability);
 
