@@ -137,6 +137,10 @@ internal class RemoteVideoStream : AbstractVideoStream, IRemoteVideoStream
                 changed = true;
             }
         }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, $"{nameof(OnIsAvailableChanged)} failed for Id={FullId}");
+        }
         finally
         {
             _objLock.Release();
