@@ -13,9 +13,9 @@ namespace Selrodex.UnifiedClient.ViewModels.Models
         public ChatMessageDM(ChatMessage cm)
         {
             SequenceId = cm.SequenceId;
-            SenderId = cm.Sender.RawId;
-            SenderDisplayName = cm.SenderDisplayName;
-            Message = cm.Content.Message;
+            SenderId = cm.Sender?.RawId ?? string.Empty;
+            SenderDisplayName = cm.SenderDisplayName ?? string.Empty;
+            Message = cm.Content?.Message ?? string.Empty;
             CreatedOn = cm.CreatedOn;
         }
 
