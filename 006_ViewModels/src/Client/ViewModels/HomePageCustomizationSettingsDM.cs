@@ -32,11 +32,13 @@ namespace Selrodex.UnifiedClient.ViewModels
 
             if (jsonHomePage != null)
             {
-                List<dynamic> jsonActions = jsonHomePage.ActionButtons ?? new List<dynamic>();
+                ((IDictionary<string, object>)jsonHomePage).TryGetValue(nameof(ActionButtons), out object jsonActionsValue);
+                List<dynamic> jsonActions = (List<dynamic>)jsonActionsValue ?? new List<dynamic>();
                 sourceSettings.ActionButtons.ForEach(actionButton => Update(jsonActions, actionButton));
                 jsonHomePage.ActionButtons = jsonActions;
 
-                List<dynamic> jsonWidgets = jsonHomePage.Widgets ?? new List<dynamic>();
+                ((IDictionary<string, object>)jsonHomePage).TryGetValue(nameof(Widgets), out object jsonWidgetsValue);
+                List<dynamic> jsonWidgets = (List<dynamic>)jsonWidgetsValue ?? new List<dynamic>();
                 sourceSettings.Widgets.ForEach(widget => Update(jsonWidgets, widget));
                 jsonHomePage.Widgets = jsonWidgets;
 
