@@ -16,6 +16,7 @@ public class EffectiveAppSettingDM<T>
                 SettingsCategoriesDM settingsCategory = Enum.Parse<SettingsCategoriesDM>(category.ToString());
                 Category = settingsCategory;
                 IsGroupConfigurable = isGroupConfigurable;
+                FeatureFlag = Convert.ToString(featureFlag) ?? string.Empty;
             }
         }
     }
