@@ -353,6 +353,8 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
             JoinMeetingCommand.NotifyCanExecuteChanged();
 
             JoinTeamsMeetingCommand.NotifyCanExecuteChanged();
+
+            JoinGroupCallCommand.NotifyCanExecuteChanged();
         }
 
         /// <summary>
