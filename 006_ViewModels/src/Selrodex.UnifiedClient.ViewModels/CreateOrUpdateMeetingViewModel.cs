@@ -91,9 +91,9 @@ public partial class CreateOrUpdateMeetingViewModel : ViewModelBase<MeetingNotif
         IsScheduledMeeting = true;
         MeetingParameters = new MeetingParametersDM()
         {
-            FromDate = selectedDate,
+            FromDate = from.Days > 0 ? toDateTime.Date : selectedDate,
             ToDate = toDateTime.Date,
-            FromTime = from,
+            FromTime = TimeSpan.FromHours(from.Hours) + TimeSpan.FromMinutes(from.Minutes),
             ToTime = TimeSpan.FromHours(to.Hours % 24) + TimeSpan.FromMinutes(to.Minutes),
             AllowGuests = GetDefaultGuestsAllowed()
         };
