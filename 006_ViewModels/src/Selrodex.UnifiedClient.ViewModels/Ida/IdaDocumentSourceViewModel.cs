@@ -81,7 +81,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Ida
                 return;
             }
             // Check to see if its used by a group.
-            IsUsed |= _appConfigurationService.Groups.Any(group => SelectedIdaDocumentSourcesDM.FromJson(group.GroupSettings.IdaSelectedDocumentSourcesJson?.EffectiveValue).Any(x => x.Id == Source.Id));
+            IsUsed = _appConfigurationService.Groups.Any(group => SelectedIdaDocumentSourcesDM.FromJson(group.GroupSettings.IdaSelectedDocumentSourcesJson?.EffectiveValue).Any(x => x.Id == Source.Id));
         }
 
         /// <inheritdoc />
