@@ -16,6 +16,7 @@ public partial class SelectCameraViewModel : ViewModelBase<CameraNotificationCod
 
     [ObservableProperty]
     [property: MemberNotNull(nameof(_cameras))]
+    [NotifyCanExecuteChangedFor(nameof(SelectCameraCommand))]
     private List<JSCameraInfoDM> _cameras = [];
 
     // Services
