@@ -20,9 +20,12 @@ public partial class ComputerVisionViewModel : ViewModelBase, IComputerVisionVie
     private readonly IKnowledgeCollectionService _knowledgeCollectionService;
 
     [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(ClearCommand))]
     private ObservableCollection<CVPropertyDM> propertiesDM;
 
     [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(AddTagToImageCommand))]
+    [NotifyCanExecuteChangedFor(nameof(RemoveTagFromImageCommand))]
     private ImageKnowledgeItemDM imageKnowledgeItem;
 
     public ComputerVisionViewModel(IComputerVisionService cvService, IMapper mapper, IKnowledgeCollectionService knowledgeCollectionService)
