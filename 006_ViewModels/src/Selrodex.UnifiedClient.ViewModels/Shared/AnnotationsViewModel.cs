@@ -120,6 +120,7 @@ public class AnnotationsViewModel : ViewModelBase, IAnnotationsViewModel
             string? userId = args.Payload as string;
             RemoveSetOperationsForUser(setId, userId);
             OnPropertyChanged("CanUndo");
+            OnPropertyChanged("CanRedo");
         }
     }
 
@@ -224,6 +225,7 @@ public class AnnotationsViewModel : ViewModelBase, IAnnotationsViewModel
         _operationIndex = _operations.Count;
 
         OnPropertyChanged("CanUndo");
+        OnPropertyChanged("CanRedo");
     }
 
     /// <summary>
@@ -239,6 +241,7 @@ public class AnnotationsViewModel : ViewModelBase, IAnnotationsViewModel
         //Changing the team for a team session
         RemoveSetOperationsForUser(args.CanvasViewModel.Set.Id, null);
         OnPropertyChanged("CanUndo");
+        OnPropertyChanged("CanRedo");
     }
 
     /// <summary>
@@ -367,6 +370,7 @@ public class AnnotationsViewModel : ViewModelBase, IAnnotationsViewModel
             await _annotationService.RemoveAllAnnotationsAsync(viewModel.Set.Id);
         }
         OnPropertyChanged("CanUndo");
+        OnPropertyChanged("CanRedo");
     }
 
     /// <summary>
@@ -393,6 +397,7 @@ public class AnnotationsViewModel : ViewModelBase, IAnnotationsViewModel
             }
 
             OnPropertyChanged("CanUndo");
+            OnPropertyChanged("CanRedo");
         }
     }
 
@@ -416,6 +421,7 @@ public class AnnotationsViewModel : ViewModelBase, IAnnotationsViewModel
             }
 
             OnPropertyChanged("CanUndo");
+            OnPropertyChanged("CanRedo");
         }
     }
 
