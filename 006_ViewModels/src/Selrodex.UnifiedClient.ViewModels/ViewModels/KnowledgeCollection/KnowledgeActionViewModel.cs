@@ -160,7 +160,7 @@ public partial class KnowledgeActionViewModel : ViewModelBase, IKnowledgeActionV
 
         // Work done in the view (adding item to collection, etc.) relies on listening
         // to this and then proceeding with their own action.
-        CollectingStarted?.InvokeAsync(this, new KnowledgeActionEventArgs(KnowledgeItemType, collection?.Id ?? string.Empty, chatThreadId));
+        await (CollectingStarted?.InvokeAsync(this, new KnowledgeActionEventArgs(KnowledgeItemType, collection?.Id ?? string.Empty, chatThreadId)) ?? Task.CompletedTask);
     }
 
     private bool CanStartCollecting()
