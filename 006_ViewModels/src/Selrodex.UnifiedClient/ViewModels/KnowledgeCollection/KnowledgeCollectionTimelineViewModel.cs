@@ -29,6 +29,8 @@ namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection
         private KnowledgeCollectionTimelineFilters _timelineFilter;
 
         private Dictionary<string, CallDetailsDM> _callDetails = new Dictionary<string, CallDetailsDM>();
+
+        private int _loadVersion;
         #endregion Fields
 
         #region Constructors
@@ -45,7 +47,7 @@ namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection
         //Override OnCurrentKnowledgeCollectionChanged to update the timeline entries when the current knowledge collection changes
         protected override async void OnCurrentKnowledgeCollectionChanged()
         {
-            if (IsBusy) { return; }
+            var loadVersion = ++_loadVersion;
             try
             {
                 IsBusy = true;
@@ -53,6 +55,7 @@ namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection
                 if (CurrentKnowledgeCollection != null)
                 {
                     var calls = await _knowledgeCollectionService.GetKnowledgeCollectionCallsAsync(CurrentKnowledgeCollection.Id);
+                    if (loadVersion != _loadVersion) { return; }
                     if (calls != null)
                     {
                         _callDetails = calls.ToDictionary(c => c.ServerCallId, c => _mapper.Map<CallDetailsDM>(c));
@@ -67,7 +70,7 @@ namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection
             }
             finally
             {
-                IsBusy = false;
+                if (loadVersion == _loadVersion) { IsBusy = false; }
             }
         }
 
