@@ -41,6 +41,7 @@ namespace Selrodex.UnifiedClient.ViewModels
 
         private readonly List<ContactClosedCaption> _finalCaptionsList = new();
         private readonly Dictionary<string, ContactClosedCaption> _partialCaptionsDictionary = new();
+        private readonly object _captionLock = new();
         private Task? captionUpdateTask = null;
         private CancellationTokenSource captionUpdateCts = new();
 
@@ -125,6 +126,7 @@ namespace Selrodex.UnifiedClient.ViewModels
             var contact = _contactsService.Instance.FindContactById(captionInfo.ParticipantId);
             var contactDM = (contact != null) ? _mapper.Map<Models.ContactDM>(contact) : null;
 
+            lock (_captionLock)
             if (captionInfo.ResultType == Services.Models.Call.CaptionResultType.Partial)
             {
                 _partialCaptionsDictionary[captionInfo.ParticipantId] = new ContactClosedCaption(cc, contactDM);
@@ -142,6 +144,7 @@ namespace Selrodex.UnifiedClient.ViewModels
 
 
 
+            lock (_captionLock)
             if (captionUpdateTask == null)
             {
                 if (CaptionUpdateDelayMs > 0)
@@ -160,7 +163,7 @@ namespace Selrodex.UnifiedClient.ViewModels
                         { }
                         finally
                         {
-                            captionUpdateTask = null;
+                            lock (_captionLock) { captionUpdateTask = null; }
                         }
 
                     }, ct);
@@ -174,8 +177,14 @@ namespace Selrodex.UnifiedClient.ViewModels
 
         private void UpdateCaptions()
         {
-            PartialCaptions = _partialCaptionsDictionary.Values.ToList();
-            FinalCaptions = _finalCaptionsList;
+            List<ContactClosedCaption> partial, final;
+            lock (_captionLock)
+            {
+                partial = _partialCaptionsDictionary.Values.ToList();
+                final = _finalCaptionsList.ToList();
+            }
+            PartialCaptions = partial;
+            FinalCaptions = final;
         }
 
         private async Task StartClosedCaptionsAsync()
@@ -232,12 +241,15 @@ namespace Selrodex.UnifiedClient.ViewModels
         private void ClearCaptions()
         {
             _idaSuggestionService.ClearSuggestions();
-            _finalCaptionsList.Clear();
-            _partialCaptionsDictionary.Clear();
-            if (captionUpdateTask != null)
+            lock (_captionLock)
             {
-                captionUpdateCts.Cancel();
-                captionUpdateTask = null;
+                _finalCaptionsList.Clear();
+                _partialCaptionsDictionary.Clear();
+                if (captionUpdateTask != null)
+                {
+                    captionUpdateCts.Cancel();
+                    captionUpdateTask = null;
+                }
             }
             PartialCaptions = new List<ContactClosedCaption>();
             FinalCaptions = new List<ContactClosedCaption>();
