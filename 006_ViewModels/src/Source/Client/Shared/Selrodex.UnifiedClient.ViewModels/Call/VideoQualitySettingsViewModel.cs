@@ -58,6 +58,7 @@ public partial class VideoQualitySettingsViewModel : ObservableObject, IVideoQua
 
     private async void HandleIsCallActiveChanged()
     {
+        ApplyMediaProfileCommand.NotifyCanExecuteChanged();
         UpdateMediaProfiles();
 
         await UpdateSelectedMediaProfileAsync();
