@@ -78,6 +78,7 @@ namespace Selrodex.UnifiedClient.ViewModels
             TypeIcon = idaFeedbackSearchResultDM.GetIcon();
             Metadata = GetMetadata(idaFeedbackSearchResultDM.Metadata);
             ContentLabel = GetContentLabel(idaFeedbackSearchResultDM.Type);
+            HandleContactsServiceContactsChanged();
         }
 
         private string GetContentLabel(DocumentTypeDM? typeDM)
