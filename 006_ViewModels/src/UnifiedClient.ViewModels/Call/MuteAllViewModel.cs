@@ -52,6 +52,7 @@ public partial class MuteAllViewModel : ViewModelBase<CallNotificationCodeDM>, I
         }
 
         _isCallActive = _callService.IsCallActive;
+        MuteAllRemoteParticipantsCommand.NotifyCanExecuteChanged();
     }
 
     private void HandleIsMutedChanged()
