@@ -84,6 +84,7 @@ public partial class SpotlightImageViewModel : ViewModelBase<SpotlightImageCodeD
                     {
                         SpotlightedImageDM.Image = spotlight.Image;
                         SpotlightedImageDM.LoadStatus = _mapper.Map<SpotlightImageLoadStatusDM>(spotlight.LoadStatus);
+                        IsBusy = string.IsNullOrEmpty(SpotlightedImageDM.Image) && !SpotlightedImageDM.LoadError;
                         OnPropertyChanged(nameof(SpotlightedImageDM));
                     }
                 }
@@ -94,6 +95,7 @@ public partial class SpotlightImageViewModel : ViewModelBase<SpotlightImageCodeD
                     if (failedSpotlight.ImageId == SpotlightedImageDM.ImageId && failedSpotlight.SpotlightId == SpotlightedImageDM.SpotlightId)
                     {
                         SpotlightedImageDM.LoadStatus = _mapper.Map<SpotlightImageLoadStatusDM>(failedSpotlight.LoadStatus);
+                        IsBusy = string.IsNullOrEmpty(SpotlightedImageDM.Image) && !SpotlightedImageDM.LoadError;
                         NotificationHelper.RaiseError(SpotlightImageCodeDM.CallSpotlightImageFailedToLoad, SpotlightedImageDM);
                     }
                 }
