@@ -18,10 +18,12 @@ namespace Selrodex.UnifiedClient.ViewModels
 
 		[ObservableProperty]
 		[NotifyPropertyChangedFor(nameof(CanLogIn), nameof(CanCancelLogin))]
+		[NotifyCanExecuteChangedFor(nameof(LoginCommand), nameof(CancelLoginCommand))]
 		private AuthServiceStateDM state;
 
 		[ObservableProperty]
 		[NotifyPropertyChangedFor(nameof(CanLogIn), nameof(CanCancelLogin))]
+		[NotifyCanExecuteChangedFor(nameof(LoginCommand), nameof(CancelLoginCommand))]
 		private bool isLoggedIn;
 
 		[ObservableProperty]
