@@ -27,6 +27,7 @@ namespace Selrodex.UnifiedClient.ViewModels
         private ChatThreadDM? _idaChatThreadDM = null;
 
         [ObservableProperty]
+        [NotifyCanExecuteChangedFor(nameof(SendChatMessageCommand))]
         private string _chatThreadId = string.Empty;
 
         [ObservableProperty]
@@ -107,6 +108,8 @@ namespace Selrodex.UnifiedClient.ViewModels
                     ChatMessages.Insert(idx, newMessage);
                 }
             }
+
+            ChatMessages = new List<ChatMessageDM>(ChatMessages);
         }
 
         private async void IdaChatServiceNotificationRaised(NotificationArgs<ChatNotificationCode, object?> args)
