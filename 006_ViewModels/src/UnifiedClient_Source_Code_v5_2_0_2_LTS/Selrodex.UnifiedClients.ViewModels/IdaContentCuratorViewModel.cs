@@ -196,13 +196,19 @@ public partial class IdaContentCuratorViewModel : ViewModelBase, IIdaContentCura
 
         _indexSourceUrlMap = _documentSourceService.Sources.Select(x => new KeyValuePair<string, string>(x.Id, x is IdaSharePointDocumentSource sharePointDocumentSource ? new IdaSharepointDocumentSourceDM(sharePointDocumentSource).SharePointDocumentLibraryUrl : string.Empty)).ToDictionary();
         _indexSourceUrlMap.Add(OnsightNowIndexKey, string.Empty);
+        OnPropertyChanged(nameof(DocumentSourceUrl));
 
         IndexId = !HasValidSource() ? Indices.FirstOrDefault().Key ?? string.Empty : IndexId;
     }
 
     private bool HasValidSource() => Indices.Any(x => x.Key == IndexId);
 
-    partial void OnIndexIdChanged(string value) => ReloadCommand.Execute(null);
+    partial void OnIndexIdChanged(string value)
+    {
+        OnPropertyChanged(nameof(IsDocumentIndex));
+        OnPropertyChanged(nameof(DocumentSourceUrl));
+        ReloadCommand.Execute(null);
+    }
 
     partial void OnSearchChanged(string value) => ReloadCommand.Execute(null);
 
