@@ -39,6 +39,9 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         [ObservableProperty]
         [NotifyCanExecuteChangedFor(nameof(HangupCallCommand))]
         [NotifyCanExecuteChangedFor(nameof(GotoCallChatCommand))]
+        [NotifyCanExecuteChangedFor(nameof(ToggleMuteCommand))]
+        [NotifyCanExecuteChangedFor(nameof(ToggleLocalScreenShareCommand))]
+        [NotifyCanExecuteChangedFor(nameof(ToggleLocalVideoCommand))]
         private string callId = string.Empty;
 
         /// <summary>
@@ -59,6 +62,9 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         [ObservableProperty]
         [NotifyCanExecuteChangedFor(nameof(HangupCallCommand))]
         [NotifyCanExecuteChangedFor(nameof(GotoCallChatCommand))]
+        [NotifyCanExecuteChangedFor(nameof(ToggleMuteCommand))]
+        [NotifyCanExecuteChangedFor(nameof(ToggleLocalScreenShareCommand))]
+        [NotifyCanExecuteChangedFor(nameof(ToggleLocalVideoCommand))]
         private ViewModel.CallState callState;
 
         /// <summary>
@@ -67,6 +73,9 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         [ObservableProperty]
         [NotifyCanExecuteChangedFor(nameof(HangupCallCommand))]
         [NotifyCanExecuteChangedFor(nameof(GotoCallChatCommand))]
+        [NotifyCanExecuteChangedFor(nameof(ToggleMuteCommand))]
+        [NotifyCanExecuteChangedFor(nameof(ToggleLocalScreenShareCommand))]
+        [NotifyCanExecuteChangedFor(nameof(ToggleLocalVideoCommand))]
         private bool isActive;
 
         /// <summary>
