@@ -136,7 +136,14 @@ public partial class OrgAppConfigurationViewModel : BaseAppConfigurationViewMode
 
     private async void HandleUserMicrosoftPermissionsChanged()
     {
-        await LoadTenantPermissionsAsync();
+        try
+        {
+            await LoadTenantPermissionsAsync();
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, "Problem loading tenant permissions: {Message}", ex.Message);
+        }
     }
 
     private bool CanGetOrganizationAndGroupSettings()
