@@ -228,5 +228,7 @@ public partial class CallRecordingViewModel : ViewModelBase<CallNotificationCode
     {
         StartRecordingCommand.NotifyCanExecuteChanged();
         StopRecordingCommand.NotifyCanExecuteChanged();
+        PauseRecordingCommand.NotifyCanExecuteChanged();
+        ResumeRecordingCommand.NotifyCanExecuteChanged();
     }
 }
