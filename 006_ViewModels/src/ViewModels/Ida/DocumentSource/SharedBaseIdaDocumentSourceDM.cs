@@ -37,7 +37,7 @@ namespace Selrodex.UnifiedClient.ViewModels
 
         }
 
-        public bool IsAISearchValid => (UseDefaultAISearch) || (Key.IsNullOrEmpty() && Endpoint.IsNullOrEmpty());
+        public bool IsAISearchValid => (UseDefaultAISearch) || (!Key.IsNullOrEmpty() && !Endpoint.IsNullOrEmpty());
         public string AISearchString => !UseDefaultAISearch ? Endpoint + Key : UseDefaultAISearch.ToString();
 
         public void ClearIndexStatus()
@@ -56,10 +56,9 @@ namespace Selrodex.UnifiedClient.ViewModels
         public override int GetHashCode()
         {
             HashCode hashCode = new();
-            hashCode.Add(Endpoint);
-            hashCode.Add(Key);
-            hashCode.Add(UseDefaultAISearch);
-            hashCode.Add(Bm25Options);
+            hashCode.Add(Id);
+            hashCode.Add(Name);
+            hashCode.Add(AISearchString);
             return hashCode.ToHashCode();
         }
     }
