@@ -79,6 +79,11 @@ namespace Selrodex.UnifiedClient.ViewModels.KnowledgeCollection
             catch (Exception ex)
             {
                 Console.WriteLine("Exception source: {0}", ex.Source);
+                if (CurrentKnowledgeCollection != null)
+                {
+                    Services.Models.KnowledgeCollection.KnowledgeCollection? serviceModelOfCurrentCollection = _knowledgeCollectionService.KnowledgeCollections.FirstOrDefault(collection => collection.Id == CurrentKnowledgeCollection.Id);
+                    CurrentKnowledgeCollection = _mapper.Map<KnowledgeCollectionDM>(serviceModelOfCurrentCollection);
+                }
             }
             finally
             {
