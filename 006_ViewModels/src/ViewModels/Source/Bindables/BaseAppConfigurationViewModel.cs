@@ -31,6 +31,7 @@ namespace Selrodex.UnifiedClient.ViewModels
         protected readonly IAuthService _authService;
         protected readonly IAppConfigurationService _appConfigurationService;
         protected readonly IIdaDocumentSourceService _idaDocumentSourceService;
+        private readonly IUserManagementService _userManagementService;
         protected readonly IGraphDriveWebProvider _graphDriveWebProvider;
         protected readonly IMapper _mapper;
         protected readonly ILogger _logger;
@@ -50,6 +51,7 @@ namespace Selrodex.UnifiedClient.ViewModels
             _authService = authService;
             _appConfigurationService = appConfigurationService;
             _idaDocumentSourceService = idaDocumentSourceService;
+            _userManagementService = userManagementService;
             _graphDriveWebProvider = graphDriveWebProvider;
             _mapper = mapper;
             _logger = logger;
@@ -61,6 +63,7 @@ namespace Selrodex.UnifiedClient.ViewModels
             _appConfigurationService.RegisterPropertyChangedCallback(s => s.IsAppReadAllEnabled, () => IsAppReadAllEnabled = _appConfigurationService.IsAppReadAllEnabled);
             IsAppReadAllEnabled = _appConfigurationService.IsAppReadAllEnabled;
             _authService.RegisterPropertyChangedCallback(s => s.User, () => IsSuperAdmin = _authService.User?.IsTenantSuperAdministrator ?? false);
+            IsSuperAdmin = _authService.User?.IsTenantSuperAdministrator ?? false;
             this.Bind(vm => vm.ActiveUserCount, _appConfigurationService, s => s.ActiveUserCount, BindingMode.OneWay);
         }
 
@@ -186,6 +189,12 @@ namespace Selrodex.UnifiedClient.ViewModels
         {
             if (!_disposed)
             {
+                if (disposing)
+                {
+                    _idaDocumentSourceService.NotificationRaised -= IdaDocumentConfigurationService_NotificationRaised;
+                    _appConfigurationService.NotificationRaised -= AppConfigurationService_NotificationRaised;
+                    _userManagementService.NotificationRaised -= UserManagement_NotificationRaised;
+                }
                 _disposed = true;
             }
         }
@@ -256,7 +265,7 @@ namespace Selrodex.UnifiedClient.ViewModels
                             (destAppSettings.IdaUseDocumentEnabled == null && !(OrganizationSettings.IdaUseDocumentEnabled?.EffectiveValue ?? false)) ? null : new EffectiveAppSettingDM<string>
                         {
                             EffectiveValue = SelectedIdaDocumentSourcesDM.ToJson(selectedIdaDocumentSources),
-                            GroupId = destAppSettings.HomepageCustomizationJson?.GroupId ?? string.Empty
+                            GroupId = destAppSettings.IdaSelectedDocumentSourcesJson?.GroupId ?? string.Empty
                         };
                     }
                     else
