@@ -32,6 +32,7 @@ public partial class ChatViewModel : ViewModelBase<ChatNotificationCodeDM>, ICha
     private bool _chatServiceBusy;
 
     [ObservableProperty]
+    [NotifyCanExecuteChangedFor(nameof(StartCallCommand))]
     private bool _isCallActive;
 
     [ObservableProperty]
@@ -90,8 +91,14 @@ public partial class ChatViewModel : ViewModelBase<ChatNotificationCodeDM>, ICha
         if (!isGettingNextPage)
         {
             isGettingNextPage = true;
-            MorePages = await _chatService.GetPreviousPageOfChatMessagesForChatAsync(ChatThreadId);
-            isGettingNextPage = false;
+            try
+            {
+                MorePages = await _chatService.GetPreviousPageOfChatMessagesForChatAsync(ChatThreadId);
+            }
+            finally
+            {
+                isGettingNextPage = false;
+            }
         }
     }
 
@@ -101,9 +108,15 @@ public partial class ChatViewModel : ViewModelBase<ChatNotificationCodeDM>, ICha
         if (!isGettingNextPage)
         {
             isGettingNextPage = true;
-            MorePages = await _chatService.GetChatMessagesForChatAsync(ChatThreadId, date);
-            NotificationHelper.RaiseInfo(ChatNotificationCodeDM.GoToMessageDate, date);
-            isGettingNextPage = false;
+            try
+            {
+                MorePages = await _chatService.GetChatMessagesForChatAsync(ChatThreadId, date);
+                NotificationHelper.RaiseInfo(ChatNotificationCodeDM.GoToMessageDate, date);
+            }
+            finally
+            {
+                isGettingNextPage = false;
+            }
         }
     }
     #endregion
@@ -211,6 +224,8 @@ public partial class ChatViewModel : ViewModelBase<ChatNotificationCodeDM>, ICha
             var participant = ChatParticipants.FirstOrDefault(p => p.AcsUserId == chatMessage.SenderId);
             if (participant?.Name != null) chatMessage.SenderDisplayName = participant.Name;
         }
+
+        StartCallCommand.NotifyCanExecuteChanged();
     }
 
     private void HandleRegistrationStateChanged()
