@@ -185,6 +185,7 @@ public partial class ParticipantsViewModel : ViewModelBase<ParticipantsCodeDM>, 
         RegisterEvents();
         UpdateIsMeetingState();
         HandleCallStateChanged();
+        HandleApplicationSettingsChanged();
     }
 
     private void RegisterEvents()
