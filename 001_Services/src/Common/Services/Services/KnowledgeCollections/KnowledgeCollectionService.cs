@@ -399,13 +399,20 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
 
     private async void HandleFileUploadMessage(object? sender, FileUploadMessage fileUploadMessage)
     {
-        if (fileUploadMessage.File.FileContentType.StartsWith("image") && !string.IsNullOrEmpty(fileUploadMessage.File.FileContents))
+        try
         {
-            await UploadImageForCollection(fileUploadMessage.KnowledgeCollectionId ?? string.Empty, fileUploadMessage.File.FileContents, filename: fileUploadMessage.File.FileName);
+            if (fileUploadMessage.File.FileContentType.StartsWith("image") && !string.IsNullOrEmpty(fileUploadMessage.File.FileContents))
+            {
+                await UploadImageForCollection(fileUploadMessage.KnowledgeCollectionId ?? string.Empty, fileUploadMessage.File.FileContents, filename: fileUploadMessage.File.FileName);
+            }
+            else if (fileUploadMessage.File.FileContentBytes != null || fileUploadMessage.File.FileStream != null)
+            {
+                await UploadFileForCollection(fileUploadMessage.KnowledgeCollectionId ?? string.Empty, fileUploadMessage.File.FileName, fileUploadMessage.File.FileContentBytes, fileUploadMessage.File.FileStream, fileUploadMessage.File.FileContentType);
+            }
         }
-        else if (fileUploadMessage.File.FileContentBytes != null || fileUploadMessage.File.FileStream != null)
+        catch (Exception exception)
         {
-            await UploadFileForCollection(fileUploadMessage.KnowledgeCollectionId ?? string.Empty, fileUploadMessage.File.FileName, fileUploadMessage.File.FileContentBytes, fileUploadMessage.File.FileStream, fileUploadMessage.File.FileContentType);
+            logger.LogError(exception, "Problem uploading file to knowledge collection: {Message}", exception.Message);
         }
     }
 
