@@ -11,7 +11,7 @@ using Selrodex.UnifiedClient.ViewModels;
 
 namespace Selrodex.UnifiedClient.SharedUI.Components.Image
 {
-    public partial class ImagePreview : NowComponent
+    public partial class ImagePreview : NowComponent, IDisposable
     {
         private bool _showPreview;
         private string _previewUrl = string.Empty;

@@ -7,7 +7,7 @@ using MudBlazor;
 
 namespace Selrodex.UnifiedClient.SharedUI.Shared
 {
-    public class NOWAutocomplete<TItem> : NowComponent
+    public class NOWAutocomplete<TItem> : NowComponent, IDisposable
     {
         [Inject]
         private IScrollManager scrollManager { get; set; }
@@ -227,6 +227,11 @@ namespace Selrodex.UnifiedClient.SharedUI.Shared
             cancellationTokenSource?.Cancel();
             cancellationTokenSource = null;
             base.Dispose();
+        }
+
+        void IDisposable.Dispose()
+        {
+            Dispose();
         }
 
         #endregion

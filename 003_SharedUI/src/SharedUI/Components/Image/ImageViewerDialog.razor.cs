@@ -119,6 +119,11 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Image
             base.Dispose();
         }
 
+        void IDisposable.Dispose()
+        {
+            Dispose();
+        }
+
         #region Rendering
 
         protected override async Task OnAfterRenderAsync(bool firstRender)
