@@ -119,6 +119,7 @@ namespace Selrodex.UnifiedClient.Services.Services.PushNotifications
             catch (Exception ex)
             {
                 Console.WriteLine("PushNotificationsApiWebProvider::SendRequestAsync: " + ex.Message);
+                result.StatusCode = null;
             }
 
             return result;
