@@ -27,7 +27,7 @@ internal class CaptionTranslator
                 Text = spokenText,
                 TargetLanguage = targetCaptionLanguage
             };
-            var stringContent = new StringContent(JsonSerializer.Serialize(requestBody));
+            var stringContent = new StringContent(JsonSerializer.Serialize(requestBody), System.Text.Encoding.UTF8, "application/json");
             var httpResponseMessage = await _captionTranslationHttpClient.PostAsync(string.Empty, stringContent);
             httpResponseMessage.EnsureSuccessStatusCode();
             var result = await httpResponseMessage.Content.ReadFromJsonAsync<TranslationResult>();
