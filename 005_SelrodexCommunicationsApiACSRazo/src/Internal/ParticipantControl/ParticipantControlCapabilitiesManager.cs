@@ -168,23 +168,30 @@ internal class ParticipantControlCapabilitiesManager : BaseParticipantControlSta
 
     private async void DataChannel_MessageReady(object? sender, DataChannelMessageReadyEventArgs e)
     {
-        var dataChannelMessage = JsonSerializer.Deserialize<DataChannelMessage>(e.Message);
-        switch (dataChannelMessage.Type)
+        try
         {
-            case MessageType.ParticipantControlCapabilitiesRequest:
-                ParticipantControlCapabilitiesRequestMessage? participantControlCapabilitiesRequestMessage = dataChannelMessage.Data != null ? JsonSerializer.Deserialize<ParticipantControlCapabilitiesRequestMessage>(dataChannelMessage.Data.Value) : null;
-                if (participantControlCapabilitiesRequestMessage != null)
-                {
-                    await HandleParticipantControlCapabilitiesRequestMessageAsync(participantControlCapabilitiesRequestMessage.Value);
-                }
-                break;
-            case MessageType.ParticipantControlCapabilitiesUpdate:
-                ParticipantControlCapabilitiesUpdateMessage? participantControlCapabilitiesUpdateMessage = dataChannelMessage.Data != null ? JsonSerializer.Deserialize<ParticipantControlCapabilitiesUpdateMessage>(dataChannelMessage.Data.Value) : null;
-                if (participantControlCapabilitiesUpdateMessage != null)
-                {
-                    await HandleParticipantControlCapabilitiesUpdateMessageAsync(participantControlCapabilitiesUpdateMessage.Value);
-                }
-                break;
+            var dataChannelMessage = JsonSerializer.Deserialize<DataChannelMessage>(e.Message);
+            switch (dataChannelMessage.Type)
+            {
+                case MessageType.ParticipantControlCapabilitiesRequest:
+                    ParticipantControlCapabilitiesRequestMessage? participantControlCapabilitiesRequestMessage = dataChannelMessage.Data != null ? JsonSerializer.Deserialize<ParticipantControlCapabilitiesRequestMessage>(dataChannelMessage.Data.Value) : null;
+                    if (participantControlCapabilitiesRequestMessage != null)
+                    {
+                        await HandleParticipantControlCapabilitiesRequestMessageAsync(participantControlCapabilitiesRequestMessage.Value);
+                    }
+                    break;
+                case MessageType.ParticipantControlCapabilitiesUpdate:
+                    ParticipantControlCapabilitiesUpdateMessage? participantControlCapabilitiesUpdateMessage = dataChannelMessage.Data != null ? JsonSerializer.Deserialize<ParticipantControlCapabilitiesUpdateMessage>(dataChannelMessage.Data.Value) : null;
+                    if (participantControlCapabilitiesUpdateMessage != null)
+                    {
+                        await HandleParticipantControlCapabilitiesUpdateMessageAsync(participantControlCapabilitiesUpdateMessage.Value);
+                    }
+                    break;
+            }
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, $"Exception in {nameof(DataChannel_MessageReady)}");
         }
     }
 

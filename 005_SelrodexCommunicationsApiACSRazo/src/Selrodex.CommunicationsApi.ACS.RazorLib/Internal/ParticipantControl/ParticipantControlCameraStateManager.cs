@@ -173,8 +173,18 @@ internal class ParticipantControlCameraStateManager : BaseParticipantControlStat
         if (e.State == CallState.Connected)
         {
             await SendParticipantControlEnabledStateRequestMessageAsync(null);
-            _cameraEnabledStates[_localParticipantId] = GetLocalCameraEnabledState();
-            await SendParticipantControlEnabledStateUpdateMessageAsync(default, _cameraEnabledStates[_localParticipantId]);
+            ParticipantControlEnabledState localCameraEnabledState;
+            try
+            {
+                await _objLock.WaitAsync();
+                localCameraEnabledState = GetLocalCameraEnabledState();
+                _cameraEnabledStates[_localParticipantId] = localCameraEnabledState;
+            }
+            finally
+            {
+                _objLock.Release();
+            }
+            await SendParticipantControlEnabledStateUpdateMessageAsync(default, localCameraEnabledState);
             _remoteParticipantControl.InvokeCameraEnabledStatesUpdatedEvent();
         }
     }
@@ -209,23 +219,30 @@ internal class ParticipantControlCameraStateManager : BaseParticipantControlStat
 
     private async void DataChannel_MessageReady(object? sender, DataChannelMessageReadyEventArgs e)
     {
-        var dataChannelMessage = JsonSerializer.Deserialize<DataChannelMessage>(e.Message);
-        switch (dataChannelMessage.Type)
+        try
         {
-            case MessageType.CameraStateRequest:
-                var participantControlEnabledStateRequestMessage = dataChannelMessage.Data.HasValue ? JsonSerializer.Deserialize<ParticipantControlEnabledStateRequestMessage>(dataChannelMessage.Data.Value) : default(ParticipantControlEnabledStateRequestMessage?);
-                if (participantControlEnabledStateRequestMessage.HasValue)
-                {
-                    await HandleParticipantControlEnabledStateRequestMessageAsync(participantControlEnabledStateRequestMessage.Value);
-                }
-                break;
-            case MessageType.CameraStateUpdate:
-                var participantControlEnabledStateUpdateMessage = dataChannelMessage.Data.HasValue ? JsonSerializer.Deserialize<ParticipantControlEnabledStateUpdateMessage>(dataChannelMessage.Data.Value) : default(ParticipantControlEnabledStateUpdateMessage?);
-                if (participantControlEnabledStateUpdateMessage.HasValue)
-                {
-                    await HandleParticipantControlEnabledStateUpdateMessageAsync(participantControlEnabledStateUpdateMessage.Value);
-                }
-                break;
+            var dataChannelMessage = JsonSerializer.Deserialize<DataChannelMessage>(e.Message);
+            switch (dataChannelMessage.Type)
+            {
+                case MessageType.CameraStateRequest:
+                    var participantControlEnabledStateRequestMessage = dataChannelMessage.Data.HasValue ? JsonSerializer.Deserialize<ParticipantControlEnabledStateRequestMessage>(dataChannelMessage.Data.Value) : default(ParticipantControlEnabledStateRequestMessage?);
+                    if (participantControlEnabledStateRequestMessage.HasValue)
+                    {
+                        await HandleParticipantControlEnabledStateRequestMessageAsync(participantControlEnabledStateRequestMessage.Value);
+                    }
+                    break;
+                case MessageType.CameraStateUpdate:
+                    var participantControlEnabledStateUpdateMessage = dataChannelMessage.Data.HasValue ? JsonSerializer.Deserialize<ParticipantControlEnabledStateUpdateMessage>(dataChannelMessage.Data.Value) : default(ParticipantControlEnabledStateUpdateMessage?);
+                    if (participantControlEnabledStateUpdateMessage.HasValue)
+                    {
+                        await HandleParticipantControlEnabledStateUpdateMessageAsync(participantControlEnabledStateUpdateMessage.Value);
+                    }
+                    break;
+            }
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, $"Exception in {nameof(DataChannel_MessageReady)}");
         }
     }
 

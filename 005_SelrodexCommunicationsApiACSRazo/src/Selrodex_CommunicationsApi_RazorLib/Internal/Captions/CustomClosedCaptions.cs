@@ -214,33 +214,40 @@ internal class CustomClosedCaptions : ICustomClosedCaptions, IAsyncDisposable
 
     private async void DataChannel_MessageReady(object? sender, DataChannelMessageReadyEventArgs e)
     {
-        var dataChannelMessage = JsonSerializer.Deserialize<DataChannelMessage>(e.Message);
-
-        switch (dataChannelMessage.Type)
+        try
         {
-            case MessageType.Caption:
-                var customCaptionInfo = dataChannelMessage.Data.HasValue
-                    ? JsonSerializer.Deserialize<CustomCaptionInfo>(dataChannelMessage.Data.Value)
-                    : (CustomCaptionInfo?)null;
-                if (customCaptionInfo.HasValue
-                    && customCaptionInfo.Value.Identifier is { } captionIdentifier
-                    && string.Equals(captionIdentifier.Id, e.SenderId, StringComparison.Ordinal))
-                    await ClosedCaptions.InjectCustomCaption(customCaptionInfo.Value);
+            var dataChannelMessage = JsonSerializer.Deserialize<DataChannelMessage>(e.Message);
 
-                break;
+            switch (dataChannelMessage.Type)
+            {
+                case MessageType.Caption:
+                    var customCaptionInfo = dataChannelMessage.Data.HasValue
+                        ? JsonSerializer.Deserialize<CustomCaptionInfo>(dataChannelMessage.Data.Value)
+                        : (CustomCaptionInfo?)null;
+                    if (customCaptionInfo.HasValue
+                        && customCaptionInfo.Value.Identifier is { } captionIdentifier
+                        && string.Equals(captionIdentifier.Id, e.SenderId, StringComparison.Ordinal))
+                        await ClosedCaptions.InjectCustomCaption(customCaptionInfo.Value);
+
+                    break;
             
-            case MessageType.Enabled:
-                ClosedCaptions.BlockParticipantId(e.SenderId);
-                break;
+                case MessageType.Enabled:
+                    ClosedCaptions.BlockParticipantId(e.SenderId);
+                    break;
                 
-            case MessageType.Disabled:
-                ClosedCaptions.UnblockParticipantId(e.SenderId);
-                break;
+                case MessageType.Disabled:
+                    ClosedCaptions.UnblockParticipantId(e.SenderId);
+                    break;
                 
-            case MessageType.StateRequest:
-                if (IsActive)
-                    await SendCustomCaptionStateOverDataChannel();
-                break;
+                case MessageType.StateRequest:
+                    if (IsActive)
+                        await SendCustomCaptionStateOverDataChannel();
+                    break;
+            }
+        }
+        catch (Exception ex)
+        {
+            _logger.LogError(ex, $"Exception in {nameof(DataChannel_MessageReady)}");
         }
     }
 
