@@ -145,8 +145,10 @@ public partial class AuthService : ServiceBase<AuthNotificationCode>, IRecipient
         {
             logger.LogDebug(ex, "AuthService.LoginAsync: login cancelled: {ErrorMessage}", ex.Message);
         }
-
-        State = AuthServiceState.Idle;
+        finally
+        {
+            State = AuthServiceState.Idle;
+        }
     }
 
     public async Task LogoutAsync()
