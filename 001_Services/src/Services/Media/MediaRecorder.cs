@@ -141,6 +141,11 @@ internal class MediaRecorder : IMediaRecorder, IAsyncDisposable
                 UpdateRecordingRequestState(MediaRecorderRequestState.Idle);
             }
         }
+        catch
+        {
+            UpdateRecordingRequestState(MediaRecorderRequestState.Idle);
+            throw;
+        }
         finally
         {
             _objLock.Release();
