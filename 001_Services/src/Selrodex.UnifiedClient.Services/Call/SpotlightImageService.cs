@@ -111,8 +111,15 @@ public partial class SpotlightImageService : ServiceBase<SpotlightImageNotificat
                 _callSharedMapContainer.RegisterSpotlightImageCallbacks(
                     new AddSpotlightImageDelegate(HandleRemoteAddSpotlightImage),
                     new RemoveSpotlightImageDelegate(HandleRemoteRemoveSpotlightImage));
-                await _callSharedMapContainer.LoadSpotlightedImagesForExistingCallAsync();
-                IsImageSpotlightingAvailable = _spotlightedImageFeatureEnabled;
+                try
+                {
+                    await _callSharedMapContainer.LoadSpotlightedImagesForExistingCallAsync();
+                    IsImageSpotlightingAvailable = _spotlightedImageFeatureEnabled;
+                }
+                catch (Exception ex)
+                {
+                    _logger.LogError(ex, "HandleCallContainerMessage: spotlighted images could not be loaded: {Message}", ex.Message);
+                }
             }
             else
             {

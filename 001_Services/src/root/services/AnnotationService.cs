@@ -205,8 +205,15 @@ namespace Selrodex.UnifiedClient.Services
     {
       if (spotlightImageMessage.Type == SpotlightImageMessageType.SpotlightStopped && spotlightImageMessage.InitiatedLocally)
       {
-        AnnotationSet spotlightToRemove = new(AnnotationSetType.Spotlight, spotlightImageMessage.SpotlightedImage.SpotlightId);
-        await RemoveAllAnnotationsAsync(spotlightToRemove.Id);
+        try
+        {
+          AnnotationSet spotlightToRemove = new(AnnotationSetType.Spotlight, spotlightImageMessage.SpotlightedImage.SpotlightId);
+          await RemoveAllAnnotationsAsync(spotlightToRemove.Id);
+        }
+        catch (Exception ex)
+        {
+          _logger.LogError(ex, "HandleSpotlightImageMessage: Spotlight Image Message could not be handled: {Message}", ex.Message);
+        }
       }
     }
 
