@@ -223,7 +223,7 @@ public class IdaCaptionSuggestions : ChatComponentBase, IDisposable
         await SetHeightAsync();
     }
 
-    private async void HandleClosedCaptionClicked(ContactClosedCaption caption)
+    private async Task HandleClosedCaptionClicked(ContactClosedCaption caption)
     {
         if (suggestionsViewModel.IsSuggestionsEnabled)
         {
