@@ -23,6 +23,8 @@ public partial class MuteAllViewModel : ViewModelBase<CallNotificationCodeDM>, I
     {
         _callService = callService;
         _callService.RegisterPropertyChangedCallback(nameof(ICallService.IsCallActive), HandleIsCallActiveChanged);
+        _callService.RegisterPropertyChangedCallback(nameof(ICallService.CallState), MuteAllRemoteParticipantsCommand.NotifyCanExecuteChanged);
+        _callService.RegisterPropertyChangedCallback(nameof(ICallService.ActiveCallInfo), MuteAllRemoteParticipantsCommand.NotifyCanExecuteChanged);
         _callService.RegisterPropertyChangedCallback(nameof(ICallService.IsMuted), HandleIsMutedChanged);
         _callService.RegisterPropertyChangedCallback(nameof(ICallService.RemoteParticipantInfos), HandleParticipantsChanged);
         _callService.NotificationRaised += CallService_NotificationRaised;

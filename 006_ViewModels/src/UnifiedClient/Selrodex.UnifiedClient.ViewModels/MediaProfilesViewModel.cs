@@ -34,6 +34,7 @@ namespace Selrodex.UnifiedClient.ViewModels
 
             _appConfigurationService.RegisterPropertyChangedCallback(nameof(IAppConfigurationService.EffectiveSettings), HandleApplicationSettingsChanged);
             _callService.RegisterPropertyChangedCallback(nameof(ICallService.IsCallActive), HandleIsCallActiveChanged);
+            HandleApplicationSettingsChanged();
         }
 
         public void Dispose()

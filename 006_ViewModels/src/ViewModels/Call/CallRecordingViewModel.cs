@@ -63,6 +63,7 @@ public partial class CallRecordingViewModel : ViewModelBase<CallNotificationCode
         _callService.RegisterPropertyChangedCallback(nameof(ICallService.CallState), CallRecordingCommandsNotifyCanExecuteChanged);
         _callService.RegisterPropertyChangedCallback(nameof(ICallService.LocalRecordingParticipants), HandleLocalRecordingParticipantsChanged);
         _callService.NotificationRaised += CallService_NotificationRaised;
+        HandleApplicationSettingsChanged();
     }
 
     [RelayCommand(CanExecute = nameof(CanPauseRecording))]
@@ -126,6 +127,7 @@ public partial class CallRecordingViewModel : ViewModelBase<CallNotificationCode
         }
 
         _isCallActive = _callService.IsCallActive;
+        CallRecordingCommandsNotifyCanExecuteChanged();
     }
 
     private void HandleCallRecordingInfoChanged()

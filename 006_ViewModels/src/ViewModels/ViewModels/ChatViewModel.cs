@@ -61,6 +61,7 @@ public partial class ChatViewModel : ViewModelBase<ChatNotificationCodeDM>, ICha
         _chatService.RegisterPropertyChangedCallback(s => s.ParticipantList, HandleChatParticipantsChanged);
         _chatService.RegisterPropertyChangedCallback(s => s.State, HandleChatServiceStateChanged);
         _callService.RegisterPropertyChangedCallback(nameof(ICallService.RegistrationState), HandleRegistrationStateChanged);
+        _callService.RegisterPropertyChangedCallback(nameof(ICallService.IsIncomingActive), StartCallCommand.NotifyCanExecuteChanged);
     }
 
     #region Commands

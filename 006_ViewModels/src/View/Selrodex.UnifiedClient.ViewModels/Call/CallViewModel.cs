@@ -100,6 +100,7 @@ namespace Selrodex.UnifiedClient.ViewModels.Call
         /// Whether screen share is supported on the current platform.
         /// </summary>
         [ObservableProperty]
+        [NotifyCanExecuteChangedFor(nameof(ToggleLocalScreenShareCommand))]
         private bool isScreenShareSupported;
 
         /// <summary>

@@ -51,6 +51,7 @@ namespace Selrodex.UnifiedClient.ViewModels.ViewModels.Call.Internal
       _callService.RegisterPropertyChangedCallback(nameof(ICallService.CustomClosedCaptionsInfo), HandleCustomClosedCaptionsInfoChanged);
       this.Bind<bool, ClosedCaptionsCallSettingsViewModel, ICallService, bool>(vm => vm.IsCustomClosedCaptionsFeatureEnabled, _callService, s => s.IsCustomClosedCaptionsFeatureEnabled, BindingMode.OneWay);
       _appConfigurationService.RegisterPropertyChangedCallback(nameof(IAppConfigurationService.EffectiveSettings), HandleApplicationSettingsChanged);
+      HandleApplicationSettingsChanged();
     }
 
     [RelayCommand]

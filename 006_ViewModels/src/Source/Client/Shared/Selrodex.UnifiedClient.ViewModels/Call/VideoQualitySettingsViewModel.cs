@@ -34,6 +34,8 @@ public partial class VideoQualitySettingsViewModel : ObservableObject, IVideoQua
         _mapper = mapper;
 
         _callService.RegisterPropertyChangedCallback(nameof(ICallService.IsCallActive), HandleIsCallActiveChanged);
+        _callService.RegisterPropertyChangedCallback(nameof(ICallService.CallState), ApplyMediaProfileCommand.NotifyCanExecuteChanged);
+        _callService.RegisterPropertyChangedCallback(nameof(ICallService.ActiveCallInfo), ApplyMediaProfileCommand.NotifyCanExecuteChanged);
         _callService.RegisterPropertyChangedCallback(nameof(ICallService.OutgoingVideoMediaStats), HandleOutgoingVideoMediaStatsUpdated);
     }
 

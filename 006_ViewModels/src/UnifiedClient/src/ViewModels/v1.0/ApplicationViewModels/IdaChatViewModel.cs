@@ -21,6 +21,7 @@ namespace Selrodex.UnifiedClient.ViewModels
             _idaChatService = idaChatService;
             _idaChatService.NotificationRaised += IdaChatServiceNotificationRaised;
             _idaChatService.RegisterPropertyChangedCallback(nameof(IIdaChatService.IdaChatThread), HandleIdaChatThreadChanged);
+            _idaChatService.RegisterPropertyChangedCallback(nameof(IIdaChatService.State), SendChatMessageCommand.NotifyCanExecuteChanged);
             HandleIdaChatThreadChanged();
         }
         private bool disposed = false;
