@@ -3,6 +3,8 @@ using Selrodex.UnifiedClient.Services.Models;
 using Selrodex.UnifiedClient.Services.Models.ApiClient;
 using Selrodex.UnifiedClient.Services.Services.ApiClient;
 using Selrodex.UnifiedClient.Utility.Models;
+using Selrodex.UnifiedClient.ViewModels;
+using Selrodex.UnifiedClient.ViewModels.ApiClient;
 
 namespace Selrodex.UnifiedClient.Tests;
 
@@ -19,6 +21,16 @@ public class AdminProviderTests(AppHost app)
 
         Assert.Null(await provider.UpdateAppSettings([new("Licenses", "LICENCE-KEY")]));
         Assert.Null(await provider.GetLicenseKey("8f0c2a6e-4d1b-4c55-9a0e-3b7f5d2c1a90"));
+    }
+
+    [Fact]
+    public void HomeLayoutIsSavedOverAStoredLayoutThatHasOnlySomeOfItsSections()
+    {
+        var layout = new HomePageCustomizationSettingsDM();
+        layout.Widgets.Single(w => w.Name == "upcomingEvents").Enabled = true;
+        var json = HomePageCustomizationSettingsDM.ToJson(layout, """{"Widgets":[{"Name":"myCollections","Enabled":true}]}""");
+        Assert.Contains("\"ActionButtons\"", json);
+        Assert.True(HomePageCustomizationSettingsDM.FromJson(json).Widgets.Single(w => w.Name == "upcomingEvents").Enabled);
     }
 
     [Fact]
@@ -49,5 +61,19 @@ public class AdminProviderTests(AppHost app)
 
         Assert.True(await provider.DeleteClientAsync(client.Id, default));
         Assert.DoesNotContain(await provider.ListClientsAsync(default), c => c.Id == client.Id);
+    }
+
+    [Fact]
+    public async Task NewApiClientIsSavedFromItsSettingsScreen()
+    {
+        var settings = app.Get<IApiClientSettingsViewModel>();
+        await settings.LoadCommand.ExecuteAsync(null);
+        settings.AddNewCommand.Execute(null);
+        var client = settings.ApiClients.Single(c => c.Id == "");
+        client.Name = "Field reports";
+        await client.SaveCommand.ExecuteAsync(null);
+
+        Assert.NotEqual("", client.Id);
+        Assert.Contains(await app.Get<IApiClientWebProvider>().ListClientsAsync(default), c => c.Id == client.Id && c.Name == "Field reports");
     }
 }

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components.Authorization;
 using Selrodex.UnifiedClient.Services;
 using Selrodex.UnifiedClient.Services.Messages;
 
@@ -26,9 +27,13 @@ public class SignInTests
             Assert.True(open == (await app.Get<IAuthorizationService>().AuthorizeAsync(auth.ClaimsUser!, null, policy)).Succeeded, name);
         }
 
+        var state = app.Get<AuthenticationStateProvider>();
+        Assert.True((await state.GetAuthenticationStateAsync()).User.Identity?.IsAuthenticated);
+
         await auth.LogoutAsync();
         Assert.False(auth.IsLoggedIn);
         Assert.Null(await auth.GetClaimsPrincipalAsync());
+        Assert.False((await state.GetAuthenticationStateAsync()).User.Identity?.IsAuthenticated ?? false);
         await app.DisposeAsync();
     }
 }
