@@ -1653,9 +1653,9 @@ public partial class KnowledgeCollectionService : ServiceBase<KnowledgeCollectio
 
     #region Private/Helper Methods
 
-    private async Task CopyManagedMetadataAsync(string id, string sourceItemId, string destinationItemId)
+    private async Task CopyManagedMetadataAsync(string id, string destinationItemId, string sourceItemId)
     {
-        await knowledgeCollectionWebProvider.CopyManagedMetadataAsync(id, sourceItemId, destinationItemId, includeCategories: true, includeTags: true);
+        await knowledgeCollectionWebProvider.CopyManagedMetadataAsync(id, destinationItemId, sourceItemId, includeCategories: true, includeTags: true);
     }
 
     private void HandleImageMessage(object? sender, ImageMessage message)
