@@ -4,7 +4,7 @@ using Selrodex.UnifiedClient.ViewModels.Call;
 
 namespace Selrodex.UnifiedClient.Tests;
 
-/// <summary>Job 17: the call's view models show the state that the call service owns and never write it.</summary>
+/// <summary>The call's view models show the state that the call service owns and never write it.</summary>
 [Collection("app")]
 public class CallBindingTests(AppHost app)
 {

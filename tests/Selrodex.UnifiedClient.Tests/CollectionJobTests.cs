@@ -8,7 +8,7 @@ using Selrodex.UnifiedClient.ViewModels;
 
 namespace Selrodex.UnifiedClient.Tests;
 
-/// <summary>Job 11, the collection report, and job 32, the licence-gated Ida knowledge sources.</summary>
+/// <summary>The collection report, and the licence-gated Ida knowledge sources.</summary>
 [Collection("app")]
 public class CollectionJobTests(AppHost app)
 {
@@ -42,7 +42,7 @@ public class CollectionJobTests(AppHost app)
     }
 }
 
-/// <summary>Job 10, a collection's timeline opened by its address: the collection may load before the feature flags, with a host of its own that signs in later.</summary>
+/// <summary>A collection's timeline opened by its address: the collection may load before the feature flags, with a host of its own that signs in later.</summary>
 public class CollectionTimelineTests
 {
     [Fact]

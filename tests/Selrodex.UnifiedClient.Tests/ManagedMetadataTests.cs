@@ -6,7 +6,7 @@ using Selrodex.UnifiedClient.ViewModels.Models.KnowledgeCollection;
 
 namespace Selrodex.UnifiedClient.Tests;
 
-/// <summary>Job 12, the managed metadata of a collection item: its categories and tags, and their copy to an annotated copy of the item.</summary>
+/// <summary>The managed metadata of a collection item: its categories and tags, and their copy to an annotated copy of the item.</summary>
 [Collection("app")]
 public class ManagedMetadataTests(AppHost app)
 {

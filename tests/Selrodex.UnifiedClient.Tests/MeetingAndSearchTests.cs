@@ -9,7 +9,7 @@ using Selrodex.UnifiedClient.ViewModels.Models.Call;
 
 namespace Selrodex.UnifiedClient.Tests;
 
-/// <summary>Jobs 22–24: unified search (collections, SharePoint files, e-mails), the meetings calendar and joining from a link.</summary>
+/// <summary>Unified search (collections, SharePoint files, e-mails), the meetings calendar and joining from a link.</summary>
 [Collection("app")]
 public class MeetingAndSearchTests(AppHost app)
 {

@@ -5,7 +5,7 @@ using Selrodex.UnifiedClient.ViewModels.KnowledgeCollection;
 
 namespace Selrodex.UnifiedClient.Tests;
 
-/// <summary>Jobs 3–6, 8, 25 and 27: what the screens' view models show after their commands, signed in.</summary>
+/// <summary>What the screens' view models show after their commands, signed in.</summary>
 [Collection("app")]
 public class ScreenTests(AppHost app)
 {

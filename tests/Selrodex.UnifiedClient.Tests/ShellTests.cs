@@ -4,7 +4,7 @@ using Selrodex.UnifiedClient.ViewModels;
 
 namespace Selrodex.UnifiedClient.Tests;
 
-/// <summary>Job 34: a chat push notification opened in the browser leads the action handler to that chat.</summary>
+/// <summary>A chat push notification opened in the browser leads the action handler to that chat.</summary>
 [Collection("app")]
 public class ShellTests(AppHost app)
 {

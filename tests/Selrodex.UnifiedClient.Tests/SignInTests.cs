@@ -5,7 +5,7 @@ using Selrodex.UnifiedClient.Services.Messages;
 
 namespace Selrodex.UnifiedClient.Tests;
 
-/// <summary>Jobs 1 and 2: sign in through the BFF, the gates that follow from it, and sign out.</summary>
+/// <summary>Sign in through the BFF, the gates that follow from it, and sign out.</summary>
 public class SignInTests
 {
     [Fact]

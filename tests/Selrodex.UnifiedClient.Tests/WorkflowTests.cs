@@ -2,7 +2,7 @@ using Selrodex.UnifiedClient.ViewModels;
 
 namespace Selrodex.UnifiedClient.Tests;
 
-/// <summary>Job 26: the workflows wait for the Flow sign-in; once signed in to Flow they are listed.</summary>
+/// <summary>The workflows wait for the Flow sign-in; once signed in to Flow they are listed.</summary>
 [Collection("app")]
 public class WorkflowTests(AppHost app)
 {
