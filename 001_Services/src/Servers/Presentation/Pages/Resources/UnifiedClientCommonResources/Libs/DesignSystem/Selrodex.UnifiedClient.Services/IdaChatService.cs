@@ -201,17 +201,16 @@ namespace Selrodex.UnifiedClient.Services
                 return null;
             }
 
-            var chatMessagesTask = _idaChatProvider.GetChatMessages(thread.Id, _cancellationToken);
+            IList<IdaChatMessageDto> chatMessages;
             try
             {
-                await chatMessagesTask;
+                chatMessages = await _idaChatProvider.GetChatMessages(thread.Id, _cancellationToken);
             }
             catch (Exception ex)
             {
                 _logger.LogError("Exception {message}", ex.Message);
                 return null;
             }
-            var chatMessages = await chatMessagesTask;
             thread.Messages = chatMessages.Reverse().Select(x =>
             {
                 bool idaMessage = x.UserId is IdaUserId && x.UserName is IdaUserId;
