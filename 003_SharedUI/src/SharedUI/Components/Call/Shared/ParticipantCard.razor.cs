@@ -104,7 +104,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Call.Shared
 
         private string _spotlightImageId
         {
-            get { return "spotlightImage" + (participantsViewModel.IsSpotlightImageInCallRecordingFeatureSet && ParticipantStreamInfo != null ? (object)ParticipantStreamInfo.UserId : _fallbackSpotlightImageId)?.ToString(); }
+            get { return "spotlightImage" + (participantsViewModel.IsSpotlightImageInCallRecordingFeatureSet && ParticipantStreamInfo != null ? ParticipantStreamInfo.UserId : _fallbackSpotlightImageId); }
         }
 
         private bool IsSpotlightedImageOnThisCard { get { return !string.IsNullOrEmpty(ParticipantStreamInfo?.SpotlightedImage?.SpotlightId); } }
