@@ -1,3 +1,4 @@
+using Microsoft.Extensions.Logging;
 using Selrodex.CommunicationsApi.ACS.RazorLib.Internal.ParticipantControl.Models.RequestMessages;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -7,6 +8,7 @@ namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.ParticipantControl
     internal class ParticipantControlRequestManager
     {
         private const int ChannelId = 1100;
+        private readonly ILogger _logger = Static.Logging.LoggerFactory.CreateLogger<ParticipantControlRequestManager>();
 
         private readonly RemoteParticipantControl _remoteParticipantControl;
         private readonly IDataChannel _dataChannel;
@@ -133,7 +135,7 @@ namespace Selrodex.CommunicationsApi.ACS.RazorLib.Internal.ParticipantControl
             }
             catch (Exception ex)
             {
-                System.Diagnostics.Debug.WriteLine(ex);
+                _logger.LogError(ex, $"Exception in {nameof(DataChannel_MessageReady)}");
             }
         }
 
