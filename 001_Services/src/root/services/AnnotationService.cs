@@ -301,6 +301,16 @@ namespace Selrodex.UnifiedClient.Services
       }
       else
       {
+        if (!match.Users.Exists(u => u.UserId == LocalUserId))
+        {
+          match.Users.Add(new AnnotationUser(LocalUserId, _localAcsUserId)); // A set that a remote user created first gets yourself too.
+
+          if (match.IsCallBased && _callSharedMapContainer != null)
+          {
+            await _callSharedMapContainer.AddlAnnotationUserLocalAsync(match.Id, LocalUserId);
+          }
+        }
+
         return match;
       }
     }
