@@ -209,11 +209,11 @@ namespace Selrodex.UnifiedClient.Services
             _logger.LogInformation("ChatService - starting up");
             State = ChatServiceState.RetrievingChatHistory;
             AcsUserId = acsUserId;
-            User = new CommunicationUserIdentifier(AcsUserId);
             ChatApiVersion = _acsAccessTokenService.ChatApiVersion;
            
             if (!string.IsNullOrWhiteSpace(AcsUserId))
             {
+                User = new CommunicationUserIdentifier(AcsUserId);
                 Name = acsDisplayName;
                 try
                 {
