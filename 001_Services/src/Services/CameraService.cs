@@ -546,18 +546,19 @@ public partial class CameraService : ServiceBase<CameraNotificationCode>, ICamer
         IsVideoRecordingAvailable = false;
         await _jsCameraService.InvokeVoidAsync(JSSetIsRecordingActive, false);
 
-        _recordingKnowledgeCollectionIds.Clear();
-
         if (_mediaRecorder != null)
         {
+            await _mediaRecorder.StopAsync();
+
             _mediaRecorder.IsRecordingActiveChanged -= MediaRecorder_IsRecordingActiveChanged;
             _mediaRecorder.RecordingRequestStateChanged -= MediaRecorder_RecordingRequestStateChanged;
             _mediaRecorder.RecordingBlobAvailable -= MediaRecorder_RecordingBlobAvailable;
 
-            await _mediaRecorder.StopAsync();
             await _mediaRecorder.DisposeAsync();
             _mediaRecorder = null;
         }
+
+        _recordingKnowledgeCollectionIds.Clear();
     }
 
     private void MediaRecorder_RecordingBlobAvailable(object? sender, RecordingBlobAvailableEventArgs e)
