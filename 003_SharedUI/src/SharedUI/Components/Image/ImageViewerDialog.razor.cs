@@ -111,6 +111,7 @@ namespace Selrodex.UnifiedClient.SharedUI.Components.Image
         {
             _dialog = null;
             _instance = null;
+            _timer?.Dispose();
 
             INotifyPropertyChangedEx.RemovePropertyChangedCallback(annotationCanvasViewModel, nameof(annotationCanvasViewModel.Set), ConfigureButtons);
 
