@@ -12,7 +12,7 @@ internal class CaptionTranslator
 
     public CaptionTranslator(HttpClient captionTranslationHttpClient)
     {
-        _logger = LoggerFactory.CreateLogger<CaptionTranslator>();
+        _logger = Static.Logging.LoggerFactory.CreateLogger<CaptionTranslator>();
         _captionTranslationHttpClient = captionTranslationHttpClient;
     }
 

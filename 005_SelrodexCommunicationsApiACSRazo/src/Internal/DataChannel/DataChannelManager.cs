@@ -25,7 +25,7 @@ internal class DataChannelManager : IDataChannel, IAsyncDisposable
 
     public DataChannelManager(AcsModule acsModule, IJSObjectReference jsCall)
     {
-        _logger = LoggerFactory.CreateLogger<DataChannelManager>();
+        _logger = Static.Logging.LoggerFactory.CreateLogger<DataChannelManager>();
         _objLock = new(1, 1);
         _acsModule = acsModule;
         _jsCall = jsCall;

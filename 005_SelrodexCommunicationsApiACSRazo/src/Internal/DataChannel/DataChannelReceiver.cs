@@ -21,7 +21,7 @@ internal class DataChannelReceiver : IAsyncDisposable
 
     public DataChannelReceiver(DataChannelManager dataChannelManager, AcsModule acsModule, IJSObjectReference jsDataChannelReceiver)
     {
-        _logger = LoggerFactory.CreateLogger<DataChannelReceiver>();
+        _logger = Static.Logging.LoggerFactory.CreateLogger<DataChannelReceiver>();
         _dataChannelManager = dataChannelManager;
         _acsModule = acsModule;
         _jsDataChannelReceiver = jsDataChannelReceiver;
